@@ -424,10 +424,10 @@ namespace CyveZo.Ratatosk.Product
                 case BlackboardsControllerDataType.EnvironmentData:
                 {
                     // The supplier runs only while the cached data is empty; a result that is not
-                    // this dictionary type makes the cache null.
+                    // this dictionary type leaves the cache empty.
                     if (environmentData.Count == 0 && method != null)
                     {
-                        environmentData = method.Invoke() as Dictionary<short, List<short>>;
+                        environmentData = method.Invoke() as Dictionary<short, List<short>> ?? environmentData;
                     }
                     return environmentData;
                 }
