@@ -7,7 +7,7 @@ namespace CyveZo.Ratatosk.Product
 {
 	/// <summary>
 	/// One command for the device. A standard command carries only its id. A custom command carries
-	/// a small id plus up to 0x100 data words.
+	/// a small id plus up to 0xFF data words.
 	/// </summary>
 	public class DspCommand : IComparable<DspCommand>
 	{
@@ -50,7 +50,7 @@ namespace CyveZo.Ratatosk.Product
 				throw new ArgumentNullException("customData");
 			}
 
-			if (customData.Length > 0x100)
+			if (customData.Length > 0xFF)
 			{
 				throw new ArgumentOutOfRangeException("customData", customData, Resources.IllegalCustomCmd);
 			}

@@ -281,7 +281,7 @@ namespace CyveZo.Ratatosk.Product.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Illegal custom command. Length of custom data must not exceed 0x100..
+        ///   Looks up a localized string similar to Illegal custom command. Length of custom data must not exceed 0xFF..
         /// </summary>
         internal static string IllegalCustomCmd {
             get {
