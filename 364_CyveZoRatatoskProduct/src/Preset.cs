@@ -486,10 +486,10 @@ namespace CyveZo.Ratatosk.Product
             // Ensure that the trace data array is cleanly divisible by 4
             if (this.RawData.Length % 4 != 0)
             {
-                // The padding length here is RawData.Length % 4 rather than the missing count. For
-                // example, a length of 13 gets 1 zero byte. The padding is written after the trace
+                // The padding length is the missing count up to the next multiple of 4. For
+                // example, a length of 13 gets 3 zero bytes. The padding is written after the trace
                 // data, and TraceDataSize is not changed.
-                this.SetRange(this.TraceDataOffset + this.TraceDataSize, Enumerable.Repeat<Byte>(0, this.RawData.Length % 4).ToArray());
+                this.SetRange(this.TraceDataOffset + this.TraceDataSize, Enumerable.Repeat<Byte>(0, 4 - this.RawData.Length % 4).ToArray());
             }
 
             // The base runs after the padding, so the base write sees the padded length.

@@ -28,5 +28,19 @@ namespace Ratatosk.Product.Tests
 
             Assert.Equal((short)7, blackboard.Properties["Gain"].Value);
         }
+
+        [Theory]
+        [InlineData(1)]
+        [InlineData(3)]
+        public void APresetIsPaddedToAWholeNumberOfWordsBeforeItIsWritten(int traceBytes)
+        {
+            var preset = new Preset();
+            preset.SeekToTraceData();
+            preset.Append(Enumerable.Repeat((byte)0x5A, traceBytes).ToArray());
+
+            preset.BeforeWrite();
+
+            Assert.Equal(0, preset.RawData.Length % 4);
+        }
     }
 }
