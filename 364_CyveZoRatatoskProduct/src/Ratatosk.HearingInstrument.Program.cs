@@ -350,7 +350,7 @@ namespace CyveZo.Ratatosk.Product
                 // them, and it is attached to the properties that exist now, so SetProperties must
                 // run first for the properties to raise it.
                 propertyChangedHandler += value;
-                foreach (var hip in Properties)
+                foreach (var hip in Properties.Values)
                 {
                     hip.HiPropertyChanged += propertyChangedHandler;
                 }
@@ -834,7 +834,7 @@ namespace CyveZo.Ratatosk.Product
                 blackboard?.Dispose();
                 // Properties is read after the blackboard has been disposed, so the property
                 // wrappers must tolerate that when they are detached and disposed.
-                foreach (var hp in Properties)
+                foreach (var hp in Properties.Values)
                 {
                     hp.HiPropertyChanged -= propertyChangedHandler;
                     hp.Dispose();
