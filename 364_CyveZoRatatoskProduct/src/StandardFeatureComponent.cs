@@ -101,6 +101,7 @@ namespace CyveZo.Ratatosk.Product
 			// The base must load first; the loop below reads flags such as IsBleEnabled that each
 			// property only gets from its own load.
 			base.LoadConfigurableProperties(programId);
+			BleFeaturesPerEnvironment.Clear();
 			foreach (StandardFeatureProperty sfp in sfProperties)
 			{
 				sfp.LoadConfigurableProperties(programId);
@@ -126,8 +127,7 @@ namespace CyveZo.Ratatosk.Product
 								if (!presetMapping.ContainsKey(presetKey)) presetMapping.Add(presetKey, new string[] { sfp.Name });
 								else
 								{
-									// The arrays are rebuilt instead of appended, and loading
-									// twice adds the same feature name twice.
+									// The arrays are rebuilt instead of appended.
 									List<string> newValues = new List<string>(presetMapping[presetKey]);
 									newValues.Add(sfp.Name);
 									presetMapping[presetKey] = newValues.ToArray();
