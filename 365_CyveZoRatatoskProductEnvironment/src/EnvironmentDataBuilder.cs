@@ -112,6 +112,7 @@ namespace CyveZo.Ratatosk.Product.Environment {
 				
 				// Entries are placed back to back. For example, sizes 40 and 25 give offsets 0 and
 				// 40.
+				try {
 				int offset = 0;
 				var results = new List<EnvironmentDataEntry>();
 
@@ -130,11 +131,12 @@ namespace CyveZo.Ratatosk.Product.Environment {
 				if (results.Any()) {
 					FillLayoutItems(hi, results, saveToDb);
 				}
-
+				} finally {
 				hi.Programs.RemoveProgram(program);
 				// Reset the shared properties
 				foreach (var entry in restoreList) {
 					controller.Blackboards[0].Properties[entry.Key].Value = entry.Value;
+				}
 				}
 
 				return true;
