@@ -27,7 +27,7 @@ namespace CyveZo.Ratatosk.Product.Environment
                     throw new System.ArgumentException(string.Format("Too many entries, can at most accept {0}.", MaximumNumberOfEntries));
 
                 // Ids are used directly as slot indexes, so an id must fit below the slot count.
-                if (value.Any() && value.Max(e => e.Id) > MaximumNumberOfEntries)
+                if (value.Any() && value.Max(e => e.Id) >= MaximumNumberOfEntries)
                     throw new System.ArgumentException(string.Format("This table cannot hold an entry with an EnvironmentId as large as {0}",
                         value.Max(e => e.Id)));
 
