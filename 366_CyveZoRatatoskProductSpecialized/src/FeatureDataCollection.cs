@@ -26,8 +26,8 @@ namespace CyveZo.Ratatosk.Product.Specialized
 		{
 			get
 			{
-				// Flattens to one block list per command id. Each inner assignment replaces the
-				// previous one, so only the last property value visited for a command id survives.
+				// Flattens to one block list per command id. The blocks of every property value
+				// under a command id are appended to that id's list.
 				var retVal = new SortedDictionary<short, List<MemoryBlock>>();
 
 				foreach (var cmdId in this.data.Keys)
@@ -37,7 +37,7 @@ namespace CyveZo.Ratatosk.Product.Specialized
 					{
 						foreach (var propValue in this.data[cmdId][propName].Keys)
 						{
-							retVal[cmdId] = new List<MemoryBlock>(this.data[cmdId][propName][propValue]);
+							retVal[cmdId].AddRange(this.data[cmdId][propName][propValue]);
 						}
 					}
 				}
