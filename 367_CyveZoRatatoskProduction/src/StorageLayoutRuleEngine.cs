@@ -453,18 +453,8 @@ namespace CyveZo.Ratatosk.Production
                                                                            existingCdi?.ToString(SaveOptions.DisableFormatting),
                                                                            token));
 
-            var engine = new StorageLayoutRuleEngine();
-
-            try
-            {
-                this.TransferEventSubscribersTo(engine);
-                var rules = StorageLayoutRuleBuilder.BuildRulesFromScenarios(scenario, hi);
-                engine.Filter(hi.StorageLayout, rules, channel, token);
-            }
-            finally
-            {
-                engine?.Dispose();
-            }
+            var rules = StorageLayoutRuleBuilder.BuildRulesFromScenarios(scenario, hi);
+            this.CommitDeviceImage(hi, rules, channel, existingCdi, token);
         }
 
         public void CommitDeviceImage(
