@@ -26,7 +26,7 @@ namespace CyveZo.XPlatform.ADL
 		private void InitializeExtentProperties()
 		{
 			base.Version = 1;
-			base.Platform = AlgoPackage.Dooku1;
+			base.Platform = AlgoPackage.Dooku2;
 		}
 	}
 }
