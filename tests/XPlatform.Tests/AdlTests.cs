@@ -19,5 +19,24 @@ namespace XPlatform.Tests
             Assert.Equal(7, decoded.NumberOfDeviceBoots);
             Assert.Equal(logged.Clogging, decoded.Clogging);
         }
+
+        [Fact]
+        public void P6DataLoggingKeepsTheTotalUseTime()
+        {
+            var memory = ADLHelper.GetRawBytesFromADLProperties(new ADLPropertiesBase { TotalUseTime = 10 }, AlgoPackage.Palpatine6, false);
+
+            Assert.Equal(10, ADLHelper.GetADLPropertiesFromRawBytes(memory, AlgoPackage.Palpatine6, false).TotalUseTime, 2);
+        }
+
+        [Fact]
+        public void CloggingLogWithAPresetTimeOverTheTotalIsRejected()
+        {
+            var logged = new AdlPropertiesDooku3V3 { TotalUseTime = 12.5, UseTimePerPreset = new double[] { 20, 0, 0, 0, 0, 0, 0, 0 } };
+
+            var memory = ADLHelper.GetRawBytesFromADLProperties(logged, AlgoPackage.Dooku3, false);
+
+            Assert.Null(ADLHelper.GetADLPropertiesFromRawBytes(memory, AlgoPackage.Dooku3, true));
+            Assert.Equal(ValidStatus.ErrorOutOfTimeLimit, ADLHelper.Valid);
+        }
     }
 }

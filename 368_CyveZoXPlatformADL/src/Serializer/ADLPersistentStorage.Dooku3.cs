@@ -147,9 +147,9 @@ namespace CyveZo.XPlatform.ADL.Serializer
                                 adlPropertiesDooku3V1.Version = adlPropertiesDooku3V1.Version + ifDooku3Version;
                             }
 
-                            // A zero increment makes the record fail validation. This overwrites
-                            // any earlier Check result.
-                            this._valid = ifDooku3Version != 0;
+                            // A zero increment makes the record fail validation. Any earlier
+                            // Check result is kept.
+                            this._valid &= ifDooku3Version != 0;
                         }
                         else
                         {
