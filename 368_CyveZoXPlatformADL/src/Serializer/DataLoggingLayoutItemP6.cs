@@ -244,7 +244,7 @@ namespace CyveZo.XPlatform.ADL.Serializer
         internal byte[] GetRawBytes(ADLPropertiesBase adlProp)
         {
             // Total Use Time
-            _dataArray[IndexTotalUseTime] = (int)adlProp.TotalUseTime;
+            _dataArray[IndexTotalUseTime] = TimeHours2TimeCoy(adlProp.TotalUseTime);
 
             // Used Time Per Preset   
             _localUseTimePerPreset = adlProp.UseTimePerPreset;
