@@ -179,7 +179,7 @@ namespace CyveZo.XPlatform.ADL.Serializer
                     throw new ArgumentException("Wrong Number of Bytes");
                 }
 
-                this._rawData = new List<byte>(value);
+                this._rawData = new List<byte>(value.Skip(Header.Count));
             }
         }
 
