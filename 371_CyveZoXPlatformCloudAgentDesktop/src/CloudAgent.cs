@@ -88,7 +88,7 @@ namespace CyveZo.XPlatform.CloudAgentDesktop
             // still returned to the caller.
             var serviceEndpoint = endpoint?.ServiceEndpoints?.FirstOrDefault(a => a.EndpointName.Equals("urn:ixdetor:services", StringComparison.OrdinalIgnoreCase));
             if (!(string.IsNullOrWhiteSpace(serviceEndpoint?.EndpointUrl)))
-                SetBaseURI(serviceEndpoint.EndpointUrl, headers, subscriptionKey);
+                SetBaseURI(serviceEndpoint.EndpointUrl, proxyURI, proxyCredentials, headers, subscriptionKey);
             return endpoint;
         }
 
