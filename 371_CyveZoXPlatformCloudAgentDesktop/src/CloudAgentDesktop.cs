@@ -125,14 +125,14 @@ internal class CloudAgentDesktop : IDisposable
             // The refresh call sends no bearer token. It authenticates through the RefreshToken
             // type and the refresh token in the query.
             var token = await HttpHelperMethods.GetDataAsync<SecureToken>(null, AuthenticationType.RefreshToken, $"ixdetor/api/jallerix/token", queryParams);
-            // The new token is stored before it is validated, so an invalid response still
-            // replaces the previous token.
-            _Token = token;
+            // The new token is stored only after it is validated, so an invalid response keeps
+            // the previous token.
             // Subscribers are notified only when validation passes. Otherwise the refresh is
             // reported as an Unauthorized ServiceException.
-            if (HttpHelperMethods.ValidateAndThrow(_Token) != null)
+            if (HttpHelperMethods.ValidateAndThrow(token) != null)
             {
-                TokenChanged.Invoke(_Token);
+                _Token = token;
+                TokenChanged?.Invoke(_Token);
             }
             else throw new ServiceException(System.Net.HttpStatusCode.Unauthorized, "UnAuthorized", null, null);
             // Clears the query dictionary that held the refresh token in plain text.
