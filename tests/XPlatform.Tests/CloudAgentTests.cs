@@ -49,5 +49,17 @@ namespace XPlatform.Tests
             Assert.Equal("Main street", (await CloudAgent.GetStoreListAsync()).Stores.Single().StoreName);
             Assert.NotEqual(login, new string(refreshed.AccessTokenChars));
         }
+
+        [Fact]
+        public void ProgramGainLevelTwoIsTheNegatedSumOfLevelsOneAndThree()
+        {
+            var program = new CyveZo.XPlatform.CloudCommonData.Models.AppProgramDataModel(1, CyveZo.XPlatform.BleIdentifier.AlgoPackage.Dooku3);
+            var gainData = new byte[13];
+            gainData[3] = 0x21;
+
+            program.SetProgramGainData(gainData);
+
+            Assert.Equal(new short[] { 2, -3, 1 }, new[] { program.GainOffsets[0], program.GainOffsets[10], program.GainOffsets[20] });
+        }
     }
 }

@@ -88,8 +88,8 @@ namespace CyveZo.XPlatform.CloudCommonData.Models
         }
 
         /// <summary>
-        /// The package is replaced after the arrays were sized, but the bandwidth flag and array
-        /// sizes keep the values from package 0.
+        /// The package is replaced after the arrays were sized, and the bandwidth flag and array
+        /// sizes are set again from the new package.
         /// </summary>
         public AppProgramDataModel(short programIndex, string deviceName) : this(programIndex)
         {
@@ -99,6 +99,9 @@ namespace CyveZo.XPlatform.CloudCommonData.Models
                 if(bleIdentifier != null)
                 {
                     _AlgoPlatform = bleIdentifier.AlgoPackage;
+                    _IsExtendedBandWidth = _AlgoPlatform != AlgoPackage.Palpatine6;
+                    GNGainData = _IsExtendedBandWidth ? new byte[GainDataSizeExtended] : new byte[GainDataSizeStandard];
+                    GainOffsets = _IsExtendedBandWidth ? new short[GainCurveDataSizeExtended] : new short[GainCurveDataSizeStandard];
                 }
             }
         }
@@ -173,7 +176,7 @@ namespace CyveZo.XPlatform.CloudCommonData.Models
 
                 // offset value of level 2 is calculated in bare as 
                 // level[2]=-(level[3]+level[1]) i.e the negative of  added gain handles
-                GainLevel2[i] = HelperMethods.GetLowBits(gainOffsets[i], BitFieldSize);
+                GainLevel2[i] = (short)-(GainLevel1[i] + GainLevel3[i]);
             }
 
 
