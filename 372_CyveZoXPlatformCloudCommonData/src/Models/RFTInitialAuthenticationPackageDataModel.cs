@@ -78,8 +78,11 @@ namespace CyveZo.XPlatform.CloudCommonData.Models
                 this.BlueToothAddress = System.Text.Encoding.UTF8.GetString(modelData, (int)RFTInitialAuthenticationPackageDataModelOffset.BlueToothAddressOffset, (int)RFTInitialAuthenticationPackageDataModelOffset.AuthenticationDataLengthOffset - (int)RFTInitialAuthenticationPackageDataModelOffset.BlueToothAddressOffset);
                 this.AuthenticationDataLength = BitConverter.ToInt16(modelData, (int)RFTInitialAuthenticationPackageDataModelOffset.AuthenticationDataLengthOffset);
                 // The length comes from the package itself. A value above 38, or a negative one,
-                // makes Convert.ToBase64String throw ArgumentOutOfRangeException.
-                this.AuthenticationData = Convert.ToBase64String(modelData, (int)RFTInitialAuthenticationPackageDataModelOffset.AuthenticationDataOffset, (int)AuthenticationDataLength);
+                // leaves AuthenticationData unset.
+                if ((AuthenticationDataLength >= 0) && (AuthenticationDataLength <= (int)RFTInitialAuthenticationPackageDataModelOffset.Size - (int)RFTInitialAuthenticationPackageDataModelOffset.AuthenticationDataOffset))
+                {
+                    this.AuthenticationData = Convert.ToBase64String(modelData, (int)RFTInitialAuthenticationPackageDataModelOffset.AuthenticationDataOffset, (int)AuthenticationDataLength);
+                }
             }
         }
         #endregion
