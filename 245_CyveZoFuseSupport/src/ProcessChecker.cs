@@ -32,8 +32,15 @@ namespace CyveZo.Fuse.Support
 				// of the same version block each other.
 				_Mutex = new Mutex(false, Application.ResourceAssembly.FullName);
 				// A zero timeout means the call does not block; it returns true only if the mutex
-				// was acquired.
-				createdNew = _Mutex.WaitOne(0, true);
+				// was acquired, which an abandoned mutex from a crashed copy also is.
+				try
+				{
+					createdNew = _Mutex.WaitOne(0, true);
+				}
+				catch (AbandonedMutexException)
+				{
+					createdNew = true;
+				}
 			}
 
 			return createdNew;

@@ -27,9 +27,16 @@ namespace CyveZo.XPlatform.Common
                 // The mutex name is the entry assembly's full name, so two copies of the same
                 // build share one lock.
                 _Mutex = new Mutex(false, Assembly.GetEntryAssembly().GetName().FullName);
-                // A zero timeout returns at once; an abandoned mutex from a crashed copy raises an
-                // exception here rather than returning false.
-                AppStarted = _Mutex.WaitOne(0, true);
+                // A zero timeout returns at once; an abandoned mutex from a crashed copy is still
+                // acquired by this thread, so it counts as the first instance.
+                try
+                {
+                    AppStarted = _Mutex.WaitOne(0, true);
+                }
+                catch (AbandonedMutexException)
+                {
+                    AppStarted = true;
+                }
             }
             return AppStarted;
         }

@@ -58,15 +58,15 @@ namespace CyveZo.XPlatform.Common
                 }
                 else
                 {
-                    // Here five segments are known to exist, but the branch below reads
-                    // items[lastIndex - 6], which needs a sixth.
+                    // Here five segments are known to exist; items[lastIndex - 6] is read below
+                    // only when a sixth exists.
                     bool isOldNamingConvention = Int32.TryParse(items[lastIndex - 5], out _);
                     if (isOldNamingConvention)
                     {
-                        // The first condition repeats the check on the line above, so only segment
-                        // lastIndex - 6 decides the branch.
+                        // The first condition repeats the check on the line above, so only the presence
+                        // and value of segment lastIndex - 6 decide the branch.
                         bool namingConventionWithCodeNumber = Int32.TryParse(items[lastIndex - 5], out _)
-                                && Int32.TryParse(items[lastIndex - 6], out _);
+                                && lastIndex > 5 && Int32.TryParse(items[lastIndex - 6], out _);
                         if (namingConventionWithCodeNumber)
                         {
                             double.TryParse(items[lastIndex - 1], out buildNo);
@@ -240,8 +240,8 @@ namespace CyveZo.XPlatform.Common
                         Version = new Version(0, 0, 0, 0)
                     };
             }
-            // An instance whose Version is null (an unparsed name) throws here.
-            return x.Version.CompareTo(y.Version);
+            // An instance whose Version is null (an unparsed name) is ordered as version 0.0.0.0 too.
+            return (x.Version ?? new Version(0, 0, 0, 0)).CompareTo(y.Version ?? new Version(0, 0, 0, 0));
         }
     }
 }

@@ -39,6 +39,16 @@ namespace XPlatform.Tests
         }
 
         [Fact]
+        public void StringVersionParsesFiveSegmentNamesAndSortsUnparsedOnes()
+        {
+            Assert.Equal(new Version(12, 3, 4), new CyveZo.XPlatform.Common.StringVersion("12.Dooku.Rules.3.4").Version);
+
+            var names = new List<CyveZo.XPlatform.Common.StringVersion> { new("FlashRegion"), new("Dooku.1.2.3.4") };
+            names.Sort(new CyveZo.XPlatform.Common.StringVersionVersionComparer());
+            Assert.Equal("FlashRegion", names[0].Name);
+        }
+
+        [Fact]
         public void SignalPacketEncodesAndDecodesTypedSignals()
         {
             var packet = SignalPacket.ConvertToPacket(new ChatMessage(BaseSignal.SENDER_APP, "hello"));
