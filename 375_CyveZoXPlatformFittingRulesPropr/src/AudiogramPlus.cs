@@ -21,6 +21,8 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
 
         private bool isUCLFactor;
 
+        private CouplerTypes? requestedCouplerType;
+
         private readonly short UpperFrequencyLimit = 4000;
 
         private readonly DoubleValues Smoothing = AudiogramPlusConstants.Creator.Create();
@@ -70,6 +72,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
 
             // Rear-target offsets use the requested coupler type, not the CC_2 value stored just
             // above.
+            this.requestedCouplerType = couplerType;
             InitializeRearTargetsOffsets(couplerType);
 
             if (hasChanged || forceRefresh)
@@ -85,7 +88,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
         protected override void PostProcess()
         {
             this.ProcessExperienceCorrections();
-            this.InitializeRearTargetsOffsets(this._CouplerType);
+            this.InitializeRearTargetsOffsets(this.requestedCouplerType ?? this._CouplerType);
             this.InitializeOSPLTargetsOffsets();
             this.ApplyExtendedBandWidthCorrection();
 
