@@ -60,6 +60,11 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
         /// </summary>
         private double THR2KFac;
 
+        /// <summary>
+        /// Coupler last requested through SetCouplerType; the rear-target offsets follow it.
+        /// </summary>
+        private CouplerTypes? requestedCouplerType;
+
         #endregion Private Fields
 
         /// <summary>
@@ -122,6 +127,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
             this._CouplerType = CouplerTypes.EarSimulator;
             this.InitializeCouplerMPOOffsets();
 
+            this.requestedCouplerType = couplerType;
             this.InitializeRearTargetsOffsets(couplerType);
 
             if (diffmpo || forceRefresh)
@@ -262,7 +268,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
         protected override void PostProcess()
         {
             this.ProcessExperienceCorrections();
-            this.InitializeRearTargetsOffsets(this._CouplerType);
+            this.InitializeRearTargetsOffsets(this.requestedCouplerType ?? this._CouplerType);
 
             this.InitializeOSPLTargetsOffsets();
 

@@ -1,6 +1,7 @@
 using System;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
+using CyveZo.XPlatform.FittingRules;
 using CyveZo.XPlatform.FittingRules.Interfaces;
 using CyveZo.XPlatform.FittingRules.Proprietary;
 using CyveZo.XPlatform.FittingRules.ThirdParty;
@@ -38,6 +39,21 @@ namespace XPlatform.Tests
         public void AudiogramPlusPrescribesMoreGainForSoftThanLoudInput()
         {
             AssertMoreGainForSoftThanLoudInput(new AudiogramPlus(FlatLoss(50)));
+        }
+
+        [Fact]
+        public void OneCcRearTargetOffsetsKeepTheNaturalEarOffsetsAfterProcess()
+        {
+            foreach (var rule in new FittingRule[] { new AudiogramPlus(FlatLoss(50)), new BAFA(FlatLoss(50)) })
+            {
+                rule.SetCouplerType(CouplerTypes._1CC);
+                rule.Process();
+
+                // The 1cc rear offset is the input level plus the natural-ear offset at 2 kHz.
+                var soft = rule.RearTargetsOffsets.GetCurveByInputLevel(InputLevel.Soft);
+                Assert.Equal(50 + rule.NaturalEarOffsets[2000], soft[2000]);
+                Assert.NotEqual(0, rule.NaturalEarOffsets[2000]);
+            }
         }
 
         [Fact]
