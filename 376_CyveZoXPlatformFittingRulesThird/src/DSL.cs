@@ -399,7 +399,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                 var frequencyIdx = FittingRuleDSLConstants.NormLDL.IndexOfFrequency(frequency);
                 // Measured or reduced comfort data uses the second-pass results; otherwise the
                 // upper-limit estimates from the first pass are used.
-                if (!LDLMissing)
+                if (!LDLMissing || LDLReduced)
                 {
                     smpLDL.Values[frequencyIdx] = dataRecordOutRel.Values[frequencyIdx];
                     CoupOMax[frequency] = dataRecordOutRelLDL.Values[frequencyIdx] / 10.0;

@@ -39,5 +39,29 @@ namespace XPlatform.Tests
             Assert.Equal(TargetAt1k(700, 0), targets.GetCurveByInputLevel(InputLevel.Medium)[1000]);
             Assert.Equal(TargetAt1k(900, 0), targets.GetCurveByInputLevel(InputLevel.Loud)[1000]);
         }
+
+        [Fact]
+        public void DslMpoFollowsComfortLevelsMeasuredAtAllButFourKilohertz()
+        {
+            DomainCurve MpoWithComfortLevelsAt(params short[] frequencies)
+            {
+                var audiogram = FittingRuleTests.FlatLoss(60);
+                audiogram.MeasuredPhoneType = AudiometerPhoneType.InsertEarPhone;
+                foreach (var frequency in frequencies)
+                {
+                    audiogram.UnComfortableLevel[frequency] = 100;
+                }
+
+                var rule = new DSL(audiogram);
+                rule.Process();
+                return rule.MPO;
+            }
+
+            // Without 4 kHz, DSL takes the 2 kHz level there, so the MPO is the one for all four measured.
+            var reduced = MpoWithComfortLevelsAt(500, 1000, 2000);
+            var measured = MpoWithComfortLevelsAt(500, 1000, 2000, 4000);
+            Assert.Equal(measured[1000], reduced[1000]);
+            Assert.Equal(measured[4000], reduced[4000]);
+        }
     }
 }
