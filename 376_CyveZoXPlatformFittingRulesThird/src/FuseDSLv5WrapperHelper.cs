@@ -152,6 +152,10 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                         SetMeasuredCurveValues(null, RemDataType.RECD);
                     }
                 }
+                else
+                {
+                    SetMeasuredCurveValues(null, RemDataType.RECD);
+                }
                 
                 if (null != reug)
                 {
@@ -302,8 +306,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             AudiogramCurve childThreshold = null;
 
             // All public entry points share one static native wrapper, so this flag persists into
-            // later calls; GetEstimatedUCL and GetHearingLossLevelsIndbSPL do not set it and use
-            // whatever value the last caller left.
+            // later calls; the other entry points set it from the audiogram.
             _UsingInsitu = curveType == AudiogramCurveType.AC_insitu || curveType == AudiogramCurveType.UCL_insitu;
             InitializeWrapperMembers(audiogram, transducer, hiStyle, ageInMonths, measuredIn);
 
@@ -400,6 +403,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         public static AudiogramCurve GetEstimatedUCL(Audiogram audiogram, Transducer transducer, AidTypes hiStyle, short ageInMonths, AudiometricMeasurement measuredIn, bool isFor2ccCoupler)
         {
             AudiogramCurve curveValues = null;
+            _UsingInsitu = null != audiogram && audiogram.UsingInSituCurves;
             InitializeWrapperMembers(audiogram, transducer, hiStyle, ageInMonths, measuredIn);
 
             curveValues = _DslWrapperNative.GetEstimatedUCL(isFor2ccCoupler);
@@ -459,6 +463,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                 // GetCurveFromAudiogram); the finally block resets it so later calls on the shared
                 // state do not interpolate.
                 _InterpolateMissingPoints = true;
+                _UsingInsitu = null != audiogram && audiogram.UsingInSituCurves;
                 InitializeWrapperMembers(audiogram, transducer, hiStyle, ageInMonths, measuredIn);
 
                 curveValues = _DslWrapperNative.GetThresholdsIndbSPL(isFor2ccCoupler);
@@ -482,9 +487,9 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
 
         public void Dispose()
         {
-            // Clears the shared static wrapper; after this, the static methods skip initialization
-            // through their null checks but still dereference the wrapper directly.
-            _DslWrapperNative = null;
+            // Returns the shared static wrapper to the Extended frequency set given by the static
+            // constructor, so the static methods stay usable.
+            _DslWrapperNative = new FuseDsl5Wrapper(FrequencySet.Extended);
         }
 
         #endregion
