@@ -89,14 +89,14 @@ public class NAL_RP : FittingRule
                 }
 
             //Find Freq Index
-            var FreqIndex = 0;
+            var FreqIndex = -1;
 
-            // No break here, so the last matching key wins; an unmatched frequency keeps column 0.
+            // No break here, so the last matching key wins; an unmatched frequency gets no correction.
             for (var _iIdx = 0; _iIdx < FittingRuleConstants.NAL_RP_Offsets.Count; _iIdx++)
                 if (FittingRuleConstants.NAL_RP_Offsets.Keys.ElementAt(_iIdx) == (int)freq)
                     FreqIndex = _iIdx;
 
-            var OffsetPC = FittingRuleConstants.NAL_RP_PC_Offsets[PCIndex][FreqIndex];
+            var OffsetPC = FreqIndex < 0 ? 0 : FittingRuleConstants.NAL_RP_PC_Offsets[PCIndex][FreqIndex];
             var value = First_Part + 0.31 * tempAudiogram.AirConduction[freq] + OffsetTable + OffsetPC;
             PTA[freq] = value;
         }

@@ -96,7 +96,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                     }
                 }
 
-                int frequencyIndex = 0;
+                int frequencyIndex = -1;
                 for (int i = 0; i < FittingRuleNALConstants.NAL_RP_Offsets.Count; i++)
                 {
                     // The column index follows the enumeration order of NAL_RP_Offsets, so each
@@ -107,7 +107,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                     }
                 }
 
-                double pcCorrection = FittingRuleNALConstants.NAL_RP_PC_Offsets[rangeIndex][frequencyIndex];
+                double pcCorrection = frequencyIndex < 0 ? 0 : FittingRuleNALConstants.NAL_RP_PC_Offsets[rangeIndex][frequencyIndex];
 
                 // With a 12.5 term and a 50 dB HL threshold, 12.5 + 0.31*50 = 28 dB before the
                 // frequency offset and correction are added.

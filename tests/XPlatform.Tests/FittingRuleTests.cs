@@ -82,6 +82,18 @@ namespace XPlatform.Tests
         }
 
         [Fact]
+        public void NalRpAddsNoProfoundLossCorrectionAtFrequenciesOutsideItsTable()
+        {
+            var rule = new NAL_RP(FlatLoss(100));
+
+            rule.Process();
+
+            // 0.15 x PTA 100 + 0.2 x (100 - 60) + 0.31 x 100 = 54; 750 Hz has neither an offset nor a
+            // correction for the 100 dB HL range at 2 kHz.
+            Assert.Equal(54, rule.GetTargets().GetCurveByInputLevel(InputLevel.Soft)[750]);
+        }
+
+        [Fact]
         public void SpeechWeightedOffsetsOnConversationalCurvesAreScaledOverTheTwentyDbLevelGap()
         {
             var frequencies = new short[] { 1000 };
