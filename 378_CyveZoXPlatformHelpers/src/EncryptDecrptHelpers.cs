@@ -484,9 +484,9 @@ namespace CyveZo.XPlatform.Helpers
         public static byte[] GetBytesFromString(string stringData, int arrayLength)
         {
             // The result is padded with the ASCII digit '0' (0x30). If the string is empty or
-            // longer than arrayLength, the result is all padding.
+            // its UTF-8 bytes are longer than arrayLength, the result is all padding.
             var descriptionB = Enumerable.Repeat<byte>(0x30, arrayLength).ToArray();
-            if (!string.IsNullOrEmpty(stringData) && stringData.Length <= arrayLength)
+            if (!string.IsNullOrEmpty(stringData) && Encoding.UTF8.GetByteCount(stringData) <= arrayLength)
             {
                 var strBytes = Encoding.UTF8.GetBytes(stringData);
                 Array.Copy(strBytes, 0, descriptionB, 0, strBytes.Length);
