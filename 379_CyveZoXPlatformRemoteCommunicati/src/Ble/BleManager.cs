@@ -204,8 +204,13 @@ namespace CyveZo.XPlatform.RemoteCommunication.Central.Ble
         /// <returns></returns>
         public Task ResetAsync()
         {
+            _internalIsScanning = false;
+
             // Unlike StartScanning, this disposes every device, connected ones included.
-            CleanupDevices();
+            lock (_deviceUpdateLock)
+            {
+                CleanupDevices();
+            }
 
             State = BleManagerState.Uninitialized;
             IsScanning = false;
@@ -335,7 +340,10 @@ namespace CyveZo.XPlatform.RemoteCommunication.Central.Ble
                 _eventDispatcher.UnregisterManagerEventListener<BleManagerStateChangedEvent>();
                 _eventDispatcher.UnregisterManagerEventListener<DeviceUpdateEvent>();
 
-                CleanupDevices();
+                lock (_deviceUpdateLock)
+                {
+                    CleanupDevices();
+                }
 
                 _disposed = true;
             }
