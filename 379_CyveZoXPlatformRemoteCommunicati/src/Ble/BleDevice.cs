@@ -267,7 +267,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Central.Ble
                 if (_allServicesDiscovered)
                 {
                     _logger.Debug(@"All services previously discovered. Returning existing list!");
-                    return askingForAll ? _services.ToArray() : _services.Where(s => uuids.Contains(s.Uuid));
+                    return askingForAll ? _services.ToArray() : _services.Where(s => uuids.Contains(s.Uuid)).ToArray();
                 }
             }
 
@@ -284,7 +284,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Central.Ble
                     if (!desiredToBeFound.Any())
                     {
                         _logger.Debug(@"The requested services previously discovered. Returning existing list!");
-                        return _services.Where(s => uuids.Contains(s.Uuid));
+                        return _services.Where(s => uuids.Contains(s.Uuid)).ToArray();
                     }
                 }
             }
@@ -320,7 +320,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Central.Ble
             lock (_services)
             {
                 // Create new collection to avoid InvalidOperationException due to enumeration of modification
-                return askingForAll ? _services.ToArray() : _services.Where(s => uuids.Contains(s.Uuid));
+                return askingForAll ? _services.ToArray() : _services.Where(s => uuids.Contains(s.Uuid)).ToArray();
             }
         }
 

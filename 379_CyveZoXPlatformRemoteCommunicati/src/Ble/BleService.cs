@@ -108,7 +108,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Central.Ble
                     _logger.Debug($"{nameof(DiscoverCharacteristics)}: All uuids asked for has already been discovered");
                     lock (_discoverCharacteristicsLock)
                     {
-                        return _characteristics.Where(c => uuids.Contains(c.Uuid));
+                        return _characteristics.Where(c => uuids.Contains(c.Uuid)).ToList();
                     }
                 }
                 
