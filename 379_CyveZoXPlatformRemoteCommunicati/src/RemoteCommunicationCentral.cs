@@ -101,7 +101,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Central
             // The BLE manager is reset between BeginResetAsync and EndResetAsync. It is null until
             // IBleManager has been requested, and then nothing else is reset here.
             await ((RemoteChannelCentralRouter)CentralRouter).BeginResetAsync().ConfigureAwait(false);
-            _bleManager?.ResetAsync();
+            if (_bleManager != null) await _bleManager.ResetAsync().ConfigureAwait(false);
             await ((RemoteChannelCentralRouter)CentralRouter).EndResetAsync().ConfigureAwait(false);
         }
 
