@@ -133,7 +133,22 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.JSON
             typeof(EventName)
         };
 
-        public override bool CanWrite => true;
+        [ThreadStatic]
+        private static bool _skipNextWrite;
+
+        public override bool CanWrite
+        {
+            get
+            {
+                if (_skipNextWrite)
+                {
+                    _skipNextWrite = false;
+                    return false;
+                }
+
+                return true;
+            }
+        }
 
         public override bool CanConvert(Type objectType)
         {
@@ -248,9 +263,17 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.JSON
             }
             else
             {
-                // The value is rebuilt through a fresh default serializer, so the settings and
-                // converters passed in here are not applied to it.
-                JObject.FromObject(value).WriteTo(writer);
+                // The value is rebuilt through the given serializer so its settings and converters
+                // apply to nested members; this converter steps aside for the value itself.
+                _skipNextWrite = CanConvert(value.GetType());
+                try
+                {
+                    JObject.FromObject(value, serializer).WriteTo(writer);
+                }
+                finally
+                {
+                    _skipNextWrite = false;
+                }
             }
         }
 
