@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using CyveZo.XPlatform.Ble.Contracts;
 using CyveZo.XPlatform.Ble.Contracts.Exceptions;
@@ -29,6 +30,8 @@ namespace CyveZo.XPlatform.RemoteCommunication.JALVIVIK.BleExtensionsProvider.Ce
         /// entry is removed once its batch has been sent.
         /// </summary>
         private ConcurrentDictionary<Guid, List<byte[]>> _packageDictionary = new ConcurrentDictionary<Guid, List<byte[]>>();
+
+        private readonly ConcurrentDictionary<Guid, SemaphoreSlim> _deviceLocks = new ConcurrentDictionary<Guid, SemaphoreSlim>();
 
         public CentralBleExtensionsProvider(ICommandManager commandManager, IRemoteChannel channel, ILoggerFactory loggerFactory)
         {
@@ -65,6 +68,10 @@ namespace CyveZo.XPlatform.RemoteCommunication.JALVIVIK.BleExtensionsProvider.Ce
                 }
             }
 
+            var deviceLock = _deviceLocks.GetOrAdd(device.DeviceId, _ => new SemaphoreSlim(1, 1));
+            await deviceLock.WaitAsync().ConfigureAwait(false);
+            try
+            {
             var packageIndex = -1;
             var totalPackageLength = 0;
 
@@ -84,10 +91,9 @@ namespace CyveZo.XPlatform.RemoteCommunication.JALVIVIK.BleExtensionsProvider.Ce
                         await PrepareWriteBatchAndSend(characteristic, _packageDictionary[device.DeviceId], timeOut).ConfigureAwait(false);
                         _packageDictionary.TryRemove(device.DeviceId, out _);
 
-                        // The reset drops the current packet's length, so the new batch holds one
-                        // packet but counts as 0 bytes. That lets it run past the limit by up to
-                        // one packet length.
-                        totalPackageLength = 0;
+                        // The reset keeps the current packet's length, since that packet starts
+                        // the new batch.
+                        totalPackageLength = element.Length;
                     }
                     //Add new package to list
                     _packageDictionary.AddOrUpdate(device.DeviceId, _ => new List<byte[]> { element },
@@ -109,12 +115,18 @@ namespace CyveZo.XPlatform.RemoteCommunication.JALVIVIK.BleExtensionsProvider.Ce
                 var message = $"Error handling WriteCharacteristicBatch for deviceUuid {device.DeviceId}, package index {packageIndex} "
                                 + $"of {valuesList.Count()}: {e.Message}.";
                 _logger.Error(e, message);
+                _packageDictionary.TryRemove(device.DeviceId, out _);
                 throw new BleCommandException(message, e);
             }
 
             // Runs outside the try block, so its failures are not wrapped in BleCommandException
             // or logged here. It is also sent when there are no values at all.
             await ExecuteWriteBatchAndSend(writeWithoutResponse, characteristic, timeOut).ConfigureAwait(false);
+            }
+            finally
+            {
+                deviceLock.Release();
+            }
         }
 
         private int SetMaxBatchSize(IRemoteChannel channel)
