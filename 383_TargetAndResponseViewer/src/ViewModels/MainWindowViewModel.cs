@@ -123,10 +123,9 @@ namespace TargetAndResponseViewer.ViewModels
             SetIsExpandedStates(EarSide.Left, leftIsExpanded);
             SetIsExpandedStates(EarSide.Right, rightIsExpanded);
 
-            // Restores the previous ear when that ear is still connected. Otherwise this gives
-            // null and no page is selected; it does not fall back to the first page that
-            // Initialize chose.
-            SelectedPage = ViewModels.FirstOrDefault(p => p.EarSide == currentPage);
+            // Restores the previous ear when that ear is still connected. Otherwise this falls
+            // back to the first page that Initialize chose, or null when no page exists.
+            SelectedPage = ViewModels.FirstOrDefault(p => p.EarSide == currentPage) ?? ViewModels.FirstOrDefault();
         }
 
         public override void Dispose()
