@@ -616,7 +616,7 @@ namespace WebUpdater
                 UpdaterSession.Instance.SetInstallReadyFlag(true);
             }
 
-            Dispatcher.CurrentDispatcher.Invoke(new DownloadCompleteDelegate(PushCompletionToUIThread));
+            this.Dispatcher.Invoke(new DownloadCompleteDelegate(PushCompletionToUIThread));
         }
 
 
