@@ -117,7 +117,7 @@ namespace WebUpdater
         /// </summary>
         void UpdateInstaller_OnUpdateComplete(object sender, WebUpdateCompleteArgs e)
         {
-            Dispatcher.CurrentDispatcher.Invoke(new UpdateCompleteDelegate(PushStateToUIThread));
+            this.Dispatcher.Invoke(new UpdateCompleteDelegate(PushStateToUIThread));
         }
 
         #region Properties
