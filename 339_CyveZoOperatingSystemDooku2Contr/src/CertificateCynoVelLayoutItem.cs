@@ -288,7 +288,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
         /// <summary>
         /// Does nothing until data has been assigned. With an offset of 4, bytes 0 to 3 become zero
-        /// and the 864 data bytes occupy 4 to 867.
+        /// and the data fills bytes 4 to 863; what lies past the item's end is cut off.
         /// </summary>
         internal void UpdateLayoutData()
         {
@@ -313,6 +313,9 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                     this.SetRange(0, offset);
                 }
 
+                int room = this.RawContent.Count - this.itemCfg_layoutDataOffsetInBytes;
+                if (pDataLayout.Length > room)
+                    pDataLayout = pDataLayout.GetRange(0, room);
                 this.SetRange(this.itemCfg_layoutDataOffsetInBytes, pDataLayout);
             }
         }

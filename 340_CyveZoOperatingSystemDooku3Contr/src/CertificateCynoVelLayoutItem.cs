@@ -291,6 +291,10 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
                     SetRange(0, offSet);
                 }
 
+                // The item keeps its fixed size, so data past its end is cut off.
+                var room = RawContent.Count - itemCfg_layoutDataOffsetInBytes;
+                if (query.Length > room)
+                    query = query.GetRange(0, room);
                 SetRange(itemCfg_layoutDataOffsetInBytes, query);
             }
         }

@@ -326,6 +326,10 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
                     Byte[] temp = Enumerable.Repeat((byte)0x00, itemCfg_layoutDataOffsetInBytes).ToArray();
                     base.SetRange(0, temp);
                 }
+                // The item keeps its fixed size, so data past its end is cut off.
+                Int32 room = this.RawContent.Count - itemCfg_layoutDataOffsetInBytes;
+                if (pBuffer.Length > room)
+                    pBuffer = pBuffer.GetRange(0, room);
                 base.SetRange(itemCfg_layoutDataOffsetInBytes, pBuffer);
             }
         }
