@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using CyveZo.Ratatosk;
 using Xunit;
@@ -58,6 +59,68 @@ namespace Ratatosk.Product.Tests
             var gain = firmware.Variables["gain"];
             Assert.Equal("Xram", gain.MemorySpace.Name);
             Assert.Equal(0x10, gain.Address);
+        }
+
+        [Fact]
+        public void LocalVariablesAppearOnceEnabled()
+        {
+            var path = WriteElf();
+            var bytes = File.ReadAllBytes(path);
+            bytes[148] = 0x01; // "gain" becomes a local object symbol
+            File.WriteAllBytes(path, bytes);
+            var firmware = new Firmware(path);
+            Assert.False(firmware.Variables.ContainsKey("gain"));
+
+            firmware.IsLocalVariablesEnabled = true;
+
+            Assert.True(firmware.Variables.ContainsKey("gain"));
+        }
+
+        [Fact]
+        public void ATruncatedDebugSectionDoesNotHangTheLoad()
+        {
+            // The test ELF with a .debug_abbrev section that ends inside a LEB128 value.
+            var path = WriteElf();
+            var bytes = File.ReadAllBytes(path);
+            int shoff = BitConverter.ToInt32(bytes, 32), shnum = BitConverter.ToUInt16(bytes, 48), shstrndx = BitConverter.ToUInt16(bytes, 50);
+            var headers = new byte[40 * (shnum + 1)];
+            Array.Copy(bytes, shoff, headers, 0, 40 * shnum);
+            int namesAt = BitConverter.ToInt32(headers, 40 * shstrndx + 16), namesSize = BitConverter.ToInt32(headers, 40 * shstrndx + 20);
+            var names = new byte[namesSize];
+            Array.Copy(bytes, namesAt, names, 0, namesSize);
+            var stream = new MemoryStream();
+            var w = new BinaryWriter(stream);
+            w.Write(bytes);
+            w.Write(names); w.Write(Encoding.ASCII.GetBytes(".debug_abbrev\0"));
+            w.Write((byte)0x80);
+            BitConverter.GetBytes(bytes.Length).CopyTo(headers, 40 * shstrndx + 16);
+            BitConverter.GetBytes(namesSize + 14).CopyTo(headers, 40 * shstrndx + 20);
+            BitConverter.GetBytes(namesSize).CopyTo(headers, 40 * shnum);
+            BitConverter.GetBytes(1).CopyTo(headers, 40 * shnum + 4);
+            BitConverter.GetBytes((int)stream.Position - 1).CopyTo(headers, 40 * shnum + 16);
+            BitConverter.GetBytes(1).CopyTo(headers, 40 * shnum + 20);
+            var sectionsAt = (int)stream.Position;
+            w.Write(headers);
+            var elf = stream.ToArray();
+            BitConverter.GetBytes(sectionsAt).CopyTo(elf, 32);
+            BitConverter.GetBytes((ushort)(shnum + 1)).CopyTo(elf, 48);
+            File.WriteAllBytes(path, elf);
+
+            var load = System.Threading.Tasks.Task.Run(() => new Firmware(path));
+
+            Assert.True(load.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(0x10, load.Result.Variables["gain"].Address);
+        }
+
+        [Fact]
+        public void XyMapKeepsTheYHalfBesideANegativeXWord()
+        {
+            var x = MemoryBlock.CreateFromData(new MemorySpace("Xram", 2), 0x10, new short[] { unchecked((short)0x8001) });
+            var y = MemoryBlock.CreateFromData(new MemorySpace("Yram", 2), 0x10, new short[] { 0x0002 });
+
+            var xy = MemoryBlockHelpers.BuildXyMap(new[] { x, y }).Single(b => b.MemorySpace.Name == "Xyram");
+
+            Assert.Equal(unchecked((int)0x80010002), (int)xy[0x10]);
         }
     }
 }

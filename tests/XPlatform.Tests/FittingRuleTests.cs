@@ -1,6 +1,7 @@
 using System;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
+using CyveZo.XPlatform.FittingRules;
 using CyveZo.XPlatform.FittingRules.Interfaces;
 using CyveZo.XPlatform.FittingRules.Proprietary;
 using CyveZo.XPlatform.FittingRules.ThirdParty;
@@ -41,6 +42,21 @@ namespace XPlatform.Tests
         }
 
         [Fact]
+        public void OneCcRearTargetOffsetsKeepTheNaturalEarOffsetsAfterProcess()
+        {
+            foreach (var rule in new FittingRule[] { new AudiogramPlus(FlatLoss(50)), new BAFA(FlatLoss(50)) })
+            {
+                rule.SetCouplerType(CouplerTypes._1CC);
+                rule.Process();
+
+                // The 1cc rear offset is the input level plus the natural-ear offset at 2 kHz.
+                var soft = rule.RearTargetsOffsets.GetCurveByInputLevel(InputLevel.Soft);
+                Assert.Equal(50 + rule.NaturalEarOffsets[2000], soft[2000]);
+                Assert.NotEqual(0, rule.NaturalEarOffsets[2000]);
+            }
+        }
+
+        [Fact]
         public void NalNl1TargetsComeFromTheLibraryForTheAudiogram()
         {
             AssertMoreGainForSoftThanLoudInput(new NAL(FlatLoss(60)));
@@ -63,6 +79,18 @@ namespace XPlatform.Tests
             var targets = rule.GetTargets();
             Assert.Equal(35, targets.GetCurveByInputLevel(InputLevel.Soft)[1000]);
             Assert.Equal(35, targets.GetCurveByInputLevel(InputLevel.Loud)[1000]);
+        }
+
+        [Fact]
+        public void NalRpAddsNoProfoundLossCorrectionAtFrequenciesOutsideItsTable()
+        {
+            var rule = new NAL_RP(FlatLoss(100));
+
+            rule.Process();
+
+            // 0.15 x PTA 100 + 0.2 x (100 - 60) + 0.31 x 100 = 54; 750 Hz has neither an offset nor a
+            // correction for the 100 dB HL range at 2 kHz.
+            Assert.Equal(54, rule.GetTargets().GetCurveByInputLevel(InputLevel.Soft)[750]);
         }
 
         [Fact]
