@@ -93,53 +93,47 @@ namespace CyveZo.Ratatosk.Product.Environment {
 
 			using (var program = hi.Programs.CreateProgram(ProgramType.SoundProcessing))
 			{
-				var envProgramHandler = program.BlackboardComponents.FirstOrDefault(bc => bc is EnvironmentProgramHandler) as EnvironmentProgramHandler;
-				var synch = program.BlackboardComponents.FirstOrDefault(bc => bc is BlackboardSynchronizer<DspCommand, ReadOnlyCollection<DspCommand>>) as BlackboardSynchronizer<DspCommand, ReadOnlyCollection<DspCommand>>;
+				try {
+					var envProgramHandler = program.BlackboardComponents.FirstOrDefault(bc => bc is EnvironmentProgramHandler) as EnvironmentProgramHandler;
+					var synch = program.BlackboardComponents.FirstOrDefault(bc => bc is BlackboardSynchronizer<DspCommand, ReadOnlyCollection<DspCommand>>) as BlackboardSynchronizer<DspCommand, ReadOnlyCollection<DspCommand>>;
 
-				if (envProgramHandler == null || synch == null)
-				{
-					Write("Missing Environment Program Handler or DspCommandSynchronizer.");
-					// The temporary program is removed before returning, so it does not stay in
-					// the instrument.
-					hi.Programs.RemoveProgram(program);		
+					if (envProgramHandler == null || synch == null)
+					{
+						Write("Missing Environment Program Handler or DspCommandSynchronizer.");
+						return false;
+					}
+
+				
+					// Entries are placed back to back. For example, sizes 40 and 25 give offsets 0 and
+					// 40.
+					int offset = 0;
+					var results = new List<EnvironmentDataEntry>();
+
+					// Ordered by EnvId, so offsets grow with the id.
+					foreach (var env in environments.OrderBy(e => e.EnvId)) {
+						// Cleared for each environment, so each entry holds only the commands that
+						// environment caused.
+						synch.ClearAllItems();
+						Write("Doing Environment '{0}' with EnvId = {1}.", env.Name, env.EnvId);
+						envProgramHandler.SetEnvironment(env);
+						var data = FormatEntry(env.EnvId, synch, null, offset);
+						results.Add(data);
+						offset += data.Size;
+					}
+
+					if (results.Any()) {
+						FillLayoutItems(hi, results, saveToDb);
+					}
+					return true;
+				} finally {
+					// The temporary program is removed on every exit, so it does not stay in the
+					// instrument.
+					hi.Programs.RemoveProgram(program);
 					// Reset the shared properties
 					foreach (var entry in restoreList) {
 						controller.Blackboards[0].Properties[entry.Key].Value = entry.Value;
 					}
-					return false;
 				}
-
-				
-				// Entries are placed back to back. For example, sizes 40 and 25 give offsets 0 and
-				// 40.
-				try {
-				int offset = 0;
-				var results = new List<EnvironmentDataEntry>();
-
-				// Ordered by EnvId, so offsets grow with the id.
-				foreach (var env in environments.OrderBy(e => e.EnvId)) {
-					// Cleared for each environment, so each entry holds only the commands that
-					// environment caused.
-					synch.ClearAllItems();
-					Write("Doing Environment '{0}' with EnvId = {1}.", env.Name, env.EnvId);
-					envProgramHandler.SetEnvironment(env);
-					var data = FormatEntry(env.EnvId, synch, null, offset);
-					results.Add(data);
-					offset += data.Size;
-				}
-
-				if (results.Any()) {
-					FillLayoutItems(hi, results, saveToDb);
-				}
-				} finally {
-				hi.Programs.RemoveProgram(program);
-				// Reset the shared properties
-				foreach (var entry in restoreList) {
-					controller.Blackboards[0].Properties[entry.Key].Value = entry.Value;
-				}
-				}
-
-				return true;
 			}
 		}
 

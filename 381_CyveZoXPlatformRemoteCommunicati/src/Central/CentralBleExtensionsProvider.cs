@@ -72,56 +72,56 @@ namespace CyveZo.XPlatform.RemoteCommunication.JALVIVIK.BleExtensionsProvider.Ce
             await deviceLock.WaitAsync().ConfigureAwait(false);
             try
             {
-            var packageIndex = -1;
-            var totalPackageLength = 0;
+                var packageIndex = -1;
+                var totalPackageLength = 0;
 
-            try
-            {
-                for (int i = 0; i < valuesList.Count; i++)
+                try
                 {
-                    byte[] element = valuesList[i];
-                    totalPackageLength += element.Length;
-                    packageIndex = i; //Current index in the package list
-
-                    // Packets are counted before the check, so a batch is sent once the next
-                    // packet would push it past the limit. With limit 4096 and packets of 2000,
-                    // 2000, 500, the first two go out together and the 500 starts the next batch.
-                    if (totalPackageLength > _maxBatchSize) //If total package length exceeds batch size, send packages
+                    for (int i = 0; i < valuesList.Count; i++)
                     {
-                        await PrepareWriteBatchAndSend(characteristic, _packageDictionary[device.DeviceId], timeOut).ConfigureAwait(false);
-                        _packageDictionary.TryRemove(device.DeviceId, out _);
+                        byte[] element = valuesList[i];
+                        totalPackageLength += element.Length;
+                        packageIndex = i; //Current index in the package list
 
-                        // The reset keeps the current packet's length, since that packet starts
-                        // the new batch.
-                        totalPackageLength = element.Length;
+                        // Packets are counted before the check, so a batch is sent once the next
+                        // packet would push it past the limit. With limit 4096 and packets of 2000,
+                        // 2000, 500, the first two go out together and the 500 starts the next batch.
+                        if (totalPackageLength > _maxBatchSize) //If total package length exceeds batch size, send packages
+                        {
+                            await PrepareWriteBatchAndSend(characteristic, _packageDictionary[device.DeviceId], timeOut).ConfigureAwait(false);
+                            _packageDictionary.TryRemove(device.DeviceId, out _);
+
+                            // The reset keeps the current packet's length, since that packet starts
+                            // the new batch.
+                            totalPackageLength = element.Length;
+                        }
+                        //Add new package to list
+                        _packageDictionary.AddOrUpdate(device.DeviceId, _ => new List<byte[]> { element },
+                            (_, oldList) => oldList.Concat(new List<byte[]> { element }).ToList());
                     }
-                    //Add new package to list
-                    _packageDictionary.AddOrUpdate(device.DeviceId, _ => new List<byte[]> { element },
-                        (_, oldList) => oldList.Concat(new List<byte[]> { element }).ToList());
-                }
 
-                // Sends whatever is left; an empty input never creates an entry, so no prepare
-                // command is sent for it.
-                if (_packageDictionary.TryGetValue(device.DeviceId, out var value) && value.Any())
+                    // Sends whatever is left; an empty input never creates an entry, so no prepare
+                    // command is sent for it.
+                    if (_packageDictionary.TryGetValue(device.DeviceId, out var value) && value.Any())
+                    {
+                        await PrepareWriteBatchAndSend(characteristic, value, timeOut).ConfigureAwait(false);
+                        _packageDictionary.TryRemove(device.DeviceId, out _);
+                    }
+                }
+                catch (Exception e)
                 {
-                    await PrepareWriteBatchAndSend(characteristic, value, timeOut).ConfigureAwait(false);
+                    // packageIndex is the last packet added, not necessarily the one that failed; it
+                    // stays -1 if the failure happens before the first packet.
+                    var message = $"Error handling WriteCharacteristicBatch for deviceUuid {device.DeviceId}, package index {packageIndex} "
+                                    + $"of {valuesList.Count()}: {e.Message}.";
+                    _logger.Error(e, message);
                     _packageDictionary.TryRemove(device.DeviceId, out _);
+                    throw new BleCommandException(message, e);
                 }
-            }
-            catch (Exception e)
-            {
-                // packageIndex is the last packet added, not necessarily the one that failed; it
-                // stays -1 if the failure happens before the first packet.
-                var message = $"Error handling WriteCharacteristicBatch for deviceUuid {device.DeviceId}, package index {packageIndex} "
-                                + $"of {valuesList.Count()}: {e.Message}.";
-                _logger.Error(e, message);
-                _packageDictionary.TryRemove(device.DeviceId, out _);
-                throw new BleCommandException(message, e);
-            }
 
-            // Runs outside the try block, so its failures are not wrapped in BleCommandException
-            // or logged here. It is also sent when there are no values at all.
-            await ExecuteWriteBatchAndSend(writeWithoutResponse, characteristic, timeOut).ConfigureAwait(false);
+                // Runs outside the try block, so its failures are not wrapped in BleCommandException
+                // or logged here. It is also sent when there are no values at all.
+                await ExecuteWriteBatchAndSend(writeWithoutResponse, characteristic, timeOut).ConfigureAwait(false);
             }
             finally
             {
