@@ -1,5 +1,5 @@
 // Stand-in for ZipStorer, the single-file zip library that the inventory tool
-// (054_WindowsFormsApplication1, Form1.8.cs: CompressFile, DecompressFile) calls and that is not
+// (054_WindowsFormsApplication1, Form1.Helpers.cs: CompressFile, DecompressFile) calls and that is not
 // served as a package. It keeps only the calls the tool makes and does the work with
 // System.IO.Compression.ZipArchive.
 using System.Collections.Generic;
