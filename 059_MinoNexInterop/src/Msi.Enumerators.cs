@@ -19,7 +19,7 @@ namespace MinoNex.Interop
 				for (int i = 0; Error.Success == error; ++i)
 				{
 					// 39 characters hold a 38-character braced GUID plus its terminator.
-					StringBuilder productCode = new StringBuilder(39);
+					StringBuilder productCode = new StringBuilder(GuidBufferSize);
 					error = NativeMethods.MsiEnumClients(componentCode, i, productCode);
 
 					if (Error.Success == error)
@@ -83,7 +83,7 @@ namespace MinoNex.Interop
 		public static IEnumerable<string> EnumComponents()
 		{
 			Error error = Error.Success;
-			StringBuilder componentCode = new StringBuilder(39);
+			StringBuilder componentCode = new StringBuilder(GuidBufferSize);
 
 			for (int index = 0; Error.Success == error; ++index)
 			{
@@ -103,8 +103,8 @@ namespace MinoNex.Interop
 
 		public static IEnumerable<FeatureParent> EnumFeatures(string productCode)
 		{
-			StringBuilder featureCode = new StringBuilder(39);
-			StringBuilder parentCode = new StringBuilder(39);
+			StringBuilder featureCode = new StringBuilder(FeatureBufferSize);
+			StringBuilder parentCode = new StringBuilder(FeatureBufferSize);
 			Error error = Error.Success;
 
 			for (int index = 0; Error.Success == error; ++index)
@@ -127,7 +127,7 @@ namespace MinoNex.Interop
 		
 		public static IEnumerable<PatchTransforms> EnumPatches(string productCode)
 		{
-			StringBuilder patchCode = new StringBuilder(39);
+			StringBuilder patchCode = new StringBuilder(GuidBufferSize);
 			int transformsCount = DefaultBufferSize;
 			StringBuilder transforms = new StringBuilder(transformsCount);
 			Error error = Error.Success;

@@ -1129,8 +1129,8 @@ namespace MinoNex.Interop
 		public static IEnumerable<Msi.PatchContext> EnumPatchesEx(string productCode, string userSid, Msi.InstallContext context, Msi.PatchState filter)
 		{
 			// 39 holds a braced GUID string of 38 characters plus the terminating null.
-			StringBuilder targetProductBuf = new StringBuilder(39);
-			StringBuilder upgradeProductBuf = new StringBuilder(39);
+			StringBuilder targetProductBuf = new StringBuilder(GuidBufferSize);
+			StringBuilder upgradeProductBuf = new StringBuilder(GuidBufferSize);
 			int bufLen = DefaultBufferSize;
 			StringBuilder userSidBuf = new StringBuilder(bufLen);
 			InstallContext itt;
@@ -1183,7 +1183,7 @@ namespace MinoNex.Interop
 		public static IEnumerable<string> EnumProducts()
 		{
 			// 39 holds a braced GUID string of 38 characters plus the terminating null.
-			StringBuilder buf = new StringBuilder(39);
+			StringBuilder buf = new StringBuilder(GuidBufferSize);
 			Error error = Error.Success;
 
 			// The loop runs until the native call stops returning Success. An empty product list
@@ -1219,7 +1219,7 @@ namespace MinoNex.Interop
 		/// <returns>The product instances found.</returns>
 		public static IEnumerable<ProductContext> EnumProductsEx(string productCode, string userSid, InstallContext context)
 		{
-			StringBuilder prodCode = new StringBuilder(39);
+			StringBuilder prodCode = new StringBuilder(GuidBufferSize);
 			int bufLen = DefaultBufferSize;
 			StringBuilder userSidBuf = new StringBuilder(bufLen);
 			Error error;
@@ -1277,7 +1277,7 @@ namespace MinoNex.Interop
 		{
 			Error error = Error.Success;
 			// 39 holds a braced GUID string of 38 characters plus the terminating null.
-			StringBuilder buf = new StringBuilder(39);
+			StringBuilder buf = new StringBuilder(GuidBufferSize);
 
 			for(int index = 0; Error.Success == error; ++index)
 			{
