@@ -52,7 +52,6 @@ namespace CyveZo.Talrelio
         private readonly Dictionary<string, ObjectName> _LocalStrings = new Dictionary<string, ObjectName>();
         private bool _IsEventHandled;
 
-        // Bug 3345
         AdvancedFeaturePageViewModel _ViewModel;
 
         public AdvancedFeaturePage()
@@ -96,9 +95,6 @@ namespace CyveZo.Talrelio
             set { _IsEventHandled = value; }
         }
 
-        /// <summary>
-        ///  Bug 3345
-        /// </summary>
         public AdvancedFeaturePageViewModel ViewModel
         {
             get { return _ViewModel; }
@@ -778,7 +774,7 @@ namespace CyveZo.Talrelio
             // first. The return skips the E2E check for this notification.
             if (e.PropertyName == "CombinedFeatures")
             {
-                // Bug 3345 - Memory Leak
+                // The old view model is disposed so that it does not leak.
                 if (this.ViewModel != null)
                 {
                     this.ViewModel.Dispose();
