@@ -2,10 +2,8 @@ namespace MitaRo
 {
     using System.Runtime.InteropServices;
 
-    // The agent's interfaces and enums that the interop's coclasses and event providers are made of
-    // and that no file of the type library holds. Each has the members the coclasses and their
-    // callers (269, stubs/UpdateAgent) name; where the type library's interface id is in no file the
-    // interface carries none (off Windows no COM object stands behind them). A coclass interface
+    // The agent's interfaces and enums that the interop's coclasses and event providers are made of.
+    // An interface without a Guid attribute carries no type-library id. A coclass interface
     // takes the id of its default interface, the first its coclass lists.
 
     /// <summary>

@@ -6,10 +6,9 @@ namespace MitaRo
 
     // The agent's event (source) interfaces, as their event providers advise them: each source
     // interface with the id its provider looks up, its managed event interface, delegates and sink
-    // helper. The events' parameters are those 269 takes from a notification's events; where no file
-    // gives an event's parameters (OnUpdateNotification, OnFinishNotificationRetrieval, OnUploadBegin)
-    // it has none, and the upload's completion passes its result as a notification's download does.
-    // The dispatch ids are in no file: the runtime numbers the methods in their order.
+    // helper. OnUpdateNotification, OnFinishNotificationRetrieval and OnUploadBegin take no
+    // parameters, and the upload's completion passes its result as a notification's download does.
+    // No dispatch ids are given: the runtime numbers the methods in their order.
 
     /// <summary>
     /// The source interface of the agent coclass's update events.
