@@ -91,13 +91,13 @@ public interface ICloudServices : IDisposable
     string IXDETORDataAnonymizationURL { get; }
 
     /// <summary>
-    /// Gets the Forgot Username URL -> Github #24300: hardcoded as there is no logic in IXDETOR at this time, we receive list of CDN Urls, but only
+    /// Gets the Forgot Username URL -> hardcoded as there is no logic in IXDETOR at this time, we receive list of CDN Urls, but only
     /// one is the active one, we don't know which one is the active one.
     /// </summary>
     string ForgotUserNameUrl { get; }
 
     /// <summary>
-    /// Gets the Forgot Password URL -> Github #24300: hardcoded as there is no logic in IXDETOR at this time, we receive list of CDN Urls, but only
+    /// Gets the Forgot Password URL -> hardcoded as there is no logic in IXDETOR at this time, we receive list of CDN Urls, but only
     /// one is the active one, we don't know which one is the active one.
     /// </summary>
     string ForgotPasswordUrl { get; }
