@@ -104,7 +104,7 @@ namespace MinoNex.Interop
 				int driveBuf = DefaultBufferSize;
 				StringBuilder driveBuf2 = new StringBuilder(driveBuf);
 				int cost;
-				int temp;
+				int tempCost;
 				// Costs are read by index from zero until the call stops returning Success.
 				// NoMoreItems is the normal end of the list.
 				for (int index = 0; Error.Success == result; ++index)
@@ -112,18 +112,18 @@ namespace MinoNex.Interop
 					// One character of the capacity is held back for the native terminating null.
 					// The count passed in is therefore the number of usable characters.
 					driveBuf = driveBuf2.Capacity - 1;
-					result = Msi.NativeMethods.MsiEnumComponentCosts(this.Handle, component, index, state, driveBuf2, ref driveBuf, out cost, out temp);
+					result = Msi.NativeMethods.MsiEnumComponentCosts(this.Handle, component, index, state, driveBuf2, ref driveBuf, out cost, out tempCost);
 					if (Error.MoreData == result)
 					{
 						// The returned count leaves out the terminator, so one is added before the
 						// retry.
 						driveBuf2.EnsureCapacity(++driveBuf);
-						result = Msi.NativeMethods.MsiEnumComponentCosts(this.Handle, component, index, state, driveBuf2, ref driveBuf, out cost, out temp);
+						result = Msi.NativeMethods.MsiEnumComponentCosts(this.Handle, component, index, state, driveBuf2, ref driveBuf, out cost, out tempCost);
 					}
 					if (Error.Success == result)
 					{
 						// The drive text is cut to the length the native call reported.
-						yield return new ComponentCost(driveBuf2.ToString(0, driveBuf), cost, temp);
+						yield return new ComponentCost(driveBuf2.ToString(0, driveBuf), cost, tempCost);
 					}
 				}
 				if (Error.NoMoreItems != result)
