@@ -285,12 +285,12 @@ namespace CyveZo.Nibelung.Updater.Controllers
 
                 // Ten ASCII characters starting at byte 4 form the serial. Anything but digits is
                 // rejected below.
-                var xx = Encoding.ASCII.GetString(flashInfoResponse.Skip(4).Take(10).ToArray());
+                var serial = Encoding.ASCII.GetString(flashInfoResponse.Skip(4).Take(10).ToArray());
 
-                if (!xx.All(char.IsDigit))
+                if (!serial.All(char.IsDigit))
                     throw new UpdaterException("The serial had illegal characters in it.");
 
-                return xx;
+                return serial;
             }
         }
 
