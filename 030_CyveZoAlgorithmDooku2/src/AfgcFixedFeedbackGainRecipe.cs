@@ -167,9 +167,9 @@ namespace CyveZo.Algorithm.Dooku2
             var impulse = Vector.Zeros((int)Math.Pow(2, 8));
             impulse[0] = 1;
 
-            var a1 = Matlab.freqz(RunDcr(impulse, lambdaDcr), 1, f);
+            var dcrResponse = Matlab.freqz(RunDcr(impulse, lambdaDcr), 1, f);
 
-            var dcrFilter = Matlab.abs(a1);
+            var dcrFilter = Matlab.abs(dcrResponse);
 
             var dbDcrFilter = 20 * Matlab.log10(dcrFilter);
             return Matlab.interp1(f, dbDcrFilter, w);
