@@ -75,12 +75,12 @@ namespace CyveZo.Fuse2.Controls.Consent
                     {
                         var key = match.Groups["key"].Value;
                         var value = match.Groups["value"].Value;
-                        bool temp = false;
-                        if (!string.IsNullOrWhiteSpace(key) && !string.IsNullOrWhiteSpace(value) && Boolean.TryParse(value, out temp))
+                        bool isChecked = false;
+                        if (!string.IsNullOrWhiteSpace(key) && !string.IsNullOrWhiteSpace(value) && Boolean.TryParse(value, out isChecked))
                         {
                             // Add throws if the same key appears twice in the saved string, for
                             // example "chk1=True,chk1=False".
-                            optionalInputDictionary.Add(key, temp);
+                            optionalInputDictionary.Add(key, isChecked);
                         }
                         match = match.NextMatch();
                     }
