@@ -432,9 +432,9 @@ public class SteganographyDatabaseService(ILogger<SteganographyDatabaseService> 
     {
         // The secure string is stored as plain UTF-8 text. Its protection here comes only from the
         // database encryption.
-        var temp = value.ToUnsecureString();
+        var plainText = value.ToUnsecureString();
 
-        return SetStringValueCoreAsync(key, temp);
+        return SetStringValueCoreAsync(key, plainText);
     }
 
     private Task<bool> SetStringValueCoreAsync(string key, string value)
@@ -448,9 +448,9 @@ public class SteganographyDatabaseService(ILogger<SteganographyDatabaseService> 
     {
         // Enums are stored by name, for example "Blue" rather than 2. Renaming a member makes
         // older stored values fail to parse and return null.
-        var temp = value.ToString();
+        var name = value.ToString();
 
-        var data = Encoding.UTF8.GetBytes(temp);
+        var data = Encoding.UTF8.GetBytes(name);
 
         return SetValueCoreAsync(key, data);
     }
@@ -573,9 +573,9 @@ public class SteganographyDatabaseService(ILogger<SteganographyDatabaseService> 
         // Value types are stored as their ToString text and read back through TryParse. The round
         // trip uses the current culture both ways, so 1.5 may be written as "1,5" under some
         // cultures.
-        string temp = value.ToString();
+        string text = value.ToString();
 
-        byte[] data = Encoding.UTF8.GetBytes(temp);
+        byte[] data = Encoding.UTF8.GetBytes(text);
 
         return SetValueCoreAsync(key, data);
     }
@@ -642,15 +642,15 @@ public class SteganographyDatabaseService(ILogger<SteganographyDatabaseService> 
 
         // Falls back to a random folder name when the assembly has no name, so the folder then
         // differs on every call.
-        string temp = Path.Combine(Path.GetTempPath(), string.IsNullOrWhiteSpace(name) ? Path.GetRandomFileName() : name);
+        string folder = Path.Combine(Path.GetTempPath(), string.IsNullOrWhiteSpace(name) ? Path.GetRandomFileName() : name);
 
-        Directory.CreateDirectory(temp);
+        Directory.CreateDirectory(folder);
 
         // A timestamp to the second, for example name.bak.20240101_120000, so two calls within the
         // same second produce the same name.
         string filename = $"{Path.GetFileNameWithoutExtension(dataSource)}.bak.{DateTime.Now:yyyyMMdd_HHmmss}";
 
-        return Path.Combine(temp, filename);
+        return Path.Combine(folder, filename);
     }
 
     /// <summary>
