@@ -44,7 +44,7 @@ namespace CyveZo.Algorithm.Dooku1
                 // This is a per-second step that spans int.MaxValue over the whole period. For 224
                 // hours: 2147483647 / 806400 ≈ 2663, and the shift gives 1331. At 14 hours it is
                 // 21305, and at 2912 hours it is 102.
-                satisfy_Gain = (int)Math.Round((SatisfyHandler.BitShift * (int)int.MaxValue) / ((double)satisfy_Duration * SecsPrHour));
+                satisfy_Gain = (int)Math.Round((SatisfyHandler.BitShift * int.MaxValue) / ((double)satisfy_Duration * SecsPrHour));
                 satisfy_Gain = satisfy_Gain >> SatisfyHandler.BitShift; //time to match 32 bit version
                 // Keeps a nonzero step so progress still advances when the period is very long.
                 if (satisfy_Gain == 0)
@@ -107,10 +107,10 @@ namespace CyveZo.Algorithm.Dooku1
                 {
                     // Recomputes the encoder's gain before the shift, so the time estimate uses
                     // the same rounding.
-                    satisfy_GainDouble = Math.Round(((double)SatisfyHandler.BitShift * (int)int.MaxValue) / ((double)satisfy_Duration * SecsPrHour));
+                    satisfy_GainDouble = Math.Round(((double)SatisfyHandler.BitShift * int.MaxValue) / ((double)satisfy_Duration * SecsPrHour));
                     // Seconds left. For 224 hours the full span is 2147483647 / 2663 ≈ 806415 s.
                     // At 25% progress that leaves 604811 s, which is 168 hours.
-                    remainingDurationUnits = (int)((1 - ((double)satisfy_Progress / 100)) * Math.Round(((double)SatisfyHandler.BitShift * (int)int.MaxValue) / satisfy_GainDouble));
+                    remainingDurationUnits = (int)((1 - ((double)satisfy_Progress / 100)) * Math.Round(((double)SatisfyHandler.BitShift * int.MaxValue) / satisfy_GainDouble));
                 }
                 else
                 {
