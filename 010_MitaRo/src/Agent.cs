@@ -131,7 +131,7 @@ bool HasMessages([In] [MarshalAs(UnmanagedType.BStr)] string ProductCode);
     }
 
     /// <summary>
-    /// The languages a product registers with the agent in (269's language table); the values are
+    /// The languages a product registers with the agent in (the web-update service's language table); the values are
     /// chosen here, in that table's order.
     /// </summary>
     public enum LanguageCode
