@@ -35,9 +35,9 @@ namespace CyveZo.Talrelio
 			LaunchMethod = GetLaunchMethod(args);
 			App app = new App();
 			app.Properties["MainWindowTitle"] = ConfigMan.Instance.GetAppPreference("ProcessName");
-			// The stand-alone page (253's SAContainerPage) finds its brushes, styles and images among the application's resources.
+			// The stand-alone page (SAContainerPage) finds its brushes, styles and images among the application's resources.
 			app.Resources.MergedDictionaries.Add((ResourceDictionary)LoadComponent(new Uri("/CyveZo.Talrelio;component/src/StandaloneResources.xaml", UriKind.Relative)));
-			// The controller asks its questions through 253's message boxes and saves through 224's save dialog; the window session
+			// The controller asks its questions through the message boxes and saves through the save dialog; the window session
 			// and the menus work through it.
 			FrameWorkController.GeneralMessageHandler = (message, caption, buttons, image, defaultButton) => MessageBoxDialog.ShowGeneralMessage(message, caption, buttons, image, defaultButton: defaultButton);
 			FrameWorkController.DeviceMessageHandler = (message, caption, buttons, state) => MessageBoxDialog.ShowDeviceMessage(message, caption, buttons, state);

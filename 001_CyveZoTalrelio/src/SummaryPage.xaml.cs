@@ -383,7 +383,7 @@ namespace CyveZo.Talrelio
         }
 
         /// <summary>
-        /// 253's print preview of the fitting (the summary page's Print, and the File menu's).
+        /// The print preview of the fitting (the summary page's Print, and the File menu's).
         /// </summary>
         public static void PrintPreview(IStringServiceManager stringServiceManager)
         {

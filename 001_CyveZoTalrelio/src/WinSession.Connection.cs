@@ -13,7 +13,7 @@ namespace CyveZo.Talrelio
 {
 	/// <summary>
 	/// The window session's start and close with the launcher and the host, and the connection
-	/// dialog (224's ConnectionDialog) with what its results lead to.
+	/// dialog (ConnectionDialog) with what its results lead to.
 	/// </summary>
 	public partial class WinSession
 	{
@@ -38,7 +38,7 @@ namespace CyveZo.Talrelio
 		}
 
 		/// <summary>
-		/// The host the launch arguments name (App.Main's): Noah's (231's NoahHost) for a <c>-noah</c> launch, the
+		/// The host the launch arguments name (App.Main's): Noah's (NoahHost) for a <c>-noah</c> launch, the
 		/// stand-alone database's otherwise.
 		/// </summary>
 		public static IHost CreateHost(string[] args)

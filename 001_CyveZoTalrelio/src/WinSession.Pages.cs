@@ -84,7 +84,7 @@ namespace CyveZo.Talrelio
 		}
 
 		/// <summary>
-		/// The express fit (255's dialog) in the state the start page's choices give: with or
+		/// The express fit dialog in the state the start page's choices give: with or
 		/// without the feedback calibration and the AutoREM, at the power bands the PreferFitting
 		/// preference names (all where it names none); where it closes leads as the connection
 		/// dialog's results do. afterInSitu: the caller's in-situ measurement has just run (no file
@@ -115,7 +115,7 @@ namespace CyveZo.Talrelio
 		}
 
 		/// <summary>
-		/// The product's specifications (256's SpecItemDialog).
+		/// The product's specifications (SpecItemDialog).
 		/// </summary>
 		public void ShowProductSpecifications(Product product)
 		{
@@ -128,7 +128,7 @@ namespace CyveZo.Talrelio
 		}
 
 		/// <summary>
-		/// The SatisFi dialog (263) over the session and the controller.
+		/// The SatisFi dialog over the session and the controller.
 		/// </summary>
 		public void ShowSatisfyDialog()
 		{
@@ -140,7 +140,7 @@ namespace CyveZo.Talrelio
 		// tracker's PNR dialog and the end of a reconnect.
 
 		/// <summary>
-		/// Both ears' advanced features paired (256's), made by the fit page.
+		/// Both ears' advanced features paired, made by the fit page.
 		/// </summary>
 		public CombinedFeatureManager CombinedFeatureManager { get; set; }
 
@@ -150,7 +150,7 @@ namespace CyveZo.Talrelio
 		public event EventHandler ReconnectSelectionCompleted;
 
 		/// <summary>
-		/// The noise tracker's per-environment noise reduction (256's PNRDialog).
+		/// The noise tracker's per-environment noise reduction (PNRDialog).
 		/// </summary>
 		public void ShowEVFTPNRDialog()
 		{
