@@ -85,7 +85,7 @@ namespace CyveZo.Fuse3.Anonymization.Profiles
                    opt => opt.Ignore());
 
             // The outbound map copies every member the two types share by name into the
-            // serializable form; this version's ActiveProduct holds no firmware major/minor, driver or
+            // serializable form; ActiveProduct holds no firmware major/minor, driver or
             // warranty members, so those stay unset.
             CreateMap<ActiveProduct, ActiveProductSerializable>()
                 .ForMember(d => d.MajorVersion, opt => opt.Ignore())
