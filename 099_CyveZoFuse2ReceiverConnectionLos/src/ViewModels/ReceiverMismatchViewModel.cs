@@ -419,12 +419,12 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
         {
             if (side.IsMonaural())
             {
-                var dri = GetProductInformation(side)?.DeviceInformation?.ReceiverData;
-                if (dri?.CurrentReceiverData != null)
+                var receiverData = GetProductInformation(side)?.DeviceInformation?.ReceiverData;
+                if (receiverData?.CurrentReceiverData != null)
                 {
-                    if (dri.CurrentReceiverData.ReceiverType == ReceiverType.MaRIE)
+                    if (receiverData.CurrentReceiverData.ReceiverType == ReceiverType.MaRIE)
                     {
-                        dri.CalibrationRequiredForMaRIE = true;
+                        receiverData.CalibrationRequiredForMaRIE = true;
                         return side;
                     }
                 }
@@ -469,12 +469,12 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             {
                 return ReceiverTypeChangedToMaRIE(EarSide.Left) || ReceiverTypeChangedToMaRIE(EarSide.Right);
             }
-            var dri = GetProductInformation(side)?.DeviceInformation?.ReceiverData;
-            if (dri == null)
+            var receiverData = GetProductInformation(side)?.DeviceInformation?.ReceiverData;
+            if (receiverData == null)
             {
                 return false;
             }
-            return (dri.CurrentReceiverData?.ReceiverType == ReceiverType.MaRIE);
+            return (receiverData.CurrentReceiverData?.ReceiverType == ReceiverType.MaRIE);
         }
 
         /// <summary>
@@ -518,13 +518,13 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
         
         private bool IsPowerLevelChangedForSide(EarSide side)
         {
-            var dri = GetProductInformation(side)?.DeviceInformation?.ReceiverData;
-            return dri?.IsPowerLevelChanged() ?? false;
+            var receiverData = GetProductInformation(side)?.DeviceInformation?.ReceiverData;
+            return receiverData?.IsPowerLevelChanged() ?? false;
         }
         private bool IsTypeChangedForSide(EarSide side)
         {
-            var dri = GetProductInformation(side)?.DeviceInformation?.ReceiverData;
-            return dri?.IsReceiverTypeChanged() ?? false;
+            var receiverData = GetProductInformation(side)?.DeviceInformation?.ReceiverData;
+            return receiverData?.IsReceiverTypeChanged() ?? false;
         }
     }
 }
