@@ -98,7 +98,7 @@ public class FrequencyLoweringLevelRecommender
 
     private string GetFrequencyLoweringValue(double maxSlope, int startFrequencyOfMaxSlope)
     {
-        var averageSlope = (double)_AudiogramSlopeCalculator.GetAverageSlope();
+        var averageSlope = _AudiogramSlopeCalculator.GetAverageSlope();
         // Only a maximum slope more than 10 above the average gives a level other than off.
         var isStrongFrequencyLowering = maxSlope > averageSlope + SLOPE_INCREASE_THRESHOLD;
 
