@@ -128,7 +128,7 @@ internal class EventHubLogger : BaseAnalyticLogger
         {
           // Records whether serialization succeeded; on failure json stays null unless the value
           // is a string.
-          var flag = true;
+          var serialized = true;
           string? json = null;
           try
           {
@@ -136,13 +136,13 @@ internal class EventHubLogger : BaseAnalyticLogger
           }
           catch
           {
-            // ignore as flag is set
-            flag = false;
+            // ignore as serialized is cleared
+            serialized = false;
           }
 
           // A string that failed to serialize is stored as its raw text; any other failed value is
           // logged with a null property.
-          if (!flag && parameter.Value is string)
+          if (!serialized && parameter.Value is string)
           {
             json = parameter.Value.ToString();
           }
