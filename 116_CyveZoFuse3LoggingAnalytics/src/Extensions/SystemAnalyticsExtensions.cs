@@ -28,12 +28,12 @@ namespace CyveZo.Fuse3.Logging.Analytics.Extensions
           {
             // The source object itself becomes Value, so everything it exposes is serialized
             // later; Name is only a label and may be null.
-            SystemAnalyticsItem item2 = new SystemAnalyticsItem
+            SystemAnalyticsItem systemAnalyticsItem = new SystemAnalyticsItem
             {
               Name = item.Name,
               Value = item
             };
-            result.Add(item2);
+            result.Add(systemAnalyticsItem);
           }
         }
       }
@@ -56,12 +56,12 @@ namespace CyveZo.Fuse3.Logging.Analytics.Extensions
           if (item != null)
           {
             // Operating system entries are labelled by Caption rather than Name.
-            SystemAnalyticsItem item2 = new SystemAnalyticsItem
+            SystemAnalyticsItem systemAnalyticsItem = new SystemAnalyticsItem
             {
               Name = item.Caption,
               Value = item
             };
-            result.Add(item2);
+            result.Add(systemAnalyticsItem);
           }
         }
       }
@@ -84,12 +84,12 @@ namespace CyveZo.Fuse3.Logging.Analytics.Extensions
           if (item != null)
           {
             // Disk drives are also labelled by Caption.
-            SystemAnalyticsItem item2 = new SystemAnalyticsItem
+            SystemAnalyticsItem systemAnalyticsItem = new SystemAnalyticsItem
             {
               Name = item.Caption,
               Value = item
             };
-            result.Add(item2);
+            result.Add(systemAnalyticsItem);
           }
         }
       }
@@ -111,12 +111,12 @@ namespace CyveZo.Fuse3.Logging.Analytics.Extensions
         {
           if (item != null)
           {
-            SystemAnalyticsItem item2 = new SystemAnalyticsItem
+            SystemAnalyticsItem systemAnalyticsItem = new SystemAnalyticsItem
             {
               Name = item.Name,
               Value = item
             };
-            result.Add(item2);
+            result.Add(systemAnalyticsItem);
           }
         }
       }
@@ -140,12 +140,12 @@ namespace CyveZo.Fuse3.Logging.Analytics.Extensions
           {
             // Adapter configurations are labelled by Description, since this type is labelled by
             // no other field.
-            SystemAnalyticsItem item2 = new SystemAnalyticsItem
+            SystemAnalyticsItem systemAnalyticsItem = new SystemAnalyticsItem
             {
               Name = item.Description,
               Value = item
             };
-            result.Add(item2);
+            result.Add(systemAnalyticsItem);
           }
         }
       }
@@ -189,12 +189,12 @@ namespace CyveZo.Fuse3.Logging.Analytics.Extensions
         {
           if (item != null)
           {
-            SystemAnalyticsItem item2 = new SystemAnalyticsItem
+            SystemAnalyticsItem systemAnalyticsItem = new SystemAnalyticsItem
             {
               Name = item.Name,
               Value = item
             };
-            result.Add(item2);
+            result.Add(systemAnalyticsItem);
           }
         }
       }
@@ -216,12 +216,12 @@ namespace CyveZo.Fuse3.Logging.Analytics.Extensions
         {
           if (item != null)
           {
-            SystemAnalyticsItem item2 = new SystemAnalyticsItem
+            SystemAnalyticsItem systemAnalyticsItem = new SystemAnalyticsItem
             {
               Name = item.Name,
               Value = item
             };
-            result.Add(item2);
+            result.Add(systemAnalyticsItem);
           }
         }
       }
@@ -244,12 +244,12 @@ namespace CyveZo.Fuse3.Logging.Analytics.Extensions
           if (item != null)
           {
             // Every product in the input is kept; any filtering happens before this is called.
-            SystemAnalyticsItem item2 = new SystemAnalyticsItem
+            SystemAnalyticsItem systemAnalyticsItem = new SystemAnalyticsItem
             {
               Name = item.Name,
               Value = item
             };
-            result.Add(item2);
+            result.Add(systemAnalyticsItem);
           }
         }
       }
@@ -271,12 +271,12 @@ namespace CyveZo.Fuse3.Logging.Analytics.Extensions
         {
           if (item != null)
           {
-            SystemAnalyticsItem item2 = new SystemAnalyticsItem
+            SystemAnalyticsItem systemAnalyticsItem = new SystemAnalyticsItem
             {
               Name = item.Name,
               Value = item
             };
-            result.Add(item2);
+            result.Add(systemAnalyticsItem);
           }
         }
       }
@@ -298,12 +298,12 @@ namespace CyveZo.Fuse3.Logging.Analytics.Extensions
         {
           if (item != null)
           {
-            SystemAnalyticsItem item2 = new SystemAnalyticsItem
+            SystemAnalyticsItem systemAnalyticsItem = new SystemAnalyticsItem
             {
               Name = item.Caption,
               Value = item
             };
-            result.Add(item2);
+            result.Add(systemAnalyticsItem);
           }
         }
       }
@@ -325,12 +325,12 @@ namespace CyveZo.Fuse3.Logging.Analytics.Extensions
         {
           if (item != null)
           {
-            SystemAnalyticsItem item2 = new SystemAnalyticsItem
+            SystemAnalyticsItem systemAnalyticsItem = new SystemAnalyticsItem
             {
               Name = item.Name,
               Value = item
             };
-            result.Add(item2);
+            result.Add(systemAnalyticsItem);
           }
         }
       }
@@ -352,12 +352,12 @@ namespace CyveZo.Fuse3.Logging.Analytics.Extensions
         {
           if (item != null)
           {
-            SystemAnalyticsItem item2 = new SystemAnalyticsItem
+            SystemAnalyticsItem systemAnalyticsItem = new SystemAnalyticsItem
             {
               Name = item.DeviceName,
               Value = item
             };
-            result.Add(item2);
+            result.Add(systemAnalyticsItem);
           }
         }
       }
