@@ -122,11 +122,11 @@ public class OpenTokSession: WebBrowserBase, IOpenTokSession
         //Null or "null" means OK
         if (Connecting != null || ConnectException != null)
         {
-            var r = OpenTokJsonSettings.SafeDeserializeOpenTokObject<OpenTokConnectExceptionEventArgs>(error);
-            if (r != null)
-                ConnectException?.Invoke(this, r);
+            var exceptionArgs = OpenTokJsonSettings.SafeDeserializeOpenTokObject<OpenTokConnectExceptionEventArgs>(error);
+            if (exceptionArgs != null)
+                ConnectException?.Invoke(this, exceptionArgs);
             else
-                Connecting?.Invoke(this, r);
+                Connecting?.Invoke(this, exceptionArgs);
         }
 
         // The log wording mirrors the success test: only a null reference or the literal text
@@ -142,9 +142,9 @@ public class OpenTokSession: WebBrowserBase, IOpenTokSession
         {
             // Same rule as ConnectCallback: a parsed exception object raises PublishException,
             // otherwise Publishing fires with empty args.
-            var r = OpenTokJsonSettings.SafeDeserializeOpenTokObject<OpenTokPublishExceptionEventArgs>(error);
-            if (r != null)
-                PublishException?.Invoke(this, r);
+            var exceptionArgs = OpenTokJsonSettings.SafeDeserializeOpenTokObject<OpenTokPublishExceptionEventArgs>(error);
+            if (exceptionArgs != null)
+                PublishException?.Invoke(this, exceptionArgs);
             else
                 Publishing?.Invoke(this, new EventArgs());
         }
@@ -157,9 +157,9 @@ public class OpenTokSession: WebBrowserBase, IOpenTokSession
         if (Signaling != null || SignalException != null)
         {
             // Same error-or-success rule as ConnectCallback, with Signaling fired on success.
-            var r = OpenTokJsonSettings.SafeDeserializeOpenTokObject<OpenTokSignalExceptionEventArgs>(error);
-            if (r != null)
-                SignalException?.Invoke(this, r);
+            var exceptionArgs = OpenTokJsonSettings.SafeDeserializeOpenTokObject<OpenTokSignalExceptionEventArgs>(error);
+            if (exceptionArgs != null)
+                SignalException?.Invoke(this, exceptionArgs);
             else
                 Signaling?.Invoke(this, new EventArgs());
         }
@@ -172,9 +172,9 @@ public class OpenTokSession: WebBrowserBase, IOpenTokSession
         {
             // Same error-or-success rule as ConnectCallback; there is no SubscribeAsync here, so
             // this is reached only when the script reports a subscribe on its own.
-            var r = OpenTokJsonSettings.SafeDeserializeOpenTokObject<OpenTokSubscribeExceptionEventArgs>(error);
-            if (r != null)
-                SubscribeException?.Invoke(this, r);
+            var exceptionArgs = OpenTokJsonSettings.SafeDeserializeOpenTokObject<OpenTokSubscribeExceptionEventArgs>(error);
+            if (exceptionArgs != null)
+                SubscribeException?.Invoke(this, exceptionArgs);
             else
                 Subscribing?.Invoke(this, new EventArgs());
         }
