@@ -429,8 +429,8 @@ namespace CyveZo.Fuse3.OpenTok
             {
                 // A style string that fails to parse still raises the event, carrying whatever
                 // SafeDeserializeOpenTokObject returned.
-                var tmp = OpenTokJsonSettings.SafeDeserializeOpenTokObject<OpenTokStyle>(style);
-                GetStyleCompleted?.Invoke(this, new EventArgs<OpenTokStyle>(tmp));
+                var openTokStyle = OpenTokJsonSettings.SafeDeserializeOpenTokObject<OpenTokStyle>(style);
+                GetStyleCompleted?.Invoke(this, new EventArgs<OpenTokStyle>(openTokStyle));
             }
 
             Log($"style: {style}", Category.Debug);
@@ -497,8 +497,8 @@ namespace CyveZo.Fuse3.OpenTok
             {
                 // The page sends the size as a string, which is parsed into an OpenTokResolution
                 // before the event is raised.
-                var tmp = OpenTokJsonSettings.SafeDeserializeOpenTokObject<OpenTokResolution>(resolution);
-                VideoSizeCompleted?.Invoke(this, new EventArgs<OpenTokResolution>(tmp));
+                var videoSize = OpenTokJsonSettings.SafeDeserializeOpenTokObject<OpenTokResolution>(resolution);
+                VideoSizeCompleted?.Invoke(this, new EventArgs<OpenTokResolution>(videoSize));
             }
 
             Log($"resolution: {resolution}", Category.Debug);
