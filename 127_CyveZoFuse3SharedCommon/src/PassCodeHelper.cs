@@ -35,20 +35,20 @@ namespace CyveZo.Fuse3.Shared.Common
             {
                 if (!(passCodeModel.RightHIUniqueID is null && passCodeModel.LeftHIUniqueID is null))
                 {
-                    byte[] value = new byte[6];
+                    byte[] randomBytes = new byte[6];
                     {
-                        value = GenrateRandom(6);
-                        byte[] value2 = new byte[6];
+                        randomBytes = GenerateRandom(6);
+                        byte[] passCodeDigits = new byte[6];
                         for (int i = 0; i < 6; i++)
                         {
                             // Turns each random byte into an ASCII digit. For example, 200 % 10 =
                             // 0 gives 0x30, which is '0'.
-                            value2[i] = (byte)(0x30 + (value[i] % 10));
+                            passCodeDigits[i] = (byte)(0x30 + (randomBytes[i] % 10));
                         }
 
-                        passCodeModel.PassCode = Encoding.UTF8.GetString(value2);
-                        if (passCodeModel.RightHIUniqueID is not null) passCodeModel.RightHIPassCode = GeneratePassCodeHash(passCodeModel.RightHIUniqueID, value2);
-                        if (passCodeModel.LeftHIUniqueID is not null) passCodeModel.LeftHIPassCode = GeneratePassCodeHash(passCodeModel.LeftHIUniqueID, value2);
+                        passCodeModel.PassCode = Encoding.UTF8.GetString(passCodeDigits);
+                        if (passCodeModel.RightHIUniqueID is not null) passCodeModel.RightHIPassCode = GeneratePassCodeHash(passCodeModel.RightHIUniqueID, passCodeDigits);
+                        if (passCodeModel.LeftHIUniqueID is not null) passCodeModel.LeftHIPassCode = GeneratePassCodeHash(passCodeModel.LeftHIUniqueID, passCodeDigits);
                     }
                 }
             }
@@ -60,21 +60,21 @@ namespace CyveZo.Fuse3.Shared.Common
         /// One SHA-256 over the device ID followed by the passcode, giving 32 bytes. Swapping the
         /// order gives a different hash.
         /// </summary>
-        private static byte[] GeneratePassCodeHash(byte[] hiid, byte[] assigndPasscode)
+        private static byte[] GeneratePassCodeHash(byte[] hiid, byte[] assignedPasscode)
         {
             byte[] secureAccessCode;
             using (var sha256 = SHA256.Create())
             {
                 sha256.Initialize();
                 sha256.TransformBlock(hiid, 0, hiid.Length, null, 0);
-                sha256.TransformFinalBlock(assigndPasscode, 0, assigndPasscode.Length);
+                sha256.TransformFinalBlock(assignedPasscode, 0, assignedPasscode.Length);
                 secureAccessCode = sha256.Hash;
             }
 
             return secureAccessCode;   
         }
 
-        private static byte[] GenrateRandom(int size)
+        private static byte[] GenerateRandom(int size)
         {
             byte[] result = RandomNumberGenerator.GetBytes(size);
             return result;
