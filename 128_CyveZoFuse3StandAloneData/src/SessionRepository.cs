@@ -75,8 +75,7 @@ namespace CyveZo.Fuse3.StandAloneData
                 // Only the first row is used; no row gives null.
                 if (reader.Read())
                 {
-                    var result = await CreateSessionFromReader(reader);
-                    return result;
+                    return await CreateSessionFromReader(reader);
                 }
             }
             return null;
@@ -89,8 +88,7 @@ namespace CyveZo.Fuse3.StandAloneData
             {
                 if (reader.Read())
                 {
-                    var result = await CreateSessionFromReader(reader);
-                    return result;
+                    return await CreateSessionFromReader(reader);
                 }
             }
             return null;
@@ -103,8 +101,7 @@ namespace CyveZo.Fuse3.StandAloneData
             {
                 if (reader.Read())
                 {
-                    var result = await CreateSessionFromReader(reader);
-                    return result;
+                    return await CreateSessionFromReader(reader);
                 }
             }
             return null;
@@ -132,8 +129,7 @@ namespace CyveZo.Fuse3.StandAloneData
             {
                 if (reader.Read())
                 {
-                    var result = await CreateSessionFromReader(reader);
-                    return result;
+                    return await CreateSessionFromReader(reader);
                 }
             }
             return null;
