@@ -37,8 +37,7 @@ namespace CyveZo.Fuse3.StandAloneData
                 Pooling = true,
                 Mode = SqliteOpenMode.ReadWrite
             };
-            var cs = options.ToString();
-            return cs;
+            return options.ToString();
         }
 
         /// <summary>
