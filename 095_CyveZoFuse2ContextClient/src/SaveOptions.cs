@@ -13,11 +13,11 @@ public enum SaveOptions
     Database = 1,
     Instrument = 2,
     /// <summary>
-    /// The save's DFS calibration step first (313's save invoker's default).
+    /// The save's DFS calibration step first (SaveInvoker.BeginSave's default).
     /// </summary>
     SaveDfsCalibration = 4,
     /// <summary>
-    /// A cloud save allowed with instruments connected, or without (313's save flow).
+    /// A cloud save allowed with instruments connected, or without (read by the save flow's InitiateSaveSuperState).
     /// </summary>
     SaveInstrumentCloud = 8,
     SaveClientCloud = 16,
