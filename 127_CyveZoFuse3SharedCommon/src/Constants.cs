@@ -436,7 +436,7 @@ public enum LegalConsentState
     Unknown,
     NotRequired,
     Error,
-    // The cloud's refusals of a remote service request's update (its error keys 1-3), as 060's updater reads them.
+    // The cloud's refusals of a remote service request's update (its error keys 1-3), as MessageUpdater reads them.
     ExistingClientlyConsumerredException,
     NoClientlyConsumerredException,
     MemberHasNotBeenConsumerredException,
