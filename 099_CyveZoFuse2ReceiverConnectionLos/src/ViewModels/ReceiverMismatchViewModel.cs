@@ -144,10 +144,10 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             var recentContent = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Information);
             recentContent.Title.Text = GetString(RuntimeStrings.ReceiverChanged);
             recentContent.Thumbnail.Content = ProgressStates.Error;
-            var objectItems1 = ComponentFactory.CreateObjectItemsViewModel();
-            objectItems1.Orientation = ItemOrientation.HorizontalWrap;
-            objectItems1.Spacing = MaterialAllSizes.Size2;
-            recentContent.Content = objectItems1;
+            var objectItems = ComponentFactory.CreateObjectItemsViewModel();
+            objectItems.Orientation = ItemOrientation.HorizontalWrap;
+            objectItems.Spacing = MaterialAllSizes.Size2;
+            recentContent.Content = objectItems;
 
             var bcRecentContent = PresentationFactory.CreateBindableContentControlViewModel(recentContent, true);
 
