@@ -19,8 +19,8 @@ public sealed class DateRangeAttribute : RangeAttribute
     {
         // RangeAttribute exposes Maximum read-only, so its backing field is set by reflection to
         // today's date, making the range run from the minimum to today.
-        var info = typeof(RangeAttribute).GetField("<Maximum>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic);
-        info?.SetValue(this, DateTime.Now.ToShortDateString());
+        var maximumField = typeof(RangeAttribute).GetField("<Maximum>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic);
+        maximumField?.SetValue(this, DateTime.Now.ToShortDateString());
     }
 
     /// <summary>
@@ -28,10 +28,10 @@ public sealed class DateRangeAttribute : RangeAttribute
     /// </summary>
     public DateRangeAttribute() : base(typeof(DateTime), string.Empty, string.Empty)
     {
-        var info = typeof(RangeAttribute).GetField("<Minimum>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic);
-        info?.SetValue(this, DateTime.Now.ToShortDateString());
+        var minimumField = typeof(RangeAttribute).GetField("<Minimum>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic);
+        minimumField?.SetValue(this, DateTime.Now.ToShortDateString());
 
-        var info2 = typeof(RangeAttribute).GetField("<Maximum>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic);
-        info2?.SetValue(this, DateTime.MaxValue.ToShortDateString());
+        var maximumField = typeof(RangeAttribute).GetField("<Maximum>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic);
+        maximumField?.SetValue(this, DateTime.MaxValue.ToShortDateString());
     }
 }
