@@ -663,7 +663,7 @@ public class MaterialDrawer : MaterialCard
             // first and grows from 0 to the target. With MiniWidth 56, DrawerWidth 240 and 200 ms,
             // opening goes 56→0 over 0–200 ms, then 0→240 over 200–400 ms, so a toggle takes twice
             // AnimationMilliseconds.
-            var miniVariantAnimation = new DoubleAnimation
+            var miniVariantShrinkAnimation = new DoubleAnimation
             {
                 Duration = currentAnimationTimeSpan,
                 From = _MiniVariantGrid.ActualWidth,
@@ -673,12 +673,12 @@ public class MaterialDrawer : MaterialCard
                 DecelerationRatio = 0.3
             };
 
-            Storyboard.SetTarget(miniVariantAnimation, _MiniVariantGrid);
-            Storyboard.SetTargetProperty(miniVariantAnimation, new PropertyPath(WidthProperty));
+            Storyboard.SetTarget(miniVariantShrinkAnimation, _MiniVariantGrid);
+            Storyboard.SetTargetProperty(miniVariantShrinkAnimation, new PropertyPath(WidthProperty));
 
-            storyboard.Children.Add(miniVariantAnimation);
+            storyboard.Children.Add(miniVariantShrinkAnimation);
 
-            var miniVariantAnimation2 = new DoubleAnimation
+            var miniVariantGrowAnimation = new DoubleAnimation
             {
                 BeginTime = currentAnimationTimeSpan,
                 Duration = currentAnimationTimeSpan,
@@ -689,10 +689,10 @@ public class MaterialDrawer : MaterialCard
                 DecelerationRatio = 0.3
             };
 
-            Storyboard.SetTarget(miniVariantAnimation2, _MiniVariantGrid);
-            Storyboard.SetTargetProperty(miniVariantAnimation2, new PropertyPath(WidthProperty));
+            Storyboard.SetTarget(miniVariantGrowAnimation, _MiniVariantGrid);
+            Storyboard.SetTargetProperty(miniVariantGrowAnimation, new PropertyPath(WidthProperty));
 
-            storyboard.Children.Add(miniVariantAnimation2);
+            storyboard.Children.Add(miniVariantGrowAnimation);
         }
 
         if (storyboard.Children != null && storyboard.Children.Count > 0)
