@@ -223,10 +223,10 @@ public class HIFirmwareUpdateAvailableViewModel : HIFirmwareUpdateBaseViewModel,
     /// </summary>
     private void OnShutDownRequestAsync(ShutDownRequest shutdownRequest)
     {
-        bool flag = _FirmwareUpdateHandler.IsConnectedDevicesFirmwareMatching();
+        bool firmwareMatching = _FirmwareUpdateHandler.IsConnectedDevicesFirmwareMatching();
         // Only a full application shutdown triggers the disconnect. Matching firmware leaves the
         // devices connected.
-        if (shutdownRequest == ShutDownRequest.ExplicitTermination && !flag)
+        if (shutdownRequest == ShutDownRequest.ExplicitTermination && !firmwareMatching)
         {
             _ConnectionHandler.DisconnectAsync(EarSide.Both, true, true, true).Await();
         }
@@ -249,7 +249,7 @@ public class HIFirmwareUpdateAvailableViewModel : HIFirmwareUpdateBaseViewModel,
             _CurrentOption = p;
         });
         string groupName = GetGroupName(base.ConcernedSide);
-        bool flag = _FirmwareUpdateHandler.IsConnectedDevicesFirmwareMatching();
+        bool firmwareMatching = _FirmwareUpdateHandler.IsConnectedDevicesFirmwareMatching();
         // With "OnlyUpdateAllowed" present no radio options are added, and only the titled alert
         // content is shown.
         if (!base.Context.Parameters.Has("OnlyUpdateAllowed"))
@@ -263,7 +263,7 @@ public class HIFirmwareUpdateAvailableViewModel : HIFirmwareUpdateBaseViewModel,
             // Connecting without updating is offered only when firmware matches and no device is
             // in DFU mode. Otherwise simulation is offered, but only when every product side has a
             // complete audiogram.
-            if (flag && !IsAnyConnectedDeviceInDFUMode)
+            if (firmwareMatching && !IsAnyConnectedDeviceInDFUMode)
             {
                 bindableContentControlViewModel.Content.AddItem(base.PresentationFactory.CreateRadioActionItem(actionPerformer, "ConnectwithoutUpdatingFirmware", _CurrentOption, GetString("10342"), groupName, base.ConcernedSide));
             }
