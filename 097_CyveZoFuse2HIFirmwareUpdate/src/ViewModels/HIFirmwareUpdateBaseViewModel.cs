@@ -46,8 +46,7 @@ public abstract class HIFirmwareUpdateBaseViewModel : StateMachineBaseViewModel
     }
 
     /// <summary>
-    /// Mirrors the literal 2 passed in GetInvalidAudiogramSide, which does not read this constant.
-    /// Changing one alone leaves the values out of step.
+    /// The fewest audiogram points a side needs; GetInvalidAudiogramSide passes it to the validator.
     /// </summary>
     private const int MinimumPoints = 2;
 
@@ -256,7 +255,7 @@ public abstract class HIFirmwareUpdateBaseViewModel : StateMachineBaseViewModel
     {
         // Returns the side(s) whose audiogram has fewer than 2 points, or NoSide when every side
         // meets the minimum.
-        return _ConnectionValidator.GetMissingAudiogramMinimumPointsSide(2);
+        return _ConnectionValidator.GetMissingAudiogramMinimumPointsSide(MinimumPoints);
     }
 
     protected async Task AddDisplayContentForOtherSide(IInteractionContentPerSide interactionContentsPerSide)
