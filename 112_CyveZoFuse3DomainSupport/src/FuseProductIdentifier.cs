@@ -124,22 +124,22 @@ public class FuseProductIdentifier
             return;
         }
 
-        var isSplittable      = _DeviceName.Split('.');
-        var brandInTheList    = isSplittable.Length > DeviceNameWithBrandNameDotCount;
+        var parsedParts       = _DeviceName.Split('.');
+        var brandInTheList    = parsedParts.Length > DeviceNameWithBrandNameDotCount;
         string? batterySizeAbb = null, microphoneAbb = null, wirelessAbb = null, modelExtAbb = null, powerLevelAbb = null;
 
         if (brandInTheList)
         {
-            Brand           = isSplittable[0];
-            AlgoPackageName = isSplittable[1];
-            PricePoint      = isSplittable[2];
-            FormFactorFull  = isSplittable[3];
+            Brand           = parsedParts[0];
+            AlgoPackageName = parsedParts[1];
+            PricePoint      = parsedParts[2];
+            FormFactorFull  = parsedParts[3];
         }
         else
         {
-            AlgoPackageName = isSplittable[0];
-            PricePoint      = isSplittable[1];
-            FormFactorFull  = isSplittable[2];
+            AlgoPackageName = parsedParts[0];
+            PricePoint      = parsedParts[1];
+            FormFactorFull  = parsedParts[2];
         }
 
         // Characters 2 to 5; the fourth of these decides whether the form factor code is three
