@@ -993,7 +993,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                     }
                     else
                     {
-                        WeblinkStatus w;
+                        WeblinkStatus nextStatus;
                         // Protocol versions are compared as JALLERIX against app. If the JALLERIX version is
                         // lower, the JALLERIX is reported as not compatible; if it is higher, the app
                         // is. Only equal versions complete the handshake.
@@ -1001,17 +1001,17 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
                         if (compare < 0)
                         {
-                            w = WeblinkStatus.HandShakeMismatchJALLERIX;
+                            nextStatus = WeblinkStatus.HandShakeMismatchJALLERIX;
                         }
                         else if (compare > 0)
                         {
-                            w = WeblinkStatus.HandShakeMismatchApp;
+                            nextStatus = WeblinkStatus.HandShakeMismatchApp;
                         }
                         else
                         {
-                            w = WeblinkStatus.RatatoskInitialize;
+                            nextStatus = WeblinkStatus.RatatoskInitialize;
                         }
-                        await UpdateWeblinkStatus(w);
+                        await UpdateWeblinkStatus(nextStatus);
                     }
                     break;
                 case WeblinkStatus.HandShakeMismatchJALLERIX:
@@ -1035,14 +1035,14 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                 case WeblinkStatus.RatatoskHandShakeMismatch:
                     // The same comparison rule is applied to the Ratatosk versions. If they are
                     // equal, the error is shown as a general mutual incompatibility.
-                    int c = VersionComparer.CompareVersions(_JALLERIXHandShakeInfo.RatatoskVersion, _AppHandShakeInfo.RatatoskVersion);
+                    int ratatoskComparison = VersionComparer.CompareVersions(_JALLERIXHandShakeInfo.RatatoskVersion, _AppHandShakeInfo.RatatoskVersion);
                     string message;
 
-                    if (c < 0)
+                    if (ratatoskComparison < 0)
                     {
                         message = RunTimeStringIDs.JALLERIXVersion;
                     }
-                    else if (c > 0)
+                    else if (ratatoskComparison > 0)
                     {
                         message = RunTimeStringIDs.AppVersion;
                     }
