@@ -450,9 +450,9 @@ namespace CyveZo.Fuse3.Dialogs.WPF
             isSuccess = false;
             if (DataContext is ICyveZoDialogAware dataAware && dataAware?.DialogParameters != null)
             {
-                var v = dataAware.DialogParameters.SafeTryGetValue<T>(key, out isSuccess);
+                var value = dataAware.DialogParameters.SafeTryGetValue<T>(key, out isSuccess);
                 if (isSuccess)
-                { param = v; }
+                { param = value; }
             }
             return param;
         }
