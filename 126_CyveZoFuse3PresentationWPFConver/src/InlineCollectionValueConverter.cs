@@ -30,22 +30,22 @@ public class InlineCollectionValueConverter : IValueConverter
 	{
 		// A result that is not an ObservableCollection<Inline>, including null, comes back as null
 		// and nothing is styled.
-		var oc = _BindableInlineCollectionValueConverter.Convert(value, targetType, parameter, culture) as ObservableCollection<Inline>;
-		if (oc != null)
+		var inlines = _BindableInlineCollectionValueConverter.Convert(value, targetType, parameter, culture) as ObservableCollection<Inline>;
+		if (inlines != null)
 		{
-			for (int index = 0; index < oc.Count; index++)
+			for (int index = 0; index < inlines.Count; index++)
 			{
-				FrameworkContentElement? fce = oc[index];
+				FrameworkContentElement? fce = inlines[index];
 				if (fce != null)
 				{
 					if (fce.DataContext is IBindableHyperlinkViewModel)
 					{
-						var storyBoardInlineStyle = fce.TryFindResource(HYPERLINK_STYLE_NAME);
-						if (storyBoardInlineStyle != null)
+						var inlineStyleResource = fce.TryFindResource(HYPERLINK_STYLE_NAME);
+						if (inlineStyleResource != null)
 						{
 							// A resource under the key whose TargetType is not the matching
 							// bindable type is ignored, so the inline keeps its current style.
-							if (storyBoardInlineStyle is Style style && style != null
+							if (inlineStyleResource is Style style && style != null
 								&& style.TargetType == typeof(BindableHyperlink))
 							{
 								fce.Style = style;
@@ -54,10 +54,10 @@ public class InlineCollectionValueConverter : IValueConverter
 					}
 					else if (fce.DataContext is IBindableSpanViewModel)
 					{
-						var storyBoardInlineStyle = fce.TryFindResource(SPAN_STYLE_NAME);
-						if (storyBoardInlineStyle != null)
+						var inlineStyleResource = fce.TryFindResource(SPAN_STYLE_NAME);
+						if (inlineStyleResource != null)
 						{
-							if (storyBoardInlineStyle is Style style && style != null
+							if (inlineStyleResource is Style style && style != null
 								&& style.TargetType == typeof(BindableSpan))
 							{
 								fce.Style = style;
@@ -66,10 +66,10 @@ public class InlineCollectionValueConverter : IValueConverter
 					}
 					else if (fce.DataContext is IBindableRunViewModel tbRvm && tbRvm != null)
 					{
-						var storyBoardInlineStyle = fce.TryFindResource(RUN_STYLE_NAME);
-						if (storyBoardInlineStyle != null)
+						var inlineStyleResource = fce.TryFindResource(RUN_STYLE_NAME);
+						if (inlineStyleResource != null)
 						{
-							if (storyBoardInlineStyle is Style style && style != null
+							if (inlineStyleResource is Style style && style != null
 								&& style.TargetType == typeof(BindableRun))
 							{
 								fce.Style = style;
@@ -92,7 +92,7 @@ public class InlineCollectionValueConverter : IValueConverter
 			}
 		}
 
-		return oc;
+		return inlines;
 	}
 	public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 	{
