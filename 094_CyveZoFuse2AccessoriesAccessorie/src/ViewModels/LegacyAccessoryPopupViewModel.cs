@@ -526,14 +526,14 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
         /// </summary>
         private bool CheckIfNextAccessoryIsStreamerAndPaired(int accessoryIndex)
         {
-            bool rt = false;
+            bool isPairedStreamer = false;
             if (accessoryIndex >= 0
                 && accessoryIndex < _SessionHandler?.Accessories?.Count)
             {
                 FuseAccessory acc = _SessionHandler.Accessories[accessoryIndex];
-                rt = IsStreamerAccessory(acc) && acc.IsPaired;
+                isPairedStreamer = IsStreamerAccessory(acc) && acc.IsPaired;
             }
-            return rt;
+            return isPairedStreamer;
         }
 
         /// <summary>
