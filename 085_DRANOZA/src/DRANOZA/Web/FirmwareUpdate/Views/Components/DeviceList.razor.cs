@@ -207,11 +207,11 @@ public class DeviceList : BaseWebComponent, IAsyncDisposable
         {
             // When one half of a pair is taken, the pair is swapped for the remaining single so
             // the other ear stays selectable.
-            var p = _DiscoveredItems.OfType<DeviceEntityPair>().FirstOrDefault(d => deviceEntity.Equals(d.Left) || deviceEntity.Equals(d.Right));
-            if (p is not null)
+            var pair = _DiscoveredItems.OfType<DeviceEntityPair>().FirstOrDefault(d => deviceEntity.Equals(d.Left) || deviceEntity.Equals(d.Right));
+            if (pair is not null)
             {
-                var oppositeSide = p.SideOf(deviceEntity as DeviceEntity).ReturnOppositeSide();
-                _DiscoveredItems[_DiscoveredItems.IndexOf(p)] = p.DeviceEntityOf(oppositeSide);
+                var oppositeSide = pair.SideOf(deviceEntity as DeviceEntity).ReturnOppositeSide();
+                _DiscoveredItems[_DiscoveredItems.IndexOf(pair)] = pair.DeviceEntityOf(oppositeSide);
             }
             else
             {
