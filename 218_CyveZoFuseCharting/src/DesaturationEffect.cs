@@ -3,8 +3,8 @@ namespace CyveZo.Fuse.Charting {
    using System.Windows.Media.Effects;
 
    /// <summary>
-   /// The effect a series is drawn through, desaturated by Factor (1 full colour, 0 grey). It ships in
-   /// its plainest form: no compiled pixel shader is in the first commit, so the series is drawn as is.
+   /// The effect a series is drawn through, desaturated by Factor (1 full colour, 0 grey). No pixel
+   /// shader is set, so the series is drawn as is.
    /// </summary>
    public class DesaturationEffect : ShaderEffect {
       public static readonly DependencyProperty FactorProperty =
