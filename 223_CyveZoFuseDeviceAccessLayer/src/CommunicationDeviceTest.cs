@@ -4,8 +4,7 @@ using System.IO;
 namespace CyveZo.Fuse.DeviceAccessLayer
 {
     /// <summary>
-    /// The communication device test (no file held it; written from its callers, the preferences' and the wireless
-    /// wizard's test buttons): runs the device's test tool and tells whether it passed (exit code 0); with no tool
+    /// The communication device test (behind the preferences' and the wireless wizard's test buttons): runs the device's test tool and tells whether it passed (exit code 0); with no tool
     /// there, the test fails.
     /// </summary>
     public class CommunicationDeviceTest : ICommunicationDeviceTest

@@ -5,8 +5,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
     using CyveZo.Fuse.Common;
 
     /// <summary>
-    /// A device update of both sides: each side's device as detected and the device it becomes
-    /// (written from the callers in 224 and 230).
+    /// A device update of both sides: each side's device as detected and the device it becomes.
     /// </summary>
     public class DeviceUpdateData
     {
