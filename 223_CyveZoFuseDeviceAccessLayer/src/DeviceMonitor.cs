@@ -7,7 +7,7 @@ using CyveZo.Ratatosk.Communication;
 namespace CyveZo.Fuse.DeviceAccessLayer
 {
     /// <summary>
-    /// Polls a connected instrument's side (written from RatatoskProduct's calls): the connection through
+    /// Polls a connected instrument's side: the connection through
     /// the channel's own check, the signal strength through the fitting dongle. The results are posted
     /// to the synchronization context given; a change of connection state is reported, as is each
     /// signal strength read. This version's channel reports no battery state, so the battery check

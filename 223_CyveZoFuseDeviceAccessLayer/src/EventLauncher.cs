@@ -3,8 +3,7 @@ using System;
 namespace CyveZo.Fuse.DeviceAccessLayer
 {
     /// <summary>
-    /// Raises an event for its sender when anything is subscribed to it (written from the accessory service's and
-    /// update controller's calls; no file held it).
+    /// Raises an event for its sender when anything is subscribed to it.
     /// </summary>
     public static class EventLauncher
     {

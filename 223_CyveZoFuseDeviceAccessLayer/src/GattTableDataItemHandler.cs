@@ -6,9 +6,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer
     using CyveZo.Ratatosk.Product;
 
     /// <summary>
-    /// The instrument data the product reads and writes beside its fitting (written from RatatoskProduct's
-    /// calls): the patient's first name, an entry of the instrument's GATT database ("PatientFirstName",
-    /// no file names it), and the BLE devices of the instrument's pairing table.
+    /// The instrument data the product reads and writes beside its fitting: the patient's first name, an
+    /// entry of the instrument's GATT database ("PatientFirstName"), and the BLE devices of the instrument's
+    /// pairing table.
     /// </summary>
     internal static class GattTableDataItemHandler
     {

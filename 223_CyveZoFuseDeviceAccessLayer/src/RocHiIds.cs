@@ -3,7 +3,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
     using System.Collections.Generic;
 
     /// <summary>
-    /// The device-ID table read from Roc.xml beside the program (written from DeviceManager.ROC's calls).
+    /// The device-ID table read from Roc.xml beside the program.
     /// </summary>
     public class ROC_HiIds
     {

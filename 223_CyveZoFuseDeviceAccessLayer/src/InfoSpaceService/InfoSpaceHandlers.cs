@@ -7,8 +7,8 @@ using CyveZo.Ratatosk.NvramLayout;
 namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
 {
     /// <summary>
-    /// Reads and writes one of the fitting software's layout items of an instrument's storage layout
-    /// (written from the device manager's and the info spaces' calls). The item's data is its content
+    /// Reads and writes one of the fitting software's layout items of an instrument's storage layout.
+    /// The item's data is its content
     /// past its header; the layout last handled for each side is kept, so a side's data can be had again.
     /// </summary>
     internal sealed class FittingSoftwareLayoutItemHandler
@@ -113,7 +113,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
     }
 
     /// <summary>
-    /// The instrument's ADL (data-logging) layout item, named "ADL" (no file names it).
+    /// The instrument's ADL (data-logging) layout item, named "ADL".
     /// </summary>
     public static class ADLLayoutDataHandler
     {
