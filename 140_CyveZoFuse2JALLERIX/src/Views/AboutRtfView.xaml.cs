@@ -50,7 +50,7 @@ namespace CyveZo.Fuse2.JALLERIX.Views
 
          //Just check if there's a culture-specific file available - if not, just use the default file
          //If included in the built - the culture-specific files are named "CopyrightInfo_da-dk.rtf", "CopyrightInfo_en-us.rtf"
-         //And so on - see TFS work item 178605
+         //And so on
          var folder = Path.GetDirectoryName(fileName);
          var baseFileName = Path.GetFileNameWithoutExtension(fileName);
          var cultureID = _stringService.GetCurrentCultureID();
