@@ -66,7 +66,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 if (e.DeviceType == DeviceManager.UsbType)
                 {
-                    // Check PID is for SpeedLink (1) or FittingDongle (3) BUG 20978  -04.08.2016 
+                    // Check PID is for SpeedLink (1) or FittingDongle (3)
                     if (e.Pid == 1 || e.Pid == 3)
                     {
                         // While an instrument is in use through the current interface, unplugging
@@ -74,7 +74,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         // session is not torn down from inside the removal event.
                         if ((_CommunicationDevice != null) && !_IsCommunicationRefreshNeeded)
                         {
-                            // Check that the device that gets detached is the same same SL/FD that are being used for tuning at present BUG 20978  -04.08.2016 
+                            // Check that the device that gets detached is the same same SL/FD that are being used for tuning at present
                             if ((_CommunicationDevice.CommunicationDeviceId.Name == "SpeedLink:0" && e.Pid == 1) ||
                                 (_CommunicationDevice.CommunicationDeviceId.Name == "FittingDongle:0" && e.Pid == 3))
                             {

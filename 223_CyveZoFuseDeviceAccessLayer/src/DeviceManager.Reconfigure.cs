@@ -878,7 +878,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 {
                     // Read on the Blackboard is acutally throwing an exception from the LoadSelectiveConfigurins method
                     // Because of this the reconfiguration of the device fails leaving the device in a bricked state.  
-                    // TFS 4864, 4673, 4821 - most of the exceptions that are thrown are due to the Corfig and Vent Configurations
+                    // Most of the exceptions that are thrown are due to the Corfig and Vent Configurations
                     // A resulution that would just ignore theseexceptions is a quick solution that will prevent the Hi from being bricked. 
                     // the accepted error text from the process the error that is of concern and will throw indicates a problem in reading the 
                     // FullFitConfigurationDataItem.
