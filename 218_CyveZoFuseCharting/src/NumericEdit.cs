@@ -4,7 +4,7 @@ namespace CyveZo.Fuse.Charting {
    using System.Windows.Input;
 
    /// <summary>
-   /// A text box for a level under a chart (no file held it): it takes digits and a leading minus
+   /// A text box for a level under a chart: it takes digits and a leading minus
    /// sign only, typed or pasted.
    /// </summary>
    public class NumericEdit : TextBox {

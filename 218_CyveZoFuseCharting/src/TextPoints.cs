@@ -6,7 +6,7 @@ namespace CyveZo.Fuse.Charting {
    using System.Linq;
 
    /// <summary>
-   /// The text row under a chart (no file held it): one TextPoint a frequency, whose Y shows the
+   /// The text row under a chart: one TextPoint a frequency, whose Y shows the
    /// level of the series' point at that frequency (empty where the series has none), following the
    /// series as points are added or removed.
    /// </summary>
