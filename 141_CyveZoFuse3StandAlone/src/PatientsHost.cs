@@ -155,7 +155,7 @@ namespace CyveZo.Fuse3.StandAlone
             DateTimeOffset modificationDate,
             string clinicianReportFile)
         {
-            var flag = false;
+            var saved = false;
             try
             {
                 var leftProduct = _HostHelper.CreatePersistableObject();
@@ -215,29 +215,29 @@ namespace CyveZo.Fuse3.StandAlone
                 // The notes, patient fields and the four storages added above are all persisted by
                 // this single call, stamped with the caller's modification time in local time.
                 await _HostService.Save(modificationDate.LocalDateTime, true);
-                flag = true;
+                saved = true;
             }
             catch (Exception e)
             {
                 CyveZoLogger.Instance.LogException(e);
             }
-            return flag;
+            return saved;
         }
 
         public Task<bool> HasValidFittingSession()
         {
-            var flag = false;
+            var hasSession = false;
             try
             {
                 // Any exception from the host service counts as "no valid session" rather than
                 // propagating.
-                flag = _HostService?.FittingStorages?.Any() == true;
+                hasSession = _HostService?.FittingStorages?.Any() == true;
             }
             catch (Exception e)
             {
                 CyveZoLogger.Instance.LogException(e);
             }
-            return Task.FromResult(flag);
+            return Task.FromResult(hasSession);
         }
 
         public async Task<IFittingDataFactory> LoadFittingDataFactory()
