@@ -442,8 +442,7 @@ namespace CyveZo.Fuse3.StandAlone
                 // A null storage yields null here and the helper call's exception is logged, so a
                 // missing storage type becomes a null list. An empty result is also turned into
                 // null.
-                var tmp = await _HostHelper.DecompressFromGZipBytes(storage?.FittingStorageValue.ToArray());
-                var text = tmp;
+                var text = await _HostHelper.DecompressFromGZipBytes(storage?.FittingStorageValue.ToArray());
                 values = _HostHelper.StringToIPersist(text);
 
                 list = values.Any() ? values : null;
