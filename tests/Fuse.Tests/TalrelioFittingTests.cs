@@ -13,7 +13,7 @@ namespace Fuse.Tests
 {
     /// <summary>
     /// Talrelio's connect on the controller App.Main builds (230). 225's session starts WPF's design-mode check in its
-    /// type's start (Session.cs:45, from Session.6.cs:102), so the controller is built over ISession answering as the
+    /// type's start (Session.cs:45, from Session.Declarations.cs:102), so the controller is built over ISession answering as the
     /// session does; its workers (simulate, initial fit, connect, save) end through WPF's dispatcher (219
     /// AsyncManager.cs:173, UpdateCanCancel at :209), so those jobs are followed through the code. DeviceManager's
     /// programmer is process-wide: the test runs alone.
