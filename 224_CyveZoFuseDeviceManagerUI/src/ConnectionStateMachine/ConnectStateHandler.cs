@@ -102,7 +102,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                         {
                             TryForceState(ConnectionStates.DetectWireless);
                         }
-						// if transfer side or binaural to monaural, skip detecting both ears. Issue #3477
+						// if transfer side or binaural to monaural, skip detecting both ears.
                         else if (_Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH_EARS))
                         {
                             TryForceState(ConnectionStates.Detect);

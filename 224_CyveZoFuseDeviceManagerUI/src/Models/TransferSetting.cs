@@ -4,8 +4,6 @@ using System;
 
 namespace CyveZo.Fuse.DeviceManager.UI.Models
 {
-    // The transfer comparison's row, which no file of this generation held: the same rules as
-    // 283's TransferSetting (Fuse2), on this generation's string service and transfer states.
     /// <summary>
     /// One row of the transfer comparison: a named setting with its value on the source and target
     /// device. An empty value reads back as the localized "not supported" text.

@@ -12,8 +12,8 @@ using CyveZo.Fuse.UI.Support;
 
 namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 {
-    // The connection dialog's screens that no file held, written from what the dialog, the
-    // connection view model and the states ask of them: each holds the user's choice on its
+    // The connection dialog's screens, as the dialog, the connection view model and the
+    // states use them: each holds the user's choice on its
     // screen (bound from its view) and hands it back to the state machine through its caller.
 
     /// <summary>

@@ -1312,7 +1312,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         }
 
         /// <summary>
-        /// A found instrument's entry (no file held this; written from its caller): it may beep once
+        /// A found instrument's entry: it may beep once
         /// the beep delay has passed, its side comes from its binaural pairing, and it counts as
         /// the session's when the session's product on a side has its serial number.
         /// </summary>

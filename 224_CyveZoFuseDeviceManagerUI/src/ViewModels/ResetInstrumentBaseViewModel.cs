@@ -11,8 +11,8 @@ using CyveZo.Fuse.UI.Support;
 namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 {
     /// <summary>
-    /// The factory and firmware reset screens' common part (no file held it; written from the two
-    /// screens): the reset's status and message, and the controller's pre-reset and reset events,
+    /// The factory and firmware reset screens' common part:
+    /// the reset's status and message, and the controller's pre-reset and reset events,
     /// which the screens handle.
     /// </summary>
     public abstract class ResetInstrumentBaseViewModel : ResetBaseViewModel
