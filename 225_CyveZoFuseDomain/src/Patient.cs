@@ -50,7 +50,7 @@ namespace CyveZo.Fuse.Domain
         }
 
         /// <summary>
-        /// Takes a host's patient record (written from the hosts' calls).
+        /// Takes a host's patient record.
         /// </summary>
         public void InitializePatientData(string createdBy, string clientNumber, string firstName, string middleName, string lastName,
             string address1, string address2, string city, string province, string postalCode, DateTime? birthDate, short gender)
@@ -95,8 +95,8 @@ namespace CyveZo.Fuse.Domain
         public DateTime? NextAppointmentDate { get; set; }
 
         /// <summary>
-        /// Tells the patient's listeners its frequent environments changed (written from its caller, 253's
-        /// frequent-environments control, which writes them into the list).
+        /// Tells the patient's listeners its frequent environments changed (its caller, 253's
+        /// frequent-environments control, writes them into the list).
         /// </summary>
         public void UpdateFrequentEnvironments()
         {

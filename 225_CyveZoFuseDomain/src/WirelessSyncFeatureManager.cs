@@ -2,8 +2,8 @@ namespace CyveZo.Fuse.Domain
 {
     /// <summary>
     /// Keeps an ear-to-ear synchronized feature (E2E.SynchronizedAutosteering and the like) the
-    /// same on both instruments' current programs (in no file; written from 001's advanced-features
-    /// page, which passes the value one ear holds).
+    /// same on both instruments' current programs (001's advanced-features
+    /// page passes the value one ear holds).
     /// </summary>
     public static class WirelessSyncFeatureManager
     {
