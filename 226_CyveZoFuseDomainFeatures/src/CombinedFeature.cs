@@ -3,7 +3,7 @@ using CyveZo.Fuse.DomainFeature.Interfaces;
 namespace CyveZo.Fuse.DomainFeatures
 {
     /// <summary>
-    /// One feature of both ears side by side (in no file; written from its callers in 001's
+    /// One feature of both ears side by side (used by 001's
     /// advanced-feature page and surround-sound evaluator): the left and right instrument's
     /// feature of the same ID, either absent where that ear lacks it.
     /// </summary>
