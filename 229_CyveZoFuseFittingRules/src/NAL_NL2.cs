@@ -457,7 +457,7 @@ namespace CyveZo.Fuse.FittingRules
             }
 
             SysCurve curveTmp = curveMeasured.Clone();
-            curveTmp.Type = CurveTypes.AirConduction; //Hack for issue 909
+            curveTmp.Type = CurveTypes.AirConduction; //Hack
 
             SysCurve targetCurve = new SysCurve(FittingRuleConstants.TargetFrequencies, CurveTypes.Undefined, InputLevels.Undefined);
 
