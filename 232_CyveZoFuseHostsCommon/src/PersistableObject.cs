@@ -5,8 +5,8 @@ using CyveZo.Fuse.Common;
 namespace CyveZo.Fuse.Hosts.Common
 {
     /// <summary>
-    /// A host object a host fills to store it (the stand-alone host's fittings, questions and host data), written from
-    /// its callers; like HostObject it is not read back from XML.
+    /// A host object a host fills to store it (the stand-alone host's fittings, questions and host data);
+    /// like HostObject it is not read back from XML.
     /// </summary>
     public class PersistableObject : IPersistableHostObject
     {
