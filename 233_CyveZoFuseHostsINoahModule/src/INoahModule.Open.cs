@@ -3,7 +3,7 @@ using FUSENOAHHOSTLib;
 namespace CyveZo.Fuse.Hosts.INoahModule
 {
     /// <summary>
-    /// The rest of INoahModule (written from its callers: NoahHost opens the module and subscribes to its events):
+    /// The rest of INoahModule (NoahHost opens the module and subscribes to its events):
     /// the COM helper is created, its events are routed to the handlers of INoahModule.cs, and the module server it opens is returned.
     /// </summary>
     public partial class INoahModule
