@@ -3,7 +3,7 @@ using CyveZo.Fuse.Common;
 namespace CyveZo.Fuse.InSitu
 {
     /// <summary>
-    /// One audiogram choice of the threshold warning dialog (no file held it): the name shown and the
+    /// One audiogram choice of the threshold warning dialog: the name shown and the
     /// option it stands for.
     /// </summary>
     public class AudiogramSelectionComboBoxItem

@@ -3,7 +3,7 @@ using CyveZo.Fuse.Common;
 namespace CyveZo.Fuse.InSitu
 {
     /// <summary>
-    /// One curve the in-situ dialog offers to measure (no file held it): its type and the name shown.
+    /// One curve the in-situ dialog offers to measure: its type and the name shown.
     /// </summary>
     public class InsituCurveSelection
     {
