@@ -10,7 +10,7 @@ using CyveZo.Fuse.StandaloneDomain.DataStorage;
 namespace CyveZo.Fuse.StandaloneDomain
 {
     /// <summary>
-    /// Mapped row of TPatient (no file of the first commit held it; written from its callers: the domain's patient list,
+    /// Mapped row of TPatient (used by the domain's patient list,
     /// the Paradox migration, the stand-alone host and the patient screens). It is the session's patient (225's Patient)
     /// with the stand-alone record's columns; its sessions are read on first use, and Save writes the patient, then
     /// each of its sessions with their audiograms and storage items.

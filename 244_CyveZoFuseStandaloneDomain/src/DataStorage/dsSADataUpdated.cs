@@ -10,7 +10,7 @@ using CyveZo.Fuse.Common;
 namespace CyveZo.Fuse.StandaloneDomain.DataStorage
 {
     /// <summary>
-    /// The stand-alone patients' export file (no file held it; written from its callers: the stand-alone control's
+    /// The stand-alone patients' export file (used by the stand-alone control's
     /// export and import, the patient export dialog): one table a stored record (TPatient, TSession, TAudiogram,
     /// TCurve, TCurvePoint, TFittingStorage), its columns the records' mapped columns, written and read as XML.
     /// </summary>

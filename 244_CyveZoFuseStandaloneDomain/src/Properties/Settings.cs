@@ -1,7 +1,7 @@
 namespace CyveZo.Fuse.StandaloneDomain.Properties {
     
     /// <summary>
-    /// The stand-alone database's settings (no file of the first commit holds them): the database file under the
+    /// The stand-alone database's settings: the database file under the
     /// StandaloneDatabasePath preference, the schema version the code expects (the last upgrade's, 1.2), the upgrade
     /// script's name and the Paradox provider the old data is migrated from.
     /// </summary>
