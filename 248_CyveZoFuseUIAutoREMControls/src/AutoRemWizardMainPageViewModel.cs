@@ -12,7 +12,7 @@ using CyveZo.Fuse.UI.Support;
 namespace CyveZo.Fuse.UI.AutoREMControls
 {
     /// <summary>
-    /// The AutoREM wizard's main page (in no file; written from the express fit's calls): the
+    /// The AutoREM wizard's main page (used by the express fit): the
     /// session and controller its pages measure with, the three input levels it measures at, the
     /// pages by the navigation controller, and the REM equipment's USB arrivals and removals heard
     /// through the hosting window's messages. The wizard's close command ends it.
