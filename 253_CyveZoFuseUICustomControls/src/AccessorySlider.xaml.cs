@@ -6,7 +6,7 @@ using System.Windows.Media;
 namespace CyveZo.Fuse.UI.CustomControls
 {
     /// <summary>
-    /// The accessories' level slider (no file held it or its template; written from its callers: 001's advanced-feature
+    /// The accessories' level slider (used by 001's advanced-feature
     /// templates, its track view model (InternalViewModel) and tick bar). One range (Value between Minimum and Maximum)
     /// or two ranges laid end to end (LeftValue over LeftMinimum..LeftMaximum, then RightValue over the right range), each
     /// with an optional "off" slot at its end. Its track is a plain slider over InternalViewModel's positions; a move the

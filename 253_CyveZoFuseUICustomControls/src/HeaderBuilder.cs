@@ -6,7 +6,7 @@ using CyveZo.Fuse.Library.StringService;
 namespace CyveZo.Fuse.UI.CustomControls
 {
     /// <summary>
-    /// The name of one program place over its two sides (no file held it; written from its callers: the program
+    /// The name of one program place over its two sides (used by the program
     /// tabs, the summary's program rows and the patient print): one name where the sides are equivalent, else
     /// the first side's name, " | ", the second's; a side's name is its environment's name and suffix. Rebuilt
     /// whenever a side's tone-generator or microphone state changes.

@@ -5,7 +5,7 @@ using CyveZo.Fuse.Domain;
 namespace CyveZo.Fuse.UI.CustomControls
 {
     /// <summary>
-    /// The patient's details a print shows (no file held it; written from the patient info print section's reads):
+    /// The patient's details a print shows (read by the patient info print section):
     /// a copy taken of the session's patient, its experience and circuit by their names.
     /// </summary>
     public class PatientViewModel

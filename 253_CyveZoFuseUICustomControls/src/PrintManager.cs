@@ -12,9 +12,9 @@ using CyveZo.Fuse.UI.Support.Adapters;
 namespace CyveZo.Fuse.UI.CustomControls
 {
     /// <summary>
-    /// The fitting's dispenser print (no file held it; written from the summary page's call): the patient print
+    /// The fitting's dispenser print (used by the summary page): the patient print
     /// page over the session's patient and activated products, its patient name and birth date shown, in a preview
-    /// window whose print button asks for a printer and prints the page through BrandPaginator. This version's
+    /// window whose print button asks for a printer and prints the page through BrandPaginator. The
     /// print page draws no program charts or features, so the call's chart levels, DAI renamer and controller are
     /// not read, nor is the preferences file.
     /// </summary>

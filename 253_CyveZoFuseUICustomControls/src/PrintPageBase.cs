@@ -5,7 +5,7 @@ using CyveZo.Fuse.Domain;
 namespace CyveZo.Fuse.UI.CustomControls
 {
     /// <summary>
-    /// A page of the dispenser print (no file held it; written from the patient print page's calls): the print's
+    /// A page of the dispenser print (used by the patient print page): the print's
     /// elements and the session's activated products, a side without one null.
     /// </summary>
     public abstract class PrintPageBase : UserControl, IDisposable

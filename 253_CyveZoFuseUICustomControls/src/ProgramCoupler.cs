@@ -8,8 +8,8 @@ using CyveZo.Fuse.Library.StringService;
 namespace CyveZo.Fuse.UI.CustomControls
 {
     /// <summary>
-    /// One program place of the fitting: the left and right instruments' slots at the same place (no file held it;
-    /// written from its callers: the program tabs, paste, re-order and comparison). Order is the place counted
+    /// One program place of the fitting: the left and right instruments' slots at the same place (used by
+    /// the program tabs, paste, re-order and comparison). Order is the place counted
     /// from 1; a side the fitting lacks has no slot.
     /// </summary>
     public class ProgramCoupler : INotifyPropertyChanged, IDisposable

@@ -10,7 +10,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 {
     /// <summary>
     /// The program places of one kind (the instruments' programs, accessory programs or the comparison's virtual
-    /// ones) over both sides' slot lists (no file held it; written from its callers: the program tabs, paste,
+    /// ones) over both sides' slot lists (used by the program tabs, paste,
     /// re-order and comparison). Place n couples the n-th slot of each side.
     /// </summary>
     public class ProgramCouplerController : IDisposable

@@ -12,7 +12,7 @@ using CyveZo.Fuse.Library.StringService;
 namespace CyveZo.Fuse.UI.CustomControls
 {
     /// <summary>
-    /// The fitting page's program tabs (no file held it; written from its callers, the fit page and the program
+    /// The fitting page's program tabs (used by the fit page and the program
     /// dialogs): a tab for each program place with a program, the instruments' programs first, then the
     /// accessory programs; selecting one makes its programs the instruments' current ones between
     /// BeginProgramChange and EndProgramChange. Below them the tools' frame; beside them the accessory pages' buttons.

@@ -3,7 +3,7 @@ using System.ComponentModel;
 namespace CyveZo.Fuse.UI.CustomControls
 {
     /// <summary>
-    /// One remote-control name's text box (no file held it; written from the BTP name view model's calls): its
+    /// One remote-control name's text box (used by the BTP name view model): its
     /// text, the name it defaults to, its length limits and warning image; each change of the text tells
     /// TextChanged.
     /// </summary>

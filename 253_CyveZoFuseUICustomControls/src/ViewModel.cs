@@ -3,7 +3,7 @@ using System.Windows;
 namespace CyveZo.Fuse.UI.CustomControls
 {
     /// <summary>
-    /// Base of the wireless wizard's view model (no file held it; written from its one caller): a dependency object over
+    /// Base of the wireless wizard's view model: a dependency object over
     /// its view (whose command bindings it adds), which its window loads (and loads again on refresh).
     /// </summary>
     public abstract class ViewModel : DependencyObject

@@ -6,7 +6,7 @@ using CyveZo.Fuse.Common;
 namespace CyveZo.Fuse.UI.CustomControls
 {
     /// <summary>
-    /// The wireless wizard's accessories of one type (no file held it; written from the wizard's calls): the accessories
+    /// The wireless wizard's accessories of one type (used by the wizard): the accessories
     /// found, how many are paired, and the group's pairing state (told to the screens when it changes).
     /// </summary>
     public class WirelessAccessories : INotifyPropertyChanged

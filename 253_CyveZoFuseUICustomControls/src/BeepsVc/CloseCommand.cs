@@ -5,7 +5,7 @@ using System.Windows.Input;
 namespace CyveZo.Fuse.UI.CustomControls
 {
     /// <summary>
-    /// The cancel button's command (no file held it; written from the beeps view model's call): undoes the view model's
+    /// The cancel button's command (used by the beeps view model): undoes the view model's
     /// changes, then closes the window it is given (264's BypassRevertCloseCommand closes one keeping them).
     /// </summary>
     public class CloseCommand : ICommand

@@ -4,8 +4,8 @@ using CyveZo.Fuse.DomainSupport;
 namespace CyveZo.Fuse.UI.CustomControls.FrequentEnvironments
 {
     /// <summary>
-    /// One row of the frequent-environments control (no file held it; written from FrequentEnvironmentsViewModel's
-    /// calls): the program's environment choice and whether the row can be changed.
+    /// One row of the frequent-environments control (used by FrequentEnvironmentsViewModel):
+    /// the program's environment choice and whether the row can be changed.
     /// </summary>
     public class FrequentEnvironment : INotifyPropertyChanged
     {

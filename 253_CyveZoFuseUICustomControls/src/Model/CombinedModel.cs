@@ -5,7 +5,7 @@ using CyveZo.Fuse.UI.Support.Models;
 namespace CyveZo.Fuse.UI.CustomControls
 {
     /// <summary>
-    /// One row of the beeps and volume-control screens (no file held it; written from the beeps view models' calls): a
+    /// One row of the beeps and volume-control screens (used by the beeps view models): a
     /// feature's left and right models under one title, and the row nested under it (Child).
     /// </summary>
     public class CombinedModel : PresentationBase

@@ -4,7 +4,7 @@ using CyveZo.Fuse.UI.Support.Models;
 namespace CyveZo.Fuse.UI.CustomControls
 {
     /// <summary>
-    /// The model of a feature with a list of choices (no file held it; written from the beeps view model's calls): its
+    /// The model of a feature with a list of choices (used by the beeps view model): its
     /// value is the chosen one of the feature's values, also when the feature holds the choice by its id.
     /// </summary>
     public class EnumFeatureModel : FeatureModel

@@ -10,7 +10,7 @@ using CyveZo.Fuse.UI.Support.Models;
 namespace CyveZo.Fuse.UI.CustomControls.Model
 {
     /// <summary>
-    /// The beeps view models' feature models (no file held it; written from their calls): the side's features the
+    /// The beeps view models' feature models: the side's features the
     /// criteria pick, a melody feature's model with its play command over the side's melody player.
     /// </summary>
     public class FeatureModelFactory : IFeatureModelFactory
@@ -35,7 +35,7 @@ namespace CyveZo.Fuse.UI.CustomControls.Model
 
 namespace CyveZo.Fuse.UI.CustomControls
 {
-    /// <summary>A feature with no values (written from the beeps view models' calls): the model of a side that has none.</summary>
+    /// <summary>A feature with no values (used by the beeps view models): the model of a side that has none.</summary>
     public class EmptyFeature : CyveZo.Fuse.DomainFeatures.Feature
     {
     }

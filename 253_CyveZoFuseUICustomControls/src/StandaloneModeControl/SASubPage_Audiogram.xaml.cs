@@ -7,7 +7,7 @@ using CyveZo.Fuse.Library.StringService;
 namespace CyveZo.Fuse.UI.CustomControls.StandaloneModeControl
 {
     /// <summary>
-    /// The current patient's audiogram (no file held it; written from its caller): each curve's points, their levels
+    /// The current patient's audiogram: each curve's points, their levels
     /// editable. Asked by the control before a save, it commits the edit still open in its grids.
     /// </summary>
     public partial class SASubPage_Audiogram : SASubPage

@@ -1,7 +1,7 @@
 namespace CyveZo.Fuse.UI.CustomControls.StandaloneModeControl
 {
     /// <summary>
-    /// The current patient's profile (no file held it; written from its caller): the patient's fields bound to
+    /// The current patient's profile: the patient's fields bound to
     /// SADomain's CurrentPatient. Its last- and first-name boxes are the control's validation list (in that order),
     /// which the control reads before a save.
     /// </summary>

@@ -5,7 +5,7 @@ using CyveZo.Fuse.StandaloneDomain;
 namespace CyveZo.Fuse.UI.CustomControls.StandaloneModeControl
 {
     /// <summary>
-    /// The stand-alone control's first page (no file held it; written from its caller): its button asks the control
+    /// The stand-alone control's first page: its button asks the control
     /// for a new patient, which it opens on the profile page.
     /// </summary>
     public partial class SASubPage_Welcome : SASubPage
