@@ -12,7 +12,7 @@ using CyveZo.Fuse.Library.StringService;
 namespace CyveZo.Fuse.UI.FittingControls
 {
     /// <summary>
-    /// The advanced features of both ears paired by ID (in no file; written from 001's fitting
+    /// The advanced features of both ears paired by ID (used by 001's fitting
     /// and advanced-feature pages): the features of each instrument's current program whose UI
     /// category is an advanced feature, right ear first, those the display-order precedence names
     /// first in its order; and the EVFT mode of an ear following the noise tracker copied to it.

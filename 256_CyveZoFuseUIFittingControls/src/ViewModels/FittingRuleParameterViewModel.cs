@@ -13,8 +13,8 @@ using CyveZo.Fuse.UI.Support;
 namespace CyveZo.Fuse.UI.FittingControls.ViewModels
 {
     /// <summary>
-    /// The target rule's parameter window's view model (in no file of this generation; written
-    /// from FittingParametersWin's calls): the rule the window shows, the template it shows it
+    /// The target rule's parameter window's view model (used by
+    /// FittingParametersWin): the rule the window shows, the template it shows it
     /// with, and the parameters it edits, the session's fitting-rule properties or the user's
     /// preferences of the same names. A window closed without a result rolls the parameters back
     /// to their values when it opened.

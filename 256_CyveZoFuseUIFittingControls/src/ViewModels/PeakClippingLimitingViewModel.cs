@@ -7,8 +7,8 @@ using CyveZo.Fuse.DomainFeature.Interfaces;
 namespace CyveZo.Fuse.UI.FittingControls.ViewModels
 {
     /// <summary>
-    /// The compression-limit-mode row of the advanced-feature page (in no file; written from 001's
-    /// call and 225's CompressionModeManager, which sets the feature by the program's compression
+    /// The compression-limit-mode row of the advanced-feature page (used by 001's
+    /// page and 225's CompressionModeManager, which sets the feature by the program's compression
     /// mode): in linear mode the peak-clipping values (soft, semi-hard) to choose from; in the
     /// other modes compression limiting alone, which the row shows but does not let change.
     /// </summary>

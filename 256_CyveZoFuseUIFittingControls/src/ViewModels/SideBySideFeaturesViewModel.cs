@@ -5,7 +5,7 @@ using CyveZo.Fuse.DomainFeature.Interfaces;
 namespace CyveZo.Fuse.UI.FittingControls.ViewModels
 {
     /// <summary>
-    /// One row of the advanced-feature page (in no file; written from 001's page and its view
+    /// One row of the advanced-feature page (used by 001's page and its view
     /// model): the row's feature ID and label, and each ear's feature and the view model that
     /// shows it.
     /// </summary>
