@@ -7,9 +7,9 @@ namespace CyveZo.Fuse.UI.Support
 {
     /// <summary>
     /// Recommends a frequency-lowering level (the ID of a FreqLow.Level value) from the steepest
-    /// octave slope of an air-conduction audiogram, "LevelOff" when none fits (in no file here;
-    /// written from 001's advanced-features call after the other generation's twin, 112's, over
-    /// this generation's curve and this part's AudiogramSlopeCalculator).
+    /// octave slope of an air-conduction audiogram, "LevelOff" when none fits (used by
+    /// 001's advanced-features page; follows 112's twin, over
+    /// this part's curve and AudiogramSlopeCalculator).
     /// </summary>
     public class FrequencyLoweringLevelRecommender
     {

@@ -4,7 +4,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModelSupport
 	using System.Collections.Generic;
 
 	/// <summary>
-	/// A view model's child view models by key, in the order added (written from 253's beeps view models' calls).
+	/// A view model's child view models by key, in the order added (used by 253's beeps view models).
 	/// </summary>
 	public class ChildViewModelCollection : IEnumerable<ViewModelBase>
 	{

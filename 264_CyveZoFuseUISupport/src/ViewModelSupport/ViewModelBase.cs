@@ -45,10 +45,10 @@ namespace CyveZo.Fuse.UI.Support.ViewModelSupport
 
 		public BindableCommandHash Commands { get; private set; }
 
-		/// <summary>The argument checks the view models make (written from 253's beeps view models' calls).</summary>
+		/// <summary>The argument checks the view models make.</summary>
 		protected CyveZo.Fuse.Common.Validation.ArgumentValidator Validator { get; } = new CyveZo.Fuse.Common.Validation.ArgumentValidator();
 
-		/// <summary>The view models of the screen's parts, by key (written from 253's beeps view models' calls).</summary>
+		/// <summary>The view models of the screen's parts, by key.</summary>
 		protected ChildViewModelCollection ChildViewModels { get; } = new ChildViewModelCollection();
 
 		public virtual void AddChildViewModel(string key, ViewModelBase viewModel)
@@ -57,7 +57,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModelSupport
 		}
 
 		/// <summary>
-		/// Whether the view model shows features of the side (written from 253's beeps view models, which add theirs to
+		/// Whether the view model shows features of the side (253's beeps view models add theirs to
 		/// this): when one of its child view models does.
 		/// </summary>
 		protected virtual bool HasFeaturesOnSide(EarSide side)
