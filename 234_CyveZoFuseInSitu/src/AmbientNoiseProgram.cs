@@ -9,8 +9,8 @@ namespace CyveZo.Fuse.InSitu
     /// <summary>
     /// A sound-processing program started on one instrument for the environment task: each read asks
     /// the instrument's classifier to measure the room, then its noise, power and environment
-    /// monitors are read. Written from EnvironmentTask's calls after the other generation's
-    /// noise-evaluation program; a monitor the program does not have reads as 0.
+    /// monitors are read. EnvironmentTask uses it;
+    /// a monitor the program does not have reads as 0.
     /// </summary>
     public class AmbientNoiseProgram : IDisposable
     {
