@@ -1,4 +1,4 @@
--- The stand-alone database (version 1.2) as the domain's mapped records read and write it, in its plainest form:
+-- The stand-alone database (version 1.2) as the domain's mapped records read and write it:
 -- one table per record (TPatient, TSession, TAudiogram, TCurve, TCurvePoint, TFittingStorage) and MetaData's version.
 CREATE TABLE MetaData (Version NVARCHAR(20) NOT NULL);
 INSERT INTO MetaData (Version) VALUES ('1.2.0.0');
