@@ -363,10 +363,10 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// </summary>
         private ObjectName GetObjectName(object txtObject)
         {
-            ObjectName tmp = null;
-            if (txtObject is ObjectName) { tmp = (ObjectName)txtObject; }
-            else if (txtObject is string) { tmp = new ObjectName(); tmp.StringValue = (string)txtObject; }
-            return tmp;
+            ObjectName objectName = null;
+            if (txtObject is ObjectName) { objectName = (ObjectName)txtObject; }
+            else if (txtObject is string) { objectName = new ObjectName(); objectName.StringValue = (string)txtObject; }
+            return objectName;
         }
 
         #endregion
