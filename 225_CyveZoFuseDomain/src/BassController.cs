@@ -1088,24 +1088,24 @@ namespace CyveZo.Fuse.Domain
         {
             slot = null;
             env = null;
-            Environment temp = null;
+            Environment foundEnvironment = null;
 
-            // temp is assigned inside the predicate, so after Find it holds the environment of the
+            // foundEnvironment is assigned inside the predicate, so after Find it holds the environment of the
             // matched slot. A virtual slot is tried only when no real slot matches.
             slot = product.AvailablePrograms.Find(s =>
                       {
-                          temp = s.Environments.FirstOrDefault(e => e.Features.Values.Contains(feature) && e.IsAvailable);
-                          return temp != null;
+                          foundEnvironment = s.Environments.FirstOrDefault(e => e.Features.Values.Contains(feature) && e.IsAvailable);
+                          return foundEnvironment != null;
                       });
             if (slot == null)
             {
                 slot = product.VirtualPrograms.Find(s =>
                     {
-                        temp = s.Environments.FirstOrDefault(e => e.Features.Values.Contains(feature) && e.IsAvailable);
-                        return temp != null;
+                        foundEnvironment = s.Environments.FirstOrDefault(e => e.Features.Values.Contains(feature) && e.IsAvailable);
+                        return foundEnvironment != null;
                     });
             }
-            env = temp;
+            env = foundEnvironment;
         }
 
 		private void UpdatePassiveSlot(int index, Environment env, Feature feature, ProgramSlots passiveSlots)

@@ -55,9 +55,9 @@ namespace CyveZo.Fuse.Domain
         /// </summary>
         public void SwitchActiveProduct(EarSide side)
         {
-            ActiveProduct temp = GetTempProduct(side);
+            ActiveProduct tempProduct = GetTempProduct(side);
             ActiveProduct active = GetActiveProduct(side);
-            ActiveProductsMap[side] = temp;
+            ActiveProductsMap[side] = tempProduct;
             if (side == EarSide.LEFT_EAR)
             {
                 TempActiveProductLeft = active;

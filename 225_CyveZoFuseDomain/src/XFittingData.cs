@@ -331,10 +331,10 @@ namespace CyveZo.Fuse.Domain
                 EVFT evft = feature as EVFT;
                 try
                 {
-                    string[] temp = Utils.ConvertStringToArray(value);
+                    string[] evftValues = Utils.ConvertStringToArray(value);
                     // Any element that fails to convert makes the whole array fail. The handler
                     // then runs and the previous EVFT value stays.
-                    evft.Value = temp.Select(p => Convert.ToInt32(p)).ToArray();
+                    evft.Value = evftValues.Select(p => Convert.ToInt32(p)).ToArray();
                 }
                 catch (Exception err)
                 {
