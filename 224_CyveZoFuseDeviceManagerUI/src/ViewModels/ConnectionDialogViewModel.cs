@@ -695,7 +695,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             // Populate the RunTime strings with their corresponding values.
             AddStrings(typeof(RunTimeStringIDs));
 
-            // Set the window title and the WW-2674
+            // Set the window title
             UpdateWindowTitle(initialState);
 
             // The dialog starts with manual sizing rather than sizing to its content.
@@ -877,7 +877,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         }
 
         /// <summary>
-        /// WW-5492, To set window title according to current Connection State,
+        /// To set window title according to current Connection State,
         /// Update window title when connection state was updated from state machine.
         /// Connection state enum contains states which are remain subset of
         /// 'Connection' tab and 'Reconfigure' tab.
@@ -950,7 +950,6 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// <returns>Window title.</returns>
         private ObjectName SetCalibrateDFSWindowTitle()
         {
-            // WW-7947
             ObjectName windowTitle = GetString(RunTimeStringIDs.CalibrateDFS);
             // The logging suffix is only added when a session exists and reports DFS logging as
             // enabled.
@@ -988,7 +987,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             if (ConnectionViewModelState != null)
             {
-                // TD-19782: Dialog OK is valid for the Select Instruments (CommunicationDevices) and for DFS in express mode
+                // Dialog OK is valid for the Select Instruments (CommunicationDevices) and for DFS in express mode
                 if (ConnectionViewModelState.ConnectionState == ConnectionViewModelStates.CommunicationInterface ||
                     (ConnectionViewModelState.ConnectionState == ConnectionViewModelStates.DFS && ConnectionDFSViewModel != null &&
                      ConnectionDFSViewModel.IsInExpressMode))
