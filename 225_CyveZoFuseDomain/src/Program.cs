@@ -2049,7 +2049,6 @@ namespace CyveZo.Fuse.Domain
             if (_Product == null)
                 throw new NullReferenceException("The product for this program is null");
 
-            //Changes made for defect 7194
             bool isFrameworkDirty = GetIsDirty(DirtyFlag.Framework);
 
             if (_FrameWorkController != null)
@@ -2761,7 +2760,6 @@ namespace CyveZo.Fuse.Domain
             }
             if (newInitialGains.Count > 0)
             {
-                // For RISE-4605
                 MakeGainsWithinCR(ref newInitialGains);
                 InitialGains = newInitialGains;
                 // This must run after InitialGains is set, because it either seeds Responses from
@@ -3199,7 +3197,7 @@ namespace CyveZo.Fuse.Domain
         /// <summary>
         /// This method does not tell you if the gain clamping curve is actually applied to the 
         /// currently running prorgam.  It can be that the prorgam gain did not exceed the MSG values.
-        /// Use this check when you want to know if the user has it enabled and the product supports it. (NOAH-8862 & NOAH-8902)
+        /// Use this check when you want to know if the user has it enabled and the product supports it.
         /// </summary>
         /// <returns>boolean indicating if the gain clamping curve would be applied if the app called Gains.AppsMSGLimitTotalResponse(p.MSGClampingCurve, false)</returns>
         public bool IsGainClampingEnabled()

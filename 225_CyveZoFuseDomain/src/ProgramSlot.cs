@@ -308,7 +308,7 @@ namespace CyveZo.Fuse.Domain
                             // environment both fail. Environments[0] throws when the slot has no
                             // environments. The chosen entry is used even if it is invisible or
                             // unavailable.
-                            Program.Environment = Environments[0];           // Fix Defect 985 or whatever environment property is in the slot (may not be!!!) 
+                            Program.Environment = Environments[0];           // or whatever environment property is in the slot (may not be!!!) 
                         }
                     }
 
