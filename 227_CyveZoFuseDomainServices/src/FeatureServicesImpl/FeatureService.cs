@@ -96,7 +96,7 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl
             {
                 return value;
             }
-            // Fixed #2336 - Added try/catch around convert change type.  Some features values are null
+            // Added try/catch around convert change type.  Some features values are null
             // this ensures the UI does not crash if the feature has a null value
             // If the feature's value is IConvertible, attempt to cast it with ChangeType.
             // Otherwise, it will attempt a straight cast if the type checks.
