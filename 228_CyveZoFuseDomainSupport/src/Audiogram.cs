@@ -410,7 +410,7 @@ namespace CyveZo.Fuse.DomainSupport
 			//			whether values are assigned or not as a criteria for figuring out which curve of the 
 			//			three will be selected as the user curve once loading an audiogram.
 			// This change, enables the process of copying between curves only for the assigned values.
-			// This relates to the Release v2.2 FND ticket #23046 (not assigned audiogram points will be handled as assigned).
+			// Otherwise not assigned audiogram points would be handled as assigned.
 			BoneConduction.CopyAssignedValues(source.BoneConduction);
 			MostComfortable.CopyAssignedValues(source.MostComfortable);
 			// The indexer is used here instead of the AirConduction and LoudnessDiscomfort
