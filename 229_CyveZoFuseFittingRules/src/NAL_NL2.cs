@@ -463,7 +463,7 @@ namespace CyveZo.Fuse.FittingRules
 
             if (curveTmp != null && curveTmp.AssignedFrequencies.Count() > 0)
             {
-                //Hack for Defect 909: Aligned with NAL DLL:  
+                //Hack: Aligned with NAL DLL:  
                 //Values above or below limits are hard set, other values are missing
                 foreach (double frequency in FittingRuleConstants.TargetFrequencies)
                 {
