@@ -272,7 +272,7 @@ namespace CyveZo.Fuse.Hosts
                     // loading goes on.
                     if (leftItem != null  &&  rightItem != null)
                     {
-                        //  Bug #51663:  Ensure that the monaural fittings match
+                        //  Ensure that the monaural fittings match
                         if (leftItem.LastModifiedDate != rightItem.LastModifiedDate)
                         {
                             ExceptionHandler.HandleException(new DFuseException("Mismatched Fitting Data", ExceptionSeverity.Critical, 42));
@@ -541,7 +541,7 @@ namespace CyveZo.Fuse.Hosts
                 #region create a new audiogram
 
                 //  create a new Patient Audiogram if necessary
-                //  Bug #36494 - Audiogram (and Notes) data not saved against available session 
+                //  so that Audiogram (and Notes) data is saved against the available session
 
                 var isNewAudiogram = false;
 
