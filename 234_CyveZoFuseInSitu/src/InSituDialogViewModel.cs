@@ -1422,7 +1422,7 @@ namespace CyveZo.Fuse.InSitu
             IInSituController controller = GetController(side);
             IInSituController prevController = GetController(prevSide);
 
-            // Stop tone on side changed (Bug 9843)
+            // Stop tone on side changed
             if (prevController != null)
                 prevController.StopTone();
 
