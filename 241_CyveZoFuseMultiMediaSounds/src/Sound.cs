@@ -79,7 +79,6 @@ namespace CyveZo.Fuse.MultiMediaSounds
         /// <summary>
         /// Contains a list of environments in which this sound should be available. Environments are the ones that have common and specific sound files. That is 
         /// normal,custom etc. It will completely ignore predefined environment eg Groups and Sets and all that.
-        /// Added by FUS-1898.
         /// </summary>
         public List<string> Environments { get; set; }
 
