@@ -89,7 +89,6 @@ namespace CyveZo.Fuse.UI.CustomControls
         
         private void Show_HLSim(object sender, RoutedEventArgs e)
         {
-            // covering the issue FIT-3804
             _IsExpanderInCall = true;
 
             // Width is raised before MinWidth so Width never sits below the new minimum between
@@ -101,13 +100,11 @@ namespace CyveZo.Fuse.UI.CustomControls
             audiogramChart.Margin = new Thickness(0, 0, 39, 0);
             _IsExpanded = true;
 
-            // covering the issue FIT-3804
             _IsExpanderInCall = false;
         }
 
         private void Hide_HLSim(object sender, RoutedEventArgs e)
         {
-            // covering the issue FIT-3804
             _IsExpanderInCall = true;
 
             // MinWidth is lowered first so Width can drop by 350 without being held at the old
@@ -119,7 +116,6 @@ namespace CyveZo.Fuse.UI.CustomControls
             audiogramChart.Margin = new Thickness(0);
             _IsExpanded = false;
 
-            // covering the issue FIT-3804
             _IsExpanderInCall = false;
         }
 
@@ -146,7 +142,6 @@ namespace CyveZo.Fuse.UI.CustomControls
         {
             base.OnRenderSizeChanged(sizeInfo);
 
-            // covering the issue FIT-3804
             if (_IsExpanderInCall)
                 return;
 

@@ -9,7 +9,7 @@ namespace CyveZo.Fuse.UI.CustomControls
     public class RoundedWindow : Window
     {
         public CornerRadius BorderRadius { get; set; }
-        // TT #24045 - In support for dialogs, disable the glass effect if there is another dialog already up on the main screen.          
+        // In support for dialogs, disable the glass effect if there is another dialog already up on the main screen.          
 
         protected bool AppliedEffectOnMainWindow { get; set; }
 
@@ -46,7 +46,6 @@ namespace CyveZo.Fuse.UI.CustomControls
 
             return base.ShowDialog();
         }
-        // End TT #24045
 
 
         // Only handles the initialize one time.
@@ -113,7 +112,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             this.ApplyEffectOnMainWindow();
         }
 
-        // TT #24045 - In support for dialogs, disable the glass effect if there is another dialog already up on the main screen.          
+        // In support for dialogs, disable the glass effect if there is another dialog already up on the main screen.          
         protected virtual void ApplyEffectOnMainWindow()
         {
             if(this.Owner != null)
@@ -141,6 +140,5 @@ namespace CyveZo.Fuse.UI.CustomControls
                 }
             }
         }
-        // End TT #24045
   }
 }
