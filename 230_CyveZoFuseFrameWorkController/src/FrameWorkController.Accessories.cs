@@ -774,7 +774,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     if (state == ActiveProductState.Disconnected)
                     {
                         _Session.CanConnect = true;
-                        // #26296: Make sure one side is disconnected, other connected for override scenario
+                        // Make sure one side is disconnected, other connected for override scenario
                         _Session.IsOneSideConnectedOneSideDisconnected =
                           _Session.IsBinaural &&
                           ((_Session.ActiveProductLeft.IsConnected &&

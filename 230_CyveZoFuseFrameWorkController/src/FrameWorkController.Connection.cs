@@ -477,7 +477,7 @@ namespace CyveZo.Fuse.FrameWorkController
 							// remains. A device that stays flagged is connected but not started.
 							if (doNotBootFlag == FuseDoNotBootFlag.BootOk)
 							{
-								// Bug 52 - Update pocket talker brand name if it is different.
+								// Update pocket talker brand name if it is different.
 								UpdateBLEBrandNameFromSession(side);
 
 								// Bootup device and prepare device for use
@@ -533,7 +533,7 @@ namespace CyveZo.Fuse.FrameWorkController
 						
 						instrument.StartCommunicationMonitoring();
 
-						// bug 14076 LL: only Bootup adds audiogram cache. when switching therapeutic and non therapeutic device, 
+						// only Bootup adds audiogram cache. when switching therapeutic and non therapeutic device, 
 						// this cache is not removed untill disconnect. Bootup of non therapeutic device calls calculator for insitu,
 						// which add insitu to audigram cache when using insitu LL. Later, when switcing to therapeutic device, 
 						//  disabled insitu check after comparing audiograms on left and right device ignores disabled 
@@ -544,7 +544,7 @@ namespace CyveZo.Fuse.FrameWorkController
 						}
 					}
 
-					// Bug 56: Assign/switch drivers for One Active Product Scenario
+					// Assign/switch drivers for One Active Product Scenario
 					// This case applies to having On Left, On Right or Both as the ADL Tier.  After connecting to one side
 					// and there is another FS client, tell Binaural FS to auto select the other side.
 					// NOTE: This check must be placed here so the Session.IsBinaural will now have 2 product mappings!
@@ -698,7 +698,7 @@ namespace CyveZo.Fuse.FrameWorkController
 		/// </summary>
 		public void VerifyConnectionState()
 		{
-			// bug 13509: the system does not  monitor wireless deivces, it relys of the hearing instruments square waves see WirelessReconnectProcessCompleted.
+			// The system does not  monitor wireless deivces, it relys of the hearing instruments square waves see WirelessReconnectProcessCompleted.
 			if (_Session.IsBinaural)
 			{
 				if (_Session.ActiveProductRight.IsConnected && !_Session.ActiveProductLeft.IsConnected)
@@ -746,7 +746,7 @@ namespace CyveZo.Fuse.FrameWorkController
 			EarSide side = _Session.GetConnectedSide();
 			if (side != EarSide.NO_EARS)
 			{
-				// For Bug 56: FS2006 FW: Check that LEDs are synchronized with App Connections: Double Mono Case.
+				// Check that LEDs are synchronized with App Connections: Double Mono Case.
 				// In the case of wired connection, the other sides LEDs should be flagged with Error and this one is Connected
 				_DeviceManager.FittingDongleSetLedStatus(side, FittingDongleStatus.ConnectedHicHip);
 				// Reset the Opposite Side
@@ -824,7 +824,7 @@ namespace CyveZo.Fuse.FrameWorkController
 						// When neither side qualified, the combined side is None.
 						this._DeviceManager.FittingDongleSetLedStatus(side, FittingDongleStatus.ConnectedHicHip);
 
-						// Bug 14270: FS2006 SW: When you unplug the right side, you should not be able to re-connect until after you plug in the right side. This is the MONAURAL case
+						// When you unplug the right side, you should not be able to re-connect until after you plug in the right side. This is the MONAURAL case
 						// Exception: Non Wireless Dongle and HI has been unavailable for a while. The active product state is InstrumentNotFound when we plugin dongle.
 						_Session.SetCanConnect();
 					}
@@ -848,7 +848,7 @@ namespace CyveZo.Fuse.FrameWorkController
 			if (activeProduct != null && instrument != null)
 			{
 
-				// Bug 14275: In the disconnect or error reset case all the synchronized data will be synchronized appropriately.
+				// In the disconnect or error reset case all the synchronized data will be synchronized appropriately.
 				// The disable / enabled state will still be Reversed.  Here we answer the Hi Mask so the device is not masked.
 				if (activeProduct.IsConnected == false)
 				{
@@ -882,7 +882,7 @@ namespace CyveZo.Fuse.FrameWorkController
 		{
 			this.DeviceManager.FittingDongleSetLedStatus(earSide, FittingDongleStatus.RedBlink);
 
-			// Only wired connections should be affected, bug 13810: On Monaural wired connections, a left device connection and left device removed then wired HI can not reconnect.
+			// Only wired connections should be affected: otherwise, on Monaural wired connections, a left device connection and left device removed then wired HI can not reconnect.
 			if (GetInstrumentObject(earSide) != null)
 			{
 				if (_Session.CommDevicePreference.Value.ID != "FittingDongle:0")

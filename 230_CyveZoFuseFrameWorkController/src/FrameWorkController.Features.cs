@@ -963,7 +963,6 @@ namespace CyveZo.Fuse.FrameWorkController
 
         #endregion
         
-        // RDS AT-240537
         private bool IsSameCouplerValue(string currentValueSet, string allowedValue)
         {
             // The two strings match when both contain the same coupler token. ToUpper makes the

@@ -513,7 +513,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
           if (apLeft != null)
           {
-            // CR#1003 - Getting the config value. this is used in the transfer settings to domain to update the Host data application. 
+            // Getting the config value. this is used in the transfer settings to domain to update the Host data application. 
             // This is required for the ALL around id value to be updated.
             do_assm.Feature configFeatureLeft = apLeft.HIFeatures["CorfigConfiguration"];
             if (configFeatureLeft != null && configFeatureLeft.Value != null)
@@ -589,7 +589,7 @@ namespace CyveZo.Fuse.FrameWorkController
           // by it.
           _Session.InitializeParamsAfterLoadFromHost();
 
-          // CR#6159, to avoid the programsUids from being delete when call Program.Reset in .Equals function
+          // To avoid the programsUids from being delete when call Program.Reset in .Equals function
           // after tryit clear dirty flag
           if ((apLeft != null) && (!apLeft.IsConnected))
           {
@@ -658,7 +658,7 @@ namespace CyveZo.Fuse.FrameWorkController
           comprefvalue = ape.ProgramInterface;
         }
       }
-      //CR 5429 - Only do this when there is no active connection.  This will only be done for LFH been called from DM.
+      //Only do this when there is no active connection.  This will only be done for LFH been called from DM.
       //If an instrument is already connected, the communication type will already been updated by the service callback.
       if (!string.IsNullOrEmpty(comprefvalue) && !HaveDevicesAlreadyConnected())
       {

@@ -398,7 +398,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     }
                 }
 
-                //Bug7099 - LF Bass Boost fix
+                //LF Bass Boost fix
                 if (slot.Program.Environment.Features.ContainsKey("JALLERIX.LFBassboost"))
                 {
                     Feature lfBassBoostFeature = slot.Program.Environment.Features["JALLERIX.LFBassboost"];
@@ -410,7 +410,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     }
                 }
 
-                //Bug7100 - TSG Profile fix
+                //TSG Profile fix
                 if (slot.Program.Environment.Features.ContainsKey("TSG.Profile"))
                 {
                     Feature tsgProfileFeature = slot.Program.Environment.Features["TSG.Profile"];
@@ -523,7 +523,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     }
                 }
 
-                //Bug7099 - LF Bass Boost fix
+                //LF Bass Boost fix
                 if (slot.Program.Environment.Features.ContainsKey("JALLERIX.LFBassboost"))
                 {
                     Feature lfBassBoostFeature = slot.Program.Environment.Features["JALLERIX.LFBassboost"];
@@ -535,7 +535,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     }
                 }
 
-                //Bug7100 - TSG Profile fix
+                //TSG Profile fix
                 if (slot.Program.Environment.Features.ContainsKey("TSG.Profile"))
                 {
                     Feature tsgProfileFeature = slot.Program.Environment.Features["TSG.Profile"];
