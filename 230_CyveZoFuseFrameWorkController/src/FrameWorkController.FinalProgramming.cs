@@ -553,7 +553,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 // 118126: suppress restart the device to make settings take effect. since 2.17
                 // but add that unconditional restart back. since 2.19
-                if (!_Session.IsInTestMode) //PBI 097: Blocked the feature if we are in testmode(User Story)
+                if (!_Session.IsInTestMode) //Blocked the feature if we are in testmode
                 {
                     // Started without waiting, so the restart can still be running after this
                     // method returns.
