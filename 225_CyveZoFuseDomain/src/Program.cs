@@ -676,14 +676,14 @@ namespace CyveZo.Fuse.Domain
                 {
                     foreach (SysCurve curve in _InitialMPO)
                     {
-                        SysCurve tempCurve = curve.Clone();
+                        SysCurve mpoCurve = curve.Clone();
                         if (FittingRule != null && FittingRule.CouplerMPOOffsets != null &&
                             FittingRule.CouplerMPOOffsets.AssignedFrequencies.Count > 0)
                         {
-                            tempCurve.Add(FittingRule.CouplerMPOOffsets);
+                            mpoCurve.Add(FittingRule.CouplerMPOOffsets);
                         }
-                        tempCurve.Type = CurveTypes.TargetMPO;
-                        mpoCurvesToApply.Add(tempCurve);
+                        mpoCurve.Type = CurveTypes.TargetMPO;
+                        mpoCurvesToApply.Add(mpoCurve);
                     }
                 }
                 return mpoCurvesToApply;
@@ -717,14 +717,14 @@ namespace CyveZo.Fuse.Domain
                 {
                     foreach (var curve in _Product.MaxMPOValues)
                     {
-                        SysCurve tempCurve = curve.Clone();
+                        SysCurve mpoCurve = curve.Clone();
                         if (FittingRule != null && FittingRule.CouplerMPOOffsets != null &&
                             FittingRule.CouplerMPOOffsets.AssignedFrequencies.Count > 0)
                         {
-                            tempCurve.Add(FittingRule.CouplerMPOOffsets);
+                            mpoCurve.Add(FittingRule.CouplerMPOOffsets);
                         }
-                        tempCurve.Type = CurveTypes.TargetMPO;
-                        MaxMPOCurvesToApply.Add(tempCurve);
+                        mpoCurve.Type = CurveTypes.TargetMPO;
+                        MaxMPOCurvesToApply.Add(mpoCurve);
                     }
                 }
                 return MaxMPOCurvesToApply;
@@ -741,14 +741,14 @@ namespace CyveZo.Fuse.Domain
                 CurveCollection MPOCurvesToApply = new CurveCollection();
                 foreach (var curve in MPO)
                 {
-                    SysCurve tempCurve = curve.Clone();
+                    SysCurve mpoCurve = curve.Clone();
                     if (FittingRule != null && FittingRule.CouplerMPOOffsets != null &&
                         FittingRule.CouplerMPOOffsets.AssignedFrequencies.Count > 0)
                     {
-                        tempCurve.Add(FittingRule.CouplerMPOOffsets);
+                        mpoCurve.Add(FittingRule.CouplerMPOOffsets);
                     }
-                    tempCurve.Type = CurveTypes.TargetMPO;
-                    MPOCurvesToApply.Add(tempCurve);
+                    mpoCurve.Type = CurveTypes.TargetMPO;
+                    MPOCurvesToApply.Add(mpoCurve);
                 }
                 return MPOCurvesToApply;
             }
