@@ -456,24 +456,24 @@ namespace CyveZo.Fuse.FittingRules
                 return;
             }
 
-            SysCurve curveTmp = curveMeasured.Clone();
-            curveTmp.Type = CurveTypes.AirConduction; //Hack
+            SysCurve airConductionCurve = curveMeasured.Clone();
+            airConductionCurve.Type = CurveTypes.AirConduction; //Hack
 
             SysCurve targetCurve = new SysCurve(FittingRuleConstants.TargetFrequencies, CurveTypes.Undefined, InputLevels.Undefined);
 
-            if (curveTmp != null && curveTmp.AssignedFrequencies.Count() > 0)
+            if (airConductionCurve != null && airConductionCurve.AssignedFrequencies.Count() > 0)
             {
                 //Hack: Aligned with NAL DLL:  
                 //Values above or below limits are hard set, other values are missing
                 foreach (double frequency in FittingRuleConstants.TargetFrequencies)
                 {
-                    if (curveTmp.AssignedFrequencies.Contains(frequency))
+                    if (airConductionCurve.AssignedFrequencies.Contains(frequency))
                     {
-                        targetCurve[frequency] = Math.Min(Math.Max(curveTmp[frequency], -10d), 130d);
+                        targetCurve[frequency] = Math.Min(Math.Max(airConductionCurve[frequency], -10d), 130d);
                     }
                     else if (frequency <= 500d || frequency == 2000) //Only if NALInputFreqs
                     {
-                        targetCurve[frequency] = curveTmp[frequency];
+                        targetCurve[frequency] = airConductionCurve[frequency];
                     }
                 }
 
