@@ -775,7 +775,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             // With no stored version, or a version with fewer than three dot-separated fields, the
             // vent value is taken as is.
-            bool flag = true;
+            bool isOKToSetVent = true;
             string software = (string)GetFittingSoftWareDataItem(side, "FittingSoftwareData.ProgrammingSoftware");
             string value = (string)GetFittingSoftWareDataItem(side, "FittingSoftwareData.ProgrammingSoftwareVersion");
             if (!string.IsNullOrEmpty(value))
@@ -792,16 +792,16 @@ namespace CyveZo.Fuse.FrameWorkController
                         // For "DV" software any minor of 1 or more allows the instrument vent
                         // value; for all other software the minor must be 5 or more, so "2.4.1"
                         // gives false and forces the old vent mapping.
-                        flag = val >= 1;
+                        isOKToSetVent = val >= 1;
                     }
                     else
                     {
-                        flag = val > 4;
+                        isOKToSetVent = val > 4;
                     }
                 }
             }
 
-            return flag;
+            return isOKToSetVent;
         }
 
         private string GetOldMappedVentValue(string valueFromInstrument)

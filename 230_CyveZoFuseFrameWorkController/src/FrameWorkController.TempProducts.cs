@@ -117,28 +117,28 @@ namespace CyveZo.Fuse.FrameWorkController
                 _LeftDevice = _Session.GetDeviceInfoFromActiveProduct(EarSide.LEFT_EAR);
             }
 
-            List<DetectedDeviceInformation> temp = new List<DetectedDeviceInformation>();
+            List<DetectedDeviceInformation> devicesToDetect = new List<DetectedDeviceInformation>();
 
             // Only sides that have an active product which is currently disconnected are queued
             // for detection, and their found flag is reset.
             if (_LeftDevice != null && _Session.ActiveProductLeft != null && !_Session.ActiveProductLeft.IsConnected)
             {
-                temp.Add(_LeftDevice.Value);
+                devicesToDetect.Add(_LeftDevice.Value);
                 _LeftFound = false;
             }
             if (_RightDevice != null && _Session.ActiveProductRight != null && !_Session.ActiveProductRight.IsConnected)
             {
-                temp.Add(_RightDevice.Value);
+                devicesToDetect.Add(_RightDevice.Value);
                 _RightFound = false;
             }
 
-            if (temp.Any())
+            if (devicesToDetect.Any())
             {
                 // The handlers are attached before DetectAsync so that no detection event is
                 // missed.
                 DeviceManager.DeviceDetected += DeviceManager_DeviceDetected;
                 DeviceManager.DetectProcessCompleted += DeviceManager_DetectProcessCompleted;
-                DeviceManager.DetectAsync(temp, DISCOVERYTIME, EarSide.NO_EARS, true);
+                DeviceManager.DetectAsync(devicesToDetect, DISCOVERYTIME, EarSide.NO_EARS, true);
             }
             else
             {
