@@ -1064,11 +1064,11 @@ namespace CyveZo.Fuse.Hosts
             if (!IsRemAvailable(driver))
             {
                 // Find available driver
-                foreach (RemDriverType temp in Enum.GetValues(typeof(RemDriverType)))
+                foreach (RemDriverType driverType in Enum.GetValues(typeof(RemDriverType)))
                 {
-                    if (IsRemAvailable(temp))
+                    if (IsRemAvailable(driverType))
                     {
-                        driver = temp;
+                        driver = driverType;
                         break;
                     }
                 }
