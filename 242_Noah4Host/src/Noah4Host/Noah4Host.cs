@@ -1361,7 +1361,7 @@ namespace Noah4Host
                     // Get the generic description and insert the brand and product names
                     String strActionDesc = GetString(LocalStrings.SelectionActionDesc);
                     String strEar = side == EarSide.LEFT_EAR ? GetString(LocalStrings.Left) : GetString(LocalStrings.Right);
-                    String temp = string.Format(strActionDesc, _Brand, hifitSelection.ProductStore.ProductName, strEar);
+                    String description = string.Format(strActionDesc, _Brand, hifitSelection.ProductStore.ProductName, strEar);
 
                     Int16 format = (Int16)DataTypeFormat.Format100;
                     Int16 code = (side == EarSide.LEFT_EAR) ? Constants.SelectionDataLeft : Constants.SelectionDataRight;
@@ -1374,7 +1374,7 @@ namespace Noah4Host
                             Format = format,
                             Code = code
                         },
-                        Description = temp
+                        Description = description
                     };
 
                     selectionAction.SetPublicData(data);
