@@ -89,24 +89,24 @@ namespace CyveZo.Fuse.Support
                 Initialize();
             }
 
-            DFuseException temp;
+            DFuseException dfuseException;
 
             if (exception is DFuseException)
             {
-                temp = (DFuseException)exception;
+                dfuseException = (DFuseException)exception;
             }
             else
             {
                 // Non-DFuse exceptions are wrapped so logging and the severity check see one type.
-                temp = DFuseException.Cast(exception);
+                dfuseException = DFuseException.Cast(exception);
             }
 
-            OnLog(temp);
+            OnLog(dfuseException);
 
             // Only exceptions of Unhandled severity show the dialog, and only when ShowUI was set.
-            if (showUI && temp.Severity==ExceptionSeverity.Unhandled)
+            if (showUI && dfuseException.Severity==ExceptionSeverity.Unhandled)
             {
-                ShowException(temp, new EventArgs());
+                ShowException(dfuseException, new EventArgs());
             }
         }
 
