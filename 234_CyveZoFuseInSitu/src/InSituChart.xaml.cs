@@ -1351,8 +1351,8 @@ namespace CyveZo.Fuse.InSitu
 
                 if (curve.AssignedFrequencies.Contains(freq))
                 {
-                    double val2 = curve[freq];
-                    val = double.IsNaN(val2) ? string.Empty : val2.ToString();
+                    double curveValue = curve[freq];
+                    val = double.IsNaN(curveValue) ? string.Empty : curveValue.ToString();
                 }
 
                 TextBlock tb = new TextBlock();

@@ -131,11 +131,11 @@ namespace CyveZo.Fuse.InSitu
                 if (_InSituProgram != null && _InSituProgram.DoesPropertyExistOnProgram("InSitu.ToneFrequency"))
                 {
                     var readFreq = _InSituProgram.GetPropertyObject("InSitu.ToneFrequency").Get();
-                    var tmpResult = readFreq.ToString();
+                    var frequencyText = readFreq.ToString();
 
                     // Maps the device string back to its number; an unknown string leaves the 1000
                     // default.
-                    var kvp = _ToneFrequencyIDs.FirstOrDefault(tf => tf.Value == tmpResult);
+                    var kvp = _ToneFrequencyIDs.FirstOrDefault(tf => tf.Value == frequencyText);
 
                     // The default pair has key 0 and a null value, so it can never equal a table
                     // entry.
