@@ -387,7 +387,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                         linePen = defaultValuePen;
                     }
 
-                    double blah = Math.Abs(actualValue) * scale +
+                    double lineTop = Math.Abs(actualValue) * scale +
                         this.TrackBackgroundHeight;
                     // Horizontal offset from the left end, counted from Minimum in both modes.
                     double z = d - this.Minimum;
@@ -395,8 +395,8 @@ namespace CyveZo.Fuse.UI.CustomControls
                     // ReservedSpace / 2 indents the first tick, matching the split used for avg.
                     double y = (avg * z + this.ReservedSpace / 2.0);
 
-                    // y is used as the X coordinate and blah as the top of the line.
-                    Point a = new Point(y, blah);
+                    // y is used as the X coordinate and lineTop as the top of the line.
+                    Point a = new Point(y, lineTop);
                     // The bottom end sits a fixed 8 units above the bottom edge, independent of
                     // TrackBackgroundHeight.
                     Point b = new Point(y, _RenderHeight - 8.0);

@@ -319,18 +319,18 @@ namespace CyveZo.Fuse.UI.CustomControls
                         if (sendingValueRight != null &&
                             ((isRightNonTop || !(isRightNonTop || isLeftNonTop))))
                         {
-                            ObjectName tempObj = sendingValueRight.FeatureValueRealTimeName;
+                            ObjectName realTimeName = sendingValueRight.FeatureValueRealTimeName;
                             // A name is taken only if it has text and a positive StringID;
                             // otherwise the previous choice, null, stands.
-                            if (tempObj != null && !string.IsNullOrEmpty(tempObj.StringValue) && tempObj.StringID > 0)
+                            if (realTimeName != null && !string.IsNullOrEmpty(realTimeName.StringValue) && realTimeName.StringID > 0)
                             {
                                 backValueName = sendingValueRight.FeatureValueRealTimeName;
                             }
                         }
                         else if (isLeftNonTop && sendingValueLeft != null)
                         {
-                            ObjectName tempObj = sendingValueLeft.FeatureValueRealTimeName;
-                            if (tempObj != null && !string.IsNullOrEmpty(tempObj.StringValue) && tempObj.StringID > 0)
+                            ObjectName realTimeName = sendingValueLeft.FeatureValueRealTimeName;
+                            if (realTimeName != null && !string.IsNullOrEmpty(realTimeName.StringValue) && realTimeName.StringID > 0)
                             {
                                 backValueName = sendingValueLeft.FeatureValueRealTimeName;
                             }
@@ -346,16 +346,16 @@ namespace CyveZo.Fuse.UI.CustomControls
                     {
                         // Monaural fitting uses the default name; binaural uses the real-time
                         // name.
-                        ObjectName tempObj = sendingValueRight.FeatureValueDefaultName;
-                        if (tempObj != null && !string.IsNullOrEmpty(tempObj.StringValue) && tempObj.StringID > 0)
+                        ObjectName defaultName = sendingValueRight.FeatureValueDefaultName;
+                        if (defaultName != null && !string.IsNullOrEmpty(defaultName.StringValue) && defaultName.StringID > 0)
                         {
                             backValueName = sendingValueRight.FeatureValueDefaultName;
                         }
                     }
                     else if (sendingValueLeft != null)
                     {
-                        ObjectName tempObj = sendingValueLeft.FeatureValueDefaultName;
-                        if (tempObj != null && !string.IsNullOrEmpty(tempObj.StringValue) && tempObj.StringID > 0)
+                        ObjectName defaultName = sendingValueLeft.FeatureValueDefaultName;
+                        if (defaultName != null && !string.IsNullOrEmpty(defaultName.StringValue) && defaultName.StringID > 0)
                         {
                             backValueName = sendingValueLeft.FeatureValueDefaultName;
                         }

@@ -290,7 +290,7 @@ namespace CyveZo.Fuse.UI.CustomControls.StandaloneModeControl
            try
            {
                 
-             dsSADataUpdated tmpDsPatients;
+             dsSADataUpdated exportedPatients;
              
 
                 //Create a save file dialog
@@ -334,17 +334,17 @@ namespace CyveZo.Fuse.UI.CustomControls.StandaloneModeControl
                  myPatientList.Add(selected);
              }
 
-             tmpDsPatients = StandAloneModeControl.ExportPatients(myPatientList);
+             exportedPatients = StandAloneModeControl.ExportPatients(myPatientList);
                
               //Save the the list of the selected patients'data
-             tmpDsPatients.WriteXml(filename);
+             exportedPatients.WriteXml(filename);
              
            }
            catch (Exception ex)
            {
-                string tmpStr = "Error in SelectPatientVM::PerformSave" + Environment.NewLine;
-                tmpStr = tmpStr + "Failed to export Patients " + Environment.NewLine + ex.ToString();
-                Logger.LogData(tmpStr, false);
+                string message = "Error in SelectPatientVM::PerformSave" + Environment.NewLine;
+                message = message + "Failed to export Patients " + Environment.NewLine + ex.ToString();
+                Logger.LogData(message, false);
                 return;
            }
                         
