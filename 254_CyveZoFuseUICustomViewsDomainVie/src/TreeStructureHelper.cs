@@ -96,7 +96,7 @@ namespace CyveZo.Fuse.UI.CustomViews.DomainViewer
             {
                 // Same placeholder rule as GetPropertyValue: an indexed property gives
                 // "System.Object". A getter returning null leaves the name empty.
-                object tempObj = new object();
+                object propertyValue = new object();
                 ParameterInfo[] paramCollection = pInfo.GetIndexParameters();
 
                 if (paramCollection.Length == 0)
@@ -104,14 +104,14 @@ namespace CyveZo.Fuse.UI.CustomViews.DomainViewer
                     try
                     {
                         // Get value for current property name
-                        tempObj = pInfo.GetValue(instance, null);
+                        propertyValue = pInfo.GetValue(instance, null);
                     }
                     catch { }; //just carry on
                 }
 
-                if (tempObj != null)
+                if (propertyValue != null)
                 {
-                    suggestedName = tempObj.ToString();
+                    suggestedName = propertyValue.ToString();
                 }
             }
         }
