@@ -418,11 +418,11 @@ namespace CyveZo.Fuse.UI.FittingControls
         /// </summary>
         private void OnChangeStepSize(object value)
         {
-            var tempValue = 0;
+            var stepSize = 0;
             // The step is selected only if the value parses as a number. The preference is written
             // with the raw value either way.
-            if (int.TryParse(value.ToString(), out tempValue))
-                ChangeStepsList.ForEach(c => c.IsSelected = tempValue == c.Value);
+            if (int.TryParse(value.ToString(), out stepSize))
+                ChangeStepsList.ForEach(c => c.IsSelected = stepSize == c.Value);
             SetPerefrence(value);
         }
 
