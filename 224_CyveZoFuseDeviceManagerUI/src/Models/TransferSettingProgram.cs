@@ -55,8 +55,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.Models
 		{
 			get
 			{
-				var hasMismatch = Features.Any(t => t.State == TransferSettingStates.Mismatch);
-				return hasMismatch;
+				return Features.Any(t => t.State == TransferSettingStates.Mismatch);
 			}
 		}	
 	
