@@ -683,8 +683,7 @@ namespace CyveZo.Fuse.Domain
 		{
 			String strBinPath = ConfigMan.Instance.GetAppPreference("BinPath");
 			String strAccessoryUpdaterName = ConfigMan.Instance.GetAppPreference("AccessoryUpdater");
-			string path = Path.Combine(strBinPath, strAccessoryUpdaterName);
-			return path;
+			return Path.Combine(strBinPath, strAccessoryUpdaterName);
 		}
 
 		public void LaunchAccessoryUpdater()

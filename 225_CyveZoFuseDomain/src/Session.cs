@@ -446,8 +446,7 @@ namespace CyveZo.Fuse.Domain
 
         private PreferenceEnum GetPreferenceEnum(string prefID)
         {
-            var prefEnum = this.FindPreference(prefID) as PreferenceEnum;
-            return prefEnum;
+            return this.FindPreference(prefID) as PreferenceEnum;
         } // GetPreferenceEnum
         #endregion
 
