@@ -404,8 +404,7 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl
             IFeature left, right;
             left = Locator.FindFeature(featureId, EarSide.LEFT_EAR, programIndex);
             right = Locator.FindFeature(featureId, EarSide.RIGHT_EAR, programIndex);
-            var result = _FeatureValueComparer.AreFeatureValuesEqual(left, right);
-            return result;
+            return _FeatureValueComparer.AreFeatureValuesEqual(left, right);
         }
 
         /// <summary>
@@ -464,8 +463,7 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl
         /// </summary>
         private IFeature SafeFindFeature(string featureId, EarSide side, int? programIndex = null)
         {
-            var feature = Locator.FindFeature(featureId, side, programIndex) ?? new Domain.EmptyFeature();
-            return feature;
+            return Locator.FindFeature(featureId, side, programIndex) ?? new Domain.EmptyFeature();
         }
 
         #endregion

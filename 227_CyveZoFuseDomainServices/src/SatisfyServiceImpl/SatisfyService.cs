@@ -471,8 +471,7 @@ namespace CyveZo.Fuse.DomainServices.SatisfyServiceImpl
 			var completeness = GetSatisfyProgress(side);
 			// Integer arithmetic truncates; e.g. 224 duration at 30 percent progress gives 224 *
 			// 70 / 100 = 156.
-			var remainignDays = (assessedDays * (100 - completeness)) / 100;
-			return remainignDays;
+			return (assessedDays * (100 - completeness)) / 100;
 		}
 		/// <summary>
 		/// Get Active product
