@@ -780,8 +780,7 @@ namespace CyveZo.Fuse.Hosts
             }
 
 
-            var audiograms = ConvertSAAudiogramToAudiograms(_Patient.CurrentAudiogram);
-            return audiograms;
+            return ConvertSAAudiogramToAudiograms(_Patient.CurrentAudiogram);
         }
         
         /// <summary>
