@@ -163,8 +163,7 @@ namespace CyveZo.Fuse.InSitu
             if (_ProbabilityMonitorHistory.Count() == 0)
             {
                 // With no history a zero-filled array of seven entries is returned.
-                double[] Result = new double[7];
-                return Result;
+                return new double[7];
             }
 
             // Copied so that averaging does not overwrite the first recorded array.
