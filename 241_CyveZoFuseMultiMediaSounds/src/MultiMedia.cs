@@ -168,8 +168,7 @@ namespace CyveZo.Fuse.MultiMediaSounds
         {
             // Values is an empty list here, so lookups on the result return null instead of
             // throwing. ID stays 0 and Key stays empty.
-            SoundDimension dimension = new SoundDimension { Values = new List<SoundDimensionValue>() };
-            return dimension;
+            return new SoundDimension { Values = new List<SoundDimensionValue>() };
         }
     }
 }
