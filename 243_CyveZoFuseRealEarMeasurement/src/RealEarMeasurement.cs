@@ -446,8 +446,7 @@ namespace CyveZo.Fuse.RealEarMeasurement
                 var colleciton = curves.ToCurveCollection();
                 // The read back curves are reduced to the same power band configuration as
                 // written, so offsets apply to the matching levels.
-                var curveCollection = colleciton.ApplyPowerBands(_PowerBands);
-                return curveCollection;
+                return colleciton.ApplyPowerBands(_PowerBands);
             }
             throw new DFuseException(
                 "RemProgram.GetInstrumentGains: Did not get gains from the instrument.",
