@@ -835,8 +835,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 			Type t = p.GetType();
 			if (t.IsSubclassOf(typeof(Window)) || t == typeof(Window))
 			{
-				Window w = p as Window;
-				return w;
+				return p as Window;
 			}
 			else
 				return GetWindow(p);

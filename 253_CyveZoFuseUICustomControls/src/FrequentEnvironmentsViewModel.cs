@@ -233,8 +233,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 
         private PreferenceEnum GetPreferenceEnum(string prefID)
         {
-            PreferenceEnum ret = _Session.FindPreference(prefID) as PreferenceEnum;
-            return ret;
+            return _Session.FindPreference(prefID) as PreferenceEnum;
         }
 
         /// <summary>
