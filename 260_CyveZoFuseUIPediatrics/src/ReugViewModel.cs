@@ -112,8 +112,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
         {
             // The preference key "ReugTransducer" and the data-type name together pick the stored
             // setting for each ear.
-            var result = GetTransducerPreference(earSide, "ReugTransducer", this._RemType.ToString());
-            return result;
+            return GetTransducerPreference(earSide, "ReugTransducer", this._RemType.ToString());
         }
 
         protected override void TransducerLeft_PropertyChanged(object sender, PropertyChangedEventArgs e)
