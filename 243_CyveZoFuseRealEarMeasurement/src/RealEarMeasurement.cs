@@ -443,10 +443,10 @@ namespace CyveZo.Fuse.RealEarMeasurement
 
             if (curves != null)
             {
-                var colleciton = curves.ToCurveCollection();
+                var collection = curves.ToCurveCollection();
                 // The read back curves are reduced to the same power band configuration as
                 // written, so offsets apply to the matching levels.
-                return colleciton.ApplyPowerBands(_PowerBands);
+                return collection.ApplyPowerBands(_PowerBands);
             }
             throw new DFuseException(
                 "RemProgram.GetInstrumentGains: Did not get gains from the instrument.",
