@@ -54,12 +54,12 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.AuricalPlusImpl
         private readonly List<ModulationParameters> _Parameters = new List<ModulationParameters>();
         private readonly System.Random _Random = new System.Random();
         
-        private int _TurnTime = 10;
-        private int _MinOnTime = 160;
-        private int _MaxOnTime = 360;
-        private int _MinOffTime = 70;
-        private int _MaxOffTime = 130;
-        private int _OffLevel = -600;
+        private int _TurnTime = DefaultTurnTime;
+        private int _MinOnTime = DefaultMinOnTime;
+        private int _MaxOnTime = DefaultMaxOnTime;
+        private int _MinOffTime = DefaultMinOffTime;
+        private int _MaxOffTime = DefaultMaxOffTime;
+        private int _OffLevel = DefaultOffLevel;
         private int _Index = -1;
 
         public RandomStimulusModulator()
