@@ -395,7 +395,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             // Lines are counted by "\r\n" separators. Once five lines exist, Return is swallowed,
             // so a sixth line cannot be typed.
             string[] lines = tb.Text.Split(new string[] { "\r\n" }, StringSplitOptions.None);
-            if (lines.Count()>= 5)
+            if (lines.Count()>= _MaxLines)
             {
                 if (e.Key == System.Windows.Input.Key.Return)
                 {
@@ -411,10 +411,10 @@ namespace CyveZo.Fuse.UI.CustomControls
             string[] lines = tb.Text.Split(new string[] { "\r\n" }, StringSplitOptions.None);
             // Text with more than five lines, such as pasted text, is cut to its first five.
             // Setting Text raises TextChanged again, but it then has five lines and stops.
-            if (lines.Count() > 5)
+            if (lines.Count() > _MaxLines)
             {
                 string text = "";
-                for (int index = 0; index < 5; index++)
+                for (int index = 0; index < _MaxLines; index++)
                 {
                     if (text.Length > 0)
                     {
