@@ -544,7 +544,7 @@ namespace CyveZo.Fuse.FittingRules
             CreateSysCurveFromDoubleValues(ref targetCurve, targetData);
             // Gain targets fall back to 0 dB at every frequency. Output targets fall back to the
             // input level instead.
-            InitializeCurveWithValue(ref targetCurve, (double)0.0);
+            InitializeCurveWithValue(ref targetCurve, 0.0);
             return targetCurve;
         }
 
@@ -564,7 +564,7 @@ namespace CyveZo.Fuse.FittingRules
             CreateSysCurveFromDoubleValues(ref targetCurve, targetData);
             // If there are no coupler gain values, the curve is filled with 0 dB, the same as the
             // insertion gain fallback.
-            InitializeCurveWithValue(ref targetCurve, (double)0.0);
+            InitializeCurveWithValue(ref targetCurve, 0.0);
             return targetCurve;
         }
 
