@@ -70,7 +70,7 @@ namespace CyveZo.Fuse.UI.CustomChartBase
         public static readonly DependencyProperty StepValueProperty =
                 DependencyProperty.RegisterAttached("StepValue",
                     typeof(int), typeof(InSituNumericTextBoxProperties),
-                    new FrameworkPropertyMetadata((int)5, new PropertyChangedCallback(InSituNumericTextBoxProperties.MinValueChangedCallback)));
+                    new FrameworkPropertyMetadata(5, new PropertyChangedCallback(InSituNumericTextBoxProperties.MinValueChangedCallback)));
 
         public static int GetStepValue(DependencyObject obj)
         {
