@@ -188,7 +188,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 		/// WPF invokes the callback only when the value actually changes, so reassigning 300 does
 		/// not redraw.
 		/// </summary>
-		public static readonly DependencyProperty YMaxProperty = DependencyProperty.Register("YMax", typeof(int), typeof(ADLChartBase), new UIPropertyMetadata((int)300, OnYMaxChanged));
+		public static readonly DependencyProperty YMaxProperty = DependencyProperty.Register("YMax", typeof(int), typeof(ADLChartBase), new UIPropertyMetadata(300, OnYMaxChanged));
 		private static void OnYMaxChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var chart = d as ADLChartBase;
@@ -203,7 +203,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 			get { return (int)GetValue(YMinProperty); }
 			set { SetValue(YMinProperty, value); }
 		}
-		public static readonly DependencyProperty YMinProperty = DependencyProperty.Register("YMin", typeof(int), typeof(ADLChartBase), new UIPropertyMetadata((int)0, OnYMinChanged));
+		public static readonly DependencyProperty YMinProperty = DependencyProperty.Register("YMin", typeof(int), typeof(ADLChartBase), new UIPropertyMetadata(0, OnYMinChanged));
 		private static void OnYMinChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var chart = d as ADLChartBase;
@@ -221,7 +221,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 			get { return (int)GetValue(YTickCountProperty); }
 			set { SetValue(YTickCountProperty, value); }
 		}
-		public static readonly DependencyProperty YTickCountProperty = DependencyProperty.Register("YTickCount", typeof(int), typeof(ADLChartBase), new UIPropertyMetadata((int)5, OnYTickCountChanged));
+		public static readonly DependencyProperty YTickCountProperty = DependencyProperty.Register("YTickCount", typeof(int), typeof(ADLChartBase), new UIPropertyMetadata(5, OnYTickCountChanged));
 		private static void OnYTickCountChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var chart = d as ADLChartBase;
