@@ -4,8 +4,7 @@ using System;
 namespace CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 
 /// <summary>
-/// The connection flow's view models as their views and states take them (no file of this version holds these
-/// interfaces; each names only what its callers use).
+/// The connection flow's view models as their views and states take them.
 /// </summary>
 public interface IMainConnectionViewModel : IBaseViewModel, IDisposable, ILazyInitializable, ICyveZoDialogAware, ILoading
 {
