@@ -3,8 +3,7 @@ using CyveZo.Fuse3.Component.Interfaces;
 namespace CyveZo.Fuse2.ExpressFit.ViewModels.Interfaces
 {
     /// <summary>
-    /// The express-fit screens' view models as their views take them (no file of this version holds these
-    /// interfaces; each names only what its callers use).
+    /// The express-fit screens' view models as their views take them.
     /// </summary>
     public interface IExpressFitMainViewModel : IFullScreenViewModel { }
     public interface IAudiogramSelectionViewModel : IFullScreenViewModel { }
