@@ -88,8 +88,8 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             DisposeFittingSession();
         }
 
-        // The device fitting session's part (DeviceManager.FittingSession.cs) joins the build with
-        // DeviceFittingSession and its communicators.
+        // DeviceManager.FittingSession.cs implements these with DeviceFittingSession and its
+        // communicators.
         partial void CreateFittingSession();
 
         partial void SetDeviceAccess(object deviceCommunicator, object leftNode, object rightNode, ref Task setting);
