@@ -86,7 +86,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.Models
                             evftName = await GetEVFTName(activeProduct);
                         }
                     }
-                    //Bug 64667: Matrix 4.5 - Cross - Cross - External Voice Feedback Termination changes with High-Pass Filter
+                    //Matrix 4.5 - Cross - Cross - External Voice Feedback Termination changes with High-Pass Filter
                     //Start changing the LPF or HPF in the mixed cross-fitting, the gray EVFS buttons will change to white.
                     //If tap on EVFS and then change the LPF or HPF the EVFS button will stay priple and did not get the updated EVFS feature from API
                     else if (leftStoreProduct.PricePoint != rightStoreProduct.PricePoint)
