@@ -641,7 +641,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                 EventAggregator.GetEvent<GainsUpdatedEvent>().Subscribe(HandleGainsUpdated);
                 EventAggregator.GetEvent<MuteChangedEvent>().Subscribe(OnMuteChanged);
                 EventAggregator.GetEvent<ConnectionStatusChangedEvent>().Subscribe(OnConnectionStatusChanged);
-                ////Interim solution for Bug 631883: To avoid deadlocks in update of chart
+                ////Interim solution to avoid deadlocks in update of chart
                 EventAggregator.GetEvent<CurrentProgramFeatureChangedEvent>()?.Subscribe(HandleCurrentProgramFeatureChanged);
                 EventAggregator.GetEvent<CurrentProgramChangedEvent>()?.Subscribe(OnCurrentProgramChanged);
                 EventAggregator.GetEvent<TxSideChangedEvent>().Subscribe(OnTxSideChangedEvent);
@@ -687,7 +687,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                 EventAggregator.GetEvent<GainsUpdatedEvent>()?.Unsubscribe(HandleGainsUpdated);
                 EventAggregator.GetEvent<MuteChangedEvent>().Unsubscribe(OnMuteChanged);
                 EventAggregator.GetEvent<ConnectionStatusChangedEvent>().Unsubscribe(OnConnectionStatusChanged);
-                ////Interim solution for Bug 631883: To avoid deadlocks in update of chart
+                ////Interim solution to avoid deadlocks in update of chart
                 EventAggregator.GetEvent<CurrentProgramFeatureChangedEvent>()?.Unsubscribe(HandleCurrentProgramFeatureChanged);
                 EventAggregator.GetEvent<CurrentProgramChangedEvent>()?.Unsubscribe(OnCurrentProgramChanged);
                 EventAggregator.GetEvent<TxSideChangedEvent>().Unsubscribe(OnTxSideChangedEvent);
@@ -970,7 +970,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
 
         private void HandleCurrentProgramFeatureChanged(EventArgs<EarSide, string> obj)
         {
-            // Bug 631883: Interim solution to avoid deadlocks while updating chart.
+            // Interim solution to avoid deadlocks while updating chart.
             if (obj.OldValue == "Directionality")
             {
                 UpdateMSGCurve().Await();
