@@ -8,7 +8,7 @@ namespace CyveZo.Fuse.UI.Tsg.ViewModels
 {
     /// <summary>
     /// One ear's TSG panel over its side model: the generator on or off, its profile and noise level
-    /// within the tool's limits, and the link between the ears. This version's TSG features are noises
+    /// within the tool's limits, and the link between the ears. The TSG features are noises
     /// only (the profiles), with no natural sound, so a side is always a standard TSG.
     /// </summary>
     public class SideTsgViewModel : ViewModelBase
@@ -118,7 +118,7 @@ namespace CyveZo.Fuse.UI.Tsg.ViewModels
         public bool IsTsgLinkEnabled => _Model.IsLinkable;
 
         /// <summary>
-        /// No natural sound is among this version's TSG features.
+        /// No natural sound is among the TSG features.
         /// </summary>
         public bool IsNaturalSounds => false;
 
