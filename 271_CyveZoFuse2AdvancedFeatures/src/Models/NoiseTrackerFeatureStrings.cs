@@ -3,9 +3,8 @@ using CyveZo.Fuse3.Shared.Common;
 namespace CyveZo.Fuse2.AdvancedFeatures.Models
 {
     /// <summary>
-    /// The environment fine tuner's feature and value ids the noise tracker reads: this version's
-    /// ids where it holds them; the noise reduction range's bounds, which it does not hold, by their
-    /// own names.
+    /// The environment fine tuner's feature and value ids the noise tracker reads; the noise
+    /// reduction range's bounds by their own names.
     /// </summary>
     public static class FittingEVFTServiceStrings
     {
