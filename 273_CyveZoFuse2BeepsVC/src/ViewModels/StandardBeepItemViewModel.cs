@@ -1321,7 +1321,7 @@ public class StandardBeepItemViewModel : BaseViewModel
                     IsRightSideOnlyOnOffFeature = true;
                     IsRightSideOn = _RightMelodyFeature.FeatureValue != null ? (bool)_RightMelodyFeature.FeatureValue : false;
                 }
-                // The melody intensity and volume types are both this version's MELODY, handled on both
+                // The melody intensity and volume types are both MELODY, handled on both
                 // sides alike.
                 if(_RightMelodyFeature.DataType == FeatureDataType.Int ||
                     _RightMelodyFeature.DataType == FeatureDataType.MELODY)
