@@ -995,7 +995,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// </summary>
         private FuseAccessory ConvertToJALLERIXAccessoryType(RatatoskAccessory accessory)
         {
-            FuseAccessory temp = null;
+            FuseAccessory fuseAccessory = null;
             // bleInfo is never assigned in this method, so PairBle always receives null here.
             byte[] bleInfo = null; // For BLE Conn Accessory only for now
 
@@ -1004,45 +1004,45 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             switch (type)
             {
                 case nameof(RatatoskAccessoryType.BluetoothBridge2):
-                    temp = new FuseAccessory(FuseAccessoryType.BTB, 2);
+                    fuseAccessory = new FuseAccessory(FuseAccessoryType.BTB, 2);
                     break;
                 case nameof(RatatoskAccessoryType.BluetoothBridge):
-                    temp = new FuseAccessory(FuseAccessoryType.BTB, 1);
+                    fuseAccessory = new FuseAccessory(FuseAccessoryType.BTB, 1);
                     break;
                 case nameof(RatatoskAccessoryType.StationaryAuditoryStreamer2):
-                    temp = new FuseAccessory(FuseAccessoryType.SAS, 2);
+                    fuseAccessory = new FuseAccessory(FuseAccessoryType.SAS, 2);
                     break;
                 case nameof(RatatoskAccessoryType.StationaryAuditoryStreamer):
-                    temp = new FuseAccessory(FuseAccessoryType.SAS, 1);
+                    fuseAccessory = new FuseAccessory(FuseAccessoryType.SAS, 1);
                     break;
                 case nameof(RatatoskAccessoryType.RemoteControl2):
                     // Only remote controls carry the device network address into the Fuse
                     // constructor.
-                    temp = new FuseAccessory(FuseAccessoryType.RemoteControl, 2, accessory.NetworkAddress.Address);
+                    fuseAccessory = new FuseAccessory(FuseAccessoryType.RemoteControl, 2, accessory.NetworkAddress.Address);
                     break;
                 case nameof(RatatoskAccessoryType.RemoteControl):
-                    temp = new FuseAccessory(FuseAccessoryType.RemoteControl, 1, accessory.NetworkAddress.Address);
+                    fuseAccessory = new FuseAccessory(FuseAccessoryType.RemoteControl, 1, accessory.NetworkAddress.Address);
                     break;
                 case nameof(RatatoskAccessoryType.SpouseMicrophone):
-                    temp = new FuseAccessory(FuseAccessoryType.SpouseMicrophone);
+                    fuseAccessory = new FuseAccessory(FuseAccessoryType.SpouseMicrophone);
                     break;
                 case nameof(RatatoskAccessoryType.SpouseMicrophone2):
-                    temp = new FuseAccessory(FuseAccessoryType.SpouseMicrophone2);
+                    fuseAccessory = new FuseAccessory(FuseAccessoryType.SpouseMicrophone2);
                     break;
                 case nameof(RatatoskAccessoryType.SpouseMicrophone2Pro):
-                    temp = new FuseAccessory(FuseAccessoryType.SpouseMicrophone2Pro);
+                    fuseAccessory = new FuseAccessory(FuseAccessoryType.SpouseMicrophone2Pro);
                     break;
                 case nameof(RatatoskAccessoryType.SpouseMicrophone2Micro):
-                    temp = new FuseAccessory(FuseAccessoryType.SpouseMicrophone2Micro);
+                    fuseAccessory = new FuseAccessory(FuseAccessoryType.SpouseMicrophone2Micro);
                     break;
                 case nameof(RatatoskAccessoryType.BleAccessory):
                     if (accessory is BleAccessory bleAccessory)
                     {
                         var name = ValidateBleAccessoryName(bleAccessory.Name);
-                        temp = new FuseAccessory(FuseAccessoryType.BLE, name, bleAccessory.BleAddress, bleAccessory.GetBytes());
+                        fuseAccessory = new FuseAccessory(FuseAccessoryType.BLE, name, bleAccessory.BleAddress, bleAccessory.GetBytes());
                         if (bleAccessory.IsPaired)
                         {
-                            temp.PairingActionType = FusePairingAction.ToPair;
+                            fuseAccessory.PairingActionType = FusePairingAction.ToPair;
                         }
                     }
                     break;
@@ -1050,14 +1050,14 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     var ble2Accessory1 = accessory as Ble2Accessory;
                     if (ble2Accessory1 != null)
                     {
-                        temp = new FuseAccessory(FuseAccessoryType.BleTvStreamer1);
-                        temp.BleDeviceName = ble2Accessory1.Name;
-                        temp.BleByteAddress = ble2Accessory1.PublicAddress;
-                        SetSerialNumberOnFuseNewBle(temp, ble2Accessory1);
-                        temp.IsAutoStreamingOn = ble2Accessory1.IsAutomaticStreamingEnabled;
+                        fuseAccessory = new FuseAccessory(FuseAccessoryType.BleTvStreamer1);
+                        fuseAccessory.BleDeviceName = ble2Accessory1.Name;
+                        fuseAccessory.BleByteAddress = ble2Accessory1.PublicAddress;
+                        SetSerialNumberOnFuseNewBle(fuseAccessory, ble2Accessory1);
+                        fuseAccessory.IsAutoStreamingOn = ble2Accessory1.IsAutomaticStreamingEnabled;
                         if (!accessory.IsPaired)
                         {
-                            temp.UnPair();
+                            fuseAccessory.UnPair();
                         }
                     }
                     break;
@@ -1065,14 +1065,14 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     var ble2Accessory2 = accessory as Ble2Accessory;
                     if (ble2Accessory2 != null)
                     {
-                        temp = new FuseAccessory(FuseAccessoryType.BleSpouseMicrophone1);
-                        temp.BleDeviceName = ble2Accessory2.Name;
-                        temp.BleByteAddress = ble2Accessory2.PublicAddress;
-                        SetSerialNumberOnFuseNewBle(temp, ble2Accessory2);
-                        temp.IsAutoStreamingOn = ble2Accessory2.IsAutomaticStreamingEnabled;
+                        fuseAccessory = new FuseAccessory(FuseAccessoryType.BleSpouseMicrophone1);
+                        fuseAccessory.BleDeviceName = ble2Accessory2.Name;
+                        fuseAccessory.BleByteAddress = ble2Accessory2.PublicAddress;
+                        SetSerialNumberOnFuseNewBle(fuseAccessory, ble2Accessory2);
+                        fuseAccessory.IsAutoStreamingOn = ble2Accessory2.IsAutomaticStreamingEnabled;
                         if (!accessory.IsPaired)
                         {
-                            temp.UnPair();
+                            fuseAccessory.UnPair();
                         }
                     }
                     break;
@@ -1082,49 +1082,49 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     {
                         // The casts to BleAccessory reach the base-class address and bytes of the
                         // simple BLE accessory.
-                        temp = new FuseAccessory(FuseAccessoryType.SimpleBLE, blek.Name, ((BleAccessory)blek).BleAddress, ((BleAccessory)blek).GetBytes());
+                        fuseAccessory = new FuseAccessory(FuseAccessoryType.SimpleBLE, blek.Name, ((BleAccessory)blek).BleAddress, ((BleAccessory)blek).GetBytes());
                     }
                     break;
                 case nameof(RatatoskAccessoryType.BleGenericCentral):
                     var ble2Accessory3 = accessory as Ble2Accessory;
                     if (ble2Accessory3 != null)
                     {
-                        temp = new FuseAccessory(FuseAccessoryType.BleGenericCentral, ble2Accessory3.Name, ble2Accessory3.PublicAddress);
+                        fuseAccessory = new FuseAccessory(FuseAccessoryType.BleGenericCentral, ble2Accessory3.Name, ble2Accessory3.PublicAddress);
                     }
                     break;
             }
 
-            if (temp != null)
+            if (fuseAccessory != null)
             {
                 // Pairing state is copied for every converted accessory except TV streamers and
                 // BLE spouse microphones that are already paired.
-                if (!temp.IsPaired || (temp.Type != FuseAccessoryType.BleTvStreamer1 && temp.Type != FuseAccessoryType.BleSpouseMicrophone1))
+                if (!fuseAccessory.IsPaired || (fuseAccessory.Type != FuseAccessoryType.BleTvStreamer1 && fuseAccessory.Type != FuseAccessoryType.BleSpouseMicrophone1))
                 {
-                    if (temp.Type == FuseAccessoryType.BLE)
+                    if (fuseAccessory.Type == FuseAccessoryType.BLE)
                     {
                         var bleAccessoryV1 = accessory as BleAccessory;
                         if (bleAccessoryV1 != null)
                         {
                             CyveZoLogger.Instance.Log($"Start pairing BLE accessory: {accessory.Name}");
-                            temp.PairBle(accessory.NetworkAddress.Address, bleAccessoryV1.BleAddress, bleAccessoryV1.IsPaired, bleInfo);
+                            fuseAccessory.PairBle(accessory.NetworkAddress.Address, bleAccessoryV1.BleAddress, bleAccessoryV1.IsPaired, bleInfo);
                             CyveZoLogger.Instance.Log($"Finished pairing BLE accessory: {accessory.Name}");
                         }
                     }
-                    else if (temp.Type == FuseAccessoryType.BleGenericCentral)
+                    else if (fuseAccessory.Type == FuseAccessoryType.BleGenericCentral)
                     {
                         var bleAccessoryV2 = accessory as Ble2Accessory;
                         if (bleAccessoryV2 != null)
                         {
-                            temp.PairBle(accessory.NetworkAddress.Address, bleAccessoryV2.PublicAddress, bleAccessoryV2.IsPaired, bleInfo);
+                            fuseAccessory.PairBle(accessory.NetworkAddress.Address, bleAccessoryV2.PublicAddress, bleAccessoryV2.IsPaired, bleInfo);
                         }
                     }
 
-                    else if (temp.Type == FuseAccessoryType.SimpleBLE)
+                    else if (fuseAccessory.Type == FuseAccessoryType.SimpleBLE)
                     {
                         var ble1Accessory = accessory as SimpleBleAccessory;
                         if (ble1Accessory != null)
                         {
-                            temp.PairBle(accessory.NetworkAddress.Address, ble1Accessory.BleAddress, ble1Accessory.IsPaired, bleInfo);
+                            fuseAccessory.PairBle(accessory.NetworkAddress.Address, ble1Accessory.BleAddress, ble1Accessory.IsPaired, bleInfo);
                         }
                     }
                     else
@@ -1138,10 +1138,10 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                                 switch (pr.Generation)
                                 {
                                     case RatatoskProximityGeneration.Proximity2:
-                                        temp.ProximityGenerationProp = FuseProximityGeneration.Proximity2;
+                                        fuseAccessory.ProximityGenerationProp = FuseProximityGeneration.Proximity2;
                                         break;
                                     case RatatoskProximityGeneration.Proximity3:
-                                        temp.ProximityGenerationProp = FuseProximityGeneration.Proximity3;
+                                        fuseAccessory.ProximityGenerationProp = FuseProximityGeneration.Proximity3;
                                         break;
                                 }
 
@@ -1159,20 +1159,20 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                         if (accessory.IsPaired)
                         {
                             CyveZoLogger.Instance.Log($"Start pairing accessory: {accessory.Name}");
-                            temp.Pair(accessory.NetworkAddress.Address);
+                            fuseAccessory.Pair(accessory.NetworkAddress.Address);
                             CyveZoLogger.Instance.Log($"Finished pairing accessory: {accessory.Name}");
                         }
                         else
                         {
                             CyveZoLogger.Instance.Log($"Start unpairing accessory: {accessory.Name}");
-                            temp.UnPair();
-                            temp.PairingActionType = FusePairingAction.ToUnpair;
+                            fuseAccessory.UnPair();
+                            fuseAccessory.PairingActionType = FusePairingAction.ToUnpair;
                             CyveZoLogger.Instance.Log($"Finished unpairing accessory: {accessory.Name}");
                         }
                     }
                 }
             }
-            return temp;
+            return fuseAccessory;
         }
 
         private IEnumerable<FuseAccessory> ConvertToDomainAccessoryList(IEnumerable<RatatoskAccessory> accessories)
@@ -1186,11 +1186,11 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 foreach (var accessory in accessories)
                 {
                     CyveZoLogger.Instance.Log("Converting Accessory: " + accessory.Name, Category.Info);
-                    var temp = ConvertToJALLERIXAccessoryType(accessory);
-                    if (temp != null)
+                    var fuseAccessory = ConvertToJALLERIXAccessoryType(accessory);
+                    if (fuseAccessory != null)
                     {
-                        temporaryAccessoryList.Add(temp);
-                        CyveZoLogger.Instance.Log("Accessory:: Adding FuseAccessory: " + temp.Type.GetDescription(), Category.Info);
+                        temporaryAccessoryList.Add(fuseAccessory);
+                        CyveZoLogger.Instance.Log("Accessory:: Adding FuseAccessory: " + fuseAccessory.Type.GetDescription(), Category.Info);
                     }
                 }
 
@@ -1209,10 +1209,10 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
                 foreach (var accessory in accessories)
                 {
-                    var temp = ConvertToJALLERIXAccessoryType(accessory);
-                    if (temp != null)
+                    var fuseAccessory = ConvertToJALLERIXAccessoryType(accessory);
+                    if (fuseAccessory != null)
                     {
-                        temporaryAccessoryList.Add(temp);
+                        temporaryAccessoryList.Add(fuseAccessory);
                     }
                 }
 
