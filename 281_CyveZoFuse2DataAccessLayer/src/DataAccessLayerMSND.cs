@@ -460,17 +460,17 @@ namespace CyveZo.Fuse2.DataAccessLayer
 
                 // A match needs exactly one child whose numeric value equals the code. A duplicate
                 // or missing value throws, and that is reported as Abort.
-                var temp = (from v in languageMSND.Element(strEnumType).Elements()
+                var matchingNames = (from v in languageMSND.Element(strEnumType).Elements()
                                     where long.Parse(v.Value, CultureInfo.InvariantCulture) == lEnumValue
                                     select v.Name.ToString()).ToList<String>();
 
-                if (temp.Count != 1)
+                if (matchingNames.Count != 1)
                 {
                     throw new DFuseException("Media file error, check the Enum element from media file: " + strEnumType, ExceptionSeverity.Minor);
                 }
                 else
                 {
-                    strRetVal = temp.First();
+                    strRetVal = matchingNames.First();
                 }
 
             }
