@@ -159,7 +159,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                 // The SPD is chosen by algo package, form factor and price point of this product.
                 var data = LoadCurrentSPDFile(algoPackage.ToString(), product.FormFactorFull, product.PricePoint);
 
-                // Case 104458: return null if SPD file was not found so err msgs get logged when not product support
+                // return null if SPD file was not found so err msgs get logged when not product support
                 if (data == null)
                 {
                     // Null, not an empty list, signals that no SPD file was found so callers can
