@@ -1965,8 +1965,8 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                     // separate combo box item objects. No match clears the target selection.
                     foreach (var item in ButtonOptions.Notifications)
                     {
-                        var item1 = item.RightComboBoxValue?.FeatureValue?.FeatureValueId;
-                        item.LeftComboBoxValue = item.LeftComboBoxItems.FirstOrDefault(x => x.FeatureValue?.FeatureValueId == item1);
+                        var rightValueId = item.RightComboBoxValue?.FeatureValue?.FeatureValueId;
+                        item.LeftComboBoxValue = item.LeftComboBoxItems.FirstOrDefault(x => x.FeatureValue?.FeatureValueId == rightValueId);
                     }
                 }
                 else
@@ -1996,8 +1996,8 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
 
                     foreach (var item in ButtonOptions.Notifications)
                     {
-                        var item1 = item.LeftComboBoxValue?.FeatureValue?.FeatureValueId;
-                        item.RightComboBoxValue = item.RightComboBoxItems.FirstOrDefault(x => x.FeatureValue?.FeatureValueId == item1);
+                        var leftValueId = item.LeftComboBoxValue?.FeatureValue?.FeatureValueId;
+                        item.RightComboBoxValue = item.RightComboBoxItems.FirstOrDefault(x => x.FeatureValue?.FeatureValueId == leftValueId);
                     }
                 }
 
