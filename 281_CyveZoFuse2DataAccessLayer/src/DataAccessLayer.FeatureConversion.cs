@@ -149,7 +149,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
 
                                 int defaultValue;
                                 // A default that is not a whole number as text, such as "2.5",
-                                // leaves the DefaultValue copied at line 119 in place.
+                                // leaves the DefaultValue copied above in place.
                                 if (dVal?.Value is not null && int.TryParse(dVal.Value.ToString(), out defaultValue))
                                 {
                                     fVal.DefaultValue = defaultValue;
@@ -243,7 +243,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                     fVal.NeedsMonaural = productFeatureValue.NeedsMonaural;
                     fVal.NeedsMaRIE = productFeatureValue.NeedsMaRIE;
                     fVal.NeedsGNRec = productFeatureValue.NeedsGNRec;
-                    // Unlike line 137, the offsets are assigned even when they are null or empty.
+                    // Unlike GetFeatureFromProductFeature, the offsets are assigned even when they are null or empty.
                     fVal.GainOffsets = productFeatureValue.GainOffsets;
                     fVal.MinimumMajorVersion = productFeatureValue.MinimumMajorVersion;
 
@@ -322,7 +322,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
 
                                         // `continue` drops this feature from the environment when
                                         // none of its values apply. Because this happens before
-                                        // line 308, the feature is left out entirely.
+                                        // envFeatures.Add, the feature is left out entirely.
                                         if (parsedFeatureValues == null || parsedFeatureValues.Count == 0)
                                             continue;
 
@@ -337,8 +337,8 @@ namespace CyveZo.Fuse2.DataAccessLayer
 
                                         if (featureDefaultValue != null)
                                         {
-                                            // If the default value id was filtered out at line
-                                            // 268, this lookup gives null, and all three values
+                                            // If the default value id was filtered out above,
+                                            // this lookup gives null, and all three values
                                             // become null.
                                             FeatureValue defFeatVal = modelFeature.FeatureValues.FirstOrDefault(def => def.FeatureValueId == featureDefaultValue.FeatureValueId);
                                             modelFeature.FeatureValue = modelFeature.RecommendedFeatureValue = modelFeature.DefaultFeatureValue = defFeatVal;
