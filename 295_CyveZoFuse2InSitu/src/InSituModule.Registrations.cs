@@ -4,7 +4,7 @@ using CyveZo.Fuse2.InSitu.Views.Dialogs;
 namespace CyveZo.Fuse2.InSitu
 {
     /// <summary>
-    /// The rest of InSituModule (no file held it): the menu provider and the dialogs the in-situ
+    /// InSituModule's registrations: the menu provider and the dialogs the in-situ
     /// view models open by name; the views' view models take only the start's registrations.
     /// </summary>
     public partial class InSituModule

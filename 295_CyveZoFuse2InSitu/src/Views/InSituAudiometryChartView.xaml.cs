@@ -4,8 +4,8 @@ using Prism.Regions;
 namespace CyveZo.Fuse2.InSitu.Views
 {
     /// <summary>
-    /// Interaction logic for InSituAudiometryChartView.xaml (no file held it: its plainest form, in the
-    /// audiometry view's region, on that view's view model)
+    /// Interaction logic for InSituAudiometryChartView.xaml, shown in the audiometry view's region
+    /// on that view's view model.
     /// </summary>
     public partial class InSituAudiometryChartView : ContentPresenter, IRegionMemberLifetime
     {

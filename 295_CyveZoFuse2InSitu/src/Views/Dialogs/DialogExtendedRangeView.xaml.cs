@@ -4,7 +4,7 @@ using CyveZo.Fuse2.InSitu.ViewModels;
 namespace CyveZo.Fuse2.InSitu.Views.Dialogs
 {
     /// <summary>
-    /// Interaction logic for DialogExtendedRangeView.xaml (no file held it: its plainest form, bound to its view model)
+    /// Interaction logic for DialogExtendedRangeView.xaml
     /// </summary>
     public partial class DialogExtendedRangeView : ContentPresenter
     {

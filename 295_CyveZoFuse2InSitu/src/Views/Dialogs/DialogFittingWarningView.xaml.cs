@@ -4,7 +4,7 @@ using CyveZo.Fuse2.InSitu.ViewModels;
 namespace CyveZo.Fuse2.InSitu.Views.Dialogs
 {
     /// <summary>
-    /// Interaction logic for DialogFittingWarningView.xaml (no file held it: its plainest form, bound to its view model)
+    /// Interaction logic for DialogFittingWarningView.xaml
     /// </summary>
     public partial class DialogFittingWarningView : ContentPresenter
     {
