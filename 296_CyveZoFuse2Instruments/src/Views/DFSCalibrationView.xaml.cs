@@ -5,7 +5,7 @@ using CyveZo.Fuse2.Instruments.ViewModels.Interfaces;
 namespace CyveZo.Fuse2.Instruments.Views
 {
     /// <summary>
-    /// The instruments' DFS calibration screen (no file held it: its plainest form, bound to its view model)
+    /// The instruments' DFS calibration screen
     /// </summary>
     public partial class DFSCalibrationView : ContentPresenter, IRegionMemberLifetime
     {

@@ -5,7 +5,7 @@ using CyveZo.Fuse2.Instruments.ViewModels;
 namespace CyveZo.Fuse2.Instruments.Views
 {
     /// <summary>
-    /// The instrument details' features tab (no file held it: its plainest form, bound to its view model)
+    /// The instrument details' features tab
     /// </summary>
     [ViewSortHint("B")]
     public partial class DetailsFeaturesView : ContentPresenter, IRegionMemberLifetime

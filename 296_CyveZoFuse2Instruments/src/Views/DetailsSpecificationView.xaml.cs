@@ -5,7 +5,7 @@ using CyveZo.Fuse2.Instruments.ViewModels;
 namespace CyveZo.Fuse2.Instruments.Views
 {
     /// <summary>
-    /// The instrument details' specification tab (no file held it: its plainest form, bound to its view model)
+    /// The instrument details' specification tab
     /// </summary>
     [ViewSortHint("C")]
     public partial class DetailsSpecificationView : ContentPresenter, IRegionMemberLifetime

@@ -5,7 +5,7 @@ using CyveZo.Fuse2.Instruments.ViewModels;
 namespace CyveZo.Fuse2.Instruments.Views
 {
     /// <summary>
-    /// The instrument details' fitting-range tab (no file held it: its plainest form, bound to its view model)
+    /// The instrument details' fitting-range tab
     /// </summary>
     [ViewSortHint("A")]
     public partial class FittingRangeView : ContentPresenter, IRegionMemberLifetime
