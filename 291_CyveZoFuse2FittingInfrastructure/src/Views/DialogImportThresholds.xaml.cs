@@ -3,8 +3,8 @@ using CyveZo.Fuse2.FittingInfrastructure.ViewModels;
 namespace CyveZo.Fuse2.FittingInfrastructure.Views
 {
     /// <summary>
-    /// The import-thresholds dialog the fitting module puts in the express-fit and shell regions,
-    /// in its plainest form: a <c>ContentPresenter</c> showing its <c>ImportThresholdsViewModel</c>.
+    /// The import-thresholds dialog the fitting module puts in the express-fit and shell regions:
+    /// a <c>ContentPresenter</c> showing its <c>ImportThresholdsViewModel</c>.
     /// </summary>
     public partial class DialogImportThresholds
     {
