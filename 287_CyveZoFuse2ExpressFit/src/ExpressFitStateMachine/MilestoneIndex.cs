@@ -1,7 +1,7 @@
 namespace CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine
 {
     /// <summary>
-    /// Milestone orders named by the express-fit states (no file gives their values; the other milestones are literals).
+    /// Milestone orders named by the express-fit states; the other milestones are literals.
     /// </summary>
     public static class MilestoneIndex
     {
