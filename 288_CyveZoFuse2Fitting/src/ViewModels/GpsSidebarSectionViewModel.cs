@@ -195,7 +195,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
         /// </summary>
         private void CreateGpsSections()
         {
-            var tmp = new List<GpsSection>();
+            var sections = new List<GpsSection>();
 
             var section = new GpsSection("Patient")
             {
@@ -217,7 +217,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
             };
 
             section.GpsItems.Add(item);
-            tmp.Add(section);
+            sections.Add(section);
 
             section = new GpsSection("GainAdjustments")
             {
@@ -240,7 +240,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
             };
 
             section.GpsItems.Add(item);
-            tmp.Add(section);
+            sections.Add(section);
 
             section = new GpsSection("AdvancedFeatures")
             {
@@ -279,7 +279,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
                 },
             };
             section.GpsItems.Add(item);
-            tmp.Add(section);
+            sections.Add(section);
 
             section = new GpsSection("DeviceControls")
             {
@@ -317,7 +317,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
             };
 
             section.GpsItems.Add(item);
-            tmp.Add(section);
+            sections.Add(section);
 
             section = new GpsSection("Summary")
             {
@@ -341,10 +341,10 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
 
             section.GpsItems.Add(item);
 
-            tmp.Add(section);
+            sections.Add(section);
 
             // Sections are added in one batch only after all of them are built.
-            GpsSections.AddRange(tmp);
+            GpsSections.AddRange(sections);
         }
 
         /// <summary>
