@@ -364,8 +364,8 @@ public class InSituAudiometryViewModel : BaseViewModel, IRegionContextAware<IPat
         get { return _IsExtendedBandWidthSupported; }
         set
         {
-            var flag = SetProperty(ref _IsExtendedBandWidthSupported, value);
-            if (flag)
+            var changed = SetProperty(ref _IsExtendedBandWidthSupported, value);
+            if (changed)
             {
                 _RightViewModel?.SetExtendedBandwidthMode(IsExtendedBandWidthSupported, _ExtendedBandwidthFrequences);
                 _LeftViewModel?.SetExtendedBandwidthMode(IsExtendedBandWidthSupported, _ExtendedBandwidthFrequences);
