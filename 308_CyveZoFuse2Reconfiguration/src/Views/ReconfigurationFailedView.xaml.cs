@@ -5,7 +5,7 @@ using Prism.Regions;
 namespace CyveZo.Fuse2.Reconfiguration.Views
 {
     /// <summary>
-    /// Interaction logic for ReconfigurationFailedView.xaml (no file held it: its plainest form, bound to its view model)
+    /// Interaction logic for ReconfigurationFailedView.xaml
     /// </summary>
     public partial class ReconfigurationFailedView : ContentPresenter, IRegionMemberLifetime
     {

@@ -5,7 +5,7 @@ using Prism.Regions;
 namespace CyveZo.Fuse2.Reconfiguration.Views
 {
     /// <summary>
-    /// Interaction logic for ReconfigureView.xaml (no file held it: its plainest form, bound to its view model)
+    /// Interaction logic for ReconfigureView.xaml
     /// </summary>
     public partial class ReconfigureView : ContentPresenter, IRegionMemberLifetime
     {
