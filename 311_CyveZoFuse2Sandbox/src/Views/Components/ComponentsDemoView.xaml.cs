@@ -3,7 +3,7 @@ using CyveZo.Fuse2.Sandbox.ViewModels.Components;
 namespace CyveZo.Fuse2.Sandbox.Views.Components
 {
   /// <summary>
-  /// The view SandboxModule names for the ComponentsDemoViewModel, in its plainest form.
+  /// The view SandboxModule names for the ComponentsDemoViewModel.
   /// </summary>
   public partial class ComponentsDemoView
   {

@@ -3,7 +3,7 @@ using CyveZo.Fuse2.Sandbox.ViewModels.Panels;
 namespace CyveZo.Fuse2.Sandbox.Views.Panels
 {
   /// <summary>
-  /// The view SandboxModule names for the MaterialGridLiveDemoViewModel, in its plainest form.
+  /// The view SandboxModule names for the MaterialGridLiveDemoViewModel.
   /// </summary>
   public partial class MaterialGridLiveDemoView
   {
