@@ -4,7 +4,7 @@ using CyveZo.Fuse2.Summary.ViewModels;
 namespace CyveZo.Fuse2.Summary.Views;
 
 /// <summary>
-/// The combined report's clinician section list, in its plainest form.
+/// The combined report's clinician section list.
 /// </summary>
 public partial class CombinedReportClinicianView : ContentPresenter
 {

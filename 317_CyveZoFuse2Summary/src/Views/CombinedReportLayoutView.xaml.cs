@@ -4,7 +4,7 @@ using CyveZo.Fuse2.Summary.ViewModels;
 namespace CyveZo.Fuse2.Summary.Views;
 
 /// <summary>
-/// The combined report's layout settings, in its plainest form.
+/// The combined report's layout settings.
 /// </summary>
 public partial class CombinedReportLayoutView : ContentPresenter
 {

@@ -4,7 +4,7 @@ using CyveZo.Fuse2.Summary.ViewModels;
 namespace CyveZo.Fuse2.Summary.Views;
 
 /// <summary>
-/// The combined report's patient section list, in its plainest form.
+/// The combined report's patient section list.
 /// </summary>
 public partial class CombinedReportPatientView : ContentPresenter
 {
