@@ -3,7 +3,7 @@ using CyveZo.Fuse2.Theming.ViewModels.Images;
 namespace CyveZo.Fuse2.Theming.Views.Images
 {
     /// <summary>
-    /// The theming tool's install images page (its plainest form): each image's browse picks a file for it.
+    /// The theming tool's install images page: each image's browse picks a file for it.
     /// </summary>
     public partial class ImageInstallView : ImageSelectionBaseView
     {
