@@ -5,7 +5,7 @@ using CyveZo.XPlatform.Common;
 namespace CyveZo.Fuse2.Controls.Support
 {
     /// <summary>
-    /// A selectable list entry holding a value and its title; written from its callers in 036 (AutoREM).
+    /// A selectable list entry holding a value and its title.
     /// </summary>
     public class GenericValueTitleItemViewModel<T> : BindableBase
     {
