@@ -35,7 +35,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     var rxProgram = rxAP.AllPrograms.FirstOrDefault(p => p.DisplayName == txProgram.DisplayName) as Domain.Program;
                     if (rxProgram is not null && txProgram.HasFeature("Directionality") && rxProgram.HasFeature("Directionality"))
                     {
-                        //FUSE-34926 SetAvailableCrosInputModesOnProgram must be called twice for disabling/enabling Mic Steering of the two programs
+                        //SetAvailableCrosInputModesOnProgram must be called twice for disabling/enabling Mic Steering of the two programs
                         SetAvailableCrosInputModesOnProgram(rxProgram);
                         SetAvailableCrosInputModesOnProgram(txProgram);
 
@@ -58,7 +58,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                 await EarToEarHandler.SetFeatureOnProgram(TxSide, txProgram.ProgramIndex, "Directionality",
                                     txDirectionalityFeature.FeatureValues.FirstOrDefault(fv => fv.FeatureValueId == "Omni"));
                             }
-                            //FUSE-34930-When BBR Advanced bass are enabled and save and activate, copy the value on Fit 2.0
+                            //When BBR Advanced bass are enabled and save and activate, copy the value on Fit 2.0
                             else if (EarToEarHandler.IsAdvancedBassValue(rxDirectionalityFeatureValue?.FeatureValueId) && EarToEarHandler.IsAdvancedBassValue(txDirectionalityFeatureValue?.FeatureValueId))
                             {
                                 await EarToEarHandler.SetFeatureOnProgram(RxSide, rxProgram.ProgramIndex, "Directionality", rxDirectionalityFeature.DefaultFeatureValue);
@@ -66,7 +66,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             }
                         }
 
-                        //FUSE-34933-Crashes software when schmear is enabled for one side and save and activate
+                        //Crashes software when schmear is enabled for one side and save and activate
                         EarToEarHandler.SetSyncSoftswitchingNameOnPrograms(rxProgram, txProgram, false);
                     }
                     // Runs whenever the pair is binaural and Rx has programs, even if rxProgram is
@@ -78,7 +78,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public async Task AppendCros(Domain.Program rxProgram, Domain.Program txProgram)
         {
-            //FUSE-35405-crashes software when schmear is enabled
+            //crashes software when schmear is enabled
             var rxDirectionalityFeature = rxProgram?.Features?.FirstOrDefault(f => f.FeatureID == "Directionality");
             var txDirectionalityFeature = txProgram?.Features?.FirstOrDefault(f => f.FeatureID == "Directionality");
             if (rxDirectionalityFeature != null && txDirectionalityFeature != null)
@@ -103,7 +103,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     await EarToEarHandler.SetFeatureOnProgram(TxSide, txProgram.ProgramIndex, "Directionality",
                         txDirectionalityFeature.FeatureValues.FirstOrDefault(fv => fv.FeatureValueId == "Omni"));
                 }
-                //FUSE-34930-When BBR Advanced bass are enabled and save and activate, copy the value on Fit 2.0
+                //When BBR Advanced bass are enabled and save and activate, copy the value on Fit 2.0
                 else if (EarToEarHandler.IsAdvancedBassValue(rxDirectionalityFeatureValue?.FeatureValueId) && EarToEarHandler.IsAdvancedBassValue(txDirectionalityFeatureValue?.FeatureValueId))
                 {
                     await EarToEarHandler.SetFeatureOnProgram(RxSide, rxProgram.ProgramIndex, "Directionality", rxDirectionalityFeature.DefaultFeatureValue);
@@ -115,7 +115,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 SetBinauralValuesVisibility(rxDirectionalityFeature, txDirectionalityFeature);
             }
 
-            //FUSE-34933-Crashes software when schmear is enabled for one side and save and activate
+            //Crashes software when schmear is enabled for one side and save and activate
             EarToEarHandler.SetSyncSoftswitchingNameOnPrograms(rxProgram, txProgram, false);
 
 

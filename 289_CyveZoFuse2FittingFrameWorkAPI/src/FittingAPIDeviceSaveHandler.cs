@@ -1461,7 +1461,6 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         // The db values are being rounded up to the nearest multiple of 10 in the DB (which is done by the FW.
                         // The value saved to the Hearing Aid is the rounding limit from the FW (which is the value saved 
                         // in the DB plus 5). This is fixed and cannot be configured by customer options.
-                        // Reference: TFS: 187922
                         byte lowInputLevelProgramBaseOffset = (byte) (foundationLowInputLevelTargetGains[3000] + 5);
                         byte midInputLevelProgramBaseOffset = (byte) (foundationMidInputLevelTargetGains[3000] + 5);
                         byte highInputLevelProgramBaseOffset = (byte) (foundationHighInputLevelTargetGains[3000] + 5);
@@ -1785,7 +1784,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 }
 
                 // Ratatosk expects the REM offset values to be normalized to the RETSPL so we need to subtract the RETSPL in order to send it correctly to the device.
-                // This is the standard for the Noahlink driver and we now do the same for BLE. Reference: TFS: 194145
+                // This is the standard for the Noahlink driver and we now do the same for BLE.
                 remData.Measured.CurvePoints.ToList().ForEach(c => c.Intensity -= 70);
             }
         }

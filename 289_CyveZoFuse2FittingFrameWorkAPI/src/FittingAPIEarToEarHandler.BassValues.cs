@@ -289,7 +289,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         currentSideFeatureValue.IsVisible = true;
                     }
 
-                    // FuseRegi Bug 1510 - set current feature first than other side
+                    // set current feature first than other side
                     await SetFeatureOnProgram(currentSideProgram.Side, currentSideProgram.ProgramIndex, currentSideFeature.FeatureID, currentSideFeature.RecommendedFeatureValue, currentSideFeatureValue == null);
                     // The current side is written before the other side; keep this order. In each
                     // call the last argument is true only when that side had no concrete current

@@ -2873,7 +2873,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 IPropertyWrapper property = null;
                 var isPropertyEnabled = propertyToSet.IsEnabled();
 
-                // Logging for TFS 1354769
+                // Logging for DNR
                 if (ratatoskFeatureId == FittingAPIFeaturesHandler.DNRratatoskFeatureId)
                 {
                     Category category = isPropertyEnabled ? Category.Info : Category.Trace;

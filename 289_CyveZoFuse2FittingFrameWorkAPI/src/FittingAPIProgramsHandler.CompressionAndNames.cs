@@ -256,7 +256,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 }
             }
 
-            // TFS #224893 - Override as linear if the user is experienced level.
+            // Override as linear if the user is experienced level.
             if (!newCompressionMode.HasValue 
                 && ap != null
                 && ap.SupportsMultipleCompressionModes
@@ -576,7 +576,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             return retVal;
         }
 
-        #region TFS #254721 fSTART
+        #region Features preserved on recalculate
         private void CacheFeaturesToPreserveOnReCalculate(IProgram prg)
         {
             // The cache field is both locked on and checked for null inside the lock, so it has to
@@ -640,10 +640,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
         }
 
-        #endregion TFS #254721 fEND
+        #endregion
 
 
-        #region TFS #226995 fSTART
+        #region PNR reset to PFF values
         /// <summary>
         /// <para>
         /// When we are doing experienced or first time wearer verification tests, we need to override the PNR trained attack and release time and reset it back to PFF values.
@@ -673,7 +673,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
             return false;
         }
-        #endregion TFS #226995 fEND
+        #endregion
 
         public bool IsCurrentProgramIndexSameOnSides()
         {
