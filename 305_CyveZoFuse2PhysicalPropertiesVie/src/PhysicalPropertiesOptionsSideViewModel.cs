@@ -777,7 +777,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
 
         /// <summary>
         /// A mismatch is when the product state is known and this side is detected but not
-        /// connected, while its status says connected (this version's one flag for a GATT link or either
+        /// connected, while its status says connected (one flag for a GATT link or either
         /// ribbon cable).
         /// </summary>
         private bool IsDetectedDeviceMismatch()
