@@ -106,11 +106,11 @@ public partial class ThemingToolView : DialogContentControl, IRegionsContainer
 
                 if (dlg.ShowDialog() == true)
                 {
-                    string temp = viewModel.RegionContext.CreateTempDirectory();
+                    string tempDirectory = viewModel.RegionContext.CreateTempDirectory();
 
                     // Registered save commands write the theme into the temp folder before it is
                     // zipped.
-                    viewModel.RegionContext.ExecuteSaveRegisteredCommands(temp);
+                    viewModel.RegionContext.ExecuteSaveRegisteredCommands(tempDirectory);
 
                     try
                     {
@@ -123,14 +123,14 @@ public partial class ThemingToolView : DialogContentControl, IRegionsContainer
 
                         // These folders are left out of the archive. The nested Install and Icons
                         // folders are removed before their parent Images.
-                        viewModel.RegionContext.DeleteSubDirectory(temp, "Fonts");
-                        viewModel.RegionContext.DeleteSubDirectory(temp, "Images", "Install");
-                        viewModel.RegionContext.DeleteSubDirectory(temp, "Images", "Icons");
-                        viewModel.RegionContext.DeleteSubDirectory(temp, "Images");
+                        viewModel.RegionContext.DeleteSubDirectory(tempDirectory, "Fonts");
+                        viewModel.RegionContext.DeleteSubDirectory(tempDirectory, "Images", "Install");
+                        viewModel.RegionContext.DeleteSubDirectory(tempDirectory, "Images", "Icons");
+                        viewModel.RegionContext.DeleteSubDirectory(tempDirectory, "Images");
 
                         // With includeBaseDirectory false, entries sit at the archive root, so
                         // extracting in Load puts them straight into a new temp folder.
-                        ZipFile.CreateFromDirectory(temp, dlg.FileName, CompressionLevel.Optimal, false);
+                        ZipFile.CreateFromDirectory(tempDirectory, dlg.FileName, CompressionLevel.Optimal, false);
                     }
                     catch (Exception ex)
                     {
@@ -178,20 +178,20 @@ public partial class ThemingToolView : DialogContentControl, IRegionsContainer
 
                     if (dlg.ShowDialog() == true)
                     {
-                        string temp = viewModel.RegionContext.CreateTempDirectory();
+                        string tempDirectory = viewModel.RegionContext.CreateTempDirectory();
 
                         try
                         {
-                            ZipFile.ExtractToDirectory(dlg.FileName, temp);
+                            ZipFile.ExtractToDirectory(dlg.FileName, tempDirectory);
                         }
                         catch
                         {
                             // If extraction fails, the view model gets an empty string instead of
                             // a partly extracted folder.
-                            temp = string.Empty;
+                            tempDirectory = string.Empty;
                         }
 
-                        viewModel.Load(temp);
+                        viewModel.Load(tempDirectory);
                     }
                 }
             }
