@@ -161,8 +161,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
         {
             get
             {
-                var temp = _CannotBeNegativeTimer;
-                if (temp == null)
+                if (_CannotBeNegativeTimer == null)
                 {
                     _CannotBeNegativeTimer = new DispatcherTimer();
                     _CannotBeNegativeTimer.Interval = TimeSpan.FromMilliseconds(100);
