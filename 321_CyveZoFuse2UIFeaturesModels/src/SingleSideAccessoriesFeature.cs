@@ -260,10 +260,10 @@ namespace CyveZo.Fuse2.UI.FeaturesModels
                 {
                     if (rc != null)
                     {
-                        bool temp;
+                        bool parsedValue;
                         // Only values that parse as a bool count, so a remote control with another
                         // value type cannot select mute.
-                        if (bool.TryParse(rc.FeatureValue?.ToString(), out temp))
+                        if (bool.TryParse(rc.FeatureValue?.ToString(), out parsedValue))
                         {
                             found = (bool)rc.FeatureValue;
                             if (found)
