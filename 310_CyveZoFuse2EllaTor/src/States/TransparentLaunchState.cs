@@ -32,16 +32,16 @@ namespace CyveZo.Fuse2.EllaTor.States
 
         private bool IsLaunchFromNoah()
         {
-            string tempBool = Context.Parameters["Host"]?.GetValueAs<string>();
+            string host = Context.Parameters["Host"]?.GetValueAs<string>();
             // Exact, case-sensitive match, so "NOAH" fails. A null Host value fails both this
             // check and the standalone one.
-            return tempBool == Noah;
+            return host == Noah;
         }
 
         private bool IsStandAloneLaunch()
         {
-            string tempBool = Context.Parameters["Host"]?.GetValueAs<string>();
-            bool launchedFromStandAlone = tempBool == StandAlone;
+            string host = Context.Parameters["Host"]?.GetValueAs<string>();
+            bool launchedFromStandAlone = host == StandAlone;
             // Side effect of the condition: the result is stored for later steps, whether true or
             // false, each time this condition is evaluated.
             Context.Parameters.Add("LaunchedFromStandAlone", launchedFromStandAlone);
