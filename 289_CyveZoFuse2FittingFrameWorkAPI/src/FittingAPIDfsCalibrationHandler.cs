@@ -1154,16 +1154,16 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             var mcl = this.DfsProgramHandler.GetMaximumAllowedCalibrationCurve(product.EarSide);
                             DomainCurve feedbackCalc = FeedbackCalibrationDefaults.FeedbackCalculationCurve[fbInfo.CurveIndex];
 
-                            List<double> temp = new List<double>();
+                            List<double> margins = new List<double>();
 
                             foreach (short mclFreq in mcl.AssignedFrequencies)
                             {
-                                temp.Add(mcl[mclFreq] - (fbInfo.Offset + (fbInfo.Factor * cleanAudiogram[mclFreq]) + feedbackCalc[mclFreq]));
+                                margins.Add(mcl[mclFreq] - (fbInfo.Offset + (fbInfo.Factor * cleanAudiogram[mclFreq]) + feedbackCalc[mclFreq]));
                             }
 
                             // The margin is never negative, so the level never goes above the MCL
                             // at the info frequency.
-                            var fbMax = Math.Max(temp.Max(), 0.0);
+                            var fbMax = Math.Max(margins.Max(), 0.0);
                             defaultAnalyzeLevel = mcl[fbInfo.Frequency] - fbMax;
                         }
                     }
