@@ -216,7 +216,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
         private List<ProgramToPaste> InitializeProgramSlots(EarSide side)
         {
             // This will update the names of the programs so that they are more user friendly.
-            string tempString = string.Empty;
+            string environmentName = string.Empty;
             var pasteSlots = new List<ProgramToPaste>();
 
             List<DomainEnvironment> supportedEnv = new List<DomainEnvironment>();
@@ -239,27 +239,27 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 // An environment id of 0 or less marks an empty slot, which is shown with the
                 // string for ID "232" instead of an environment name.
                 ps.NoneEntry = prog.EnvironmentId <= 0;
-                tempString = supportedEnv.Find(e => e.EnvironmentID == prog.EnvironmentId)?.EnvironmentName.StringValue;
+                environmentName = supportedEnv.Find(e => e.EnvironmentID == prog.EnvironmentId)?.EnvironmentName.StringValue;
 
                 if (side.IsBinaural())
                 {
-                    var tempString2 = string.Empty;
+                    var leftEnvironmentName = string.Empty;
                     var slot = _ProgramSlotsForLeftEarSide.Find(p => p.ProgramIndex == prog.ProgramIndex);
                     if (slot != null)
                     {
-                        tempString2 = _SessionHandler.LeftActiveProduct.SupportedEnvironments?.Find(e => e.EnvironmentID == slot.EnvironmentId)?.EnvironmentName.StringValue;
+                        leftEnvironmentName = _SessionHandler.LeftActiveProduct.SupportedEnvironments?.Find(e => e.EnvironmentID == slot.EnvironmentId)?.EnvironmentName.StringValue;
                     }
 
                     // If the ears' environment names differ they are shown as "right|left", for
                     // example "P2: Music|Speech". A name is not combined when either side has no
                     // match.
-                    if ((tempString != null) && (tempString2 != null) && tempString.CompareTo(tempString2) != 0)
+                    if ((environmentName != null) && (leftEnvironmentName != null) && environmentName.CompareTo(leftEnvironmentName) != 0)
                     {
-                        tempString = $"{tempString}|{tempString2}";
+                        environmentName = $"{environmentName}|{leftEnvironmentName}";
                     }
                 }
 
-                ps.ProgramName = $"P{prog.ProgramIndex}: {(prog.EnvironmentId > 0 ? tempString : StringService.GetStringValueByID("232"))}";
+                ps.ProgramName = $"P{prog.ProgramIndex}: {(prog.EnvironmentId > 0 ? environmentName : StringService.GetStringValueByID("232"))}";
                 pasteSlots.Add(ps);
             }
 
