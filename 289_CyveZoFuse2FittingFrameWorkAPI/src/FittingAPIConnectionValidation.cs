@@ -1614,8 +1614,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             var features = FittingFramework.PhysicalPropertiesHandler.GetPhysicalPropertyFeatures(side, product, product.CurrentDeviceConfig, VentTypes.Regular);
             var ventConfigurationFeature = features?.OfType<VentFeature>()?.Where(feature => feature.FeatureID == "VentConfiguration")?.FirstOrDefault();
             var ventConfigurationValues = ventConfigurationFeature?.FeatureValues;
-            bool HasMultipleVentOptions = ventConfigurationValues != null && ventConfigurationValues.Count > 1;
-            return HasMultipleVentOptions;
+            return ventConfigurationValues != null && ventConfigurationValues.Count > 1;
         }
 
         private bool IsConfigurationMismatchBetween(IProduct firstProduct, IProduct secondProduct)
@@ -1680,8 +1679,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public bool CanSessionFittingRuleSupportSpeechTargets()
         {
             RulePrefValue targetRule = FittingFramework.SessionProperties.GetTargetRule();
-            bool canSupportSpeechTargets = Session.FittingRuleManager.CanFittingRuleSupportSpeechTargets(targetRule);
-            return canSupportSpeechTargets;
+            return Session.FittingRuleManager.CanFittingRuleSupportSpeechTargets(targetRule);
         }
 
         public bool IsFreshInstrumentOnSide(EarSide side)

@@ -2134,8 +2134,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return null;
             }
 
-            CurveCollection destCurves = new CurveCollection();
-            return destCurves;
+            return new CurveCollection();
         }
 
         private DateTimeOffset GetSessionTimeStampSave()

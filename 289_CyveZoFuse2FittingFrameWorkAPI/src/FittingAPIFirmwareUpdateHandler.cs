@@ -224,8 +224,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             // A missing private label falls back to 0 when looking up the product.
             var product = _ConfigMan.GetProduct(deviceInfo.DeviceName?.Name, deviceInfo?.PrivateLabel ?? 0, false);
-            string productUpdatePackageAsync = await _ConfigMan.GetProductUpdatePackageAsync(product);
-            return productUpdatePackageAsync;
+            return await _ConfigMan.GetProductUpdatePackageAsync(product);
         }
 
         public async Task<CommunicationStatusMessage> UpdateDeviceFirmware(EarSide side)
@@ -384,8 +383,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         private bool CanUpdateBasedOnConnectionType()
         {
             // Updating is refused whenever the session reports IsTAInSession.
-            var canUpdate = !_SessionProperties.IsTAInSession;
-            return canUpdate;
+            return !_SessionProperties.IsTAInSession;
         }
 
         private async Task CreateFirmwareUpdateData(EarSide side)

@@ -500,8 +500,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             const string targOrderKeyId = "PediatricTargetRule";
 
-            var prefs = _PreferenceService.GetPreferences(new string[] { targOrderKeyId }).ToList();
-            return prefs;
+            return _PreferenceService.GetPreferences(new string[] { targOrderKeyId }).ToList();
         }
 
         /// <inheritdoc />

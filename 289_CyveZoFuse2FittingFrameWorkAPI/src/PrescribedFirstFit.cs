@@ -380,8 +380,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 return PTA;
             }
-            var PTAAverage = PTA / freqCount;
-            return PTAAverage;
+            return PTA / freqCount;
         }
         private async Task SetNoiseTrackerToDefaultOnProgram(Domain.Program program, ExperienceLevels experienceLevel, bool setPnr)
         {
