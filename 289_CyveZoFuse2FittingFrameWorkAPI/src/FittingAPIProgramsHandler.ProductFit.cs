@@ -458,8 +458,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 tasks.Add(Task.Run(() => DeleteProgramsMonaurally(EarSide.Right, sortedProgramIndexes)));
 
             bool[] success = await Task.WhenAll(tasks);
-            bool result = success.All(x => x);
-            return result;
+            return success.All(x => x);
         }
 
         public async Task<bool> ReCalculateExperienceLevel(ExperienceLevels newExperienceLevel, bool targetandGains = false, bool forceRecalculate = false)

@@ -194,8 +194,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // context.
             return Task.Run(async () =>
             {
-                bool result = await SetActiveProgramIndexAsync(side, programIndex, shouldNotify);
-                return result;
+                return await SetActiveProgramIndexAsync(side, programIndex, shouldNotify);
             });
         }
 

@@ -911,8 +911,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             try
             {
-                bool success = await ResetToInitialFit(side, taskProgress, keepAccessories);
-                return success;
+                return await ResetToInitialFit(side, taskProgress, keepAccessories);
             }
             catch (Exception exc)
             {

@@ -150,8 +150,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 _ToneStartedTask = _DevicePrograms.Synchronize().ContinueWith(async t =>
                 {
                     await t;
-                    var result = await ProgramWrapper.ExecuteCommandAsync("InSitu.StartTone");
-                    return result;
+                    return await ProgramWrapper.ExecuteCommandAsync("InSitu.StartTone");
                 }).Unwrap();
                 await _ToneStartedTask;
 
