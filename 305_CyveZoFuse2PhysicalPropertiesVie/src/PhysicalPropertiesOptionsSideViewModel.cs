@@ -1331,8 +1331,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
             var substring =
                 originalAttachmentPath.Substring(0,ind);
 
-            var attachmentPath = Path.Combine(substring, "Attachments", name);
-            return attachmentPath;
+            return Path.Combine(substring, "Attachments", name);
         }
 
         /// <summary>
