@@ -766,8 +766,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 await _ProgramsHandler.SetActiveProgramIndexAsync(side, 1, true);
             }
 
-            var deleteResult = await _ProgramsHandler.DeleteProgramsAsync(side, deletedIndexes);
-            return deleteResult;
+            return await _ProgramsHandler.DeleteProgramsAsync(side, deletedIndexes);
         }
 
         private async Task SyncCurrentProgram()
