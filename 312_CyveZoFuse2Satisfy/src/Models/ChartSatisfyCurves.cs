@@ -125,8 +125,7 @@ namespace CyveZo.Fuse2.Satisfy.Models
 
         private CurveCollection GetMaxGainCurvesFromFramework()
         {
-            var maxGains = _SatisfyHandler.GetMaximumGains(EarSide);
-            return maxGains;
+            return _SatisfyHandler.GetMaximumGains(EarSide);
         }
 
         private CurveCollection GetSatisfyCurvesFromFramework(SatisfyCurves curvesType, CurveType domainCurveType) 
@@ -162,8 +161,7 @@ namespace CyveZo.Fuse2.Satisfy.Models
 
         private CurveCollection GetCalculatedDisplayResponsesToGainsOffsetsFromFramework()
         {            
-            var offsetCurves = _SatisfyHandler.GetCalculatedDisplayResponsesToGainsOffsets(EarSide)?.Clone() as CurveCollection;
-            return offsetCurves;
+            return _SatisfyHandler.GetCalculatedDisplayResponsesToGainsOffsets(EarSide)?.Clone() as CurveCollection;
         }
 
         /// <summary>
