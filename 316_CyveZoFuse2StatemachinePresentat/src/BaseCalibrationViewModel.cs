@@ -424,8 +424,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             model.Title.Text = title;
             model.Title.AutomationId = $"{DFSCalibrationAutomationIds.CalibrateProgress}.{side}";
             model.Thumbnail.Content = ProgressStates.None;
-            var progressState = PresentationFactory.CreateBindableContentControlViewModel(model, false);
-            return progressState;
+            return PresentationFactory.CreateBindableContentControlViewModel(model, false);
         }
 
         private async Task OnCalibrate()

@@ -1030,8 +1030,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 
         private IObjectSegmentedControlViewModel FindEarpieceTypeViewModel(EarSide side)
         {
-            IObjectSegmentedControlViewModel earPieceTypeViewModel = side == EarSide.Right ? _RightEarPieceTypeViewModel : _LeftEarPieceTypeViewModel;
-            return earPieceTypeViewModel;
+            return side == EarSide.Right ? _RightEarPieceTypeViewModel : _LeftEarPieceTypeViewModel;
         }
 
         private IActionItemViewModel<IBindableComboBoxViewModel<IBindableContentControlViewModel<PhysicalPropertiesComboBoxItemViewModel>>> FindFeatureValueActionItem(ILayoutContentObjectItemsViewModel viewModel, PhysicalPropertyTypes physicalPropertyType)
@@ -1190,8 +1189,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             string domePicturesName = System.IO.Path.GetFileName(originalAttachmentPath);
             var mainPicturesEnds = originalAttachmentPath.IndexOf("MainPictures") + domePicsNameLength;
             var mainPic = originalAttachmentPath.Substring(0, mainPicturesEnds);
-            string applicationPath = Path.Combine(mainPic, "Attachments", domePicturesName);
-            return applicationPath;
+            return Path.Combine(mainPic, "Attachments", domePicturesName);
         }
 
         private void UpdatePhysicalPropertiesDisplayForSide(EarSide side)

@@ -437,8 +437,7 @@ public class StatemachinePresentationFactory : IStatemachinePresentationFactory
 
     public IBindableItemsControlViewModel<T> CreateItemsControlViewModel<T>()
     {
-        IBindableItemsControlViewModel<T> itemControl = this.BindableFactory.CreateBindableItemsControlViewModel<T>();
-        return itemControl;
+        return this.BindableFactory.CreateBindableItemsControlViewModel<T>();
     }
 
     public IObjectItemsViewModel CreateObjectItemsViewModel()
