@@ -402,8 +402,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
 
             // Linear mode is true only when the feature value id is exactly "Linear". A missing
             // feature counts as not linear.
-            bool isLinear = ((feature?.FeatureValue) as FeatureValue)?.FeatureValueId == "Linear";
-            return isLinear;
+            return ((feature?.FeatureValue) as FeatureValue)?.FeatureValueId == "Linear";
         }
         #endregion        
     }

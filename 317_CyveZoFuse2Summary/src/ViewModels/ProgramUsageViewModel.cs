@@ -261,8 +261,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             SolidColorBrush rightSideColor = Application.Current.TryFindResource("RightEarBrush") as SolidColorBrush;
             SolidColorBrush leftSideColor = Application.Current.TryFindResource("LeftEarBrush") as SolidColorBrush;
             // The "LeftEarBrush" and "RightEarBrush" resources are expected to be SolidColorBrush.
-            Color color = adlSide.Side == EarSide.Left ? leftSideColor.Color : rightSideColor.Color;
-            return color;
+            return adlSide.Side == EarSide.Left ? leftSideColor.Color : rightSideColor.Color;
         }
 
         /// <summary>

@@ -1079,8 +1079,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             await this.CyveZoDialogService?.ShowAsync("CombinedReportGeneratedView", parameters, continuation, false, "HiddenRendererDialogWindow");
 
             //Await the result of our continuation
-            string path = await tcs.Task;
-            return path;
+            return await tcs.Task;
         }
 
         public async Task<FixedDocument> GenerateReportToXps(SummaryReportSubType reportSubType, ReportGenerationType reportGenerationType, IDialogParameters dialogParameters, string? windowName = null)
@@ -1109,8 +1108,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             //Summary Item has same name as the Prism ViewName for the Combined Report View.
             await this.CyveZoDialogService?.ShowAsync("CombinedReportGeneratedView", dialogParameters, continuation, false, windowName);
 
-            FixedDocument documentToConvert = await tcs.Task;
-            return documentToConvert;
+            return await tcs.Task;
         }
 
         private IDialogParameters CreateDefaultDialogParameters(SummaryReportSubType reportSubType, ReportGenerationType reportGenerationType, bool noFontChange)
