@@ -42,8 +42,7 @@ namespace CyveZo.Fuse3.Component
         {
             // Joins the raw run texts without the inserted space, for example "SN:" and "1234"
             // give "SN:1234".
-            string toString = $"{SerialNumberLabel.Text}{SerialNumber.Text}";
-            return toString;
+            return $"{SerialNumberLabel.Text}{SerialNumber.Text}";
         }
     }
 }
