@@ -335,18 +335,15 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                         SetProperty(ref _AreEarsSynchronized, value);
                         Task.Run(async () =>
                         {
-                            bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgNaturalSoundSync, NatureToggleSwitch.IsChecked && value);
-                            return rt;
+                            return await UpdateFeatureOnProgram(FeatureIDs.TsgNaturalSoundSync, NatureToggleSwitch.IsChecked && value);
                         }).Wait();
                         Task.Run(async () =>
                         {
-                            bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgAmplitudeModulationSync, !NatureToggleSwitch.IsChecked && value);
-                            return rt;
+                            return await UpdateFeatureOnProgram(FeatureIDs.TsgAmplitudeModulationSync, !NatureToggleSwitch.IsChecked && value);
                         }).Wait();
                         Task.Run(async () =>
                         {
-                            bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgSync, value);
-                            return rt;
+                            return await UpdateFeatureOnProgram(FeatureIDs.TsgSync, value);
                         }).Wait();
                     }
                 }
@@ -711,8 +708,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     // told to mirror the change.
                     Task.Run(async () =>
                     {
-                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgMaxVolumeDecrease, (short)value);
-                        return rt;
+                        return await UpdateFeatureOnProgram(FeatureIDs.TsgMaxVolumeDecrease, (short)value);
                     }).Wait();
 
                     SetProperty(ref _VolumeControlMaxDecrease, value);
@@ -882,8 +878,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                             {
                                 Task.Run(async () =>
                                 {
-                                    bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgModulationAmplitude, fv);
-                                    return rt;
+                                    return await UpdateFeatureOnProgram(FeatureIDs.TsgModulationAmplitude, fv);
                                 }).Wait();
                             }
                         }
@@ -1055,8 +1050,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                                 {
                                     Task.Run(async () =>
                                     {
-                                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TSGNaturalSound, fv);
-                                        return rt;
+                                        return await UpdateFeatureOnProgram(FeatureIDs.TSGNaturalSound, fv);
                                     }).Wait();
                                 }
                             }
@@ -1099,8 +1093,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     var normalized = ValidateCut(value);
                     Task.Run(async () =>
                     {
-                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TSGLowCutNS, (short)(normalized * _CutOffScale));
-                        return rt;
+                        return await UpdateFeatureOnProgram(FeatureIDs.TSGLowCutNS, (short)(normalized * _CutOffScale));
                     }).Wait();
                     if (SetProperty(ref _LowCutValue, normalized))
                     {
@@ -1135,8 +1128,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     var normalized = ValidateCut(value);
                     Task.Run(async () =>
                     {
-                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TSGMidCutNS, (short)(normalized * _CutOffScale));
-                        return rt;
+                        return await UpdateFeatureOnProgram(FeatureIDs.TSGMidCutNS, (short)(normalized * _CutOffScale));
                     }).Wait();
                     if (SetProperty(ref _MidCutValue, normalized))
                     {
@@ -1171,8 +1163,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     var normalized = ValidateCut(value);
                     Task.Run(async () =>
                     {
-                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TSGHighCutNS, (short)(normalized * _CutOffScale));
-                        return rt;
+                        return await UpdateFeatureOnProgram(FeatureIDs.TSGHighCutNS, (short)(normalized * _CutOffScale));
                     }).Wait();
                     if (SetProperty(ref _HighCutValue, normalized))
                     {
