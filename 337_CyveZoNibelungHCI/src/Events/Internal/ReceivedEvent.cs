@@ -19,7 +19,7 @@ namespace CyveZo.Nibelung.HCI.Events.Internal
         public IncomingPacketInfo PacketInfo { get; }
 
         /// <summary>
-        /// PR-103311: Gets the packet information string.
+        /// Gets the packet information string.
         /// </summary>
         public string PacketInfoString => PacketInfo != null ? PacketInfo.ToString() : "<no packet info>";
 

@@ -35,7 +35,7 @@ namespace CyveZo.Nibelung.HCI.Manager.Event
         /// pairing mode.
         /// </summary>
         /// <remarks>
-        /// Do not remove this event hookup. See PR-71423 for more details.
+        /// Do not remove this event hookup.
         /// </remarks>
 #       pragma warning disable CS0067
         public event EventHandler<DisconnectEventArgs> OnDisconnect;
@@ -80,17 +80,17 @@ namespace CyveZo.Nibelung.HCI.Manager.Event
 
         /// <summary>
         /// This event handler is being used by the HIT layer.
-        /// Cinder async PR-888422
+        /// Cinder async
         /// </summary>
         public event EventHandler<LeDataLengthChangeEventArgs> OnLeDataLengthChange;
 
         /// <summary>
-        /// PR-905744
+        /// Fires when an Encryption Change event has been received.
         /// </summary>
         public event EventHandler<EncryptionChangedEventArgs> OnEncryptionChanged;
 
         /// <summary>
-        /// PR-905744
+        /// Fires when an Encryption Key Refresh Complete event has been received.
         /// </summary>
         public event EventHandler<EncryptionKeyRefreshCompleteEventArgs> OnEncryptionKeyRefreshComplete;
         /// <summary>
