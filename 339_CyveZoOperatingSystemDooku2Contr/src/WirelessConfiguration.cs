@@ -250,7 +250,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 {
                     if (discoverabilityStatus == false)
                     {
-                        //add these statements in order to avoid bug #467836 
+                        //add these statements in order to avoid a bug 
                         currentSide = channel.Side;
                         // Stale partial update data is discarded before subscribing, so the first
                         // update is parsed from its header.
@@ -500,7 +500,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             // the table is read again only when notifications are off.
             if (discoverabilityStatus == false)
             {
-                //add these statements in order to avoid bug #467836 
+                //add these statements in order to avoid a bug 
                 BleReadProximityPairingTableFromRam(channel);
             }
             // On BLE this returns the shared cached table without taking the lock. It may be null
