@@ -20,9 +20,9 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
 
     [Property("DoNotBootFlagAddress", typeof(int), DefaultValue = 0x2D000, IsShared = true)]
 
-    [Property("PowerOptimization", typeof(short), FromConfiguration = true, MinValue = (short)0x0, MaxValue = (short)0x7FFF, DefaultValue = (short)0x0000, IsVisibleOn = "GlobalPropertiesProgram", IsShared = true)]  //Feature: SL-2666
+    [Property("PowerOptimization", typeof(short), FromConfiguration = true, MinValue = (short)0x0, MaxValue = (short)0x7FFF, DefaultValue = (short)0x0000, IsVisibleOn = "GlobalPropertiesProgram", IsShared = true)]
     [Property("GnPlatformVariant", typeof(string), FromConfiguration = true, DefaultValue = "HI", AllowedValues = new[] { "HI", "BAHA" }, IsShared = true)]
-    [Property("GnEnabledFeatures", typeof(string), FromConfiguration = true, DefaultValue = "", IsShared = true, Description = "Contains a string of enabled features for this Variant, separated by semicolon")]  //Feature: SL-2666
+    [Property("GnEnabledFeatures", typeof(string), FromConfiguration = true, DefaultValue = "", IsShared = true, Description = "Contains a string of enabled features for this Variant, separated by semicolon")]
     public class OsConfig : BlackboardComponent
     {
         public enum BootIndicatorMagicValues : short
@@ -80,7 +80,6 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
         }
 
 
-        //Feature: SL-2666
         [PropertyEncoder("PowerOptimization")]
         public static FirmwareVariable PowerOptimizationEncoder(short value)
         {
