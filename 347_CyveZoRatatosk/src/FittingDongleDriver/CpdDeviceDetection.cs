@@ -166,7 +166,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                     cpDevice.OnScannedDevicesUpdates += handler;
                     //provide RT discovery handler, although it is not used, because of Timeout reason 
                     //StartScanning(timeout) will not stop for known devices which are not advertising anymore
-                    //see AIAE-19478 CPD: Unable to detect FCC if CPD is still paired and bonded but not advertising anymore
+                    //CPD: Unable to detect FCC if CPD is still paired and bonded but not advertising anymore
                     cpDevice.StartScanning(new StartScanParameters(true, true, timeout + TimeSpan.FromMilliseconds(2000), new ScanTiming(scanInterval: 100, scanWindow: 60)));
                     if (!resetEvent.WaitOne(timeout))
                     {
