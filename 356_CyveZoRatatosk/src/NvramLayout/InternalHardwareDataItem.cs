@@ -356,7 +356,7 @@ namespace CyveZo.Ratatosk.NvramLayout
 		}
 
 		/// <summary>
-		/// Overriden read method to swap the first word in the hardware configuration 32. Please see RC-39240 for more details.
+		/// Overriden read method to swap the first word in the hardware configuration 32.
 		/// </summary>
 		/// <param name="channel">The communication channel.</param>
 		public override void Read(Channel channel)
