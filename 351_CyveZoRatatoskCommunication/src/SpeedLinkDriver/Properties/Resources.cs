@@ -34,7 +34,7 @@ namespace CyveZo.Ratatosk.Communication.SpeedLinkDriver.Properties
         internal static string SpeedlinkFirmwareResource => "SpeedLink firmware";
 
         /// <summary>
-        /// The programmer's firmware image (Intel hex) is not part of this source: a SpeedLink that
+        /// The programmer's firmware image (Intel hex) is empty: a SpeedLink that
         /// needs a firmware download fails it as bad data.
         /// </summary>
         internal static string SpeedLinkFirmware => string.Empty;
