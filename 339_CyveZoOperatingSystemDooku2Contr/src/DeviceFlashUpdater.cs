@@ -92,11 +92,11 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 		{
 			WriteCertificate(channel, package.CertificateChunk);
 			DeviceFlashUpdater.Logger.Trace("C  Certificate is written.");
-			int num = 1;
+			int chunkNo = 1;
 			foreach (DeviceUpdateChunk chunk in package.Chunks)
 			{
 				WriteChunk(channel, chunk);
-				DeviceFlashUpdater.Logger.Trace("C  No. {0} / {1} chunk is written.", num++, package.Chunks.Count);
+				DeviceFlashUpdater.Logger.Trace("C  No. {0} / {1} chunk is written.", chunkNo++, package.Chunks.Count);
 			}
 			DeviceFlashUpdater.Logger.Trace("C  All chunks are written.");
 			CheckImageAgainstCertificate(channel);
@@ -114,18 +114,18 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 		{
 			WriteCertificate(channel, package.CertificateChunk);
 			Console.WriteLine("FwUpd: Certificate is written");
-			int num = 1;
+			int chunkNo = 1;
 			foreach (DeviceUpdateChunk chunk in package.Chunks)
 			{
 				// Chunk numbers start at 1, so the loop stops before chunk stopAfterChunkNo + 1.
-				if (num == stopAfterChunkNo + 1)
+				if (chunkNo == stopAfterChunkNo + 1)
 				{
 					break;
 				}
 				WriteChunk(channel, chunk);
-				num++;
+				chunkNo++;
 			}
-			Console.WriteLine("\nFwUpd: The DFU update process is paused after writing {0} chunks to the HI", num - 1);
+			Console.WriteLine("\nFwUpd: The DFU update process is paused after writing {0} chunks to the HI", chunkNo - 1);
 		}
 
 		private void ResetDevice(Channel channel)
@@ -322,38 +322,38 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 			}
 			maxGattPacketDataLength = maxGattPacketDataLength / 2 * 2;
 			DeviceFlashUpdater.Logger.Trace("C2  Max payload is:" + maxGattPacketDataLength);
-			int num = 0;
-			int num2 = data.Length;
-			int num3 = 0;
-			bool flag = false;
+			int offset = 0;
+			int length = data.Length;
+			int packetNo = 0;
+			bool isLastPacket = false;
 			// All packets but the last are written without waiting; only the last one awaits the
 			// device notification. A 400-byte buffer with a 184-byte limit goes as 184, 184 and
 			// then 32 with the wait.
-			while (num < num2)
+			while (offset < length)
 			{
-				int num4 = num2 - num;
-				if (num4 > maxGattPacketDataLength)
+				int packetLength = length - offset;
+				if (packetLength > maxGattPacketDataLength)
 				{
-					num4 = maxGattPacketDataLength;
+					packetLength = maxGattPacketDataLength;
 				}
 				else
 				{
-					flag = true;
+					isLastPacket = true;
 				}
 				List<byte> list = new List<byte>();
-				list.AddRange(data.SubArray(num, num4));
-				num3++;
-				if (!flag)
+				list.AddRange(data.SubArray(offset, packetLength));
+				packetNo++;
+				if (!isLastPacket)
 				{
 					channel.WriteGatt(gattCharacteristic, list.ToArray());
 				}
 				else
 				{
-					DeviceFlashUpdater.Logger.Trace("C  Last package (no. {0}) => channel.WriteGattAndAwait()", num3);
+					DeviceFlashUpdater.Logger.Trace("C  Last package (no. {0}) => channel.WriteGattAndAwait()", packetNo);
 					channel.WriteGattAndAwait(gattCharacteristic, list.ToArray(), BleDfuCharacteristics.DfuNotify, expectedValues, DeviceFlashUpdater.DeviceFlashUpdateTimeOut);
 					break;
 				}
-				num += num4;
+				offset += packetLength;
 			}
 		}
 	}
