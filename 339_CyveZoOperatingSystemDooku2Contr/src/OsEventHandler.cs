@@ -509,7 +509,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                                                         short timeOut)
         {
             // A fresh waiter per call keeps concurrent callers from sharing one wait handle.
-            var temp = new CommandDisconnectWaiter();
+            var waiter = new CommandDisconnectWaiter();
             var bleDevice = channel.Device as Ratatosk.Communication.IBluetoothLowEnergyDevice;
 
             if (bleDevice == null)
@@ -519,13 +519,13 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             }
 
             // Wait for "Disconnect" event
-            temp.disconnectWaitEvent = new ManualResetEvent(false);
+            waiter.disconnectWaitEvent = new ManualResetEvent(false);
 
             try
             {
                 // The handler is subscribed before the write so a disconnect that happens
                 // immediately after sending is not missed.
-                bleDevice.OnConnectionLost += temp.OnConnectionLost;
+                bleDevice.OnConnectionLost += waiter.OnConnectionLost;
 
                 // Write without response, since the device may drop the link before it could
                 // reply. The payload is event byte, zero byte, then the parameter in host byte
@@ -539,7 +539,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 short eventTimeout = Math.Max(DefaultDisconnectWaitTimeMs, timeOut);
 
                 // Wait for Disconnect
-                if (!temp.disconnectWaitEvent.WaitOne(eventTimeout))
+                if (!waiter.disconnectWaitEvent.WaitOne(eventTimeout))
                 {
                     // Timed out
                     Logger.Error(string.Format("ExecuteEventWithParameter: Timed out waiting for Disconnect event after executing command: {0} ({1} ms)",
@@ -555,11 +555,11 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             finally
             {
                 // Dispose of wait object
-                bleDevice.OnConnectionLost -= temp.OnConnectionLost;
+                bleDevice.OnConnectionLost -= waiter.OnConnectionLost;
                 // The handler is removed before disposal, and the field is nulled so a stray
                 // callback passes null to SafeSet.
-                temp.disconnectWaitEvent.Dispose();
-                temp.disconnectWaitEvent = null;
+                waiter.disconnectWaitEvent.Dispose();
+                waiter.disconnectWaitEvent = null;
             }
         }
         #endregion
@@ -590,7 +590,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
         {
             // Same pattern as HandleCommandWithDisconnect, but the event is triggered through the
             // firmware variable instead of a GATT write.
-            var temp = new EventDisconnectWaiter();
+            var waiter = new EventDisconnectWaiter();
 
             var bleDevice = channel.Device as Ratatosk.Communication.IBluetoothLowEnergyDevice;
 
@@ -601,12 +601,12 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             }
 
             // Wait for "Disconnect" event
-            temp.disconnectWaitEvent = new ManualResetEvent(false);
+            waiter.disconnectWaitEvent = new ManualResetEvent(false);
 
             try
             {
                 // Subscribing before the write ensures an early disconnect still signals the wait.
-                bleDevice.OnConnectionLost += temp.OnConnectionLost;
+                bleDevice.OnConnectionLost += waiter.OnConnectionLost;
 
                 VariableSymbol msgEvent = Blackboard.Firmware.Variables[MessageEventName];
                 msgEvent.Value = (short)eventNumber;
@@ -627,7 +627,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 short eventTimeout = Math.Max(DefaultDisconnectWaitTimeMs, timeOut);
 
                 // Wait for Disconnect
-                if (!temp.disconnectWaitEvent.WaitOne(eventTimeout))
+                if (!waiter.disconnectWaitEvent.WaitOne(eventTimeout))
                 {
                     // Timed out
                     Logger.Error(string.Format("ExecuteEventWithDisconnect: Timed out waiting for Disconnect event after executing event: {0} ({1} ms)",
@@ -643,9 +643,9 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             finally
             {
                 // Dispose of wait object
-                bleDevice.OnConnectionLost -= temp.OnConnectionLost;
-                temp.disconnectWaitEvent.Dispose();
-                temp.disconnectWaitEvent = null;
+                bleDevice.OnConnectionLost -= waiter.OnConnectionLost;
+                waiter.disconnectWaitEvent.Dispose();
+                waiter.disconnectWaitEvent = null;
             }
         }
 
