@@ -274,15 +274,15 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
         internal void SwapBytesInBuffer(byte[] pBuffer, int startOffset, int numOfBytes)
         {
-            short temp;
+            short word;
 
             // Steps two bytes at a time from startOffset, swapping the high and low bytes of each
             // 16-bit value.
             for (int ArrayCnt = startOffset; ArrayCnt < startOffset + numOfBytes; ArrayCnt += 2)
             {
-                temp = pBuffer.GetInt16(ArrayCnt);
+                word = pBuffer.GetInt16(ArrayCnt);
 
-                pBuffer.SetInt16(ArrayCnt, temp.SwapHighLow());
+                pBuffer.SetInt16(ArrayCnt, word.SwapHighLow());
             }
         }
 
