@@ -62,8 +62,8 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls {
                             {
                                 // 32-bit values are stored low word first, e.g. words 0x5678,
                                 // 0x1234 give 0x12345678.
-                                uint temp = (uint)Data[addr + 1] | ((uint)Data[addr + 2] << 16);
-                                var SubCode = "0x" + temp.ToString("X8");
+                                uint loadAddress = (uint)Data[addr + 1] | ((uint)Data[addr + 2] << 16);
+                                var SubCode = "0x" + loadAddress.ToString("X8");
                                 builder.AppendLine("Panic when trying to chunck load from addr:" + SubCode);
 
                                 // Together with the addr++ above this advances past the whole
