@@ -121,7 +121,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku2
                     throw new ArgumentOutOfRangeException("value", "Unit value must be positive");
                 }
 
-                var tmp = _unitValue;
+                var oldValue = _unitValue;
                 try
                 {
                     _unitValue = value;
@@ -129,7 +129,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku2
                 }
                 catch
                 {
-                    _unitValue = tmp;
+                    _unitValue = oldValue;
                     Calculate();
                     throw;
                 }
@@ -147,7 +147,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku2
                     throw new ArgumentOutOfRangeException("value", "Short value must be positive");
                 }
 
-                var tmp = _shortValue;
+                var oldValue = _shortValue;
                 try
                 {
                     _shortValue = value;
@@ -155,7 +155,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku2
                 }
                 catch
                 {
-                    _shortValue = tmp;
+                    _shortValue = oldValue;
                     Calculate();
                     throw;
                 }
@@ -173,7 +173,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku2
                     throw new ArgumentOutOfRangeException("value", "Medium value must be positive");
                 }
 
-                var tmp = _mediumValue;
+                var oldValue = _mediumValue;
                 try
                 {
                     _mediumValue = value;
@@ -181,7 +181,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku2
                 }
                 catch
                 {
-                    _mediumValue = tmp;
+                    _mediumValue = oldValue;
                     Calculate();
                     throw;
                 }
@@ -199,7 +199,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku2
                     throw new ArgumentOutOfRangeException("value", "Long value must be positive");
                 }
 
-                var tmp = _longValue;
+                var oldValue = _longValue;
                 try
                 {
                     _longValue = value;
@@ -207,7 +207,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku2
                 }
                 catch
                 {
-                    _longValue = tmp;
+                    _longValue = oldValue;
                     Calculate();
                     throw;
                 }
@@ -225,7 +225,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku2
                     throw new ArgumentOutOfRangeException("value", "Very long value must be positive");
                 }
 
-                var tmp = _veryLongValue;
+                var oldValue = _veryLongValue;
                 try
                 {
                     _veryLongValue = value;
@@ -233,7 +233,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku2
                 }
                 catch
                 {
-                    _veryLongValue = tmp;
+                    _veryLongValue = oldValue;
                     Calculate();
                     throw;
                 }
@@ -270,14 +270,14 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku2
             {
                 // If the new firmware is rejected, the previous one is restored and re-encoded
                 // before the exception is rethrown.
-                var tmp = _firmware;
+                var oldValue = _firmware;
                 try
                 {
                     SetFirmware(value);
                 }
                 catch
                 {
-                    SetFirmware(tmp);
+                    SetFirmware(oldValue);
                     throw;
                 }
             }
