@@ -315,14 +315,14 @@ namespace CyveZo.Ratatosk.Communication
             // space with no matching description gets no strategy entry.
             foreach (var space in platform.MemorySpaces.Values)
             {
-                var tmp = GetStrategies(deviceType, platformType, typeof(MemorySpaceStrategyDescription))
+                var description = GetStrategies(deviceType, platformType, typeof(MemorySpaceStrategyDescription))
                                     .Select(sd => new { s = sd as MemorySpaceStrategyDescription, sd })
                                     .Where(b => b.s.MemorySpace == space.Name)
                                     .Select(b => b.sd)
                                     .GetBestMatch(platform);
-                if (tmp != null)
+                if (description != null)
                 {
-                    var strategy = tmp.CreateStrategyInstance(device, platform) as MemorySpaceStrategy;
+                    var strategy = description.CreateStrategyInstance(device, platform) as MemorySpaceStrategy;
                     if (strategy != null)
                     {
                         set.MemorySpaceStrategies.Add(space.Name, strategy);
@@ -348,13 +348,13 @@ namespace CyveZo.Ratatosk.Communication
 
             foreach (var space in platform.RegisterSpaces.Values)
             {
-                var tmp = GetStrategies(deviceType, platformType, typeof(RegisterSpaceStrategyDescription))
+                var description = GetStrategies(deviceType, platformType, typeof(RegisterSpaceStrategyDescription))
                                     .Select(sd => new { s = sd as RegisterSpaceStrategyDescription, sd })
                                     .Where(b => b.s.RegisterSpace == space.Name)
                                     .Select(b => b.sd)
                                     .GetBestMatch(platform);
-                if (tmp != null)
-                    set.RegisterSpaceStrategies.Add(space.Name, tmp.CreateStrategyInstance(device, platform) as RegisterSpaceStrategy);
+                if (description != null)
+                    set.RegisterSpaceStrategies.Add(space.Name, description.CreateStrategyInstance(device, platform) as RegisterSpaceStrategy);
             }
 
             return set;
