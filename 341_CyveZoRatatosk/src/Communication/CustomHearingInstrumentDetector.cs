@@ -22,11 +22,11 @@ namespace CyveZo.Ratatosk.Communication
 
             // The invoked method must be static and take only a channel; a null result throws on
             // the next line.
-            var tmp = (IProductIdentifier)staticMethod.Invoke(null, new object[]{channel});
+            var identifier = (IProductIdentifier)staticMethod.Invoke(null, new object[]{channel});
             // DetectedSide may have a non-public setter, hence GetSetMethod(true).
-            tmp.GetType().GetProperty("DetectedSide").GetSetMethod(true).Invoke(tmp, new object[]{side});
-            nodes.Add(tmp);
-            return tmp;
+            identifier.GetType().GetProperty("DetectedSide").GetSetMethod(true).Invoke(identifier, new object[]{side});
+            nodes.Add(identifier);
+            return identifier;
         }
     }
 }
