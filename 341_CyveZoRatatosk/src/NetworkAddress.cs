@@ -426,12 +426,12 @@ namespace CyveZo.Ratatosk
         /// <returns></returns>
         public static int SwapUpperAndLower16Bits(int number)
         {
-            int tmp, five;
-            tmp = number & 0xFFFF;
-            five = (number >> 16) & 0xFFFF;
+            int lower, upper;
+            lower = number & 0xFFFF;
+            upper = (number >> 16) & 0xFFFF;
 
             // For example, 0x12345678 becomes 0x56781234.
-            return (int)(((int)tmp << 16) & (long)0xFFFF0000) | (five & 0xFFFF);
+            return (int)((lower << 16) & (long)0xFFFF0000) | (upper & 0xFFFF);
         }
         /// <summary>
         /// Returns a hash code for this instance.
