@@ -258,13 +258,13 @@ namespace CyveZo.Ratatosk
             // Places address[offset+1] at 0, address[offset] at 1, address[offset+3] at 2 and
             // address[offset+2] at 3, reversing GetBytes(int). The caller must supply at least
             // four bytes from offset.
-            var temp = new byte[sizeof(int)] {0x00, address[offset], 0x00, 0x00};
+            var bytes = new byte[sizeof(int)] {0x00, address[offset], 0x00, 0x00};
 #pragma warning restore
-            temp[0] = address[1 + offset];
-            temp[3] = address[2 + offset];
-            temp[2] = address[3 + offset];
+            bytes[0] = address[1 + offset];
+            bytes[3] = address[2 + offset];
+            bytes[2] = address[3 + offset];
             
-            return BitConverter.ToInt32(temp, 0);
+            return BitConverter.ToInt32(bytes, 0);
         }
 
         /// <summary>
