@@ -983,14 +983,14 @@ namespace CyveZo.Ratatosk
                 {
                     while (reader.Read())
                     {
-                        var tmp = reader.GetGuid(0);
-                        Logger.Trace($"I GetUniqueId<{typeof(T).Name}>:  => Matching Id: {tmp}");
-                        if (ret != Guid.Empty && ret != tmp)
+                        var id = reader.GetGuid(0);
+                        Logger.Trace($"I GetUniqueId<{typeof(T).Name}>:  => Matching Id: {id}");
+                        if (ret != Guid.Empty && ret != id)
                         {
                             Logger.Trace("I GetUniqueId<" + typeof(T).Name + ">: => More than one matching id! -> Bail out error!");
                             return Guid.Empty;
                         }
-                        ret = tmp;
+                        ret = id;
                     }
                 }
             }
