@@ -46,14 +46,14 @@ namespace CyveZo.Ratatosk.PropertyInfos
             }
             // Fractions are rounded to the nearest even integer (2.5 gives 2). Values beyond the
             // int range throw OverflowException before the range check runs.
-            var temp = Convert.ToInt32(value);
+            var converted = Convert.ToInt32(value);
             // The bounds are inclusive. With MinValue 1 and MaxValue 5, both 1 and 5 pass and 6
             // throws.
-            if (temp < MinValue || temp > MaxValue)
+            if (converted < MinValue || converted > MaxValue)
             {
                 throw new ArgumentOutOfRangeException("value", string.Format(Resources.ValueOutOfRange, MinValue, MaxValue));
             }
-            return temp;
+            return converted;
         }
 
         public override object Parse(string value)

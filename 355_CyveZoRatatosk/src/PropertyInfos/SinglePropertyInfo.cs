@@ -46,14 +46,14 @@ namespace CyveZo.Ratatosk.PropertyInfos
             }
             // A string input here is read with the current culture, unlike Parse below, which
             // always uses the invariant culture.
-            var temp = Convert.ToSingle(value);
+            var converted = Convert.ToSingle(value);
             // The bounds are inclusive. With MinValue 0 and MaxValue 1, both 0 and 1 pass and 1.5
             // throws.
-            if (temp < MinValue || temp > MaxValue)
+            if (converted < MinValue || converted > MaxValue)
             {
                 throw new ArgumentOutOfRangeException("value", string.Format(Resources.ValueOutOfRange, MinValue, MaxValue));
             }
-            return temp;
+            return converted;
         }
 
         public override object Parse(string value)
