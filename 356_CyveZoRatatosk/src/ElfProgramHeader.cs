@@ -464,10 +464,10 @@ namespace CyveZo.Ratatosk
 
             // Trailing bytes that do not fill a whole stored word are dropped. For example, 10
             // bytes at 3 per word gives 3 words.
-            var num = Convert.ToInt32(p_filesz)/WordSizeInElf;
-            var words = MemorySpace.CreateArray(num);
+            var wordCount = Convert.ToInt32(p_filesz)/WordSizeInElf;
+            var words = MemorySpace.CreateArray(wordCount);
 
-            for (var j = 0; j < num; j++)
+            for (var j = 0; j < wordCount; j++)
             {
                 // Each stored word of WordSizeInElf bytes is widened to the memory's WordSize.
                 var nextWord = r.ReadVariableLengthUnsignedWord(this.MemorySpace.WordSize, WordSizeInElf, info, this.MemorySpace);
