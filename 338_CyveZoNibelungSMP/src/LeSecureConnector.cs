@@ -187,9 +187,9 @@ namespace CyveZo.Nibelung.SMP
             // comes back as 31 bytes and is left-padded back to 32.
             if (dhKey.Length < 32)
             { // Padding 0s
-                var tmp = new byte[32];
-                dhKey.CopyTo(tmp, tmp.Length - dhKey.Length);
-                return tmp;
+                var padded = new byte[32];
+                dhKey.CopyTo(padded, padded.Length - dhKey.Length);
+                return padded;
             }
             return dhKey;
         }
@@ -513,7 +513,7 @@ namespace CyveZo.Nibelung.SMP
             var maxNumBytes = Math.Max(6, passkey.ToString().Length);
             var maxNumber = (int)Math.Pow(10, maxNumBytes) - 1;
             var rounds = 0;
-            for (var tmp = maxNumber; tmp > 0; tmp >>= 1)
+            for (var remaining = maxNumber; remaining > 0; remaining >>= 1)
             {
                 rounds++;
             }
