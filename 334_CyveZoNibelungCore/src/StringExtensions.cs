@@ -49,12 +49,12 @@ namespace CyveZo.Nibelung.Core
                         val[i++] = (char) 'x';
                     }
                 }
-                int tmp = data[j] >> 4;
+                int nibble = data[j] >> 4;
                 // If the nibble is below 10, the shift yields -1 and the mask gives -7, so 48+n is
                 // '0'..'9'. Otherwise 55+n is 'A'..'F'. For example, 0x3C gives '3' and 'C'.
-                val[i++] = (char) (55 + tmp + (((tmp - 10) >> 31) & -7));
-                tmp = data[j] & 0xF;
-                val[i++] = (char) (55 + tmp + (((tmp - 10) >> 31) & -7));
+                val[i++] = (char) (55 + nibble + (((nibble - 10) >> 31) & -7));
+                nibble = data[j] & 0xF;
+                val[i++] = (char) (55 + nibble + (((nibble - 10) >> 31) & -7));
             }
             // The last slot is always left for the closing bracket, because size counts both
             // brackets.
