@@ -33,20 +33,20 @@ namespace CyveZo.Nibelung.Core
             // The first byte's prefix goes here, and later bytes get theirs after the separator.
             if (prefixHex && data.Length > 0)
             {
-                val[i++] = (char) '0';
-                val[i++] = (char) 'x';
+                val[i++] = '0';
+                val[i++] = 'x';
 
             }
             for (int j = 0; j < data.Length; j++)
             {
                 if (j > 0)
                 {
-                    val[i++] = (char) ',';
-                    val[i++] = (char) ' ';
+                    val[i++] = ',';
+                    val[i++] = ' ';
                     if (prefixHex)
                     {
-                        val[i++] = (char) '0';
-                        val[i++] = (char) 'x';
+                        val[i++] = '0';
+                        val[i++] = 'x';
                     }
                 }
                 int nibble = data[j] >> 4;
