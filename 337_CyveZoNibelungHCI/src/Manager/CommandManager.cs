@@ -273,19 +273,19 @@ namespace CyveZo.Nibelung.HCI.Manager
 
         } else if ( command.Opcode == CommandOpcode.LeConnectionUpdate ) {
 
-          var temp = new List< CommandToSend >();
+          var kept = new List< CommandToSend >();
 
           foreach (var c in _commandsToSend) {
 
             if ( c.Opcode != command.Opcode || c.ConnectionHandleValue != command.ConnectionHandleValue ) {
-              temp.Add( c );
+              kept.Add( c );
             } else {
               c.Dispose();
             }
           }
 
-          if (_commandsToSend.Count != temp.Count) {
-            _commandsToSend = new Queue< CommandToSend >( temp );
+          if (_commandsToSend.Count != kept.Count) {
+            _commandsToSend = new Queue< CommandToSend >( kept );
             Interlocked.Increment( ref _totalRemovedCommands );
           } else {
             Interlocked.Increment( ref _totalAddedCommands );
