@@ -292,8 +292,7 @@ namespace CyveZo.Nibelung.SMP
                     throw new ArgumentException("Must be 1 byte.", "z");
                 }
                 var m = PackingHelpers.Combine(u, v, z);
-                var result = AesCmac(x, m);
-                return result;
+                return AesCmac(x, m);
             }
 
         /// <summary>
@@ -440,8 +439,7 @@ namespace CyveZo.Nibelung.SMP
             }
             // if an error is returned here, the input parameters might have been reversed prior to being passed to this method
             var m = n1.Concat(n2).Concat(r).Concat(ioCap).Concat(a1).Concat(a2).ToArray();
-            var result = AesCmac(w, m);
-            return result;
+            return AesCmac(w, m);
         }
 
         /// <summary>
