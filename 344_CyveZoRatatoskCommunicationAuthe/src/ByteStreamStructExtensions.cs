@@ -481,8 +481,7 @@ namespace CyveZo.Ratatosk.Communication.Authentication
             {
                 // Unpacked values are passed as constructor arguments in format order, and
                 // non-public constructors are accepted too; this can raise MissingMethodException.
-                var result = Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, unpacked, null);
-                return result;
+                return Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, unpacked, null);
             }
             catch (MissingMethodException mex)
             {
@@ -871,8 +870,7 @@ namespace CyveZo.Ratatosk.Communication.Authentication
             var subFormat = format.Skip(bufferIndex).TakeWhile(d => d != ')').ToArray();
             // Moves past the sub format and its ')', to the char just after the ')'.
             bufferIndex += subFormat.Length + 1;
-            var result = new string(subFormat);
-            return result;
+            return new string(subFormat);
         }
 
         private static int Unpack_UnpackUserEnumType(Type userEnumType, byte[] buffer, List<object> unpacked, int bufferIndex)
