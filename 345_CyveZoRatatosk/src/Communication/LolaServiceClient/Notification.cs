@@ -73,8 +73,7 @@ namespace CyveZo.Ratatosk.Communication.LolaServiceClient
             var statusCode = (LoLaStatusCode)data[1];
             // The full packet, header included, is stored, so payload accessors skip the header
             // themselves.
-            var notification = new Notification((PacketType)notificationType, opCode, statusCode, data, logger);
-            return notification;
+            return new Notification((PacketType)notificationType, opCode, statusCode, data, logger);
         }
 
         internal LolaOperation Operation { get; }
@@ -145,8 +144,7 @@ namespace CyveZo.Ratatosk.Communication.LolaServiceClient
                 _logger.Trace(string.Format("Start Packet received ({0}): {1}", payload.Length, payload.ToHexString()));
             }
 
-            var startPacketContent = new StartPacketContent(payload, actualReceiveLength);
-            return startPacketContent;
+            return new StartPacketContent(payload, actualReceiveLength);
         }
 
         public byte[] GetPayloadForContinuationPacket()
