@@ -287,7 +287,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
 
                 if (itemCfg_layoutDataOffsetInBytes > 0)
                 {
-                    var offSet = (byte[])Enumerable.Repeat((byte)0x00, itemCfg_layoutDataOffsetInBytes).ToArray();
+                    var offSet = Enumerable.Repeat((byte)0x00, itemCfg_layoutDataOffsetInBytes).ToArray();
                     SetRange(0, offSet);
                 }
 
