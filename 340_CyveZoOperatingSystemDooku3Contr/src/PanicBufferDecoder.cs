@@ -772,9 +772,9 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
                             // example, words 1, 0, 0, 0 give 1.
                             for (int i = 0; i < 4; i++)
                             {
-                                UInt64 temp = (UInt64)GetNext16();
-                                temp <<= (16 * i);
-                                radioClock |= temp;
+                                UInt64 word = (UInt64)GetNext16();
+                                word <<= (16 * i);
+                                radioClock |= word;
                             }
                             sb.AppendLine("Radio clock: " + radioClock.ToString());
                             break;
