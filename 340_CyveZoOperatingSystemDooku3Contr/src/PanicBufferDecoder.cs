@@ -433,8 +433,8 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
 
             switch (PanicId)
             {
-                case 0x0500: //OS_SYSTEM_PANIC_ASSERT
-                case 0x05DE: //OS_SYSTEM_PANIC_DEBUG_ASSERT
+                case OS_SYSTEM_PANIC_ASSERT:
+                case OS_SYSTEM_PANIC_DEBUG_ASSERT:
                     // The assert line number uses one of the remaining words. What follows is
                     // printed as raw assert data.
                     length--; // 1 = length Assert Line
@@ -447,7 +447,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
                     }
                     break;
 
-                case 0x0300: // OS_SYSTEM_PANIC_TIMER_LIB
+                case OS_SYSTEM_PANIC_TIMER_LIB:
                     // Each callback address takes two words. An odd leftover word is not read.
                     for (var i = 0; i < length / 2; i++)
                     {
@@ -465,12 +465,12 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
                     }
                     break;
 
-                case 0x0b00: // OS_SYSTEM_PANIC_CHUNCK_LOAD
+                case OS_SYSTEM_PANIC_CHUNCK_LOAD:
                     uint flashAddr = GetNext32();
                     sb.AppendLine("Flash load failed, start address: 0x" + flashAddr.ToString("X8"));
                     break;
 
-                case 0x1100: // OS_SYSTEM_PANIC_DSP_SOFT_WDT
+                case OS_SYSTEM_PANIC_DSP_SOFT_WDT:
                     uint pc = GetNext32();
                     sb.AppendLine("PC: 0x" + pc.ToString("X6") + " : " + firmware.GetAddressInfoString(pc, threadId));
                     uint ra = GetNext32();
@@ -479,7 +479,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
                     sb.AppendLine("LR: 0x" + ra.ToString("X6") + " : " + firmware.GetAddressInfoString(ra-1, threadId));
                     break;
 
-                case 0x0a00: // OS_SYSTEM_PANIC_INIT
+                case OS_SYSTEM_PANIC_INIT:
                     uint initAddress = GetNext32();
                     sb.AppendLine("Init function: 0x" + initAddress.ToString("X6") + " : " + firmware.GetAddressInfoString(initAddress, threadId));
                     uint initReturn = GetNext32();
@@ -1439,7 +1439,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
             var sb = new StringBuilder();
             // The reserved 0xC000 to 0xCFFF range is checked before the high-byte switch.
             // Otherwise codes in that range would be misread by it.
-            if ((panic >= 0xc000) && (panic <= 0xCFFF))
+            if ((panic >= OS_SYSTEM_PANIC_CALLANO_RANGE_BEGIN) && (panic <= OS_SYSTEM_PANIC_CALLANO_RANGE_END))
             {
                 sb.AppendLine("Callano panic code 0x" + panic.ToString("X4"));
                 return sb.ToString();
