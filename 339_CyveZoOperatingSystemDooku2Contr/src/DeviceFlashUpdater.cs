@@ -54,10 +54,10 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 			{
 				// Looks up the DFU code slot by display name on every access, so a storage layout
 				// without it fails here rather than at the first symbol write.
-				FirmwareItem firmwareItem = base.Blackboard.StorageLayout.LayoutItems.Values.FirstOrDefault((LayoutItem p) => p is FirmwareItem && p.DisplayName == "DfuDspCodeSlot") as FirmwareItem;
+				FirmwareItem firmwareItem = base.Blackboard.StorageLayout.LayoutItems.Values.FirstOrDefault((LayoutItem p) => p is FirmwareItem && p.DisplayName == OsDfuCodeSlot) as FirmwareItem;
 				if (firmwareItem == null)
 				{
-					throw new BlackboardException(string.Format("Missing layoutitem {0} in the storage layout", "DfuDspCodeSlot"));
+					throw new BlackboardException(string.Format("Missing layoutitem {0} in the storage layout", OsDfuCodeSlot));
 				}
 				return firmwareItem.Firmware;
 			}
@@ -134,7 +134,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 			// flag is not touched on this path.
 			if (channel.CurrentProtocol.HasFlag(Protocols.BluetoothGatt))
 			{
-				channel.WriteGatt(BleDfuCharacteristics.DfuCommand, BitConverter.GetBytes((short)3));
+				channel.WriteGatt(BleDfuCharacteristics.DfuCommand, BitConverter.GetBytes(DfuCmdRestart));
 				return;
 			}
 			// On the wired path the boot mode flag is cleared before rebooting, and a failed
@@ -161,7 +161,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 			}
 			else
 			{
-				WriteData(channel, "certbuf", certificate.Data.GetInt16Array(), "CertDataByteCount", 1);
+				WriteData(channel, CertificateBuffer, certificate.Data.GetInt16Array(), CertDataByteCount, DfuNotifyNextData);
 			}
 		}
 
@@ -173,7 +173,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 			}
 			else
 			{
-				WriteData(channel, "imageBuf", chunk.Data.GetInt16Array(), "ImageDataByteCount", 1);
+				WriteData(channel, ImageBuffer, chunk.Data.GetInt16Array(), ImageDataByteCount, DfuNotifyNextData);
 			}
 		}
 
@@ -183,14 +183,14 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 			{
 				// Waits for the notification carrying status 14, the all-checks-passed value,
 				// within the configured timeout.
-				channel.WriteGattAndAwait(BleDfuCharacteristics.DfuCommand, BitConverter.GetBytes((short)2), BleDfuCharacteristics.DfuNotify, new byte[4] { 32, 0, 14, 0 }, DeviceFlashUpdater.DeviceFlashUpdateTimeOut);
+				channel.WriteGattAndAwait(BleDfuCharacteristics.DfuCommand, BitConverter.GetBytes(DfuCmdUpdateComplete), BleDfuCharacteristics.DfuNotify, new byte[4] { 32, 0, 14, 0 }, DeviceFlashUpdater.DeviceFlashUpdateTimeOut);
 				return;
 			}
 			// The status is cleared first so a stale value cannot satisfy the wait; the wait then
 			// expects 14 rather than the per-chunk value 1.
 			ClearUpdateStatus(channel);
-			WriteData(channel, "osWlImageUpdated", new short[1] { 1 });
-			WaitForDone(channel, 14, "osWlImageUpdated");
+			WriteData(channel, OsWlImageUpdated, new short[1] { 1 });
+			WaitForDone(channel, DfuStatusAllCheckPassed, OsWlImageUpdated);
 		}
 
 		/// <summary>
@@ -262,14 +262,14 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
 		private short ReadUpdateStatus(Channel channel)
 		{
-			VariableSymbol variableSymbol = DfuFirmware.Variables["dfuUpdateStatus"];
+			VariableSymbol variableSymbol = DfuFirmware.Variables[DfuUpdateStatus];
 			variableSymbol.Read(channel);
 			return (short)variableSymbol.Value;
 		}
 
 		private void ClearUpdateStatus(Channel channel)
 		{
-			WriteData(channel, "dfuUpdateStatus", new short[1]);
+			WriteData(channel, DfuUpdateStatus, new short[1]);
 		}
 
 		public void BootIntoDfuMode(Channel channel)
@@ -295,10 +295,10 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
 		private void I2CSetBootModeFlag(Channel channel, bool enable)
 		{
-			LayoutItem bootFlagLayoutItem = base.Blackboard.StorageLayout.LayoutItems.Values.FirstOrDefault((LayoutItem p) => p is FixedSizeLayoutItem && p.DisplayName == "BootModeFlag");
+			LayoutItem bootFlagLayoutItem = base.Blackboard.StorageLayout.LayoutItems.Values.FirstOrDefault((LayoutItem p) => p is FixedSizeLayoutItem && p.DisplayName == BootModeFlag);
 			if (bootFlagLayoutItem == null)
 			{
-				throw new BlackboardException(string.Format("Missing layoutitem {0} in the storage layout", "BootModeFlag"));
+				throw new BlackboardException(string.Format("Missing layoutitem {0} in the storage layout", BootModeFlag));
 			}
 			// Writes the flag as a four-byte int at offset 0 of the layout item: 1 to enable, 0 to
 			// disable.
