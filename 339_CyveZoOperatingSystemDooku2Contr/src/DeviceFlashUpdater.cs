@@ -238,20 +238,20 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 		/// </summary>
 		private void WaitForDone(Channel channel, short expectedStatus, string target)
 		{
-			DateTime now = DateTime.Now;
+			DateTime start = DateTime.Now;
 			do
 			{
-				short num = ReadUpdateStatus(channel);
-				if (num == expectedStatus)
+				short status = ReadUpdateStatus(channel);
+				if (status == expectedStatus)
 				{
 					break;
 				}
-				if (num != 0)
+				if (status != 0)
 				{
-					throw new BlackboardException($"Error status \"{num}\" detected while writing \"{target}\". Expected status \"{expectedStatus}\".");
+					throw new BlackboardException($"Error status \"{status}\" detected while writing \"{target}\". Expected status \"{expectedStatus}\".");
 				}
 				System.Threading.Thread.Sleep(10);
-				TimeSpan timeSpan = DateTime.Now - now;
+				TimeSpan timeSpan = DateTime.Now - start;
 				if (timeSpan.TotalMilliseconds > (double)DeviceFlashUpdater.DeviceFlashUpdateTimeOut)
 				{
 					throw new BlackboardException($"Timeout of writing \"{target}\".");
