@@ -340,17 +340,17 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 				{
 					isLastPacket = true;
 				}
-				List<byte> list = new List<byte>();
-				list.AddRange(data.SubArray(offset, packetLength));
+				List<byte> packet = new List<byte>();
+				packet.AddRange(data.SubArray(offset, packetLength));
 				packetNo++;
 				if (!isLastPacket)
 				{
-					channel.WriteGatt(gattCharacteristic, list.ToArray());
+					channel.WriteGatt(gattCharacteristic, packet.ToArray());
 				}
 				else
 				{
 					DeviceFlashUpdater.Logger.Trace("C  Last package (no. {0}) => channel.WriteGattAndAwait()", packetNo);
-					channel.WriteGattAndAwait(gattCharacteristic, list.ToArray(), BleDfuCharacteristics.DfuNotify, expectedValues, DeviceFlashUpdater.DeviceFlashUpdateTimeOut);
+					channel.WriteGattAndAwait(gattCharacteristic, packet.ToArray(), BleDfuCharacteristics.DfuNotify, expectedValues, DeviceFlashUpdater.DeviceFlashUpdateTimeOut);
 					break;
 				}
 				offset += packetLength;
