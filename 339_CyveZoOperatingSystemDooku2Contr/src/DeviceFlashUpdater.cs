@@ -183,7 +183,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 			{
 				// Waits for the notification carrying status 14, the all-checks-passed value,
 				// within the configured timeout.
-				channel.WriteGattAndAwait(BleDfuCharacteristics.DfuCommand, BitConverter.GetBytes(DfuCmdUpdateComplete), BleDfuCharacteristics.DfuNotify, new byte[4] { 32, 0, 14, 0 }, DeviceFlashUpdater.DeviceFlashUpdateTimeOut);
+				channel.WriteGattAndAwait(BleDfuCharacteristics.DfuCommand, BitConverter.GetBytes(DfuCmdUpdateComplete), BleDfuCharacteristics.DfuNotify, new byte[4] { 32, 0, (byte)DfuStatusAllCheckPassed, 0 }, DeviceFlashUpdater.DeviceFlashUpdateTimeOut);
 				return;
 			}
 			// The status is cleared first so a stale value cannot satisfy the wait; the wait then
