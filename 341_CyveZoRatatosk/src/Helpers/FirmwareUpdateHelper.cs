@@ -1,4 +1,4 @@
-// The accessory firmware-update helper that 223's accessory service calls: it finds the update packages in the
+// The accessory firmware-update helper that the accessory service calls: it finds the update packages in the
 // update locations, reads an accessory's version and serial number, and writes a package to it, reporting the
 // operation, the progress of the accessory's own write and the completion. The accessory on USB behind it is
 // stubs/CyveZo.Ratatosk.FirmwareUpdate's SimulatedAccessory. A package is a file *.fwu in an update location holding
