@@ -132,11 +132,11 @@ namespace CyveZo.Nibelung.Core
             // example, 5 bytes at 0x1001 become 6 bytes at 0x1000.
             if ((address & 1) == 1)
             {
-                var buffer2 = new byte[buffer.Length + 1];
-                buffer2[0] = 0xff;
-                Buffer.BlockCopy(buffer, 0, buffer2, 1, buffer.Length);
+                var aligned = new byte[buffer.Length + 1];
+                aligned[0] = 0xff;
+                Buffer.BlockCopy(buffer, 0, aligned, 1, buffer.Length);
 
-                buffer = buffer2;
+                buffer = aligned;
                 address -= 1;
             }
 
@@ -146,15 +146,15 @@ namespace CyveZo.Nibelung.Core
             if (modulo > 0)
             {
                 modulo = 16 - modulo;
-                var buffer2 = new byte[buffer.Length + modulo];
-                Buffer.BlockCopy(buffer, 0, buffer2, 0, buffer.Length);
+                var padded = new byte[buffer.Length + modulo];
+                Buffer.BlockCopy(buffer, 0, padded, 0, buffer.Length);
 
                 for (var i = buffer.Length; i < buffer.Length + modulo; i++)
                 {
-                    buffer2[i] = 0xff;
+                    padded[i] = 0xff;
                 }
 
-                buffer = buffer2;
+                buffer = padded;
             }
 
             return new UpdateData(buffer, address);
