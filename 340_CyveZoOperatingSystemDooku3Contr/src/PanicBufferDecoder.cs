@@ -1159,19 +1159,19 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
                                     if (firmware.OsStateMachines[i].Length > maxStateMachineNameLength)
                                         maxStateMachineNameLength = firmware.OsStateMachines[i].Length;
                                 }
-                                var i2 = 0;
+                                var stateMachineIndex = 0;
                                 // The number of state machines is taken from the remaining section
                                 // length, which relies on the header length being correct.
                                 while (DataLeftInSection() > 0)
                                 {
                                     string name = "??";
-                                    if (i2 < firmware.OsStateMachines.Count)
+                                    if (stateMachineIndex < firmware.OsStateMachines.Count)
                                     {
-                                        name = firmware.OsStateMachines[i2];
+                                        name = firmware.OsStateMachines[stateMachineIndex];
                                     }
                                     var address = GetNext32();
                                     sb.AppendLine(name.PadLeft(maxStateMachineNameLength) + string.Format(" : 0x{0:X6} - ", address) + firmware.GetAddressInfoString(address, threadId));
-                                    i2++;
+                                    stateMachineIndex++;
                                 }
                             }
                             break;
