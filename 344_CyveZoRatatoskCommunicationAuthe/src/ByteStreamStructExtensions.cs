@@ -342,8 +342,8 @@ namespace CyveZo.Ratatosk.Communication.Authentication
                 // Only the first char is written, and an empty string writes one zero byte;
                 // Convert.ToByte throws for a char above 255.
                 case 's': //string (only the first char is used)
-                    string arg2 = (string)arg;
-                    return arg2.Length > 0 ? new byte[] { Convert.ToByte(arg2[0]) } : new byte[1];
+                    string text = (string)arg;
+                    return text.Length > 0 ? new byte[] { Convert.ToByte(text[0]) } : new byte[1];
                 case 'B': //byte
                     // Convert.ToByte accepts any convertible numeric type but throws
                     // OverflowException when the value is outside 0–255.
