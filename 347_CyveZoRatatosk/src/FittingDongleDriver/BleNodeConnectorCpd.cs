@@ -1673,12 +1673,12 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                     // begins is still seen.
                     SubscribeNotificationToCharacteristics(node, waitCharacteristic, awaitor.CharacteristicsOnNotification);
 
-                    FittingNetworkNode node2 = node; // capture copy to prevent race
+                    FittingNetworkNode capturedNode = node; // capture copy to prevent race
                     // Because the token is passed to Task.Run, a task that has not started when
                     // the timeout expires is cancelled without writing.
                     tasks.Add(Task.Run(() =>
                     {
-                        WriteCharacteristic(node2, sendCharacteristic, sendData);
+                        WriteCharacteristic(capturedNode, sendCharacteristic, sendData);
                         awaitor.RunSynchronously(token);  // For DSP upgrade, too many packets are sent without response for Async 
                     }, token));
                 }
