@@ -643,8 +643,8 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku2
 
             // Right-aligns the bits of the final partial word. When the count is a multiple of 16
             // the shift is 0.
-            var i1 = 16 - numberOfBits % 16;
-            word >>= i1 % 16;
+            var unusedBits = 16 - numberOfBits % 16;
+            word >>= unusedBits % 16;
 
             bits.Add((short)word);
 
