@@ -680,9 +680,9 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku2
                 throw new ArgumentException(string.Format("The led sequence key(s): {0} is/are missing", allowedSequences.Select(ss => ss.AddSpaces()).Aggregate(string.Empty, (ac, ss) => ac += ", " + ss).Substring(2)));
             }
 
-            foreach (var kvp2 in sequences)
+            foreach (var kvp in sequences)
             {
-                var seq = kvp2.Value.Trim().ToUpper();
+                var seq = kvp.Value.Trim().ToUpper();
                 if (seq.EndsWith("R"))
                 {
                     seq = seq.Substring(0, seq.Length - 1);
@@ -692,7 +692,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku2
                 // "R" suffix was already removed above.
                 if (string.IsNullOrEmpty(seq) || seq.Length % 2 != 1 || seq.ToCharArray().Except(new[] { 'S', 'L', 'M', 'U', 'V', 'N' }).Count() != 0)
                 {
-                    throw new ArgumentException(string.Format("Sequence:'{0}' for key: {1} is illegal", kvp2.Value, kvp2.Key));
+                    throw new ArgumentException(string.Format("Sequence:'{0}' for key: {1} is illegal", kvp.Value, kvp.Key));
                 }
             }
 
