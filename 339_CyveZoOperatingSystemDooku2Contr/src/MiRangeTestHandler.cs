@@ -202,7 +202,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
             uint syncword = (uint)Blackboard.Properties["MiRangeTestSyncWord"].Value;
             short[] cfgItemArray = new short[64];
-            cfgItemArray[(int)MiRptIndex.StructId] = (short)MIStructId; // 0xbb00
+            cfgItemArray[(int)MiRptIndex.StructId] = MIStructId; // 0xbb00
             cfgItemArray[(int)MiRptIndex.TestMode] = 2; // 2 for slave mode
             cfgItemArray[(int)MiRptIndex.HB_output] = HBMagicOff; 
             cfgItemArray[(int)MiRptIndex.MasterModeOverride] = 2;
@@ -231,7 +231,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
         private string GetDevIdString(Channel channel)
         {
-            var devid = (DeviceIdLayoutItem)Blackboard.StorageLayout.LayoutItems.Values.OfType<DeviceIdLayoutItem>().FirstOrDefault(li => li.DisplayName == "DeviceId");
+            var devid = Blackboard.StorageLayout.LayoutItems.Values.OfType<DeviceIdLayoutItem>().FirstOrDefault(li => li.DisplayName == "DeviceId");
 
             devid.Read(channel);
             var arr = devid.DeviceId;
@@ -255,7 +255,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
         private void EnsureRptEnabledRdCert(Channel channel)
         {
-            var cert = (CertificateLayoutItem)Blackboard.StorageLayout.LayoutItems.Values.OfType<CertificateLayoutItem>().FirstOrDefault(li => li.DisplayName == "RdCertificate");
+            var cert = Blackboard.StorageLayout.LayoutItems.Values.OfType<CertificateLayoutItem>().FirstOrDefault(li => li.DisplayName == "RdCertificate");
             cert.Read(channel);
             HybridCertificate hybridCertificate;
             try

@@ -71,7 +71,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
         {
             // Returns null, and writes nothing, when the storage layout has no HardwareInitData
             // item.
-            var hardwareInitDataItem = (HardwareInitDataItem)Blackboard?.StorageLayout?.LayoutItems?.Values.OfType<HardwareInitDataItem>().FirstOrDefault(li => li.DisplayName == HardwareInitDataItemName);
+            var hardwareInitDataItem = Blackboard?.StorageLayout?.LayoutItems?.Values.OfType<HardwareInitDataItem>().FirstOrDefault(li => li.DisplayName == HardwareInitDataItemName);
             if (hardwareInitDataItem == null) return null;
             // The key must already exist in HardwareConfiguration. This method only updates an
             // existing entry and never adds one.
