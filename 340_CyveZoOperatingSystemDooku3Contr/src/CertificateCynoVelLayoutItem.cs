@@ -413,7 +413,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
 
         public CertificateCynoVelLayoutItem() : base("CertCynoVelLayoutItem", 0, (int) certificateTotalSize, true)
         {
-            ItemCfg_LengthOfData = (ushort) certificateTotalSize;
+            ItemCfg_LengthOfData = certificateTotalSize;
         }
 
         #endregion

@@ -245,7 +245,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
 
         string GetDevIdString(Channel channel)
         {
-            var devIdLi = (DeviceIdLayoutItem)Blackboard.StorageLayout.LayoutItems.Values.OfType<DeviceIdLayoutItem>().FirstOrDefault(li => li.DisplayName == "DeviceId"); //Just to avoid copy pasta find logic for DeviceId
+            var devIdLi = Blackboard.StorageLayout.LayoutItems.Values.OfType<DeviceIdLayoutItem>().FirstOrDefault(li => li.DisplayName == "DeviceId"); //Just to avoid copy pasta find logic for DeviceId
 
             devIdLi.Read(channel); //Read from channel
 
@@ -272,7 +272,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
 
         void EnsureRptEnabledRdCert(Channel channel)
         {
-            var li = (CertificateLayoutItem)Blackboard.StorageLayout.LayoutItems.Values.OfType<CertificateLayoutItem>().FirstOrDefault(item => item.DisplayName == "RdCertificate");
+            var li = Blackboard.StorageLayout.LayoutItems.Values.OfType<CertificateLayoutItem>().FirstOrDefault(item => item.DisplayName == "RdCertificate");
             li.Read(channel);
 
             HybridCertificate cert;
