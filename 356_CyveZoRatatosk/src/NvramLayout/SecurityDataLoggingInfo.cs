@@ -43,7 +43,7 @@ namespace CyveZo.Ratatosk.NvramLayout
 
                 if (value > ushort.MaxValue)
                 {
-                    throw new ArgumentException(string.Format(Resources.SizeTooBig, (ushort) ushort.MaxValue), "value");
+                    throw new ArgumentException(string.Format(Resources.SizeTooBig, ushort.MaxValue), "value");
                 }
 
                 this.fittingType = (ushort) value;
@@ -67,7 +67,7 @@ namespace CyveZo.Ratatosk.NvramLayout
 
                 if (value > ushort.MaxValue)
                 {
-                    throw new ArgumentException(string.Format(Resources.SizeTooBig, (ushort) ushort.MaxValue), "value");
+                    throw new ArgumentException(string.Format(Resources.SizeTooBig, ushort.MaxValue), "value");
                 }
 
                 this.serialNumber = (ushort)value;
