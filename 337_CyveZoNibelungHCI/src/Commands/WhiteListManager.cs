@@ -57,8 +57,7 @@ namespace CyveZo.Nibelung.HCI.Commands
 
             if (!clearWhiteListResult.IsSuccess)
             {
-                BleStatusResponse bleStatusResponse = new BleStatusResponse(clearWhiteListResult);
-                return bleStatusResponse;
+                return new BleStatusResponse(clearWhiteListResult);
             }
 
             HciStatusResponse addWhiteListResult = null;
@@ -71,8 +70,7 @@ namespace CyveZo.Nibelung.HCI.Commands
 
                 if (!addWhiteListResult.IsSuccess)
                 {
-                    BleStatusResponse bleStatusResponse = new BleStatusResponse(addWhiteListResult);
-                    return bleStatusResponse;
+                    return new BleStatusResponse(addWhiteListResult);
                 }
             }
 
