@@ -150,8 +150,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
         {
             // One word of the buffer is excluded from the usable size, e.g. a WordCount of 129
             // gives 128.
-            int sizePdsAreaRam = Blackboard.Firmware.Variables[PdsBufferName].WordCount - 1;
-            return sizePdsAreaRam;
+            return Blackboard.Firmware.Variables[PdsBufferName].WordCount - 1;
         }
 
         /// <summary>
@@ -161,8 +160,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
         [SharedCommand]
         public int GetAddrRam(Channel channel)
         {
-            int adrPdsAreaRam = Blackboard.Firmware.Variables[PdsBufferName].Address;
-            return adrPdsAreaRam;
+            return Blackboard.Firmware.Variables[PdsBufferName].Address;
         }
 
         /// <summary>
