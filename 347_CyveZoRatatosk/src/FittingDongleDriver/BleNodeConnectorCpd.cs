@@ -1004,8 +1004,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
             }
 
             // This returns the stored list itself, not a copy.
-            IEnumerable<CpdService> results = services;
-            return results;
+            return services;
         }
 
         private void AddService(FittingNetworkNode node, CpdService sv)
