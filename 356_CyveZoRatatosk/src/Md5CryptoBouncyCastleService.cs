@@ -28,8 +28,7 @@ namespace CyveZo.Ratatosk
 				return 0;
 			}
 
-			short result = BitConverter.ToInt16(new Md5CryptoBouncyCastleService().ComputeHash(data), 0);
-			return result;
+			return BitConverter.ToInt16(new Md5CryptoBouncyCastleService().ComputeHash(data), 0);
 		}
 	}
 }

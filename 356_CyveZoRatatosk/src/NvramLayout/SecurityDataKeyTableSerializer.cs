@@ -51,8 +51,7 @@ namespace CyveZo.Ratatosk.NvramLayout
                 list.AddRange(entry.ToBytes());
             }
 
-            var serialized = ArrayStringSerializer.ToString(list.ToArray());
-            return serialized;
+            return ArrayStringSerializer.ToString(list.ToArray());
         }
 
         /// <summary>
