@@ -47,8 +47,7 @@ namespace CyveZo.Ratatosk.Communication.Authentication.Security.Credentials
             var compatibleCredentials = GetCompatibleCertificates(hiCapabilities, nlwCredentials);
             var priorityOrderedCredentials = OrderCredentials(compatibleCredentials);
             // Null when no pair is compatible; callers must handle a null result.
-            var selectedCredentials = priorityOrderedCredentials.FirstOrDefault();
-            return selectedCredentials;
+            return priorityOrderedCredentials.FirstOrDefault();
         }
 
         public virtual IEnumerable<CredentialsSelection> GetCompatibleCertificates(
