@@ -345,7 +345,7 @@ namespace CyveZo.Ratatosk.Communication.FittingDongleDriver
             // this class.
             lock (_lockObject)
             {
-                FittingNetworkNodes.Add((FittingNetworkNode)e.Node);
+                FittingNetworkNodes.Add(e.Node);
             }
         }
 
