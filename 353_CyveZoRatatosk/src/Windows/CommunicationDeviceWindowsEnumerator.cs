@@ -107,7 +107,7 @@ namespace CyveZo.Ratatosk.Windows
         {
             UnsafeNativeMethods.SP_DEVICE_INTERFACE_DATA deviceInterfaceData = new UnsafeNativeMethods.SP_DEVICE_INTERFACE_DATA();
             // SetupAPI rejects the structure unless cbSize holds its marshalled size.
-            deviceInterfaceData.cbSize = (int)Marshal.SizeOf(deviceInterfaceData);
+            deviceInterfaceData.cbSize = Marshal.SizeOf(deviceInterfaceData);
             bool success = UnsafeNativeMethods.SetupDiEnumDeviceInterfaces(
                 devInfo,
                 null,
