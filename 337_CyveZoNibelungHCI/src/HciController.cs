@@ -350,7 +350,7 @@ namespace CyveZo.Nibelung.HCI
                 {
                     // A disconnect reason, if one was recorded, takes precedence over the command
                     // status. Either way the result reports Timeout.
-                    HciErrorCode resultStatusCode = (customErrorCode ?? (HciErrorCode)response.Status);
+                    HciErrorCode resultStatusCode = (customErrorCode ?? response.Status);
                     ControllerLogError("LE Start Encryption: Timeout waiting for Encryption-Change / Encryption-Key-Refresh-Complete events (timeout: {0})", _startEncryptionEventMaxWaitTime);
                     return new StartEncryptionResult(EncryptionStatus.LlEncryptionOff, LeStartEncryptionStatusCode.Timeout, (byte)resultStatusCode);
                 }

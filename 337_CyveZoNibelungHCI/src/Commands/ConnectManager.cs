@@ -597,7 +597,7 @@ namespace CyveZo.Nibelung.HCI.Commands
                     Logger.Debug<HCIVersion, ushort, ushort>("ReadRemoteVersionInfo : Version: {0}, Manufacturer-Name: {1}, Sub-Version: {2}", response.Version, response.ManufacturerName, response.SubVersion);
                 }
 
-                return (HciErrorCode)response.Status;
+                return response.Status;
             }
             catch (HciTimeoutException ex)
             {
