@@ -8,7 +8,6 @@ namespace CyveZo.Fuse.FittingDataSerialization
     /// <summary>
     /// One ear's audiogram as stored with a fitting (231's <c>NoahAudiogramWriter.WriteAsAudiogramsStorage</c>):
     /// its side and the <c>Audiogram</c> element 231's <c>CreateAudiogramElement</c> builds.
-    /// No file held this class; written from its callers.
     /// </summary>
     [Serializable]
     public class AudiogramData
