@@ -1,5 +1,5 @@
 // Stand-in for the update agent, the local COM server that the web-update service (269) reaches
-// through its coclasses (USAgentClass, ProfileMgrClass, which the first commit's interop (010) lacks)
+// through its coclasses (USAgentClass, ProfileMgrClass, which 010's interop lacks)
 // and the notifications it hands out (010's Notification and NotificationCollection). It keeps each
 // product's registration for the process, asks the update server at the product's notification URL
 // (stubs/WebUpdateServer) for the product's notifications, downloads an update's file (by default into
