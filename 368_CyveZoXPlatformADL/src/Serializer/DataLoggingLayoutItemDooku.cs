@@ -762,11 +762,11 @@ namespace CyveZo.XPlatform.ADL.Serializer
             adlProp.HistogramOnUseTimeFromFullChargeToLowBat = DataLoggingConverter.Int16Array2Int32Array(this.HistogramOnUseTimeFromFullChargeToLowBat);
             adlProp.UseTimeInPhoneStreaming = DataLoggingConverter.TimeCoy2TimeHours(DataLoggingConverter.Crop32Bit(this.UseTimeInPhoneStreaming));
             adlProp.TotalUseTimeInCharger = DataLoggingConverter.TimeCoy2TimeHours(DataLoggingConverter.Crop32Bit(this.TotalUseTimeInCharger));
-            var temp = DataLoggingConverter.Int16Array2Int32Array(this.HistogramOnChargeWhenEnteringCharger);
-            adlProp.HistogramOnChargeWhenEnteringCharger = temp.Take(temp.Length - 1).ToArray();
-            var temp2 = DataLoggingConverter.Int16Array2Int32Array(this.HistogramOnChargeWhenExitingCharger);
-            var powerdowncount = temp2[temp2.Length - 1];
-            adlProp.HistogramOnChargeWhenExitingCharger = temp2.Take(temp2.Length - 1).ToArray();
+            var enteringChargerHistogram = DataLoggingConverter.Int16Array2Int32Array(this.HistogramOnChargeWhenEnteringCharger);
+            adlProp.HistogramOnChargeWhenEnteringCharger = enteringChargerHistogram.Take(enteringChargerHistogram.Length - 1).ToArray();
+            var exitingChargerHistogram = DataLoggingConverter.Int16Array2Int32Array(this.HistogramOnChargeWhenExitingCharger);
+            var powerdowncount = exitingChargerHistogram[exitingChargerHistogram.Length - 1];
+            adlProp.HistogramOnChargeWhenExitingCharger = exitingChargerHistogram.Take(exitingChargerHistogram.Length - 1).ToArray();
             adlProp.NumberOfPowerDowns = powerdowncount;
             adlProp.HistogramOnChargingTime = DataLoggingConverter.Int16Array2Int32Array(this.HistogramOnChargingTime);
             adlProp.HistogramOnIdleTimeInCharger = DataLoggingConverter.Int16Array2Int32Array(this.HistogramOnIdleTimeInCharger);
@@ -858,17 +858,17 @@ namespace CyveZo.XPlatform.ADL.Serializer
             _dataArray[IndexUseTimeInPhoneStreaming] = DataLoggingConverter.TimeHours2TimeCoy(adlProp.UseTimeInPhoneStreaming);
             _dataArray[IndexTotalUseTimeInCharger] = DataLoggingConverter.TimeHours2TimeCoy(adlProp.TotalUseTimeInCharger);
 
-            var temp = adlProp.HistogramOnChargeWhenEnteringCharger;
-            var temp2 = new int[1] { 0 };
-            _localHistogramOnChargeWhenEnteringCharger = DataLoggingConverter.Int32Array2Int16Array(temp.Concat(temp2).ToArray());
+            var enteringChargerHistogram = adlProp.HistogramOnChargeWhenEnteringCharger;
+            var emptyLastEntry = new int[1] { 0 };
+            _localHistogramOnChargeWhenEnteringCharger = DataLoggingConverter.Int32Array2Int16Array(enteringChargerHistogram.Concat(emptyLastEntry).ToArray());
             for (int i = 0; i < _localHistogramOnChargeWhenEnteringCharger.GetLength(0); i++)
             {
                 _dataArray[i + IndexHistogramOnChargeWhenEnteringCharger] = _localHistogramOnChargeWhenEnteringCharger[i];
             }
 
-            var temp3 = adlProp.HistogramOnChargeWhenExitingCharger;
-            var temp4 = new int[1] { adlProp.NumberOfPowerDowns };
-            this._localHistogramOnChargeWhenExitingCharger = DataLoggingConverter.Int32Array2Int16Array(temp3.Concat(temp4).ToArray());
+            var exitingChargerHistogram = adlProp.HistogramOnChargeWhenExitingCharger;
+            var powerDownsEntry = new int[1] { adlProp.NumberOfPowerDowns };
+            this._localHistogramOnChargeWhenExitingCharger = DataLoggingConverter.Int32Array2Int16Array(exitingChargerHistogram.Concat(powerDownsEntry).ToArray());
             for (int i = 0; i < this._localHistogramOnChargeWhenExitingCharger.GetLength(0); i++)
             {
                 _dataArray[i + IndexHistogramOnChargeWhenExitingCharger] = _localHistogramOnChargeWhenExitingCharger[i];
