@@ -223,15 +223,13 @@ namespace CyveZo.XPlatform.ADL.Serializer
         /// </summary>
         private double[,] Check(double[,] value)
         {
-            double[,] value2 = value as double[,];
-
-            int rows = value2.GetUpperBound(0);
-            int cols = value2.GetUpperBound(1);
-            for (int row = value2.GetLowerBound(0); row <= rows; row++)
+            int rows = value.GetUpperBound(0);
+            int cols = value.GetUpperBound(1);
+            for (int row = value.GetLowerBound(0); row <= rows; row++)
             {
-                for (int col = value2.GetLowerBound(1); col <= cols; col++)
+                for (int col = value.GetLowerBound(1); col <= cols; col++)
                 {
-                    double v = value2[row, col];
+                    double v = value[row, col];
                     Check(v);
                 }
             }
