@@ -1578,12 +1578,12 @@ namespace CyveZo.Ratatosk.Product
                 throw new GraphCycleException("No roots in graph");
             }
 
-            var temp = new List<string>(properties.Count);
+            var orderedNames = new List<string>(properties.Count);
 
             while (noIncomingEdges.Count > 0)
             {
                 var newRoot = noIncomingEdges.Dequeue();
-                temp.Add(newRoot.Name);
+                orderedNames.Add(newRoot.Name);
 
                 foreach (var t in newRoot.OutgoingTransformations)
                 {
@@ -1602,15 +1602,15 @@ namespace CyveZo.Ratatosk.Product
 
             // Any property never reaching in-degree 0 lies on or behind a cycle. Substring(2)
             // strips the leading ", ".
-            if (temp.Count < properties.Count)
+            if (orderedNames.Count < properties.Count)
             {
-                var nodesInCycle = properties.Where(t => !temp.Contains(t.Key)).Aggregate("", (current, t) => current + ", " + t.Key);
+                var nodesInCycle = properties.Where(t => !orderedNames.Contains(t.Key)).Aggregate("", (current, t) => current + ", " + t.Key);
                 throw new GraphCycleException("A cycle has been detected. Possible node(s) causing the cycle: " + nodesInCycle.Substring(2));
             }
 
             // Sort properties by their depth
             var sortedPropertiesWithDepths =
-                from a in temp.Select(pn => new { pn, p = properties[pn] })
+                from a in orderedNames.Select(pn => new { pn, p = properties[pn] })
                 select new { p = a.p, Depth = FindMaximumDepthOfProperty(a.p) };
 
             // Depth is the longest path to a leaf. For example, in a -> b -> c, a=2, b=1 and c=0.
