@@ -323,8 +323,8 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
                 if (itemCfg_layoutDataOffsetInBytes > 0)
                 {
                     // insert some dummy data in the beginning of the layoutItem
-                    Byte[] temp = Enumerable.Repeat((byte)0x00, itemCfg_layoutDataOffsetInBytes).ToArray();
-                    base.SetRange(0, temp);
+                    Byte[] padding = Enumerable.Repeat((byte)0x00, itemCfg_layoutDataOffsetInBytes).ToArray();
+                    base.SetRange(0, padding);
                 }
                 // The item keeps its fixed size, so data past its end is cut off.
                 Int32 room = this.RawContent.Count - itemCfg_layoutDataOffsetInBytes;
@@ -420,12 +420,12 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         protected override void ReadSpecific(XElement xml)
         {
             // Verify data address offset parsing
-            String temp = ParseAttribute(xml, XmlOffsetAttribute);
+            String attributeValue = ParseAttribute(xml, XmlOffsetAttribute);
             try
             {
                 // Parsing as UInt16 rejects negative text, and the property setter then enforces
                 // the 0–32 range.
-                ItemCfg_LayoutDataOffsetInBytes = UInt16.Parse(temp, CultureInfo.InvariantCulture);
+                ItemCfg_LayoutDataOffsetInBytes = UInt16.Parse(attributeValue, CultureInfo.InvariantCulture);
             }
             catch (FormatException e)
             {
@@ -437,12 +437,12 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
             }
 
             // Verify NeedToSwapBytesInWord parsing
-            temp = ParseAttribute(xml, XmlSwapBytesAttribute);
+            attributeValue = ParseAttribute(xml, XmlSwapBytesAttribute);
             try
             {
                 // Setting this property immediately re-applies the layout using the new swap
                 // setting.
-                ItemCfg_SwapBytesInWords = Boolean.Parse(temp);
+                ItemCfg_SwapBytesInWords = Boolean.Parse(attributeValue);
             }
             catch (FormatException e)
             {
@@ -454,12 +454,12 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
             }
 
             // verify certificate content attribute
-            temp = ParseAttribute(xml, XmlCertificateDataAttribute);
+            attributeValue = ParseAttribute(xml, XmlCertificateDataAttribute);
             try
             {
                 // The setter checks this length against the constructor's 864 and throws
                 // LayoutException on a mismatch.
-                CertificateData = (Byte[])ArrayStringSerializer<Byte>.FromString(temp);
+                CertificateData = (Byte[])ArrayStringSerializer<Byte>.FromString(attributeValue);
             }
             catch (FormatException e)
             {
