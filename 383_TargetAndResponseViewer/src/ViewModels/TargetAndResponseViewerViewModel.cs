@@ -535,7 +535,7 @@ namespace TargetAndResponseViewer.ViewModels
 
             this.AutoREMCurvesSection = new CurveCollectionSectionViewModel("AutoREM Curves", null, "AutoREM related curves, Noah and AutoREM required");
 
-            CurveCollection temp;
+            CurveCollection curves;
             // Unlike the constructor, this dereferences _Parent and SessionPropertiesAPI without a
             // null check.
             var activeProduct = this._Parent.SessionPropertiesAPI.GetActiveProduct(this.EarSide);
@@ -550,21 +550,21 @@ namespace TargetAndResponseViewer.ViewModels
                 var measuredEstimated = this._Parent.SessionPropertiesAPI.GetRealEarMeasurementData(this.EarSide);
                 if (measuredEstimated != null)
                 {
-                    temp = new CurveCollection();
+                    curves = new CurveCollection();
                     // Measured and estimated curves are each wrapped in their own collection,
                     // because every item takes a CurveCollection.
-                    temp.Add(measuredEstimated.Measured);
-                    this.AutoREMCurvesSection.CurveCollectionData.Add(new CurveCollectionItemViewModel("Measured Unaided gains in Session", temp));
+                    curves.Add(measuredEstimated.Measured);
+                    this.AutoREMCurvesSection.CurveCollectionData.Add(new CurveCollectionItemViewModel("Measured Unaided gains in Session", curves));
 
-                    temp = new CurveCollection();
-                    temp.Add(measuredEstimated.Estimated);
-                    this.AutoREMCurvesSection.CurveCollectionData.Add(new CurveCollectionItemViewModel("Estimated Unaided gains in Session", temp));
+                    curves = new CurveCollection();
+                    curves.Add(measuredEstimated.Estimated);
+                    this.AutoREMCurvesSection.CurveCollectionData.Add(new CurveCollectionItemViewModel("Estimated Unaided gains in Session", curves));
                 }
             }
 
             // RemHandlerAPI is used without a null check.
-            temp = this._Parent.RemHandlerAPI.GetRemTargets(this.EarSide);
-            this.AutoREMCurvesSection.CurveCollectionData.Add(new CurveCollectionItemViewModel("Unaided Gain Targets", temp));
+            curves = this._Parent.RemHandlerAPI.GetRemTargets(this.EarSide);
+            this.AutoREMCurvesSection.CurveCollectionData.Add(new CurveCollectionItemViewModel("Unaided Gain Targets", curves));
 
             this.AutoREMCurvesSection.CurveCollectionData.Add(new CurveCollectionItemViewModel("REAG Measurement Offsets", GetCurveFormatForOffsets()));
 
