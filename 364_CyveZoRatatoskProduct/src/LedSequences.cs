@@ -76,8 +76,8 @@ namespace CyveZo.Ratatosk.Product
             }
             // Produces "k1#v1,k2#v2". The leading comma added to the first entry is cut off below.
             // Keys and values must not contain ',' or '#', or the text cannot be parsed back.
-            var tmp = instance.Aggregate((string)string.Empty, (string ac, KeyValuePair<string, string> kp) => ac + "," + kp.Key + "#" + kp.Value);
-            return tmp.Substring(1);
+            var joined = instance.Aggregate(string.Empty, (string ac, KeyValuePair<string, string> kp) => ac + "," + kp.Key + "#" + kp.Value);
+            return joined.Substring(1);
         }
 
 
