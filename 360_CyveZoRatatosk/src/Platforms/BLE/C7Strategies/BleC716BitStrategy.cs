@@ -21,9 +21,9 @@ namespace CyveZo.Ratatosk.Platforms.BLE.C7Strategies
             // For example, 4 values use 12 bytes, and word address 10 maps to byte address 30 when
             // the offset is 0.
             var buffer = new byte[count * WordSizeInBytes];
-            var address2 = AddressMappingToDMem(address);
-            var count2 = (count) * WordSizeInBytes;
-            ExecuteRead(side, address2, buffer, 0, count2);
+            var dMemAddress = AddressMappingToDMem(address);
+            var byteCount = (count) * WordSizeInBytes;
+            ExecuteRead(side, dMemAddress, buffer, 0, byteCount);
 
             for (var i = 0; i < count; i++)
             {
@@ -47,8 +47,8 @@ namespace CyveZo.Ratatosk.Platforms.BLE.C7Strategies
             }
 
             //Write XRAM
-            var address2 = AddressMappingToDMem(address);
-            ExecuteWrite(side, address2, buffer, 0, buffer.Length);
+            var dMemAddress = AddressMappingToDMem(address);
+            ExecuteWrite(side, dMemAddress, buffer, 0, buffer.Length);
         }
 
         protected override int WordSizeInBytes => 3;

@@ -19,9 +19,9 @@ namespace CyveZo.Ratatosk.Platforms.BLE.C7Strategies
 
             var buffer = new byte[count * WordSizeInBytes];
 
-            var address2 = AddressMappingToDMem(address);
-            var count2 = (count) * WordSizeInBytes;
-            ExecuteRead(side, address2, buffer, 0, count2);
+            var dMemAddress = AddressMappingToDMem(address);
+            var byteCount = (count) * WordSizeInBytes;
+            ExecuteRead(side, dMemAddress, buffer, 0, byteCount);
 
             for (var i = 0; i < count; i++)
             {
@@ -48,8 +48,8 @@ namespace CyveZo.Ratatosk.Platforms.BLE.C7Strategies
             }
 
             //Write buffer
-            var address2 = AddressMappingToDMem(address);
-            ExecuteWrite(side, address2, buffer, 0, buffer.Length);
+            var dMemAddress = AddressMappingToDMem(address);
+            ExecuteWrite(side, dMemAddress, buffer, 0, buffer.Length);
         }
 
         protected override int WordSizeInBytes => 3;
