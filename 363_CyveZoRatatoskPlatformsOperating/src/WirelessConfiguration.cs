@@ -422,9 +422,9 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
             var accArray = accessories as Accessory[] ?? accessories.ToArray();
             // Proximity entries come first and BLE entries after, the same layout the validator
             // and the encoder expect.
-            var ret1 = AccessoryFormatter.SortAndLimitProximity(accArray).Cast<Accessory>();
-            var ret2 = AccessoryFormatter.SortAndLimitBle(accArray);
-            var pairingTable = ret1.Concat(ret2).ToArray();
+            var proximityAccessories = AccessoryFormatter.SortAndLimitProximity(accArray).Cast<Accessory>();
+            var bleAccessories = AccessoryFormatter.SortAndLimitBle(accArray);
+            var pairingTable = proximityAccessories.Concat(bleAccessories).ToArray();
             Blackboard.Properties["PairingTable"].Value = pairingTable;
             return pairingTable;
         }
@@ -459,9 +459,9 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
         {
             // The proximity part is kept from the current master table; only the BLE part is taken
             // from the BLE table.
-            var ret1 = (Blackboard.Properties["PairingTable"].Value as Accessory[]).OfType<ProximityAccessory>().Cast<Accessory>();
-            var ret2 = Blackboard.Properties["BlePairingTable"].Value as BleAccessory[] ?? CreateCleanBleTable().ToArray();
-            Accessory[] pairingTable = ret1.Concat(ret2).ToArray();
+            var proximityAccessories = (Blackboard.Properties["PairingTable"].Value as Accessory[]).OfType<ProximityAccessory>().Cast<Accessory>();
+            var bleAccessories = Blackboard.Properties["BlePairingTable"].Value as BleAccessory[] ?? CreateCleanBleTable().ToArray();
+            Accessory[] pairingTable = proximityAccessories.Concat(bleAccessories).ToArray();
             Blackboard.Properties["PairingTable"].Value = pairingTable;
             return pairingTable;
 
