@@ -63,10 +63,10 @@ namespace CyveZo.Ratatosk.Fitting.Workflows {
 		/// how many items are still waiting. Args of any other type are dropped.
 		/// </summary>
 		private void OnWorkFlowSchedulerOnOnProgressChanged(object s, OperationProgressEventArgs e) {
-			var e1 = e as WorkFlowSchedulerProgressEventArgs;
+			var schedulerArgs = e as WorkFlowSchedulerProgressEventArgs;
 			Exception exception = null;
-			if ((e1 != null) && (this.OnProgressChanged != null)) {
-				var progressEventArgs = new WorkFlowSchedulerProgressEventArgs(e1, this.queue.Count);
+			if ((schedulerArgs != null) && (this.OnProgressChanged != null)) {
+				var progressEventArgs = new WorkFlowSchedulerProgressEventArgs(schedulerArgs, this.queue.Count);
 				exception = EventHelpers.InvokeUserEvent(logger, this, "ProgressChanged", this.OnProgressChanged, progressEventArgs);
 			}
 			if (exception != null) {
