@@ -54,10 +54,10 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
       RatatoskSettings settings = RatatoskConfiguration.GetSettings();
       // A platform-specific key wins over the brand-only one, e.g. PlatformName "X" with Brand
       // "Obrirex" tries "XObrirexEnvironments" before "ObrirexEnvironments".
-      string key1 = PlatformName + Brand + "Environments";
-      if (settings.ContainsKey(key1))
+      string platformKey = PlatformName + Brand + "Environments";
+      if (settings.ContainsKey(platformKey))
       {
-        string first = settings.Value<string>(key1);
+        string first = settings.Value<string>(platformKey);
         ParseMapping(first);
       }
       else if (settings.ContainsKey(Brand + "Environments"))
@@ -66,7 +66,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         ParseMapping(first);
       }
       else
-        throw new ArgumentException(string.Format("Cannot find any environments for Brand '{0}'", key1));
+        throw new ArgumentException(string.Format("Cannot find any environments for Brand '{0}'", platformKey));
     }
     
     private void ParseMapping(string first)
