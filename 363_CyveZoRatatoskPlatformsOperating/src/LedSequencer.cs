@@ -19,7 +19,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
         /// the decoders look them up by name.
         /// </summary>
         private const string enableName = "osLedSignalingEnable";
-        private const string enableName2 = "osLedSignalingStatusEnabled";
+        private const string statusEnabledName = "osLedSignalingStatusEnabled";
 
         [CyveZo.Ratatosk.Product.PropertyEncoder(new string[] { "Os.IsLedPlayerEnabled"})]
         public static FirmwareVariable IsLedPlayerEnabledEncoder(bool isLedPlayerEnabled)
@@ -47,13 +47,13 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
         [CyveZo.Ratatosk.Product.PropertyEncoder(new string[] { "Os.IsLedPlayerStatusEnabled" })]
         public static FirmwareVariable IsLedPlayerStatusEnabledEncoder(bool isLedPlayerStatusEnabled)
         {
-            return new FirmwareVariable(enableName2, (short)(isLedPlayerStatusEnabled ? 1 : 0));
+            return new FirmwareVariable(statusEnabledName, (short)(isLedPlayerStatusEnabled ? 1 : 0));
         }
 
         [CyveZo.Ratatosk.Product.PropertyDecoder("Os.IsLedPlayerStatusEnabled")]
         public static bool? IsLedPlayerStatusEnabledDecoder(ReadOnlyCollection<FirmwareVariable> vars)
         {
-            FirmwareVariable isLedPlayerStatusEnabledFw = vars.FirstOrDefault(va => va.Name == LedSequencer.enableName2);
+            FirmwareVariable isLedPlayerStatusEnabledFw = vars.FirstOrDefault(va => va.Name == LedSequencer.statusEnabledName);
             if (isLedPlayerStatusEnabledFw != null)
             {
                 // Same decoding rule as the enable flag: only 1 is true.
