@@ -195,8 +195,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
         {
             if (hearingInstrument.Program.Blackboard.Commands.ContainsKey("SettingsTransferHandler.ImportLegacyFittingBlockData"))
             {
-                var blackBoardCommand = hearingInstrument.Program.Blackboard.Commands["SettingsTransferHandler.ImportLegacyFittingBlockData"];
-                return blackBoardCommand;
+                return hearingInstrument.Program.Blackboard.Commands["SettingsTransferHandler.ImportLegacyFittingBlockData"];
             }
             return null;
         }
@@ -397,8 +396,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
         {
             try
             {
-                var hearingInstrument = Configuration.CreateInstance<HearingInstrument>(name);
-                return hearingInstrument;
+                return Configuration.CreateInstance<HearingInstrument>(name);
             }
             catch (Exception e)
             {
