@@ -95,8 +95,7 @@ namespace CyveZo.Ratatosk.C7Strategies
                 //register. The ninth bit is sent as nack
                 Thread.Sleep(InterruptWaitMs);
 
-                var rxData = PeripheralRead16(side, I2CMaster_RX_DATA);
-                return rxData;
+                return PeripheralRead16(side, I2CMaster_RX_DATA);
             }
             catch (Exception e)
             {
