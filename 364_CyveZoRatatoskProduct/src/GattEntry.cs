@@ -473,8 +473,7 @@ namespace CyveZo.Ratatosk.Product
             // Keeps the longest prefix whose UTF-8 length fits. For example, "héllo" with
             // maxLength 3 gives "hé" (1 + 2 bytes).
             char[] chars = input.TakeWhile((c, i) => Encoding.UTF8.GetByteCount(input.Substring(0, i + 1)) <= maxLength).ToArray();
-            string result = new string(chars);
-            return result;
+            return new string(chars);
         }
 
         internal void Reset()

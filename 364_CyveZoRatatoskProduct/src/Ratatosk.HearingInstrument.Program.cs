@@ -660,8 +660,7 @@ namespace CyveZo.Ratatosk.Product
             var addlocationMethod = typeof(Configuration).GetMethod("AddLocation", BindingFlags.NonPublic | BindingFlags.Static);
             addlocationMethod.Invoke(null, new object[] { ReflectionHelper.GetProperty<string>(HearingInstrument, "Project") });
             addlocationMethod.Invoke(null, new object[] { ReflectionHelper.GetProperty<string>(HearingInstrument, "OSProject") });
-            var program = Configuration.CreateInstance<HearingInstrumentProgram>(Id);
-            return program;
+            return Configuration.CreateInstance<HearingInstrumentProgram>(Id);
         }
 
         internal HearingInstrumentProgram Clone()
