@@ -182,8 +182,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         private double CalculateMedianValue(double value1, double value2)
         {
             // This equals (value1 + value2) / 2, rounded to 2 decimals; for 1 and 3 it gives 2.
-            double valueMedian = Math.Round((((value1 - value2) / 2) + value2), 2);
-            return valueMedian;
+            return Math.Round((((value1 - value2) / 2) + value2), 2);
         }
 
         private void ProcessMPO()

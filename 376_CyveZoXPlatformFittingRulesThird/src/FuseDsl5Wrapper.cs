@@ -160,8 +160,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         {
             // A null curve counts as blank. The comparison truncates to int, in the same way as
             // DSLBLANK.
-            bool bBlank = (curve != null) ? curve.All(t => (int)t == (int)FittingRuleDSLConstants.DSLBLANK) : true;
-            return bBlank;
+            return (curve != null) ? curve.All(t => (int)t == (int)FittingRuleDSLConstants.DSLBLANK) : true;
         }
 
         /// <summary>

@@ -440,8 +440,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         {
             var err = NalWrapperNative.getMPO(mpo, (int)mpoType, _AirConduction, _BoneConduction, Channels, Limiting);
 
-            DomainCurve returnCurveDomain = CreateCurveFromDoubleArray(mpo, CurveType.MPO);
-            return returnCurveDomain;
+            return CreateCurveFromDoubleArray(mpo, CurveType.MPO);
         }
 
         public int TccCouplerGain(int inputLevel)

@@ -377,8 +377,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                 result[i] = err;
             }
 
-            DomainCurve returnCurveDomain = CreateCurveFromDoubleArray(result, CurveType.Target);
-            return returnCurveDomain;
+            return CreateCurveFromDoubleArray(result, CurveType.Target);
         }
 
         #endregion GainAt
@@ -389,8 +388,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             double[] result = new double[NAL_NL2];
             int err = NalNl2WrapperNative.RealEarInsertionGain_NL2(result, _AirConduction, _BoneConduction, InputLevel, Limiting, Channels, Direction, Mic, _AirConductionOther, AidQuantity);
             
-            DomainCurve returnCurveDomain = CreateCurveFromDoubleArray(result, CurveType.Target);
-            return returnCurveDomain;
+            return CreateCurveFromDoubleArray(result, CurveType.Target);
         }
 
         #endregion RealEarInsertionGain
@@ -402,8 +400,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             int err = NalNl2WrapperNative.RealEarAidedGain_NL2(result, _AirConduction, _BoneConduction, InputLevel, Limiting, Channels, Direction, Mic, _AirConductionOther, AidQuantity);
             
             // Tagged as a TCC curve, while the other gain methods here return Target curves.
-            DomainCurve returnCurveDomain = CreateCurveFromDoubleArray(result, CurveType.TCC);
-            return returnCurveDomain;
+            return CreateCurveFromDoubleArray(result, CurveType.TCC);
         }
         #endregion RealAidedGain
         #region Earsimulatorgain
@@ -413,8 +410,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             int err = NalNl2WrapperNative.EarSimulatorGain_NL2(result, _AirConduction, _BoneConduction, InputLevel, Limiting, Channels, Direction, Mic,
                   Target, AidType, _AirConductionOther, AidQuantity, Tubing, Vent, RECDmeasType, lineType);
 
-            DomainCurve returnCurveDomain = CreateCurveFromDoubleArray(result, CurveType.Target);
-            return returnCurveDomain;
+            return CreateCurveFromDoubleArray(result, CurveType.Target);
         }
         #endregion 
 
@@ -423,8 +419,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             double[] MPO = new double[NAL_NL2];
             int err = NalNl2WrapperNative.getMPO_NL2(MPO, (int)mpoType, _AirConduction, _BoneConduction, Channels, Limiting);
             
-            DomainCurve returnCurveDomain = CreateCurveFromDoubleArray(MPO, CurveType.MPO);
-            return returnCurveDomain;
+            return CreateCurveFromDoubleArray(MPO, CurveType.MPO);
         }
 
         #region TccCouplerGain
@@ -434,8 +429,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             var err = NalNl2WrapperNative.TccCouplerGain_NL2(result, _AirConduction, _BoneConduction, InputLevel, Limiting, Channels, Direction, Mic,
                 Target, AidType, _AirConductionOther, AidQuantity, Tubing, Vent, RECDmeasType, lineType);
             
-            DomainCurve returnCurveDomain = CreateCurveFromDoubleArray(result, CurveType.Target);
-            return returnCurveDomain;
+            return CreateCurveFromDoubleArray(result, CurveType.Target);
         }
 
         #endregion TccCouplerGain

@@ -341,8 +341,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
 
             // The estimate always assumes an open earpiece, the same as GetRECD.
             NALNL3.RECD recd = new NALNL3.PredictedRECD(user, tubing, vent, fittingDepth, aidType, NALNL3.Earpiece.Open);
-            DomainCurve curve = NALNL3Extensions.GetDomainCurve(recd, TargetFrequencies);
-            return curve;
+            return NALNL3Extensions.GetDomainCurve(recd, TargetFrequencies);
         }
 
         public DomainCurve GetEstimatedREUGMeasurementCurve()
@@ -352,8 +351,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             var micOrientation = Extensions.NALNL3Extensions.ToMicDirection(Orientation);
 
             NALNL3.REUR reur = new NALNL3.PredictedREUR(user, micPosition, micOrientation);
-            DomainCurve curve = NALNL3Extensions.GetDomainCurve(reur, TargetFrequencies);
-            return curve;
+            return NALNL3Extensions.GetDomainCurve(reur, TargetFrequencies);
         }
 
         #region Private methods
