@@ -31,36 +31,32 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.Utility
 
 		public static CombinedGuidKey DeviceKey(IBleDevice device)
 		{
-			var key = new CombinedGuidKey(
+			return new CombinedGuidKey(
 				device.DeviceId);
-			return key;
 		}
 
 		public static CombinedGuidKey ServiceKey(IBleService service)
 		{
-			var key = new CombinedGuidKey(
+			return new CombinedGuidKey(
 				service.Device.DeviceId,
 				service.Uuid.Value);
-			return key;
 		}
 
 		public static CombinedGuidKey CharacteristicKey(IBleCharacteristic characteristic)
 		{
-			var key = new CombinedGuidKey(
+			return new CombinedGuidKey(
 				characteristic.Service.Device.DeviceId,
 				characteristic.Service.Uuid.Value,
 				characteristic.Uuid.Value);
-			return key;
 		}
 
 		public static CombinedGuidKey DescriptorKey(IBleDescriptor descriptor)
 		{
-			var key = new CombinedGuidKey(
+			return new CombinedGuidKey(
 				descriptor.Characteristic.Service.Device.DeviceId,
 				descriptor.Characteristic.Service.Uuid.Value,
 				descriptor.Characteristic.Uuid.Value,
 				descriptor.Uuid.Value);
-			return key;
 		}
 
 		/// <summary>
@@ -69,8 +65,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.Utility
 		/// </summary>
 		public static CombinedGuidKey DeviceKey(Guid deviceId)
 		{
-			var key = new CombinedGuidKey(deviceId);
-			return key;
+			return new CombinedGuidKey(deviceId);
 		}
 
 		/// <summary>
@@ -79,29 +74,26 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.Utility
 		/// </summary>
 		public static CombinedGuidKey CharacteristicKey(Guid deviceId, Uuid serviceId, Uuid characteristicId)
 		{
-			var key = new CombinedGuidKey(
+			return new CombinedGuidKey(
 				deviceId,
 				serviceId.Value,
 				characteristicId.Value);
-			return key;
 		}
 
 		public static CombinedGuidKey ServiceKey(Guid deviceId, Uuid serviceId)
 		{
-			var key = new CombinedGuidKey(
+			return new CombinedGuidKey(
 				deviceId,
 				serviceId.Value);
-			return key;
 		}
 
 		public static CombinedGuidKey DescriptorKey(Guid deviceId, Uuid serviceId, Uuid characteristicId, Uuid descriptorId)
 		{
-			var key = new CombinedGuidKey(
+			return new CombinedGuidKey(
 				deviceId,
 				serviceId.Value,
 				characteristicId.Value,
 				descriptorId.Value);
-			return key;
 		}
 
 		/// <summary>

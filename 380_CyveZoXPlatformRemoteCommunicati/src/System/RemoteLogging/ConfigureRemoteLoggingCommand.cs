@@ -32,8 +32,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.System.RemoteLogging
 			{
 				// Lists one parameter per line, with each line after the first indented by two
 				// spaces.
-				var result = string.Join($"{Environment.NewLine}  ", RemoteLoggingParameters.Select(p => p.ToString()));
-				return result;
+				return string.Join($"{Environment.NewLine}  ", RemoteLoggingParameters.Select(p => p.ToString()));
 			}
 
 			return "<Empty>";

@@ -31,13 +31,12 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.JSON.Converters.Events
 					var serviceId = new Uuid(new Guid((string) jsonObject["ServiceId"]));
 					var characteristicId = new Uuid(new Guid((string) jsonObject["CharacteristicId"]));
 
-					var notifiedCharacteristic = new NotificationReceivedEvent(deviceId)
+					return new NotificationReceivedEvent(deviceId)
 					{
 						Data = data,
 						ServiceId = serviceId,
 						CharacteristicId = characteristicId
 					};
-					return notifiedCharacteristic;
 				}
 				catch (Exception ex)
 				{
