@@ -41,8 +41,7 @@ namespace CyveZo.XPlatform.Transform.Helpers
             }
             // The length check counts UTF-16 characters, not bytes, so any non-ASCII character
             // makes the result longer than 2 bytes. For example, "é1" becomes 3 bytes.
-            byte[] inputBytes = Encoding.UTF8.GetBytes(utf8StringInput);
-            return inputBytes;
+            return Encoding.UTF8.GetBytes(utf8StringInput);
         }
 
         /// <summary>
