@@ -452,8 +452,7 @@ namespace TargetAndResponseViewer
                 return null;
             }
 
-            var fittingRule = activeProduct.FittingRule;
-            return fittingRule;
+            return activeProduct.FittingRule;
         }
 
         private static CurveData GetCurveData(EarSide side, UIProgram program, TRV_CurveType curveType, string description)
@@ -461,20 +460,17 @@ namespace TargetAndResponseViewer
             // A null program yields null curves, which GetCurveData turns into an empty item
             // array.
             var curves = program?.TRVProperties[curveType];
-            var curveData = GetCurveData(side, curves?.ToList(), curveType.ToString(), description);
-            return curveData;
+            return GetCurveData(side, curves?.ToList(), curveType.ToString(), description);
         }
 
         private static CurveData GetEmptyCurveData(EarSide side, TRV_CurveType curveType, string description)
         {
-            var curveData = GetCurveData(side, null, curveType.ToString(), description);
-            return curveData;
+            return GetCurveData(side, null, curveType.ToString(), description);
         }
 
         private static CurveData GetEmptyCurveData(EarSide side, string curveType, string description)
         {
-            var curveData = GetCurveData(side, null, curveType, description);
-            return curveData;
+            return GetCurveData(side, null, curveType, description);
         }
 
         /// <summary>
