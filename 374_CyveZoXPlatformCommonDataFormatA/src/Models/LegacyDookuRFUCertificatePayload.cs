@@ -112,8 +112,8 @@ namespace CyveZo.XPlatform.CommonDataFormatAPI.Models
 
                 Array.Copy(BitConverter.GetBytes(RFUPackageType), 0, packageData, PackageTypePosition, 2);
                 Array.Copy(BitConverter.GetBytes(Platform), 0, packageData, PlatformPosition, 2);
-                Array.Copy(EncryptDecrptHelpers.GetBytesFromString(TargetFirmwareVersion, FIRMWARE_BYTE_SIZE), 0, packageData, 4, 12);
-                Array.Copy(EncryptDecrptHelpers.GetBytesFromString(CurrentFirmwareVersion, FIRMWARE_BYTE_SIZE), 0, packageData, CurrentDSPVersionPosition, 12);
+                Array.Copy(EncryptDecrptHelpers.GetBytesFromString(TargetFirmwareVersion, FIRMWARE_BYTE_SIZE), 0, packageData, TargetDSPVersionPosition, FIRMWARE_BYTE_SIZE);
+                Array.Copy(EncryptDecrptHelpers.GetBytesFromString(CurrentFirmwareVersion, FIRMWARE_BYTE_SIZE), 0, packageData, CurrentDSPVersionPosition, FIRMWARE_BYTE_SIZE);
                 Array.Copy(PackageHash, 0, packageData, HashPosition, SHA2_HASH_BYTE_SIZE);
 
                 return packageData;
