@@ -4,8 +4,7 @@ namespace CyveZo.Fuse.FrameWorkController.Interfaces
 {
     /// <summary>
     /// The result of one side's DFS calibration, which the controller hands with its
-    /// DfsCalibrationCompleted event (no file held it; written from the controller and the DFS
-    /// screen).
+    /// DfsCalibrationCompleted event.
     /// </summary>
     public class DfsCalibrationResult
     {

@@ -74,7 +74,7 @@ namespace CyveZo.Fuse.FrameWorkController.Interfaces
         event FuseWorkerCompletedEventHandler IgnoreDeviceUpdateCompletedHandler;
 
         // What the domain (programs, products, features) and its services ask of the controller
-        // that drives the instruments; FrameWorkController holds each in this form.
+        // that drives the instruments.
         bool IsTempProductCreationInProgress { get; }
         bool IsTransferInProgress { get; }
         bool IsBLEDevice(EarSide side);
@@ -122,7 +122,7 @@ namespace CyveZo.Fuse.FrameWorkController.Interfaces
         CyveZo.Fuse.DeviceAccessLayer.DeviceManager DeviceManager { get; }
         void FittingDongleLeaveTestMode();
 
-        // The accessory pairing the wireless wizard (253) asks for; FrameWorkController holds each in this form.
+        // The accessory pairing the wireless wizard (253) asks for.
         event FuseWorkerCompletedEventHandler PairAccessoryProcessCompleted;
         CommunicationStatusMessage PairAccessoriesAsync(FuseAccessoryType type, int timeOut);
         void StopPairing();
@@ -130,7 +130,7 @@ namespace CyveZo.Fuse.FrameWorkController.Interfaces
         bool RefreshAccessories();
 
         // What the connection flow (224's state machine, its states and dialogs) asks of the
-        // controller; FrameWorkController holds each in this form.
+        // controller.
         ConnectionLostHandler ConnectionLostEventOverride { get; set; }
         EarSide ReadDeviceNeededSide { get; set; }
         EarSide NeedDfsCalibrationSide { get; }
