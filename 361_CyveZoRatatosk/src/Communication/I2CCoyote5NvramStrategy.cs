@@ -6,7 +6,7 @@ namespace CyveZo.Ratatosk.Communication
     /// </summary>
     public class I2CCoyote5NvramStrategy
     {
-        // Function and sub-function numbers of the flash info request (values chosen, see README).
+        // Function and sub-function numbers of the flash info request.
         private const byte FlashISIFunction = 14;
         private const byte FlashInfoSubFunction = 0x80;
         private const int FlashInfoWords = 10;

@@ -10,7 +10,7 @@ namespace CyveZo.Ratatosk.Coyote6Strategies
     [ImplementsCommunicationStrategy(typeof(I2CCommunicationDevice), typeof(Coyote6Platform), Protocols.I2C, SpaceName = "Nvram")]
     public class I2CCoyote6NvramStrategy : MemorySpace8Strategy
     {
-        // Function and sub-function numbers of the flash info request (values chosen, see README).
+        // Function and sub-function numbers of the flash info request.
         private const byte FlashISIFunction = 14;
         private const byte FlashInfoSubFunction = 0x80;
         private const int FlashInfoWords = 10;
