@@ -29,7 +29,7 @@ namespace CyveZo.Fuse.UI.CustomWindows.DomainBase
         /// <summary>
         /// canResize: the user may resize the dialog (the connection wizard keeps "the user's chosen
         /// width"); keepCentered: the dialog centres itself again each time its size changes, as the
-        /// wizard windows grow and shrink by animation from step to step (Values chosen in the README).
+        /// wizard windows grow and shrink by animation from step to step.
         /// </summary>
         public RoundedDialog(bool canResize, bool keepCentered)
             : this()
