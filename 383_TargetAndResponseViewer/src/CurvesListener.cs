@@ -342,7 +342,7 @@ namespace TargetAndResponseViewer
                     tasks.Add(Emit(side, (Func<Program, IEnumerable<IDomainCurve>>)null, "SpeechTargets")); 
                 }
 
-                // This version's fitting rules give no 2cc coupler targets: their slots go out empty.
+                // The fitting rules give no 2cc coupler targets: their slots go out empty.
                 tasks.Add(Emit(side, (Func<Program, IEnumerable<IDomainCurve>>)null, "Coupler2ccPureToneTargets"));
                 tasks.Add(Emit(side, (Func<Program, IEnumerable<IDomainCurve>>)null, "Coupler2ccSpeechTargets"));
             }

@@ -517,7 +517,7 @@ namespace TargetAndResponseViewer.ViewModels
                 this.AudiogramAndTargetsDisplay.CurveCollectionData.Add(item);
             }
 
-            // This version's fitting rules give no 2cc coupler targets.
+            // The fitting rules give no 2cc coupler targets.
             this.CurveSectionData.Add(this.AudiogramAndTargetsDisplay);
         }
 
