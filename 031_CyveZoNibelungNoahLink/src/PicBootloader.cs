@@ -211,8 +211,7 @@ namespace CyveZo.Nibelung.NoahLink
         /// </summary>
         private byte[] ReadHidResponse()
         {
-            var result = _hidDevice.Read(ActualBufferSize);
-            return result;
+            return _hidDevice.Read(ActualBufferSize);
         }
     }
 }
