@@ -49,8 +49,7 @@ public class RfuClientService : IRfuClientService
     public async Task<string> GetProductUpdatePackageAsync(IList<string> rfuFolders, string cdiName, bool isMajorCheck = false, bool isMinorCheck = false)
     {
         var files = await GetRfuFilesAsync(rfuFolders);
-        var result = await GetProductUpdatePackageAsync(files, cdiName, isMajorCheck, isMinorCheck);
-        return result;
+        return await GetProductUpdatePackageAsync(files, cdiName, isMajorCheck, isMinorCheck);
     }
 
     /// <summary>
