@@ -18,8 +18,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning.Models
             // Default settings are used, so null members in the JSON stay null and the result
             // itself is null for a "null" payload.
             var settings = new JsonSerializerSettings();
-            var ret = JsonConvert.DeserializeObject<RftPackageModel>(json, settings);
-            return ret;
+            return JsonConvert.DeserializeObject<RftPackageModel>(json, settings);
         }
 
         /// <summary>
