@@ -30,14 +30,14 @@ namespace CyveZo.Fuse.Common
 			// text becomes Name.
 			if (split.Length >= 3)
 			{
-				double num = double.NaN;
-				double value2 = double.NaN;
+				double major = double.NaN;
+				double minor = double.NaN;
 				var length = split.Length;
-				if (!double.TryParse(split[length - 1], out value2)) value2 = double.NaN;
-				if (!double.TryParse(split[length - 2], out num)) num = double.NaN;
-				if (!double.IsNaN(num) && !double.IsNaN(value2))
+				if (!double.TryParse(split[length - 1], out minor)) minor = double.NaN;
+				if (!double.TryParse(split[length - 2], out major)) major = double.NaN;
+				if (!double.IsNaN(major) && !double.IsNaN(minor))
 				{
-					Version = new Version((int)num, (int)value2);
+					Version = new Version((int)major, (int)minor);
 					// The extra 2 drops the two dots before the version numbers, so "Foo.Bar.2.5"
 					// gives Name "Foo.Bar" and Version 2.5.
 					Name = fullname.Remove(fullname.Length - (split[length - 1].Length + split[length - 2].Length + 2));
