@@ -93,7 +93,7 @@ namespace CyveZo.Fuse.DataAccessLayer
         public bool LoadProgramData(ref object ActiveProductObj)
         {
             ActiveProduct activeProductObj = (ActiveProduct)ActiveProductObj;
-            bool flag = false;
+            bool loaded = false;
             string eventName = string.Empty;
             try
             {
@@ -188,7 +188,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                 {
                     activeProductObj.CurrentProgram = activeProductObj.AvailablePrograms[0].Program;
                 }
-                flag = true;
+                loaded = true;
             }
             catch (Exception ex)
             {
@@ -201,7 +201,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                 // failure happened before the event name was set, the name is empty here.
                 Logger.LogTimeStudyEnd(eventName, "New Market Program Load Time.");
             }
-            return flag;
+            return loaded;
         }
 
         /// <summary>
@@ -558,7 +558,7 @@ namespace CyveZo.Fuse.DataAccessLayer
         public bool LoadADLData(ref object ActiveProductObj)
         {
             ActiveProduct ap = (ActiveProduct)ActiveProductObj;
-            bool flag = false;
+            bool loaded = false;
 
             try
             {
@@ -653,14 +653,14 @@ namespace CyveZo.Fuse.DataAccessLayer
                
                 
 
-                flag = true;
+                loaded = true;
             }
             catch (Exception ex)
             {
                 // Suppress
                 ExceptionHandler.HandleException(ex);
             }
-            return flag;
+            return loaded;
         }
 
         #endregion ADL
@@ -731,7 +731,7 @@ namespace CyveZo.Fuse.DataAccessLayer
         /// <returns></returns>
         public bool LoadInSituDomeType(ref object ActiveProductObj)
         {
-            bool flag = true;
+            bool loaded = true;
             try
             {
                 CyveZo.Fuse.Domain.ActiveProduct ap = ActiveProductObj as CyveZo.Fuse.Domain.ActiveProduct;
@@ -774,10 +774,10 @@ namespace CyveZo.Fuse.DataAccessLayer
             }
             catch (Exception ex)
             {
-                flag = false;
+                loaded = false;
                 ExceptionHandler.HandleException(ex);
             }
-            return flag;
+            return loaded;
         }
 
         /// <summary>
