@@ -1582,11 +1582,11 @@ namespace CyveZo.Algorithm.Dooku1
 
             for (int n = 0; n < nfft; ++n)
             {
-                var temp = unitmtx.GetRowVector(n);
+                var row = unitmtx.GetRowVector(n);
 
-                fourierTrans.TransformForward((MathNet.Numerics.Complex[])temp);
+                fourierTrans.TransformForward((MathNet.Numerics.Complex[])row);
 
-                fftmtx.SetRowVector((MathNet.Numerics.LinearAlgebra.Vector)temp.Real() / nfft, n);
+                fftmtx.SetRowVector((MathNet.Numerics.LinearAlgebra.Vector)row.Real() / nfft, n);
             }
 
             var synmap = Matrix.Identity(nfft, nBands);
