@@ -68,10 +68,10 @@ namespace CyveZo.Algorithm.Dooku2.Calibration
             ReadAndValidate("Dir.BandSplitCutOffFrequenciesRange", "Directionality.BandSplitCutOffFrequency", 4, 0d, 10416.5, typeof(int[]));
 
             //p-filter
-            var temp = ReadAndValidate("Dir.PZeroDegreesCancellationFilter.A", 2, -2d, 2d);
+            var aCoefficients = ReadAndValidate("Dir.PZeroDegreesCancellationFilter.A", 2, -2d, 2d);
             var pFilter = new FilterCoefficients(
                 ReadAndValidate("Dir.PZeroDegreesCancellationFilter.B", new[] { 2, 4, 6, 8, 10, 12, 14, 16, 18, 20 }, -2d, 2d),
-                temp);
+                aCoefficients);
 
             // The P coefficients are stored only when both A and B exist. If either is missing,
             // the filter is silently left out and no exception is raised, unlike the properties
@@ -90,10 +90,10 @@ namespace CyveZo.Algorithm.Dooku2.Calibration
             ReadAndValidate("Dir.PfilterParallelDelay", "DirectionalityPDelay", 1, 1d, 20d, typeof(int));
 
             //B-filter
-            temp = ReadAndValidate("Dir.BNoiseReferenceEqualizationFilter.A", 3, -2d, 2d);
+            aCoefficients = ReadAndValidate("Dir.BNoiseReferenceEqualizationFilter.A", 3, -2d, 2d);
             var bFilter = new FilterCoefficients(
                 ReadAndValidate("Dir.BNoiseReferenceEqualizationFilter.B", 3, -2d, 2d),
-                temp);
+                aCoefficients);
             // The B filter is stored without slicing. If either of its parts is missing, it is
             // skipped silently.
             if (bFilter.A != null && bFilter.B != null)
@@ -103,10 +103,10 @@ namespace CyveZo.Algorithm.Dooku2.Calibration
             }
 
             //K-filter
-            temp = ReadAndValidate("Dir.K180DegreesCancellationFilter.A", 2, -2d, 2d);
+            aCoefficients = ReadAndValidate("Dir.K180DegreesCancellationFilter.A", 2, -2d, 2d);
             var kFilter = new FilterCoefficients(
                 ReadAndValidate("Dir.K180DegreesCancellationFilter.B", new[] { 2, 4, 6, 8, 10, 12, 14, 16, 18, 20 }, -2d, 2d),
-                temp);
+                aCoefficients);
             if (kFilter.A != null && kFilter.B != null)
             {
                 // The K filter is trimmed the same way as the P filter: A is sliced before the
