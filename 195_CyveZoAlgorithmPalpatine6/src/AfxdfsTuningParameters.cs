@@ -348,16 +348,16 @@ namespace CyveZo.Algorithm.Palpatine6
         // more hits that cap.
         private static short LogBReference(double clamp, int upscale, int clampSumScale)
         {
-            var temp3 = clamp / (upscale * clampSumScale);
+            var reference = clamp / (upscale * clampSumScale);
 
             // Logarithm base B calculation by changing the base to 10.
-            temp3 = 10 * Math.Log10(temp3);
+            reference = 10 * Math.Log10(reference);
             // A clamp of zero gives negative infinity from the log. The float-to-short cast of
             // that value is not defined by the language.
-            temp3 = temp3 * 128.0 / 3.0;
-            temp3 = temp3 + 8192;
+            reference = reference * 128.0 / 3.0;
+            reference = reference + 8192;
 
-            return Math.Min((short)(float)temp3, (short)8191);
+            return Math.Min((short)(float)reference, (short)8191);
         }
 
         // Builds a ";"-separated list of tokens in this order: Open/Close, Omni/Dual, speed,
