@@ -48,9 +48,9 @@ namespace CyveZo.Algorithm.Palpatine6
             _mls = new Vector(nmls);
             for (var j = 0; j < nmls; j++)
             {
-                var tmp = Xor(regs[mls[1]], regs[mls[2]]);
-                tmp = Xor(tmp, regs[mls[3]]);
-                tmp = Xor(tmp, regs[mls[4]]);
+                var feedbackBit = Xor(regs[mls[1]], regs[mls[2]]);
+                feedbackBit = Xor(feedbackBit, regs[mls[3]]);
+                feedbackBit = Xor(feedbackBit, regs[mls[4]]);
 
                 for (var i = nreg - 2; i >= 0; i--)
                 {
@@ -59,10 +59,10 @@ namespace CyveZo.Algorithm.Palpatine6
 
                 // The fed-back bit enters after the shift so the other registers move one place
                 // first.
-                regs[0] = tmp;
+                regs[0] = feedbackBit;
 
                 // Maps bits 0/1 to -1/+1 for correlation.
-                _mls[j] = 2 * tmp - 1;
+                _mls[j] = 2 * feedbackBit - 1;
             }
         }
 
