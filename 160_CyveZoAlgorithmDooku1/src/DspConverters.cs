@@ -34,8 +34,7 @@ namespace CyveZo.Algorithm.Dooku1
             //Divided by 1000 to convert from Hz to kHz
             var sampleFrequency = sampleRate / 1000.0 / blockSize;
 
-            var temp = TauToForgettingFactor(tau, sampleFrequency).ToFix16();
-            return temp;
+            return TauToForgettingFactor(tau, sampleFrequency).ToFix16();
         }
 
         /// <summary>
