@@ -28,19 +28,19 @@ namespace CyveZo.Algorithm.Dooku1
 		private static List<int> Find(string text, char c)
 		{
 			//Find all occurences of the character c in the string text.
-			int temp = 0;
+			int index = 0;
 			List<int> positions = new List<int>();
 			//Use while loop to search string, find next index if not -1 after first occurence
 			do
 			{
 				// Search starts at index 1, so a character at index 0 is never reported.
-				temp = text.IndexOf(c, temp + 1);
-				if (temp != -1)//store occurences if not -1
+				index = text.IndexOf(c, index + 1);
+				if (index != -1)//store occurences if not -1
 				{
-					positions.Add(temp);
+					positions.Add(index);
 				}
 			}
-			while (temp != -1);//go on while a next occurrence is found
+			while (index != -1);//go on while a next occurrence is found
 			return positions;
 		}
 
