@@ -571,9 +571,9 @@ namespace CyveZo.Algorithm.Dooku3
             Blackboard.Properties.SetStatusCodeEnum(res);
             // A disabled modeller is recorded as DFSInitSuccess, yet the branch below still takes the error
             // path because res itself is unchanged.
-            var tmp = res == DfsInitErrorCode.DFSInitModelingDisabled ? DfsInitErrorCode.DFSInitSuccess: res;
+            var storedStatus = res == DfsInitErrorCode.DFSInitModelingDisabled ? DfsInitErrorCode.DFSInitSuccess: res;
             /* if in disable modeler then store DFSInitSuccess */
-            Blackboard.Properties.SetStatusCodeEnum(tmp);
+            Blackboard.Properties.SetStatusCodeEnum(storedStatus);
             if (res != DfsInitErrorCode.DFSInitSuccess)
             {
                 _log.Write("ErrorCode", Blackboard.Properties.GetStatusCodeEnum().ToString());
@@ -844,8 +844,8 @@ namespace CyveZo.Algorithm.Dooku3
             if (front.Length > 0)
             {
                 var res0 = ReadFrontFilter(DfsType.Recommended);
-                var tmp = Matlab.filter(res0.B, res0.A, front);
-                var s = Matlab.freqz(tmp, 1, w);
+                var filtered = Matlab.filter(res0.B, res0.A, front);
+                var s = Matlab.freqz(filtered, 1, w);
                 // Stable gain is the inverse of the feedback path magnitude in dB; a zero
                 // magnitude gives infinity.
                 var msg = (-20 * Matlab.log10(Matlab.abs(s)));
@@ -878,8 +878,8 @@ namespace CyveZo.Algorithm.Dooku3
             if (mie.Length > 0)
             {
                 var sCompFir = Blackboard.Properties.GetSCompFilterCoefficients();
-                var tmp = Matlab.filter(sCompFir.B, 1, mie);
-                var s = Matlab.freqz(tmp, 1, w);
+                var filtered = Matlab.filter(sCompFir.B, 1, mie);
+                var s = Matlab.freqz(filtered, 1, w);
                 var msg = (-20 * Matlab.log10(Matlab.abs(s)));
                 dfsCalibration.MaximumStableGainMie = CurveHelper.CreateCurve(f, msg);
             }
