@@ -208,7 +208,7 @@ namespace CyveZo.Algorithm.Dooku3
         [Hidden]
         public void CheckNotification(object sender, BleNotificationEventArgs args)
         {
-            var temp = args.Value.ToArray();
+            var packet = args.Value.ToArray();
 
             switch (_receiveState)
             {
@@ -217,13 +217,13 @@ namespace CyveZo.Algorithm.Dooku3
                     // A header packet carries a little-endian length in bytes 0-1, a type byte of
                     // 20, and the low byte of the list ID. Packets that do not match are ignored
                     // while in state 0.
-                    if (temp.Length >= 4 && temp[2] == 20 && temp[3] == (byte)_commandIdValue)
+                    if (packet.Length >= 4 && packet[2] == 20 && packet[3] == (byte)_commandIdValue)
                     {
                         // The length includes the 2 type/ID bytes, so those are subtracted. For
                         // example, a length of 102 means 100 payload bytes.
-                        _receivedExpectedSize = BitConverter.ToUInt16(temp, 0) - 2;
-                        _receivedSize += temp.Length - 4;
-                        _receivedBytes.AddRange(temp.Skip(4));
+                        _receivedExpectedSize = BitConverter.ToUInt16(packet, 0) - 2;
+                        _receivedSize += packet.Length - 4;
+                        _receivedBytes.AddRange(packet.Skip(4));
 
                         if (_receivedSize == _receivedExpectedSize)
                         {
@@ -241,8 +241,8 @@ namespace CyveZo.Algorithm.Dooku3
                 {
                     // A continuation packet is all payload. If the sizes overshoot instead of
                     // matching exactly, the read never completes and ends in the timeout.
-                    _receivedSize += temp.Length;
-                    _receivedBytes.AddRange(temp);
+                    _receivedSize += packet.Length;
+                    _receivedBytes.AddRange(packet);
 
                     if (_receivedSize == _receivedExpectedSize)
                     {
@@ -345,7 +345,7 @@ namespace CyveZo.Algorithm.Dooku3
         /// </summary>
         private static object CombineBytes(IReadOnlyList<byte> bytesIn, int wordCount, int wordSize)
         {
-            var temp = new List<long>();
+            var words = new List<long>();
 
             if ((wordCount * wordSize) > bytesIn.Count)
             {
@@ -367,20 +367,20 @@ namespace CyveZo.Algorithm.Dooku3
                         res = (res << 8) | bytesIn[i + 2];
                     }
 
-                    temp.Add(res);
+                    words.Add(res);
                 }
 
                 if (wordSize == 2)
                 {
                     var t16 = new List<short>();
                     // Two's complement conversion, for example 0xFFFF becomes 65535 - 65536 = -1.
-                    temp.ForEach(s => t16.Add(Convert.ToInt16(s > short.MaxValue ? s - (2 * (long)short.MaxValue + 1) - 1 : s)));
-                    return (temp.Count == 1) ? (object)t16.First() : t16.ToArray();
+                    words.ForEach(s => t16.Add(Convert.ToInt16(s > short.MaxValue ? s - (2 * (long)short.MaxValue + 1) - 1 : s)));
+                    return (words.Count == 1) ? (object)t16.First() : t16.ToArray();
                 }
 
                 var t32 = new List<int>();
-                temp.ForEach(s => t32.Add(Convert.ToInt32(s > int.MaxValue ? s - (2 * (long)int.MaxValue + 1) - 1 : s)));
-                return (temp.Count == 1) ? (object)t32.First() : t32.ToArray();
+                words.ForEach(s => t32.Add(Convert.ToInt32(s > int.MaxValue ? s - (2 * (long)int.MaxValue + 1) - 1 : s)));
+                return (words.Count == 1) ? (object)t32.First() : t32.ToArray();
             }
             else
             {
@@ -401,21 +401,21 @@ namespace CyveZo.Algorithm.Dooku3
                         res = (res << 8) | bytesIn[i + 6];
                     }
 
-                    temp.Add(res);
+                    words.Add(res);
                 }
 
                 if (wordSize == 4)
                 {
                     var t24 = new List<int>();
                     // Sign-extends 24 bits, so 0xFFFFFF becomes -1.
-                    temp.ForEach(s => t24.Add(Convert.ToInt32(s > (1 << 23) - 1 ? s - ((1 << 24) - 1) - 1L : s)));
-                    return (temp.Count == 1) ? (object)t24.First() : t24.ToArray();
+                    words.ForEach(s => t24.Add(Convert.ToInt32(s > (1 << 23) - 1 ? s - ((1 << 24) - 1) - 1L : s)));
+                    return (words.Count == 1) ? (object)t24.First() : t24.ToArray();
                 }
 
                 var t48 = new List<long>();
                 // Sign-extends 48 bits, via decimal so the long arithmetic cannot overflow.
-                temp.ForEach(s => t48.Add(Convert.ToInt64(s > (1L << 47) - 1 ? s - (decimal)((1L << 48) - 1) - 1 : s)));
-                return (temp.Count == 1) ? t48.First() : (object)t48.ToArray();
+                words.ForEach(s => t48.Add(Convert.ToInt64(s > (1L << 47) - 1 ? s - (decimal)((1L << 48) - 1) - 1 : s)));
+                return (words.Count == 1) ? t48.First() : (object)t48.ToArray();
             }
         }
 
