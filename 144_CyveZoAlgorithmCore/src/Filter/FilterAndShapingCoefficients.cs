@@ -135,8 +135,7 @@ namespace CyveZo.Algorithm.Core.Filter
       var r = new System.Text.RegularExpressions.Regex(exp);
       var m = r.Matches(value);
 
-      var v = new FilterCoefficients((MathNet.Numerics.LinearAlgebra.Vector)(double[])s.Deserialize(m[0].Value),(MathNet.Numerics.LinearAlgebra.Vector)(double[])s.Deserialize(m[1].Value));
-      return v;
+      return new FilterCoefficients((MathNet.Numerics.LinearAlgebra.Vector)(double[])s.Deserialize(m[0].Value),(MathNet.Numerics.LinearAlgebra.Vector)(double[])s.Deserialize(m[1].Value));
     }
 
     #region Equality members
