@@ -84,8 +84,7 @@ namespace CyveZo.Algorithm.Dooku1
             // Master and Btb set give 0b01001, which is 9.
             var data = new int[1];
             bits.CopyTo(data, 0);
-            var command = new DspCommand(muteCommandId, false, new[] { (short) data[0] });
-            return command;
+            return new DspCommand(muteCommandId, false, new[] { (short) data[0] });
         }
 
         // Word order here fixes the CustomData index each balance decoder reads: Tel in 0,
@@ -100,8 +99,7 @@ namespace CyveZo.Algorithm.Dooku1
             data[3] = PackOneWord(StreamingBTBBalance, MicStreamingBTBBalance);
             // Phone has only a microphone balance, so its high byte is always sent as 0.
             data[4] = PackOneWord(0, MicStreamingPhoneBalance);
-            var command = new DspCommand(balanceCommandId, false, data);
-            return command;
+            return new DspCommand(balanceCommandId, false, data);
         }
 
 
@@ -117,8 +115,7 @@ namespace CyveZo.Algorithm.Dooku1
                 // The short is widened to an int before reaching BitArray. A negative word sets
                 // bits 16 to 31 as well, but only bits 0 to 4 are read.
                 var blArray = new BitArray(new int[] { command.CustomData[0] });
-                var udValue = blArray.Get(0);
-                return udValue;
+                return blArray.Get(0);
             }
             // Null means no matching command was received. The property is then left undecoded
             // rather than set to false.
@@ -133,8 +130,7 @@ namespace CyveZo.Algorithm.Dooku1
             if (command != null)
             {
                 var blArray = new BitArray(new int[] { command.CustomData[0] });
-                var udValue = blArray.Get(1);
-                return udValue;
+                return blArray.Get(1);
             }
             // Null when no matching custom command is present.
             return null;
@@ -148,8 +144,7 @@ namespace CyveZo.Algorithm.Dooku1
             if (command != null)
             {
                 var blArray = new BitArray(new int[] { command.CustomData[0] });
-                var udValue = blArray.Get(2);
-                return udValue;
+                return blArray.Get(2);
             }
             return null;
         }
@@ -162,8 +157,7 @@ namespace CyveZo.Algorithm.Dooku1
             if (command != null)
             {
                 var blArray = new BitArray(new int[] { command.CustomData[0] });
-                var udValue = blArray.Get(3);
-                return udValue;
+                return blArray.Get(3);
             }
             return null;
         }
@@ -176,8 +170,7 @@ namespace CyveZo.Algorithm.Dooku1
             if (command != null)
             {
                 var blArray = new BitArray(new int[] { command.CustomData[0] });
-                var udValue = blArray.Get(4);
-                return udValue;
+                return blArray.Get(4);
             }
             return null;
         }
