@@ -16,13 +16,11 @@ namespace CyveZo.Algorithm.Dooku1
         /// </summary>
         public static short ToFix16(this double value)
         {
-            var x = Conversions.Single2SFix16((float)value);
-            return x;
+            return Conversions.Single2SFix16((float)value);
         }
         public static int ToFix24(this double value)
         {
-            var x = ExtendedPrecisionConverters.Double2SFix24(value);
-            return x;
+            return ExtendedPrecisionConverters.Double2SFix24(value);
         }
         public static short[] ToFix16(this double[] value)
         {
@@ -62,14 +60,12 @@ namespace CyveZo.Algorithm.Dooku1
         /// <returns>Returns 16 bit signed integer with Dukedom Fix16 Dynamic Range format.</returns>
         public static short ToFix16(this double value, Conversions.FixPointNumberFormat fixPointNumberFormat)
         {
-            var x = Conversions.Single2SFix16_N_N(fixPointNumberFormat, (float)value);
-            return x;
+            return Conversions.Single2SFix16_N_N(fixPointNumberFormat, (float)value);
         }
 
         public static int ToFix24(this double value, ExtendedPrecisionConverters.Fix24PointNumberFormat fixPointNumberFormat)
         {
-            var x = ExtendedPrecisionConverters.Double2SFix24_N_N(fixPointNumberFormat, value);
-            return x;
+            return ExtendedPrecisionConverters.Double2SFix24_N_N(fixPointNumberFormat, value);
         }
         public static short ToFix16(this float value, Conversions.FixPointNumberFormat fixPointNumberFormat)
         {
@@ -78,18 +74,15 @@ namespace CyveZo.Algorithm.Dooku1
 
         public static ushort ToUFix16(this double value)
         {
-            var x = Conversions.Single2UFix16((float)value);
-            return x;
+            return Conversions.Single2UFix16((float)value);
         }
         public static uint ToUFix24(this double value)
         {
-            var x = ExtendedPrecisionConverters.Double2UFix24(value);
-            return x;
+            return ExtendedPrecisionConverters.Double2UFix24(value);
         }
         public static int ToFix32(this double value)
         {
-            var x = Conversions.Double2SFix32(value);
-            return x;
+            return Conversions.Double2SFix32(value);
         }
         public static int[] ToFix32(this Vector value)
         {
@@ -97,8 +90,7 @@ namespace CyveZo.Algorithm.Dooku1
         }
         public static long ToFix48(this double value)
         {
-            var x = ExtendedPrecisionConverters.Double2SFix48(value);
-            return x;
+            return ExtendedPrecisionConverters.Double2SFix48(value);
         }
         public static long[] ToFix48(this Vector value)
         {
@@ -114,18 +106,15 @@ namespace CyveZo.Algorithm.Dooku1
         }
         public static short ToDSPdB(this double value)
         {
-            var x = Conversions.Db2DspDb((float)value);
-            return x;
+            return Conversions.Db2DspDb((float)value);
         }
         public static short ToDSPdB(this int value)
         {
-            var x = Conversions.Db2DspDb(value);
-            return x;
+            return Conversions.Db2DspDb(value);
         }
         public static short ToDSPdB(this short value)
         {
-            var x = Conversions.Db2DspDb(value);
-            return x;
+            return Conversions.Db2DspDb(value);
         }
         public static short ToDSPdB(this float value)
         {
@@ -150,18 +139,15 @@ namespace CyveZo.Algorithm.Dooku1
 
         public static int ToDSPdB24(this double value)
         {
-            var x = Db2DspDb24(value);
-            return x;
+            return Db2DspDb24(value);
         }
         public static int ToDSPdB24(this int value)
         {
-            var x = Db2DspDb24(value);
-            return x;
+            return Db2DspDb24(value);
         }
         public static int ToDSPdB24(this short value)
         {
-            var x = Db2DspDb24(value);
-            return x;
+            return Db2DspDb24(value);
         }
         public static int ToDSPdB24(this float value)
         {
@@ -178,8 +164,7 @@ namespace CyveZo.Algorithm.Dooku1
 
         public static short ToBool(this bool value)
         {
-            var x = Conversions.CsBool2DspSInt16(value);
-            return x;
+            return Conversions.CsBool2DspSInt16(value);
         }
         /// <summary>
         /// Saturates to the 24-bit unsigned maximum, 2^24 - 1.
@@ -270,19 +255,16 @@ namespace CyveZo.Algorithm.Dooku1
         }
         public static double FromFix16(this short value, Conversions.FixPointNumberFormat fixPointNumberFormat)
         {
-            var x = Conversions.SFix16_N_N2Single(fixPointNumberFormat, value);
-            return x;
+            return Conversions.SFix16_N_N2Single(fixPointNumberFormat, value);
         }
         public static double FromFix24(this int value, ExtendedPrecisionConverters.Fix24PointNumberFormat fixPointNumberFormat)
         {
-            var x = ExtendedPrecisionConverters.SFix24_N_N2Double(fixPointNumberFormat, value);
-            return x;
+            return ExtendedPrecisionConverters.SFix24_N_N2Double(fixPointNumberFormat, value);
         }
 
         public static double FromFix32(this int value)
         {
-            var x = Conversions.SFix322Double(value);
-            return x;
+            return Conversions.SFix322Double(value);
         }
         public static double[] FromFix32(this int[] value)
         {
@@ -290,8 +272,7 @@ namespace CyveZo.Algorithm.Dooku1
         }
         public static double FromFix48(this long value)
         {
-            var x = ExtendedPrecisionConverters.SFix482Double(value);
-            return x;
+            return ExtendedPrecisionConverters.SFix482Double(value);
         }
         public static double[] FromFix48(this long[] value)
         {
@@ -299,15 +280,13 @@ namespace CyveZo.Algorithm.Dooku1
         }
         public static double FromDSPdB(this short value)
         {
-            var x = Conversions.DspDb2Db(value);
-            return x;
+            return Conversions.DspDb2Db(value);
         }
         public static double FromDSPdB(this int value)
         {
             // The int is truncated to short without clamping, so values outside the short range
             // wrap.
-            var x = Conversions.DspDb2Db((short)value);
-            return x;
+            return Conversions.DspDb2Db((short)value);
         }
         public static double[] FromDSPdB(this short[] value)
         {
@@ -322,8 +301,7 @@ namespace CyveZo.Algorithm.Dooku1
 
         public static bool FromBool(this short value)
         {
-            var x = Conversions.DspSInt162CsBool(value);
-            return x;
+            return Conversions.DspSInt162CsBool(value);
         }
 
         #endregion

@@ -105,8 +105,7 @@ namespace CyveZo.Algorithm.Dooku1
 
             // Multiplying by divMsb/2 is the same as scaling by 2^m, which makes this the inverse
             // of SFix24_N_N2Double.
-            var a = Convert.ToInt32(value * divMsb * 1.0/2);
-            return a;
+            return Convert.ToInt32(value * divMsb * 1.0/2);
         }
         public static double SFix24_N_N2Double(Fix24PointNumberFormat fixPointFormat, int value)
         {
