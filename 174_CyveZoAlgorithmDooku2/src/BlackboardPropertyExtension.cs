@@ -339,8 +339,7 @@ namespace CyveZo.Algorithm.Dooku2
         {
             // Allowed values come from the instrument property itself, because the input mode is
             // held there as a plain string and not as an enum.
-            var value = GetPossibleValues(blackboardProperties, "InputMode");
-            return value;
+            return GetPossibleValues(blackboardProperties, "InputMode");
         }
 
         /// <summary>
