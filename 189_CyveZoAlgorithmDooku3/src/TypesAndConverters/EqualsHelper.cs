@@ -13,8 +13,7 @@ namespace CyveZo.Algorithm.Dooku3.TypesAndConverters
             positions = positions & 0x1F;
             var number = BitConverter.ToUInt32(BitConverter.GetBytes(value), 0);
             var wrapped = number >> (32 - positions);
-            var ret = BitConverter.ToInt32(BitConverter.GetBytes((number << positions) | wrapped), 0);
-            return ret;
+            return BitConverter.ToInt32(BitConverter.GetBytes((number << positions) | wrapped), 0);
         }
     }
 }
