@@ -42,8 +42,7 @@ namespace CyveZo.Algorithm.Palpatine6
 
             // double.Parse throws FormatException for an empty or non-numeric value part, such as
             // in "wide:".
-            var result = new BandwidthSettings { Bandwidth = parts[0], Settings = double.Parse(parts[1], CultureInfo.InvariantCulture) };
-            return result;
+            return new BandwidthSettings { Bandwidth = parts[0], Settings = double.Parse(parts[1], CultureInfo.InvariantCulture) };
         }
     }
 
