@@ -54,8 +54,7 @@ namespace CyveZo.Algorithm.Palpatine6
         {
             // Result is blockSize * 2^15 / (time * sampleRate), cast to short. Example: 32, 1 s,
             // 15625 Hz gives floor(67.1) = 67. Small times overflow the short.
-            var output = (short)Math.Floor(blockSize * Math.Pow(2, 15) / (time * sampleRate));
-            return output;
+            return (short)Math.Floor(blockSize * Math.Pow(2, 15) / (time * sampleRate));
         }
 
         /// <summary>
