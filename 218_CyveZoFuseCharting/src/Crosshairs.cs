@@ -186,8 +186,7 @@ public class Crosshairs : ContentControl, IPlottable
 		{
 			return value;
 		}
-		double result = num;
-		return result;
+		return num;
 	}
 
 	public double Y
@@ -212,8 +211,7 @@ public class Crosshairs : ContentControl, IPlottable
 		{
 			return value;
 		}
-		double result = num;
-		return result;
+		return num;
 	}
 
 	public double PointRadius
