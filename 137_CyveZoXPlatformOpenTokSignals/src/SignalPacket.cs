@@ -108,8 +108,7 @@ public static class SignalPacket
             int charCount = charDecoder.GetCharCount(decodedByteArray, 0, decodedByteArray.Length);
             char[] decodedCharArray = new char[charCount];
             charDecoder.GetChars(decodedByteArray, 0, decodedByteArray.Length, decodedCharArray, 0);
-            string result = new string(decodedCharArray);
-            return result;
+            return new string(decodedCharArray);
         }
         catch (Exception ex)
         {
