@@ -53,7 +53,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
                     };
       Add(command);
 
-      var c2 = new ImcCommand
+      var signalTypeCommand = new ImcCommand
                {
                  IgnoreStatus = false,
                  ExpectedStatus = (int)IPMSignalParameter.CSS,
@@ -62,9 +62,9 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
                                    (int)IPMSignalParameter.CSS, 
                                    null)
                };
-      Add(c2);
+      Add(signalTypeCommand);
 
-      var c3 = new ImcCommand
+      var signalLevelCommand = new ImcCommand
                {
                  IgnoreStatus = false,
                  ExpectedStatus = _SignalLevel,
@@ -73,7 +73,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
                                    _SignalLevel,
                                    null)
                };
-      Add(c3);
+      Add(signalLevelCommand);
 
       // Maps the level in tenths of dB to a start index from 0 to 3, running loud to soft. The
       // step is (400 - 900) / 3, about -166.7. For example, 650 gives floor(-250 / -166.7) =

@@ -53,21 +53,21 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
         };
       Add(command);
 
-      var c2 = new ImcCommand
+      var signalTypeCommand = new ImcCommand
         {
           IgnoreStatus = false,
           ExpectedStatus = (int)IPMSignalParameter.CSS,
           Parameters = new ImcCommandParameters(RemImcCommandCode.SetSignalType, (int)IPMSignalParameter.CSS, null)
         };
-      Add(c2);
+      Add(signalTypeCommand);
 
-      var c3 = new ImcCommand
+      var signalLevelCommand = new ImcCommand
         {
           IgnoreStatus = false,
           ExpectedStatus = _SignalLevel,
           Parameters = new ImcCommandParameters(RemImcCommandCode.SetSignalLevel, _SignalLevel, null)
         };
-      Add(c3);
+      Add(signalLevelCommand);
 
       var startMeasureCommand = new ImcCommand
       {
