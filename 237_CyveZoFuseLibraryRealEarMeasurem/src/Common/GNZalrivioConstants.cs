@@ -283,7 +283,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common
             itc_REAR_B,
             itc_REIR_B_C,
             itc_REIR_B_U,
-            // The start-measurement results 242's Noah 4 host accepts (no code here held them).
+            // The start-measurement results 242's Noah 4 host accepts.
             TIGCurveType_CouplerPeak_Left,
             TIGCurveType_RealearPeak_Left,
             TIGCurveType_RECDUForUP_Left,
