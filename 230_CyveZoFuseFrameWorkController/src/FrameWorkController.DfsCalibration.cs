@@ -667,10 +667,10 @@ namespace CyveZo.Fuse.FrameWorkController
                         RatatoskInstrumentPrograms.UnblockSynchronization(currentSide);
                         // A null UICalibrationData property leaves the product's raw data and DFS
                         // source unchanged.
-                        var result1 = instrument.GetPropertyObject("UICalibrationData");
-                        if (result1 != null)
+                        var uiCalibrationProperty = instrument.GetPropertyObject("UICalibrationData");
+                        if (uiCalibrationProperty != null)
                         {
-                            product.UICalibrationData = result1.Get() as double[,];
+                            product.UICalibrationData = uiCalibrationProperty.Get() as double[,];
                             product.RawData = instrument.GetRawDFSData(initDfsProgram);
                             product.SourceDFS = DFSSource.Noah;
                         }
