@@ -1850,18 +1850,18 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
             // Precondition: the device for `tempTransferSide` must be set; `.Value` throws on a
             // null nullable. Any side other than Right is treated as Left.
-            DetectedDeviceInformation tempTranferDevice;
+            DetectedDeviceInformation transferDevice;
             if (tempTransferSide == EarSide.RIGHT_EAR)
             {
-                tempTranferDevice = this.RightDevice.Value;
+                transferDevice = this.RightDevice.Value;
             }
             else
             {
-                tempTranferDevice = this.LeftDevice.Value;
+                transferDevice = this.LeftDevice.Value;
             }
 
             this.StateMachine.FrameworkController.CreateTempActiveProductsCompleted += new FuseWorkerCompletedEventHandler(this.FrameworkController_CreateTempActiveProductsCompleted);
-            this.StateMachine.FrameworkController.CreateTempActiveProductSideTransfer(tempTransferSide, tempTranferDevice);
+            this.StateMachine.FrameworkController.CreateTempActiveProductSideTransfer(tempTransferSide, transferDevice);
         }
 
         private void CreateTempActiveProductsCompleted(CommunicationStatusMessage result)
