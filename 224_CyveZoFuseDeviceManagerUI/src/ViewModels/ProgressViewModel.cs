@@ -476,7 +476,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
             // TitleText is replaced on every report, even when the report carries no text.
             TitleText = GetObjectName(e.UserState);
-            double tmpProgress = e.ProgressPercentage;
+            double overallProgress = e.ProgressPercentage;
             // Stays 0 when a step completes, so the shown value lands exactly on the step
             // boundary.
             double currentProgress = 0;
@@ -484,19 +484,19 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             if (IsDoingMultipleSteps)
             {
                 // When the progress is complete, increase the current process count.
-                if (tmpProgress == PROGRESS_COMPLETE) { _CurrentProcessCount++; currentProgress = 0; }
+                if (overallProgress == PROGRESS_COMPLETE) { _CurrentProcessCount++; currentProgress = 0; }
                 // Store the current progress percentage without the multi step progress count increase. Use it in calculation below
-                else { currentProgress = tmpProgress / TotalProcessCount; }
+                else { currentProgress = overallProgress / TotalProcessCount; }
                 // Worked example for 3 steps: with one step done, a report of 50 gives 100 * 1/3 +
                 // 50/3 = 33.33 + 16.67 = 50. When the second step reports 100, the count becomes 2
                 // and the result is round(66.67 + 0) = 67.
-                tmpProgress = 100 * ((double)_CurrentProcessCount / (double)TotalProcessCount);
+                overallProgress = 100 * ((double)_CurrentProcessCount / (double)TotalProcessCount);
                 // Round. i.e. you may end up getting 66.66666666 in order to avoid showing more decimals - especially when we calculate and 100 is divided evenly between processes i.e total = 3
-                tmpProgress = Math.Round(tmpProgress + currentProgress);
+                overallProgress = Math.Round(overallProgress + currentProgress);
             }
             // Make sure it became max 100
-            if (tmpProgress > PROGRESS_COMPLETE) { tmpProgress = PROGRESS_COMPLETE; }
-            Progress = tmpProgress;
+            if (overallProgress > PROGRESS_COMPLETE) { overallProgress = PROGRESS_COMPLETE; }
+            Progress = overallProgress;
         }       
 
         /// <summary>
