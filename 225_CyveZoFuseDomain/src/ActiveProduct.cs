@@ -725,21 +725,21 @@ namespace CyveZo.Fuse.Domain
                 // rounded to integers after all corrections.
                 if (MSGClampingCurve != null)
                 {
-                    SysCurve tempMcl = new SysCurve(MSGClampingCurve.Pairs, CurveTypes.MaxSoundGainClamping);
+                    SysCurve clampingCurve = new SysCurve(MSGClampingCurve.Pairs, CurveTypes.MaxSoundGainClamping);
 
                     if (Session.Instance.CouplerType != null && Session.Instance.CouplerType.ID != CouplerTypes.Unknown.ToString() &&
                         CouplerCorfig != null)
-                        tempMcl.Add(CouplerCorfig);
+                        clampingCurve.Add(CouplerCorfig);
                     // Make sure that the data changes when Speech Weighted Noise is selected.
                     if (Session.Instance.StimulusType == StimulusTypes.Speech)
                     {
-                        this.ApplySpeechWeightedOffsetsToMsg(ref tempMcl);
+                        this.ApplySpeechWeightedOffsetsToMsg(ref clampingCurve);
                     }
-                    if (tempMcl != null)
+                    if (clampingCurve != null)
                     {
-                        tempMcl.ConvertToIntegers();
+                        clampingCurve.ConvertToIntegers();
                     }
-                    return tempMcl;
+                    return clampingCurve;
                 }
                 return null;
             }
