@@ -116,7 +116,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         #region Strings
 
-        // No file holds the run-time string IDs of this view; the class registers none.
+        // This view has no run-time string IDs; the class registers none.
         internal static class RunTimeStringIDs
         {
         }
