@@ -4,7 +4,7 @@ using CyveZo.Fuse.Common;
 namespace Cyvezo.Fuse.UI.Popups.Common
 {
     /// <summary>
-    /// The window size of each popup. No file gives a popup's size, so every popup fits its content
+    /// The window size of each popup: every popup fits its content
     /// (NaN width and height).
     /// </summary>
     public class PopupDialogSizes
