@@ -317,12 +317,12 @@ namespace CyveZo.Fuse2.Instruments
       };
       this._MenuService.RegisterMenu((ICyveZoMenuItem) cyveZoMenuItem1);
       // Shortcut text is only the label shown in the menu. This code binds no key gesture.
-      bool flag = this._PreferenceService.GetValue<bool>("ShowInputGesturesInMenuBar");
+      bool showInputGestures = this._PreferenceService.GetValue<bool>("ShowInputGesturesInMenuBar");
       CyveZoMenuItem cyveZoMenuItem2 = new CyveZoMenuItem()
       {
         ID = "Mute_Right",
         ParentID = "Instrument",
-        InputGestureText = flag ? "Ctrl+R" : string.Empty,
+        InputGestureText = showInputGestures ? "Ctrl+R" : string.Empty,
         Command = (ICommand) new AnalyticsDelegateCommand(new Action(() => this.MuteSide(EarSide.Right)), new Func<bool>(() => this.CanMuteSide(EarSide.Right)), InstrumentAutomationIds.MuteRightAction),
         SortIndex = 26,
         AutomationId = InstrumentAutomationIds.MuteRightAction
@@ -335,7 +335,7 @@ namespace CyveZo.Fuse2.Instruments
       {
         ID = "Mute_Left",
         ParentID = "Instrument",
-        InputGestureText = flag ? "Ctrl+L" : string.Empty,
+        InputGestureText = showInputGestures ? "Ctrl+L" : string.Empty,
         Command = (ICommand) new AnalyticsDelegateCommand(new Action(() => this.MuteSide(EarSide.Left)), new Func<bool>(() => this.CanMuteSide(EarSide.Left)), InstrumentAutomationIds.MuteLeftAction),
         SortIndex = 27,
         AutomationId = InstrumentAutomationIds.MuteLeftAction
