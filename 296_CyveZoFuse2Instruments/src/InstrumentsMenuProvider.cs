@@ -274,7 +274,7 @@ namespace CyveZo.Fuse2.Instruments
         return;
       this._MenuService?.RegisterMenu((ICyveZoMenuItem) new CyveZoMenuItem()
       {
-        ID = "ConnectionAssistance",
+        ID = CONNECTION_ASSISTANCE_MENUITEM,
         ParentID = "Help",
         Title = this._StringService.GetString("8943"),
         Command = (ICommand) new AnalyticsDelegateCommand(new Action(() => this.OpenConnectionAssistanceDialog().Await()), HelpAutomationIds.ConnectionAssistantAction),
