@@ -802,10 +802,10 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
         }
 
         /// <summary>
-        /// item1 is the label, item2 the serial number, shown as a hyperlink bound to the copy
-        /// command, and item3 the tooltip.
+        /// Builds the label, the serial number, shown as a hyperlink bound to the copy command,
+        /// and the tooltip as one text.
         /// </summary>
-        private ITextViewModel CreateCopyableSNViewModel(object item1, object item2, object item3)
+        private ITextViewModel CreateCopyableSNViewModel(object label, object serialNumber, object toolTip)
         {
             var textItem = _PresentationFactory?.CreateTextViewModel();
 
@@ -816,12 +816,12 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
                 textItem.InlineCollection = new System.Collections.ObjectModel.ObservableCollection<Fuse3.Bindable.Interfaces.IBindableInlineViewModel>();
 
                 var run = _PresentationFactory.CreateRunViewModel();
-                run.Text = item1;
+                run.Text = label;
 
                 textItem.InlineCollection.Add(run);
 
                 var textSpan = _PresentationFactory.CreateRunViewModel();
-                textSpan.Text = item2;
+                textSpan.Text = serialNumber;
 
                 var hyperLink = _PresentationFactory.CreateHyperlinkViewModel();
                 hyperLink.FontForeground = Side == EarSide.Right ? Fuse3.Presentation.Interfaces.PresentationBrush.RightEar : Fuse3.Presentation.Interfaces.PresentationBrush.LeftEar;
@@ -841,7 +841,7 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
                 // the text.
                 textItem.IsTextBoundToToolTip = false;
 
-                textItem.ToolTip = item3;
+                textItem.ToolTip = toolTip;
             }
 
             return textItem;
