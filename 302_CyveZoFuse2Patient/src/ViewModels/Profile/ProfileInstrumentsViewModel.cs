@@ -604,7 +604,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
         /// explicitly rather than bound to the text, and the serial number link is coloured for
         /// this ear's side.
         /// </summary>
-        private ITextViewModel CreateCopyableSNViewModel(object item1, object item2, object item3)
+        private ITextViewModel CreateCopyableSNViewModel(object label, object serialNumber, object toolTip)
         {
             var retTextViewModel = _PresentationFactory?.CreateTextViewModel();
 
@@ -615,12 +615,12 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
 
                 retTextViewModel.InlineCollection = new ObservableCollection<IBindableInlineViewModel>();
                 var run = _PresentationFactory.CreateRunViewModel();
-                run.Text = item1;
+                run.Text = label;
                 retTextViewModel.InlineCollection.Add(run);
 
                 var hyperlink = _PresentationFactory.CreateHyperlinkViewModel();
                 var copyableSerialNumberRun = _PresentationFactory.CreateRunViewModel();
-                copyableSerialNumberRun.Text = item2;
+                copyableSerialNumberRun.Text = serialNumber;
                 hyperlink.FontForeground = EarSide == EarSide.Left ? PresentationBrush.LeftEar : PresentationBrush.RightEar;
                 hyperlink.Command = _CopySNCommand;
                 hyperlink.InlineCollection = new ObservableCollection<IBindableInlineViewModel>{ copyableSerialNumberRun };
@@ -629,7 +629,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
                 retTextViewModel.RefreshInlines();
                 retTextViewModel.InsertSpacesBetweenInlines();
                 retTextViewModel.IsTextBoundToToolTip = false;
-                retTextViewModel.ToolTip = item3;
+                retTextViewModel.ToolTip = toolTip;
             }
 
             return retTextViewModel;
