@@ -35,11 +35,11 @@ namespace CyveZo.Fuse2.DataAccessLayer
         /// by their FF/PP filter values. For a duplicate FeatureID, the first one loaded wins. A
         /// missing ProductData element throws and is reported as fatal.
         /// </summary>
-        private void LoadMarketingFeatures(XElement rootEement, List<Product> products)
+        private void LoadMarketingFeatures(XElement rootElement, List<Product> products)
         {
             try
             {
-                XElement productData = rootEement.Element("ProductData");
+                XElement productData = rootElement.Element("ProductData");
                 XElement eleRoot = productData.Element("MarketingFeatures");
                 if (eleRoot == null)
                     return;
@@ -77,11 +77,11 @@ namespace CyveZo.Fuse2.DataAccessLayer
         /// Looks at the children of every ProgramFeatures element at any depth. long.MinValue means
         /// no filter matched and is left out of the result. A null product gives an empty list.
         /// </summary>
-        private List<long> GetProgramFeaturesByProduct(XElement rootEement, Product product)
+        private List<long> GetProgramFeaturesByProduct(XElement rootElement, Product product)
         {
             if (product == null)
                 return new List<long>();
-            List<XElement> eleProgramFeaturesRoots = rootEement.Descendants("ProgramFeatures").ToList();
+            List<XElement> eleProgramFeaturesRoots = rootElement.Descendants("ProgramFeatures").ToList();
             
             var stringIds = new List<long>();
 
@@ -105,7 +105,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
         /// </summary>
         private void LoadMarketingFeatures(string algoName, string algoFileName)
         {
-            XElement rootEement = null;
+            XElement rootElement = null;
 
             try
             {
@@ -118,11 +118,11 @@ namespace CyveZo.Fuse2.DataAccessLayer
                         {
                             if (spd == algoFileName)
                             {
-                                rootEement = XElement.Load(spd);
+                                rootElement = XElement.Load(spd);
                                 var products = GetProductsList(algoName, spd);
                                 if (products != null && products.Count > 0)
                                 {
-                                    LoadMarketingFeatures(rootEement, products);
+                                    LoadMarketingFeatures(rootElement, products);
                                 }
                             }
                         }
@@ -135,8 +135,8 @@ namespace CyveZo.Fuse2.DataAccessLayer
             }
             finally
             {
-                // Runs even when loading fails. rootEement is null if no file was loaded.
-                ClearXElementData(rootEement);
+                // Runs even when loading fails. rootElement is null if no file was loaded.
+                ClearXElementData(rootElement);
             }
         }
         /// <summary>
