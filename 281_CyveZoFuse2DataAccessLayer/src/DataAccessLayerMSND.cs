@@ -116,8 +116,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
             // Matches by substring, so any listed path that contains "CommonSounds.msnd" is
             // accepted, and the first such path wins.
             var multimediaFileName = mediaSoundsXmlList.FirstOrDefault(p => p.Contains("CommonSounds.msnd"));
-            var xEleCommonMediaRoot = LoadMediaElementFromFile(multimediaFileName);
-            return xEleCommonMediaRoot;
+            return LoadMediaElementFromFile(multimediaFileName);
         }
 
         private XElement GetSpecificLanguageMediaSound(List<string> mediaSoundsXmlList)
@@ -435,8 +434,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                 if (msndFiles != null && msndFiles.Length == 1)
                 {
                     FileInfo fi = msndFiles[0];
-                    XElement eleMedia = XElement.Load(fi.FullName);
-                    return eleMedia;
+                    return XElement.Load(fi.FullName);
                 }
 
             }
