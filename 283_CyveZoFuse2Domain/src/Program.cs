@@ -1299,12 +1299,12 @@ namespace CyveZo.Fuse2.Domain
                 {
                     // For TSG in HL, the feedback calibration curve is subtracted first, then a
                     // fixed 12 dB, with a floor of -10. Example: 80 - 50 - 12 = 18.
-                    tempCurve.Subtract(FeedbackCalibrationDefaults.FeedbackCalculationCurve[0]);
-                    DomainCurve decTSG = new DomainCurve(CurveType.TsgCurve, tempCurve.AssignedFrequencies.ToArray(), InputLevel.UserLevel, 12);
+                    tempCurve.Subtract(FeedbackCalibrationDefaults.FeedbackCalculationCurve[FEEDBACK_CALC_INDEX]);
+                    DomainCurve decTSG = new DomainCurve(CurveType.TsgCurve, tempCurve.AssignedFrequencies.ToArray(), InputLevel.UserLevel, TSG_DECREMENT);
 
                     tempCurve.Subtract(decTSG);
 
-                    tempCurve.ApplyMinLimit(-10);
+                    tempCurve.ApplyMinLimit(INTENSITY_MIN);
 
                     this.TsgOutputCurveInHL = tempCurve;
                 }
