@@ -251,8 +251,7 @@ namespace CyveZo.Fuse2.Domain
             // Find returns null if the environment is not supported, and the next line then throws
             // into the caller's catch.
             DomainEnvironment environment = product.SupportedEnvironments.Find(ev => ev.EnvironmentID == program.EnvironmentId);
-            Int64 StringId = environment.EnvironmentName.StringID;
-            return StringId;
+            return environment.EnvironmentName.StringID;
         }
 
 

@@ -1940,8 +1940,7 @@ namespace CyveZo.Fuse2.Domain
         private PowerBands GetCurveConfiguration(CurveCollection curves)
         {
             // The configuration comes from the session's ConfigMan, not from the curves passed in.
-            PowerBands rt = (PowerBands)this._Session.ConfigMan.CurveConfiguration;
-            return rt;
+            return (PowerBands)this._Session.ConfigMan.CurveConfiguration;
         }
 
         private void SetupInitialMPO(bool initializeTargetMPOToActualMPO)
