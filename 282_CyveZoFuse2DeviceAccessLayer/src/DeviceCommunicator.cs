@@ -253,8 +253,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 throw new ArgumentException($"{side} must be monaural");
             }
             
-            var channel = side == Side.Left ? LeftChannel : RightChannel;
-            return channel;
+            return side == Side.Left ? LeftChannel : RightChannel;
         }
 
         public virtual void BeginDataTransfer(Side side)

@@ -130,8 +130,7 @@ public static class HackyDetectionHelper
 	{
 		var storageId = StorageIdentifier.FastRead(channel);
 
-		var configurationFile = Configuration.CreateInstance<StorageLayout>( storageId );
-		return configurationFile;
+		return Configuration.CreateInstance<StorageLayout>( storageId );
 	}
 
 	/// <summary>
