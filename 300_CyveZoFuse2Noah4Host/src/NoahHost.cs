@@ -2099,9 +2099,9 @@ public class NoahHost : INoahHost, IRemHost
         if (!areDatesEqual && date1.Kind != date2.Kind)
         {
             //attempt to compare local vs. utc
-            var local1 = date1.Kind == DateTimeKind.Utc ? date1 : date1.ToUniversalTime();
-            var local2 = date2.Kind == DateTimeKind.Utc ? date2 : date2.ToUniversalTime();
-            areDatesEqual = local1 == local2;
+            var utc1 = date1.Kind == DateTimeKind.Utc ? date1 : date1.ToUniversalTime();
+            var utc2 = date2.Kind == DateTimeKind.Utc ? date2 : date2.ToUniversalTime();
+            areDatesEqual = utc1 == utc2;
         }
         return areDatesEqual;
     }
