@@ -2356,14 +2356,12 @@ public class NoahHost : INoahHost, IRemHost
 
     private async Task<SharedLib.Models.Action> GetLatestAudiogramAction()
     {
-        var action = await GetLatestMeasurementActionOfType(noahActionMeasurement);
-        return action;
+        return await GetLatestMeasurementActionOfType(noahActionMeasurement);
     }
 
     private async Task<SharedLib.Models.Session> GetLatestAudiogramActionSession()
     {
-        var session = await GetLatestMeasurementSessionActionOfType(noahActionMeasurement);
-        return session;
+        return await GetLatestMeasurementSessionActionOfType(noahActionMeasurement);
     }
 
 
