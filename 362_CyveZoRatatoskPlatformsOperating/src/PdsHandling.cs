@@ -118,9 +118,9 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         [PropertyDecoder("Os.PdsSaveInterval")]
         public static short? PdsSaveIntervalDecoder(ReadOnlyCollection<FirmwareVariable> vars)
         {
-            return (short?)(from var in vars
-                            where var.Name == PdsSaveIntervalName
-                            select var.Value).FirstOrDefault();
+            return (short?)(from variable in vars
+                            where variable.Name == PdsSaveIntervalName
+                            select variable.Value).FirstOrDefault();
         }
 
         [PropertyEncoder("ApplicationPdsHandling.SaveEnable")]
@@ -133,9 +133,9 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         public static bool? PdsSaveEnableDecoder(ReadOnlyCollection<FirmwareVariable> vars)
         {
 
-            object rawValue = (from var in vars
-                               where var.Name == PdsSaveEnableName
-                               select var.Value).FirstOrDefault();
+            object rawValue = (from variable in vars
+                               where variable.Name == PdsSaveEnableName
+                               select variable.Value).FirstOrDefault();
 
             // A missing variable gives null rather than false.
             return (rawValue != null) ? new bool?(((short)rawValue).FromBool()) : null;
