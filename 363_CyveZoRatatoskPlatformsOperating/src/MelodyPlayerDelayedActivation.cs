@@ -32,9 +32,9 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
         {
             // Returns null when the variable is absent from the collection, so the property counts
             // as undecoded.
-            FirmwareVariable var = vars.FirstOrDefault(va => va.Name == DelayedActivationName);
-            if (var != null)
-                return (short)var.Value != 0;
+            FirmwareVariable variable = vars.FirstOrDefault(va => va.Name == DelayedActivationName);
+            if (variable != null)
+                return (short)variable.Value != 0;
 
             return null;
         }
@@ -50,9 +50,9 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
         [CyveZo.Ratatosk.Product.PropertyDecoder("MelodyPlayer.DelayedActivationLength")]
         public static new short? DelayedActivationLengthDecoder(System.Collections.ObjectModel.ReadOnlyCollection<CyveZo.Ratatosk.Product.FirmwareVariable> vars)
         {
-            FirmwareVariable var = vars.FirstOrDefault(va => va.Name == DelayedActivationLength);
-            if (var != null)
-                return (short)var.Value;
+            FirmwareVariable variable = vars.FirstOrDefault(va => va.Name == DelayedActivationLength);
+            if (variable != null)
+                return (short)variable.Value;
 
             return null;
         }

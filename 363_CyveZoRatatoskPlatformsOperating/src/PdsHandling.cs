@@ -131,7 +131,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
         [PropertyDecoder("Os.PdsSaveInterval")]
         public static short? PdsSaveIntervalDecoder(System.Collections.ObjectModel.ReadOnlyCollection<FirmwareVariable> vars)
         {
-            var value = from var in vars where var.Name == VY_PdsSaveIntervalName select var.Value;
+            var value = from variable in vars where variable.Name == VY_PdsSaveIntervalName select variable.Value;
             if (!value.Any())
                 return null;
             return (short)value.First();
@@ -146,7 +146,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
         [PropertyDecoder("ApplicationPdsHandling.SaveEnable")]
         public static bool? PdsSaveEnableDecoder(System.Collections.ObjectModel.ReadOnlyCollection<FirmwareVariable> vars)
         {
-            var value = from var in vars where var.Name == VY_PdsSaveEnableName select var.Value;
+            var value = from variable in vars where variable.Name == VY_PdsSaveEnableName select variable.Value;
             if (value.Any())
                 return Conversions.DspSInt162CsBool((short)value.First());
             return null;

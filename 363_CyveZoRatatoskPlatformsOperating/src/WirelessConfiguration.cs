@@ -68,22 +68,22 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
 		[PropertyDecoder("Os.IsMirrorServiceEnabled")]
 		public static bool? IsMirrorServiceEnabledDecoder(ReadOnlyCollection<FirmwareVariable> vars)
 		{
-			var var = vars.FirstOrDefault(va => va.Name == OsProtocolsFirmwareVariableName);
-			return var == null ? (bool?) null : ((short)var.Value & 0x4) != 0;
+			var variable = vars.FirstOrDefault(va => va.Name == OsProtocolsFirmwareVariableName);
+			return variable == null ? (bool?) null : ((short)variable.Value & 0x4) != 0;
 		}
 
 		[PropertyDecoder("Os.IsProximityEnabled")]
 		public static bool? IsProximityEnabledDecoder(ReadOnlyCollection<FirmwareVariable> vars)
 		{
-			var var = vars.FirstOrDefault(va => va.Name == OsProtocolsFirmwareVariableName);
-			return var == null ? (bool?)null : ((short)var.Value & 0x2) != 0;
+			var variable = vars.FirstOrDefault(va => va.Name == OsProtocolsFirmwareVariableName);
+			return variable == null ? (bool?)null : ((short)variable.Value & 0x2) != 0;
 		}
 
 		[PropertyDecoder("Os.IsBleEnabled")]
 		public static bool? IsBleEnabledDecoder(ReadOnlyCollection<FirmwareVariable> vars)
 		{
-			var var = vars.FirstOrDefault(va => va.Name == OsProtocolsFirmwareVariableName);
-			return var == null ? (bool?) null : ((short)var.Value & 0x1) != 0;
+			var variable = vars.FirstOrDefault(va => va.Name == OsProtocolsFirmwareVariableName);
+			return variable == null ? (bool?) null : ((short)variable.Value & 0x1) != 0;
 		}
 
 		[PropertyEncoder("Os.IsBleEnabled", "Os.IsProximityEnabled", "Os.IsMirrorServiceEnabled")]
@@ -97,8 +97,8 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
 		[PropertyDecoder("Os.IsWirelessVolumeSyncEnabled")]
 		public static bool? IsWirelessVolumeSyncEnabledDecoder(ReadOnlyCollection<FirmwareVariable> vars)
 		{
-			var var = vars.FirstOrDefault(va => va.Name == OsIsWirelessVolumeSyncEnabledFirmwareVariableName);
-			return var == null ? (bool?) null : ((short)var.Value == 1);
+			var variable = vars.FirstOrDefault(va => va.Name == OsIsWirelessVolumeSyncEnabledFirmwareVariableName);
+			return variable == null ? (bool?) null : ((short)variable.Value == 1);
 		}
 
 		[PropertyEncoder("Os.WirelessMode")]
@@ -130,11 +130,11 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
 		[PropertyDecoder("Os.WirelessMode")]
 		public static string OsWirelessModeDecoder(ReadOnlyCollection<FirmwareVariable> vars)
 		{
-			var var = vars.FirstOrDefault(va => va.Name == OsWirelessModeFirmwareVariableName);
-			if (var == null)
+			var variable = vars.FirstOrDefault(va => va.Name == OsWirelessModeFirmwareVariableName);
+			if (variable == null)
 				return null;
 
-			switch ((short)var.Value)
+			switch ((short)variable.Value)
 			{
 				case 0: return "Disabled";
 				case 1: return "FlightModeNotButtonInitiated";
@@ -155,8 +155,8 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
 		[PropertyDecoder("Os.IsE2EBLEModeEnabled")]
 		public static bool? IsE2EBLEModeEnabledDecoder(ReadOnlyCollection<FirmwareVariable> vars)
 		{
-			var var = vars.FirstOrDefault(va => va.Name == OsWirlessE2EModeFirmwareVariableName);
-			return var == null ? (bool?)null : ((short)var.Value == 1);
+			var variable = vars.FirstOrDefault(va => va.Name == OsWirlessE2EModeFirmwareVariableName);
+			return variable == null ? (bool?)null : ((short)variable.Value == 1);
 		}
 
 		private byte[] bleNotificationResult = null;
