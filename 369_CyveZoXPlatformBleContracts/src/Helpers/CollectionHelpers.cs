@@ -50,13 +50,13 @@ namespace CyveZo.XPlatform.Ble.Contracts.Helpers
                     }
                 }
                 // See http://stackoverflow.com/a/14333437 and its link for details
-                var tmpValue = data[i] >> 4;
+                var nibble = data[i] >> 4;
                 // This is branch-free nibble-to-uppercase-hex. For 11, (11-10)>>31 is 0, so the
                 // result is 55+11 = 'B'. For 3, (3-10)>>31 is -1, so -1 & -7 gives -7 and the
                 // result is 55+3-7 = '3'.
-                c[currentIndex++] = (char)(55 + tmpValue + ((tmpValue - 10) >> 31 & -7));
-                tmpValue = data[i] & 0xF;
-                c[currentIndex++] = (char)(55 + tmpValue + ((tmpValue - 10) >> 31 & -7));
+                c[currentIndex++] = (char)(55 + nibble + ((nibble - 10) >> 31 & -7));
+                nibble = data[i] & 0xF;
+                c[currentIndex++] = (char)(55 + nibble + ((nibble - 10) >> 31 & -7));
             }
             // currentIndex lands exactly on the last slot only when the length computed above
             // matches the loop. Keep the two in step.
