@@ -1006,7 +1006,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
                     double loudTarget = 0;
                     double modTarget = 0;
                     double softTarget = 0;
-                    double tempDif = 0;
+                    double difference = 0;
 
                     foreach (short f in loud.AssignedFrequencies)
                     {
@@ -1017,25 +1017,25 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
                         {
                             softTarget = moderate[f];
 
-                            tempDif = modTarget - softTarget;
-                            if (tempDif > maxRange)
+                            difference = modTarget - softTarget;
+                            if (difference > maxRange)
                             {
-                                softTarget = moderate[f] + (tempDif - maxRange);
+                                softTarget = moderate[f] + (difference - maxRange);
                                 moderate[f] = softTarget;
                             }
 
-                            tempDif = softTarget - loudTarget;
-                            if (tempDif > maxRange)
+                            difference = softTarget - loudTarget;
+                            if (difference > maxRange)
                             {
-                                loud[f] += tempDif - maxRange;
+                                loud[f] += difference - maxRange;
                             }
                         }
                         else
                         {
-                            tempDif = modTarget - loudTarget;
-                            if (tempDif > maxRange)
+                            difference = modTarget - loudTarget;
+                            if (difference > maxRange)
                             {
-                                loud[f] += tempDif - maxRange;
+                                loud[f] += difference - maxRange;
                             }
                         }
                     }
