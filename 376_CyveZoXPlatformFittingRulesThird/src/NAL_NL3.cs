@@ -232,14 +232,14 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
 
             // Kept from the pure-tone coupler pass, because the speech pass below replaces
             // couplerResults.
-            DomainCurve tempSSPL = Extensions.NALNL3Extensions.GetSSPL(couplerResults, side, TargetFrequencies);
+            DomainCurve pureToneSSPL = Extensions.NALNL3Extensions.GetSSPL(couplerResults, side, TargetFrequencies);
 
             targetParams.InputSignalType = NALNL3.InputSignalType.WeightedSpeech;
             couplerResults = NALNL3.NL3.GenerateCouplerTargets(user, targetParams, measuredThresholds, devices, couplerAcoustics, realEarAcoustics);
             _Coupler2ccSpeechTargets = Extensions.NALNL3Extensions.GetTwoCCValues(couplerResults, side, TargetFrequencies);
 
             InitializeCommonParams();
-            Process2ccCouplerMPO(MPO, tempSSPL);
+            Process2ccCouplerMPO(MPO, pureToneSSPL);
 
             PostProcess();
         }
