@@ -93,14 +93,14 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         {
             // Takes a copy of the block first, so that SetRange works from a separate array rather
             // than the live buffer.
-            Byte[] tempArray = ExArray.GetRange(pDataBuffer, 0, pDataBuffer.Length);
+            Byte[] layoutData = ExArray.GetRange(pDataBuffer, 0, pDataBuffer.Length);
             // With offset 0 there is no prefix and nothing is zeroed.
             if (itemCfg_layoutDataOffsetInBytes > 0)
             {
                 Byte[] zeroArray = (Enumerable.Repeat((byte)0, itemCfg_layoutDataOffsetInBytes).ToArray());
                 SetRange(0, zeroArray);
             }
-            SetRange(itemCfg_layoutDataOffsetInBytes, tempArray);
+            SetRange(itemCfg_layoutDataOffsetInBytes, layoutData);
         }
 
         /// <summary>
@@ -116,12 +116,12 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
                 throw new LayoutException(string.Format("Length of layout item read from the HI (={0} bytes) does not match expected length (={1} bytes)", Size, layoutItemSizeInBytes));
 
             // Skips the prefix and takes only the key block bytes.
-            Byte[] tempArray = GetRange(itemCfg_layoutDataOffsetInBytes, itemCfg_sizeOfLayoutDataInBytes);
-            for (int i = 0; i < tempArray.Length; i++)
+            Byte[] keyBlock = GetRange(itemCfg_layoutDataOffsetInBytes, itemCfg_sizeOfLayoutDataInBytes);
+            for (int i = 0; i < keyBlock.Length; i++)
             {
                 // The loop copies in place into the existing buffer. Because of the size check
                 // above, both arrays have the same length.
-                pDataBuffer[i] = tempArray[i];
+                pDataBuffer[i] = keyBlock[i];
             }
             base.AfterRead();
         }

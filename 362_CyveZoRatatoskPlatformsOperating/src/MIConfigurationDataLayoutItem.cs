@@ -82,19 +82,19 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
 
             if (_layoutItemData != null)
             {
-                var tmpData = ExArray.GetRange(_layoutItemData, 0, _layoutItemData.Length);
+                var layoutData = ExArray.GetRange(_layoutItemData, 0, _layoutItemData.Length);
 
                 if (_endianSwapOnWordBoundary)
                 {
-                    for (int ix = 0; ix < (tmpData.Length / 2); ix++)
+                    for (int ix = 0; ix < (layoutData.Length / 2); ix++)
                     {
-                        ExArray.Swap(tmpData, 2 * ix, 2 * ix + 1);
+                        ExArray.Swap(layoutData, 2 * ix, 2 * ix + 1);
                     }
                 }
                 // Set offset
-                var tmpOffset = Enumerable.Repeat<byte>(0, _layoutItemDataOffsetInBytes).ToArray();
-                SetRange(0, tmpOffset);
-                SetRange(_layoutItemDataOffsetInBytes, tmpData);
+                var padding = Enumerable.Repeat<byte>(0, _layoutItemDataOffsetInBytes).ToArray();
+                SetRange(0, padding);
+                SetRange(_layoutItemDataOffsetInBytes, layoutData);
             }
         }
 
