@@ -145,8 +145,7 @@ public class FlashLockControl : BlackboardComponent
             // Unsubscribing in finally keeps handlers from piling up after a timeout.
             channel.UnsubscribeNotification(_gattCharacteristicNotify, DataReceived);
         }
-        var value = _flashProtectionStatus;
-        return value;
+        return _flashProtectionStatus;
     }
 
     void DataReceived(object sender, BleNotificationEventArgs args)

@@ -132,8 +132,7 @@ namespace CyveZo.Hybrid.Dooku2.Controls.Shared
             var msgEvent = Blackboard.Firmware.Variables[MESSAGE_EVENT_NAME];
             msgEvent.Read(channel);
 
-            var res = (Int16)msgEvent.Value == 0;
-            return res;
+            return (Int16)msgEvent.Value == 0;
         }
 
         /// <summary>
