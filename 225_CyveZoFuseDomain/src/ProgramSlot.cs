@@ -734,7 +734,7 @@ namespace CyveZo.Fuse.Domain
                         // used. The feature must also be present in the product's AllFeatures.
                         featureOffValue = programActiveProduct.ProgramFeaturesOffValues[kvpFeatureEntry.Key].ElementAt(0).Value;
                     }
-                    // Fix for EMO-10, DesireI: parameter values are not correct after turning off (no effect) wind noise reduction
+                    // Fix for DesireI: parameter values are not correct after turning off (no effect) wind noise reduction
                     // Nothing to do if the _ProgramFeaturesOffValues has the feature name in it but the stored value it corresponds to a 
                     // value not in the current environment. This will happen with DesireI and WindNoiseReduction when the offValue is AdaptiveMild and the current
                     // environment is MultiMic
