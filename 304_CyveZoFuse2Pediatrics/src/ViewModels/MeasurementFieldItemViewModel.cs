@@ -78,27 +78,27 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
 
             if (!string.IsNullOrEmpty(newValue))
             {
-                var tempValue = newValue.Trim();
+                var trimmedValue = newValue.Trim();
 
-                if (tempValue.Equals(MINUS_SIGN, StringComparison.Ordinal))
+                if (trimmedValue.Equals(MINUS_SIGN, StringComparison.Ordinal))
                 {
                     //If its just a minus sign then leave it
                     validatedValue = "-";                    
                 }
-                else if (!string.IsNullOrEmpty(tempValue))
+                else if (!string.IsNullOrEmpty(trimmedValue))
                 {
-                    var tempIntValue = 0.0;
-                    if (!double.TryParse(tempValue, out tempIntValue))
+                    var numericValue = 0.0;
+                    if (!double.TryParse(trimmedValue, out numericValue))
                     {
                         // Unparsable text becomes the minimum value instead of being rejected.
-                        tempIntValue = MIN_VALUE;
+                        numericValue = MIN_VALUE;
                     }
 
                     //Make is so int is between -40 and 60 - if not use either.
-                    tempIntValue = Math.Max(Math.Min(tempIntValue, MAX_VALUE), MIN_VALUE);
+                    numericValue = Math.Max(Math.Min(numericValue, MAX_VALUE), MIN_VALUE);
                     // Convert.ToInt16 rounds fractions, so the stored text is always a whole
                     // number.
-                    validatedValue = Convert.ToInt16(tempIntValue).ToString();
+                    validatedValue = Convert.ToInt16(numericValue).ToString();
                 }
             }
 
