@@ -53,7 +53,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             {
                 if (value > 0xFF)
                     throw new ArgumentOutOfRangeException(nameof(value), value, "MICalRxAntCapTrim out of range: [0; 255]");
-                SetRange(6, BitConverter.GetBytes(value));
+                SetRange(OffsetMiCalRxAntB, BitConverter.GetBytes(value));
             }
         }
 
@@ -67,7 +67,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             {
                 if (value > 0x3F)
                     throw new ArgumentOutOfRangeException(nameof(value), value, "MICalRxLnaIfFreqTrim out of range: [0; 63]");
-                SetRange(8, BitConverter.GetBytes(value));
+                SetRange(OffsetMiCalRxLnaIfB, BitConverter.GetBytes(value));
             }
         }
 
