@@ -123,7 +123,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
         public UInt16 MICalVRefTrim
         {
-            get { return (UInt16)_layoutItemData.GetInt16(0); }
+            get { return (UInt16)_layoutItemData.GetInt16(offset_MiCalVRef_B); }
             set
             {
                 // The allowed range is 0 to 15. The check is done before the buffer is touched, so
@@ -134,7 +134,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 }
                 else
                 {
-                    _layoutItemData.Set16(0, value);
+                    _layoutItemData.Set16(offset_MiCalVRef_B, value);
                     UpdateLayoutData();
                 }
             }
@@ -142,7 +142,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
         public UInt16 MICalVDigTrim
         {
-            get { return (UInt16)_layoutItemData.GetInt16(2); }
+            get { return (UInt16)_layoutItemData.GetInt16(offset_MiCalVDig_B); }
             set
             {
                 if (value > 0x7)
@@ -151,7 +151,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 }
                 else
                 {
-                    _layoutItemData.Set16(2, value);
+                    _layoutItemData.Set16(offset_MiCalVDig_B, value);
                     UpdateLayoutData();
                 }
             }
@@ -159,7 +159,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
         public UInt16 MICalTxAntCapTrim
         {
-            get { return (UInt16)_layoutItemData.GetInt16(4); }
+            get { return (UInt16)_layoutItemData.GetInt16(offset_MiCalTxAnt_B); }
             set
             {
                 if (value > 0xFF)
@@ -168,7 +168,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 }
                 else
                 {
-                    _layoutItemData.Set16(4, value);
+                    _layoutItemData.Set16(offset_MiCalTxAnt_B, value);
                     UpdateLayoutData();
                 }
             }
@@ -176,7 +176,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
         public UInt16 MICalRxAntCapTrim
         {
-            get { return (UInt16)_layoutItemData.GetInt16(6); }
+            get { return (UInt16)_layoutItemData.GetInt16(offset_MiCalRxAnt_B); }
             set
             {
                 if (value > 0xFF)
@@ -185,7 +185,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 }
                 else
                 {
-                    _layoutItemData.Set16(6, value);
+                    _layoutItemData.Set16(offset_MiCalRxAnt_B, value);
                     UpdateLayoutData();
                 }
             }
@@ -193,7 +193,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
         public UInt16 MICalRxLnaIfFreqTrim
         {
-            get { return (UInt16)_layoutItemData.GetInt16(8); }
+            get { return (UInt16)_layoutItemData.GetInt16(offset_MiCalRxLnaIf_B); }
             set
             {
                 if (value > 0x3F)
@@ -202,7 +202,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 }
                 else
                 {
-                    _layoutItemData.Set16(8, (Int16)value);
+                    _layoutItemData.Set16(offset_MiCalRxLnaIf_B, (Int16)value);
                     UpdateLayoutData();
                 }
             }
