@@ -144,7 +144,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
         public UInt16 MICfgMasterMode
         {
-            get { return (UInt16)_layoutItemData.GetInt16(0); }
+            get { return (UInt16)_layoutItemData.GetInt16(offset_MiCfgMasterMode_B); }
             set
             {
                 // Only 0 or 1 is accepted.
@@ -154,7 +154,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 }
                 else
                 {
-                    _layoutItemData.Set16(0, value);
+                    _layoutItemData.Set16(offset_MiCfgMasterMode_B, value);
                     UpdateLayoutData();
                 }
             }
@@ -162,7 +162,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
         public UInt16 MICfgVRxControlVSet
         {
-            get { return (UInt16)_layoutItemData.GetInt16(2); }
+            get { return (UInt16)_layoutItemData.GetInt16(offset_MiCfgVRxControlVSet_B); }
             set
             {
                 if (value > 0x7)
@@ -171,7 +171,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 }
                 else
                 {
-                    _layoutItemData.Set16(2, value);
+                    _layoutItemData.Set16(offset_MiCfgVRxControlVSet_B, value);
                     UpdateLayoutData();
                 }
             }
@@ -179,7 +179,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
         public UInt16 MICfgSyncWordLow
         {
-            get { return (UInt16)_layoutItemData.GetInt16(4); }
+            get { return (UInt16)_layoutItemData.GetInt16(offset_MiCfgSyncWordLow_B); }
             set
             {
                 // The three sync words are each limited to one byte (0 to 255) and are stored in
@@ -190,7 +190,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 }
                 else
                 {
-                    _layoutItemData.Set16(4, value);
+                    _layoutItemData.Set16(offset_MiCfgSyncWordLow_B, value);
                     UpdateLayoutData();
                 }
             }
@@ -198,7 +198,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
         public UInt16 MICfgSyncWordMid
         {
-            get { return (UInt16)_layoutItemData.GetInt16(6); }
+            get { return (UInt16)_layoutItemData.GetInt16(offset_MiCfgSyncWordMid_B); }
             set
             {
                 if (value > 0xFF)
@@ -207,7 +207,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 }
                 else
                 {
-                    _layoutItemData.Set16(6, value);
+                    _layoutItemData.Set16(offset_MiCfgSyncWordMid_B, value);
                     UpdateLayoutData();
                 }
             }
@@ -215,7 +215,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
         public UInt16 MICfgSyncWordHigh
         {
-            get { return (UInt16)_layoutItemData.GetInt16(8); }
+            get { return (UInt16)_layoutItemData.GetInt16(offset_MiCfgSyncWordHigh_B); }
             set
             {
                 if (value > 0xFF)
@@ -224,7 +224,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 }
                 else
                 {
-                    _layoutItemData.Set16(8, (Int16)value);
+                    _layoutItemData.Set16(offset_MiCfgSyncWordHigh_B, (Int16)value);
                     UpdateLayoutData();
                 }
             }
