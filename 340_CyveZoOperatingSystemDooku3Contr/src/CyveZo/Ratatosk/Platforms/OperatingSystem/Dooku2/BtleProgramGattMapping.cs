@@ -17,10 +17,10 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku2
         /// </summary>
         internal static readonly Dictionary<PresetCategory, int> PresetStartIndexInGattTable = new Dictionary<PresetCategory, int>()
         {
-            { PresetCategory.DaiPreset, 4 },
-            { PresetCategory.AutoPhonePreset, 5 },
-            { PresetCategory.SasPreset, 6 },
-            { PresetCategory.BtbPreset, 9 }
+            { PresetCategory.DaiPreset, DaiPresetStartInGatt },
+            { PresetCategory.AutoPhonePreset, AutoPhonePresetStartInGatt },
+            { PresetCategory.SasPreset, SasPresetStartInGatt },
+            { PresetCategory.BtbPreset, BtbPresetStartInGatt }
         };
 
         /// <summary>
