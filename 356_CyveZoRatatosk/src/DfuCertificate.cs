@@ -67,7 +67,7 @@ namespace CyveZo.Ratatosk
             {
                 if (value.Length < DfuHashLength)
                 {
-                    value = ZeroPadByteArray(value, 32);
+                    value = ZeroPadByteArray(value, DfuHashLength);
                 }
 
                 this.ValidateVersionValue(value, DfuHashLength, nameof(this.DfuHash));
