@@ -76,7 +76,7 @@ namespace CyveZo.Ratatosk.NvramLayout
                 }
                 // The data length field is 16 bits, so entries times 8 plus the 4 header bytes
                 // must fit, allowing at most 8191 entries.
-                if (value * 8 > (ushort.MaxValue - 4))
+                if (value * 8 > (ushort.MaxValue - HeaderSize))
                 {
                     throw new ArgumentException(string.Format("The total byte size of the table is too big if the table entry count is {0}", value), "value");
                 }
@@ -111,7 +111,7 @@ namespace CyveZo.Ratatosk.NvramLayout
         public int HashableDataSize
         {
             // Example: 6 entries give 6 * 8 + 4 = 52.
-            get { return this.TableEntryCount * 8 + 4; }
+            get { return this.TableEntryCount * 8 + HeaderSize; }
         }
 
         /// <summary>
