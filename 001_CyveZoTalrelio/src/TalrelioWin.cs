@@ -213,7 +213,7 @@ namespace CyveZo.Talrelio
 		private void LoadNoahData()
 		{
 			Session.Instance.IsHostDirty = false;
-			bool flag = false;
+			bool isExpressFit = false;
 			// Same single-subscription rule. The handler also removes itself, so one load triggers
 			// InitAfterHostLoad at most once.
 			WinSession.Instance.LoadFromHostCompleted -= OnWinSession_LoadFromHost;
@@ -225,11 +225,11 @@ namespace CyveZo.Talrelio
 			if (array != null)
 			{
 				bool.TryParse(array.FirstOrDefault((string x) => x.Contains("IsExpressFit")).GetValue(), out var result);
-				flag = result;
+				isExpressFit = result;
 			}
 			// Express fit is requested only when a products argument exists and its IsExpressFit
 			// token parses as true. TryParse leaves false for anything else.
-			WinSession.Instance.LoadFromHost(text != null && flag);
+			WinSession.Instance.LoadFromHost(text != null && isExpressFit);
 		}
 
 		private void SelectFirstChild(NavigationObject nav)
@@ -331,15 +331,15 @@ namespace CyveZo.Talrelio
 
 		private bool IsSmartLauncherTransfer()
 		{
-			bool flag = false;
+			bool isTransfer = false;
 			// Only true on the first host load, outside launcher mode, for a fitting with existing
 			// products, and when at least one simulated ID was given.
 			if (_FirstSmartLauncherLoadFromHost && App.LaunchMethod != LaunchMethodEnum.Standalone && !WinSession.Instance.IsFirstFitting && (!string.IsNullOrEmpty(_SimulatedLeftProductID) || !string.IsNullOrEmpty(_SimulatedRightProductID)))
 			{
-				flag = WinSession.Instance.MismatchedProductId(_SimulatedRightProductID, _SimulatedLeftProductID);
-				Logger.LogData("  Fitted not Same as Selected from Smart Launcher = " + flag);
+				isTransfer = WinSession.Instance.MismatchedProductId(_SimulatedRightProductID, _SimulatedLeftProductID);
+				Logger.LogData("  Fitted not Same as Selected from Smart Launcher = " + isTransfer);
 			}
-			return flag;
+			return isTransfer;
 		}
 
 		private void LaunchStandAloneMode()
