@@ -52,13 +52,13 @@ namespace CyveZo.Fuse2.Simulation.ViewModels
             // still runs before the load count goes up.
             if (sideContentProvider?.RightInstrumentViewModel?.ShellViewModel is not null)
             {
-                var tempAction = sideContentProvider.RightInstrumentViewModel.ShellViewModel.LoadedAction;
-                sideContentProvider.RightInstrumentViewModel.ShellViewModel.LoadedAction = () => ImageLoaded(tempAction).Await();
+                var previousLoadedAction = sideContentProvider.RightInstrumentViewModel.ShellViewModel.LoadedAction;
+                sideContentProvider.RightInstrumentViewModel.ShellViewModel.LoadedAction = () => ImageLoaded(previousLoadedAction).Await();
             }
             if (sideContentProvider?.LeftInstrumentViewModel?.ShellViewModel is not null)
             {
-                var tempAction = sideContentProvider.LeftInstrumentViewModel.ShellViewModel.LoadedAction;
-                sideContentProvider.LeftInstrumentViewModel.ShellViewModel.LoadedAction = () => ImageLoaded(tempAction).Await();
+                var previousLoadedAction = sideContentProvider.LeftInstrumentViewModel.ShellViewModel.LoadedAction;
+                sideContentProvider.LeftInstrumentViewModel.ShellViewModel.LoadedAction = () => ImageLoaded(previousLoadedAction).Await();
             }
         }
 
