@@ -463,13 +463,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.Models
             }
             var features = GetAdvancedFeatures(environment.Features);
 
-            var tempFeature = features.FirstOrDefault(t => t.ID == "Tel.TelBalance");
+            var telBalanceFeature = features.FirstOrDefault(t => t.ID == "Tel.TelBalance");
 
-            if (tempFeature != null)
+            if (telBalanceFeature != null)
             {
                 // Presence of the TelBalance feature triggers renaming of DAI features for
                 // independent sides before they are compared.
-                _DaiRenamer.RenameDaiFeaturesIndependentSides(tempFeature, environment);
+                _DaiRenamer.RenameDaiFeaturesIndependentSides(telBalanceFeature, environment);
             }
 
             var dfsFeatures = features.FirstOrDefault(t => t.ID == "AfxdfsInitFree");
