@@ -24,12 +24,12 @@ namespace CyveZo.Fuse.UI.CustomControls
         /// StringIDs in the list must be unique; SortedList.Add throws ArgumentException on a
         /// duplicate ID.
         /// </summary>
-        public MiniTranslationWindow(List<ObjectName> lst)
+        public MiniTranslationWindow(List<ObjectName> objectNames)
         {
-            _objectNames = lst;
+            _objectNames = objectNames;
             InitializeComponent();
             
-            foreach (ObjectName objectName in lst)
+            foreach (ObjectName objectName in objectNames)
             {
                 // Snapshots values and states so Cancel can restore the edits made through the
                 // bound items.
@@ -37,7 +37,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 				_originalStates.Add(objectName.StringID, objectName.State);
             }
 
-            items.ItemsSource = lst;
+            items.ItemsSource = objectNames;
             _StringServiceManager = ConfigMan.Instance.StrServiceManager;
         }
 
