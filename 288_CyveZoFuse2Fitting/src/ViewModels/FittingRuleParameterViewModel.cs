@@ -578,27 +578,27 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
                 case "Depth":
                     // Depth is written for any rule type, although GetSessionPrefValue reads it
                     // only for NAL rules.
-                    if (Enum.TryParse(value, out FittingDepth result2))
+                    if (Enum.TryParse(value, out FittingDepth depth))
                     {
-                        _FittingRuleHandler.Depth = result2;
+                        _FittingRuleHandler.Depth = depth;
                     }
                     break;
                 case "Limiting":
-                    if (Enum.TryParse(value, out Limits result3))
+                    if (Enum.TryParse(value, out Limits limit))
                     {
-                        _FittingRuleHandler.Limit = result3;
+                        _FittingRuleHandler.Limit = limit;
                     }
                     break;
                 case "MicPosition":
-                    if (Enum.TryParse(value, out MicPositions result4))
+                    if (Enum.TryParse(value, out MicPositions micDirection))
                     {
-                        _FittingRuleHandler.MicDirection = result4;
+                        _FittingRuleHandler.MicDirection = micDirection;
                     }
                     break;
                 case "Orientation":
-                    if (Enum.TryParse(value, out Orientations result5))
+                    if (Enum.TryParse(value, out Orientations orientation))
                     {
-                        _FittingRuleHandler.Orientation = result5;
+                        _FittingRuleHandler.Orientation = orientation;
                     }
                     break;
                 case "Channels":
@@ -606,9 +606,9 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
                     {
                         // For example, "12" sets 12 channels, while "40000" exceeds the short
                         // range and leaves Channels unchanged.
-                        if (short.TryParse(value, out short result6))
+                        if (short.TryParse(value, out short channels))
                         {
-                            _FittingRuleHandler.Channels = result6;
+                            _FittingRuleHandler.Channels = channels;
                         }
                     }
                     break;
