@@ -485,8 +485,7 @@ namespace CyveZo.Fuse2.Fitting
             var isDSLTargetRule = rule.GetBaseTypeEnum() == FittingRuleTypes.DslV51;
             var viewName = isDSLTargetRule ? "DSLv5ABRCorrectionsDialog" : "FittingRuleParametersDialog";
 
-            var t = _CyveZoDialogService?.ShowDialogAsync(viewName, parameters) ?? Task.CompletedTask;
-            return t;
+            return _CyveZoDialogService?.ShowDialogAsync(viewName, parameters) ?? Task.CompletedTask;
         }
 
         private Task Save()
@@ -510,8 +509,7 @@ namespace CyveZo.Fuse2.Fitting
                 {"MessageViewParameter", messsageParameter}
             };
 
-            var t = _CyveZoDialogService?.ShowDialogAsync("MessageView", parameters) ?? Task.CompletedTask;
-            return t;
+            return _CyveZoDialogService?.ShowDialogAsync("MessageView", parameters) ?? Task.CompletedTask;
         }
 
         private bool CanSave()
