@@ -2895,16 +2895,16 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                 property = programCommunication.GetProperty(FittingAPIFeaturesHandler.RatFeatureIDTSGModulationLevel);
                                 property.Set("Off");
                             }
-                            var t = programCommunication.GetProperty(ratatoskFeatureId).Get();
-                            if (!IsSameValue(ref t, actualValue))
+                            var currentValue = programCommunication.GetProperty(ratatoskFeatureId).Get();
+                            if (!IsSameValue(ref currentValue, actualValue))
                             {
                                 propertyToSet.Set(actualValue);
                             }
                         }
                         else
                         {
-                            var t = programCommunication.GetProperty(ratatoskFeatureId).Get();
-                            if (!IsSameValue(ref t, actualValue))
+                            var currentValue = programCommunication.GetProperty(ratatoskFeatureId).Get();
+                            if (!IsSameValue(ref currentValue, actualValue))
                             {
                                 // Values other than Off use the side-aware setter.
                                 propertyToSet.Set(side, actualValue);
@@ -2913,8 +2913,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     }
                     else
                     {
-                        var t = programCommunication.GetProperty(ratatoskFeatureId).Get();
-                        if (!IsSameValue(ref t, actualValue))
+                        var currentValue = programCommunication.GetProperty(ratatoskFeatureId).Get();
+                        if (!IsSameValue(ref currentValue, actualValue))
                         {
                             propertyToSet.Set(actualValue);
                         }
