@@ -426,12 +426,12 @@ namespace CyveZo.Ratatosk.Product
                 throw new ArgumentOutOfRangeException(Resources.LengthMustBePositive);
             }
 
-            Byte[] tempData = this.GetRange(this.currentPosition, length * 2);
+            Byte[] bytes = this.GetRange(this.currentPosition, length * 2);
             var data = new List<Int16>();
             // For example, a length of 3 reads 6 bytes and decodes them at offsets 0, 2 and 4.
-            for (int tempPos = 0; tempPos < (length * 2); tempPos += 2)
+            for (int offset = 0; offset < (length * 2); offset += 2)
             {
-                data.Add(BitConverter.ToInt16(tempData, tempPos));
+                data.Add(BitConverter.ToInt16(bytes, offset));
             }
             this.currentPosition += length * 2;
             return data.ToArray();
@@ -447,11 +447,11 @@ namespace CyveZo.Ratatosk.Product
                 throw new ArgumentOutOfRangeException(Resources.LengthMustBePositive);
             }
 
-            Byte[] tempData = this.GetRange(this.currentPosition, length * 4);
+            Byte[] bytes = this.GetRange(this.currentPosition, length * 4);
             var data = new List<Int32>();
-            for (int tempPos = 0; tempPos < (length * 4); tempPos += 4)
+            for (int offset = 0; offset < (length * 4); offset += 4)
             {
-                data.Add(BitConverter.ToInt32(tempData, tempPos));
+                data.Add(BitConverter.ToInt32(bytes, offset));
             }
             this.currentPosition += length * 4;
             return data.ToArray();
@@ -467,11 +467,11 @@ namespace CyveZo.Ratatosk.Product
                 throw new ArgumentOutOfRangeException(Resources.LengthMustBePositive);
             }
 
-            Byte[] tempData = this.GetRange(this.currentPosition, length * 8);
+            Byte[] bytes = this.GetRange(this.currentPosition, length * 8);
             var data = new List<Int64>();
-            for (int tempPos = 0; tempPos < (length * 8); tempPos += 8)
+            for (int offset = 0; offset < (length * 8); offset += 8)
             {
-                data.Add(BitConverter.ToInt64(tempData, tempPos));
+                data.Add(BitConverter.ToInt64(bytes, offset));
             }
             this.currentPosition += length * 8;
             return data.ToArray();
