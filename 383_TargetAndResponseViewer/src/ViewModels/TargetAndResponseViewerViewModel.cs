@@ -409,10 +409,10 @@ namespace TargetAndResponseViewer.ViewModels
         {
             // Section is added only when this curve set has curves. With an empty set,
             // AcceptanceManagerSection stays null and the section is left out of CurveSectionData.
-            var tempCollection = _CurrentProgram.TRVProperties[TRV_CurveType.SatisfyCurrentGains];
-            if (tempCollection.Count > 0)
+            var satisfyCurrentGains = _CurrentProgram.TRVProperties[TRV_CurveType.SatisfyCurrentGains];
+            if (satisfyCurrentGains.Count > 0)
             {
-                this.AcceptanceManagerSection = new CurveCollectionSectionViewModel("Satisfy Current Responses SHOWN ON FITTING PAGE", tempCollection, "More...");
+                this.AcceptanceManagerSection = new CurveCollectionSectionViewModel("Satisfy Current Responses SHOWN ON FITTING PAGE", satisfyCurrentGains, "More...");
                 var item = new CurveCollectionItemViewModel("Satisfy Current Gains", _CurrentProgram.TRVProperties[TRV_CurveType.SatisfyCurrentResponses]);
                 this.AcceptanceManagerSection.CurveCollectionData.Add(item);
                 this.CurveSectionData.Add(this.AcceptanceManagerSection);
