@@ -151,14 +151,14 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
                 frequencies.Add(8000);
             }
 
-            DomainCurve tempMPO = new DomainCurve(CurveType.MPO, frequencies.ToArray(), InputLevel.None, double.NaN);
+            DomainCurve mpo = new DomainCurve(CurveType.MPO, frequencies.ToArray(), InputLevel.None, double.NaN);
 
             foreach (short iFreq in frequencies)
             {
-                tempMPO[iFreq] = this.ImpLDL[iFreq];
+                mpo[iFreq] = this.ImpLDL[iFreq];
             }
 
-            this._MPO = Utils.Clone(tempMPO) as DomainCurve;
+            this._MPO = Utils.Clone(mpo) as DomainCurve;
         }
 
         /// <summary>
