@@ -66,7 +66,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 			typeof( double ), 
 			typeof( TickBarTimeline ), 
 			new PropertyMetadata( 
-			(double)8.0, 
+			8.0, 
 			null, 
 			new CoerceValueCallback(CoerceMajorTickLength)));
 		/// <summary>
@@ -109,7 +109,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 			typeof( double ), 
 			typeof( TickBarTimeline ), 
 			new PropertyMetadata(
-			(double)4.0,
+			4.0,
 			null,
 			new CoerceValueCallback(CoerceMinorTickLength)));
 		
