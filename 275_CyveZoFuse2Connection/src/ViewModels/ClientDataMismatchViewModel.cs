@@ -195,8 +195,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         private async Task<string> GetReadMessage()
         {
             var isMonuralRead = await _ConnectionValidator.IsMonauralReadFromBinaurallyPairedDevice(ConcernedSide);
-            var message = isMonuralRead ? RuntimeStrings.ReadOnlyMessage : RuntimeStrings.ReadInstrumentTooltip;
-            return message;
+            return isMonuralRead ? RuntimeStrings.ReadOnlyMessage : RuntimeStrings.ReadInstrumentTooltip;
         }
 
         /// <summary>

@@ -280,8 +280,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
             // The match is ordinal and case-sensitive against the enum member name, for example
             // "SemiLinear".
-            var result = compressionFeature.FeatureValues.Any(x => x.FeatureValueId == featureValueId);
-            return result;
+            return compressionFeature.FeatureValues.Any(x => x.FeatureValueId == featureValueId);
         }
         #endregion
 

@@ -183,8 +183,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // finished by this screen.
             layoutViewModel.Thumbnail.Content = ProgressStates.Good;
 
-            var viewmodel = PresentationFactory.CreateBindableContentControlViewModel(layoutViewModel, false);
-            return viewmodel;
+            return PresentationFactory.CreateBindableContentControlViewModel(layoutViewModel, false);
         }
 
         #endregion

@@ -89,8 +89,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                     TransferManualControlSettingsFromSavedSession(rightProduct, leftProduct);
                     _SimulationHandler.ActiveProductsInitialized = Task.Run(async () =>
                     {
-                        var msg = await _SimulationHandler.Simulate(rightProduct, leftProduct);
-                        return msg;
+                        return await _SimulationHandler.Simulate(rightProduct, leftProduct);
                     });
                     await _SimulationHandler.ActiveProductsInitialized;
                     await ReconcileCrosFitting(rightProduct, leftProduct);

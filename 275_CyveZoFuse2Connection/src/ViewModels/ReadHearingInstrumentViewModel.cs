@@ -83,8 +83,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 _SimulationHandler.ActiveProductsInitialized = Task.Run(async () =>
                 {
                     // The right product is passed first, then the left.
-                    var simResultMessage = await _SimulationHandler.Simulate(rightProduct, leftProduct);
-                    return simResultMessage;
+                    return await _SimulationHandler.Simulate(rightProduct, leftProduct);
                 });
                 // The simulation must finish before the read starts, because the read works on the
                 // products it made active.
