@@ -407,8 +407,7 @@ namespace CyveZo.Fuse2.Controls.Chart
 
 		private bool IsValidInsituPoint(DataPoint point)
 		{
-			var c = AllowedFrequencies.Contains((short)point.X);
-			return c;
+			return AllowedFrequencies.Contains((short)point.X);
 		}
 
 		private MaskingMode GetMaskingModeForSeriesPoint(DataPoint point)
