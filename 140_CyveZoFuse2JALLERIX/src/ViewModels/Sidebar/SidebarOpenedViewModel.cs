@@ -31,7 +31,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels.Sidebar
         private bool _IsCloudMajorFirmwareVersionSupported;
         // Code changes for Firmware_SecurityUpdates Story ends here.
 
-        // Re-designed tooltip for Firmware compatibility - Story 180256
+        // Re-designed tooltip for Firmware compatibility
         private ObjectName _CloudMajorFirmwareVersionNotSupportedToolTip;
 
         #endregion
@@ -113,7 +113,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels.Sidebar
         }
         // Code changes for Firmware_SecurityUpdates Story ends here.
 
-        // Re-designed tooltip for Firmware compatibility - Story 180256
+        // Re-designed tooltip for Firmware compatibility
         public ObjectName CloudMajorFirmwareVersionNotSupportedToolTip
         {
             get => _CloudMajorFirmwareVersionNotSupportedToolTip;
@@ -220,7 +220,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels.Sidebar
             CyveZoLogger.Instance.Log($"Sidebar.UpdateTeleaudiologyStatus IsTeleaudiologyAvailable: {IsTeleaudiologyAvailable}; IsTeleaudiologyEnabled: {IsTeleaudiologyEnabled}", XPlatform.Logging.Interfaces.Category.Debug);
         }
 
-        // Re-designed tooltip for Firmware compatibility - Story 180256
+        // Re-designed tooltip for Firmware compatibility
         private void SetCloudMajorFirmwareVersionNotSupportedTooltip()
         {
             // Reduces the unsupported side to a single EarSide for the lookups below. A binaural
