@@ -155,8 +155,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
                 // both products must be detected before attempting.
                 if (leftProduct != null && rightProduct != null)
                 {
-                    var areBicrosProductsSupported = _CrosBiCrosHandler.AreCrosSupportedDevices(leftProduct, rightProduct);
-                    return areBicrosProductsSupported;
+                    return _CrosBiCrosHandler.AreCrosSupportedDevices(leftProduct, rightProduct);
                 }
                 else
                 {

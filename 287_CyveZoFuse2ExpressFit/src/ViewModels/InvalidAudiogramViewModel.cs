@@ -99,8 +99,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             // In a binaural case, both ears must support in-ear measurement; if either one fails,
             // the option is hidden.
-            var isInsituSupported = ConcernedSide.IsBinaural() ? IsInsituSupportedForSide(EarSide.Left) && IsInsituSupportedForSide(EarSide.Right) : IsInsituSupportedForSide(ConcernedSide);
-            return isInsituSupported;
+            return ConcernedSide.IsBinaural() ? IsInsituSupportedForSide(EarSide.Left) && IsInsituSupportedForSide(EarSide.Right) : IsInsituSupportedForSide(ConcernedSide);
         }
 
         private bool IsInsituSupportedForSide(EarSide side)

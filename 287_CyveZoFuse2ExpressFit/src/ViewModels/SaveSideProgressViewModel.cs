@@ -113,8 +113,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 			var layoutViewModel = _PresentationFactory.CreateLayoutViewModel(layoutTypes);
 			layoutViewModel.Title.Text = title;
 			layoutViewModel.Thumbnail.Content = progressState;
-			var dbSaveProgressViewModel = _PresentationFactory.CreateBindableContentControlViewModel(layoutViewModel, false);
-			return dbSaveProgressViewModel;
+			return _PresentationFactory.CreateBindableContentControlViewModel(layoutViewModel, false);
 		}
 		private static class RuntimeStrings
 		{
