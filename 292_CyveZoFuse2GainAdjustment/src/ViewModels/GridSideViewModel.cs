@@ -1262,8 +1262,7 @@ public class GridSideViewModel : BaseSideViewModel
 
     private bool IsMarketSupportingThreeHandles()
     {
-        var supportThreeHandles = Preferences.GetValue<bool>("SupportThreeGainHandles");
-        return supportThreeHandles;
+        return Preferences.GetValue<bool>("SupportThreeGainHandles");
     }
 
     private GainHandleType GetPreferenceSelectedHandleType()
