@@ -337,8 +337,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
             var layoutContentViewModel = base.PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Information);
             layoutContentViewModel.Title.Text = GetString(RuntimeStrings.ConnectionToHILostMessage);
             layoutContentViewModel.Thumbnail.Content = ProgressStates.Attention;
-            var viewModel = base.PresentationFactory.CreateBindableContentControlViewModel(layoutContentViewModel, true);
-            return viewModel;
+            return base.PresentationFactory.CreateBindableContentControlViewModel(layoutContentViewModel, true);
         }
 
         private void SetUpFooter()
