@@ -52,8 +52,7 @@ namespace CyveZo.Fuse.UI.UICommon
                 if (constants.ContainsKey(key))
                 {
                     string stringID = constants[key];
-                    ObjectName str = _StringService.GetString(stringID);
-                    return str;
+                    return _StringService.GetString(stringID);
                 }
                 return null;
             }
