@@ -343,8 +343,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
         private SingleSideClassifierFeature GetOppositeSideFeature(SingleSideClassifierFeature sender, EarSide side)
         {
             ObservableCollection<SingleSideClassifierFeature> oppSideFeatures = side == EarSide.Right ? LeftPNR.PNRNoiseReductions : RightPNR.PNRNoiseReductions;
-            SingleSideClassifierFeature oppSideFeatures1 = oppSideFeatures.FirstOrDefault((sf) => sf.ClassifierID == sender.ClassifierID);
-            return oppSideFeatures1;
+            return oppSideFeatures.FirstOrDefault((sf) => sf.ClassifierID == sender.ClassifierID);
         }
 
         private async Task CloseCommandEx()
