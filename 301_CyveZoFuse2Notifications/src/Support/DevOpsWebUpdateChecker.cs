@@ -79,8 +79,7 @@ namespace CyveZo.Fuse2.Notifications.Support
             // values, which are still an empty name and zero until the first run finds an update.
             IsAlreadyPolled = true;
 
-            var task = StartUpdatesThreadAsync(configMan, preferenceService, eventAggregator, logger);
-            return task;
+            return StartUpdatesThreadAsync(configMan, preferenceService, eventAggregator, logger);
         }
 
         /// <summary>
