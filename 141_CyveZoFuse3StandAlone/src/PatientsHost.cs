@@ -155,7 +155,7 @@ namespace CyveZo.Fuse3.StandAlone
             DateTimeOffset modificationDate,
             string clinicianReportFile)
         {
-            var flag = false;
+            var saved = false;
             try
             {
                 var leftProduct = _HostHelper.CreatePersistableObject();
@@ -215,29 +215,29 @@ namespace CyveZo.Fuse3.StandAlone
                 // The notes, patient fields and the four storages added above are all persisted by
                 // this single call, stamped with the caller's modification time in local time.
                 await _HostService.Save(modificationDate.LocalDateTime, true);
-                flag = true;
+                saved = true;
             }
             catch (Exception e)
             {
                 CyveZoLogger.Instance.LogException(e);
             }
-            return flag;
+            return saved;
         }
 
         public Task<bool> HasValidFittingSession()
         {
-            var flag = false;
+            var hasSession = false;
             try
             {
                 // Any exception from the host service counts as "no valid session" rather than
                 // propagating.
-                flag = _HostService?.FittingStorages?.Any() == true;
+                hasSession = _HostService?.FittingStorages?.Any() == true;
             }
             catch (Exception e)
             {
                 CyveZoLogger.Instance.LogException(e);
             }
-            return Task.FromResult(flag);
+            return Task.FromResult(hasSession);
         }
 
         public async Task<IFittingDataFactory> LoadFittingDataFactory()
@@ -442,8 +442,7 @@ namespace CyveZo.Fuse3.StandAlone
                 // A null storage yields null here and the helper call's exception is logged, so a
                 // missing storage type becomes a null list. An empty result is also turned into
                 // null.
-                var tmp = await _HostHelper.DecompressFromGZipBytes(storage?.FittingStorageValue.ToArray());
-                var text = tmp;
+                var text = await _HostHelper.DecompressFromGZipBytes(storage?.FittingStorageValue.ToArray());
                 values = _HostHelper.StringToIPersist(text);
 
                 list = values.Any() ? values : null;

@@ -676,14 +676,14 @@ namespace CyveZo.Fuse.Domain
                 {
                     foreach (SysCurve curve in _InitialMPO)
                     {
-                        SysCurve tempCurve = curve.Clone();
+                        SysCurve mpoCurve = curve.Clone();
                         if (FittingRule != null && FittingRule.CouplerMPOOffsets != null &&
                             FittingRule.CouplerMPOOffsets.AssignedFrequencies.Count > 0)
                         {
-                            tempCurve.Add(FittingRule.CouplerMPOOffsets);
+                            mpoCurve.Add(FittingRule.CouplerMPOOffsets);
                         }
-                        tempCurve.Type = CurveTypes.TargetMPO;
-                        mpoCurvesToApply.Add(tempCurve);
+                        mpoCurve.Type = CurveTypes.TargetMPO;
+                        mpoCurvesToApply.Add(mpoCurve);
                     }
                 }
                 return mpoCurvesToApply;
@@ -717,14 +717,14 @@ namespace CyveZo.Fuse.Domain
                 {
                     foreach (var curve in _Product.MaxMPOValues)
                     {
-                        SysCurve tempCurve = curve.Clone();
+                        SysCurve mpoCurve = curve.Clone();
                         if (FittingRule != null && FittingRule.CouplerMPOOffsets != null &&
                             FittingRule.CouplerMPOOffsets.AssignedFrequencies.Count > 0)
                         {
-                            tempCurve.Add(FittingRule.CouplerMPOOffsets);
+                            mpoCurve.Add(FittingRule.CouplerMPOOffsets);
                         }
-                        tempCurve.Type = CurveTypes.TargetMPO;
-                        MaxMPOCurvesToApply.Add(tempCurve);
+                        mpoCurve.Type = CurveTypes.TargetMPO;
+                        MaxMPOCurvesToApply.Add(mpoCurve);
                     }
                 }
                 return MaxMPOCurvesToApply;
@@ -741,14 +741,14 @@ namespace CyveZo.Fuse.Domain
                 CurveCollection MPOCurvesToApply = new CurveCollection();
                 foreach (var curve in MPO)
                 {
-                    SysCurve tempCurve = curve.Clone();
+                    SysCurve mpoCurve = curve.Clone();
                     if (FittingRule != null && FittingRule.CouplerMPOOffsets != null &&
                         FittingRule.CouplerMPOOffsets.AssignedFrequencies.Count > 0)
                     {
-                        tempCurve.Add(FittingRule.CouplerMPOOffsets);
+                        mpoCurve.Add(FittingRule.CouplerMPOOffsets);
                     }
-                    tempCurve.Type = CurveTypes.TargetMPO;
-                    MPOCurvesToApply.Add(tempCurve);
+                    mpoCurve.Type = CurveTypes.TargetMPO;
+                    MPOCurvesToApply.Add(mpoCurve);
                 }
                 return MPOCurvesToApply;
             }
@@ -2049,7 +2049,6 @@ namespace CyveZo.Fuse.Domain
             if (_Product == null)
                 throw new NullReferenceException("The product for this program is null");
 
-            //Changes made for defect 7194
             bool isFrameworkDirty = GetIsDirty(DirtyFlag.Framework);
 
             if (_FrameWorkController != null)
@@ -2761,7 +2760,6 @@ namespace CyveZo.Fuse.Domain
             }
             if (newInitialGains.Count > 0)
             {
-                // For RISE-4605
                 MakeGainsWithinCR(ref newInitialGains);
                 InitialGains = newInitialGains;
                 // This must run after InitialGains is set, because it either seeds Responses from
@@ -3199,7 +3197,7 @@ namespace CyveZo.Fuse.Domain
         /// <summary>
         /// This method does not tell you if the gain clamping curve is actually applied to the 
         /// currently running prorgam.  It can be that the prorgam gain did not exceed the MSG values.
-        /// Use this check when you want to know if the user has it enabled and the product supports it. (NOAH-8862 & NOAH-8902)
+        /// Use this check when you want to know if the user has it enabled and the product supports it.
         /// </summary>
         /// <returns>boolean indicating if the gain clamping curve would be applied if the app called Gains.AppsMSGLimitTotalResponse(p.MSGClampingCurve, false)</returns>
         public bool IsGainClampingEnabled()

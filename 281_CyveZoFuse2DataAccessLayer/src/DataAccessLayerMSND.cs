@@ -116,8 +116,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
             // Matches by substring, so any listed path that contains "CommonSounds.msnd" is
             // accepted, and the first such path wins.
             var multimediaFileName = mediaSoundsXmlList.FirstOrDefault(p => p.Contains("CommonSounds.msnd"));
-            var xEleCommonMediaRoot = LoadMediaElementFromFile(multimediaFileName);
-            return xEleCommonMediaRoot;
+            return LoadMediaElementFromFile(multimediaFileName);
         }
 
         private XElement GetSpecificLanguageMediaSound(List<string> mediaSoundsXmlList)
@@ -435,8 +434,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                 if (msndFiles != null && msndFiles.Length == 1)
                 {
                     FileInfo fi = msndFiles[0];
-                    XElement eleMedia = XElement.Load(fi.FullName);
-                    return eleMedia;
+                    return XElement.Load(fi.FullName);
                 }
 
             }
@@ -460,17 +458,17 @@ namespace CyveZo.Fuse2.DataAccessLayer
 
                 // A match needs exactly one child whose numeric value equals the code. A duplicate
                 // or missing value throws, and that is reported as Abort.
-                var temp = (from v in languageMSND.Element(strEnumType).Elements()
+                var matchingNames = (from v in languageMSND.Element(strEnumType).Elements()
                                     where long.Parse(v.Value, CultureInfo.InvariantCulture) == lEnumValue
                                     select v.Name.ToString()).ToList<String>();
 
-                if (temp.Count != 1)
+                if (matchingNames.Count != 1)
                 {
                     throw new DFuseException("Media file error, check the Enum element from media file: " + strEnumType, ExceptionSeverity.Minor);
                 }
                 else
                 {
-                    strRetVal = temp.First();
+                    strRetVal = matchingNames.First();
                 }
 
             }

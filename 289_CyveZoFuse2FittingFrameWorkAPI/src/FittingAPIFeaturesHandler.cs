@@ -2873,7 +2873,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 IPropertyWrapper property = null;
                 var isPropertyEnabled = propertyToSet.IsEnabled();
 
-                // Logging for TFS 1354769
+                // Logging for DNR
                 if (ratatoskFeatureId == FittingAPIFeaturesHandler.DNRratatoskFeatureId)
                 {
                     Category category = isPropertyEnabled ? Category.Info : Category.Trace;
@@ -2895,16 +2895,16 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                 property = programCommunication.GetProperty(FittingAPIFeaturesHandler.RatFeatureIDTSGModulationLevel);
                                 property.Set("Off");
                             }
-                            var t = programCommunication.GetProperty(ratatoskFeatureId).Get();
-                            if (!IsSameValue(ref t, actualValue))
+                            var currentValue = programCommunication.GetProperty(ratatoskFeatureId).Get();
+                            if (!IsSameValue(ref currentValue, actualValue))
                             {
                                 propertyToSet.Set(actualValue);
                             }
                         }
                         else
                         {
-                            var t = programCommunication.GetProperty(ratatoskFeatureId).Get();
-                            if (!IsSameValue(ref t, actualValue))
+                            var currentValue = programCommunication.GetProperty(ratatoskFeatureId).Get();
+                            if (!IsSameValue(ref currentValue, actualValue))
                             {
                                 // Values other than Off use the side-aware setter.
                                 propertyToSet.Set(side, actualValue);
@@ -2913,8 +2913,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     }
                     else
                     {
-                        var t = programCommunication.GetProperty(ratatoskFeatureId).Get();
-                        if (!IsSameValue(ref t, actualValue))
+                        var currentValue = programCommunication.GetProperty(ratatoskFeatureId).Get();
+                        if (!IsSameValue(ref currentValue, actualValue))
                         {
                             propertyToSet.Set(actualValue);
                         }

@@ -54,10 +54,10 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 			{
 				// Looks up the DFU code slot by display name on every access, so a storage layout
 				// without it fails here rather than at the first symbol write.
-				FirmwareItem firmwareItem = base.Blackboard.StorageLayout.LayoutItems.Values.FirstOrDefault((LayoutItem p) => p is FirmwareItem && p.DisplayName == "DfuDspCodeSlot") as FirmwareItem;
+				FirmwareItem firmwareItem = base.Blackboard.StorageLayout.LayoutItems.Values.FirstOrDefault((LayoutItem p) => p is FirmwareItem && p.DisplayName == OsDfuCodeSlot) as FirmwareItem;
 				if (firmwareItem == null)
 				{
-					throw new BlackboardException(string.Format("Missing layoutitem {0} in the storage layout", "DfuDspCodeSlot"));
+					throw new BlackboardException(string.Format("Missing layoutitem {0} in the storage layout", OsDfuCodeSlot));
 				}
 				return firmwareItem.Firmware;
 			}
@@ -92,11 +92,11 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 		{
 			WriteCertificate(channel, package.CertificateChunk);
 			DeviceFlashUpdater.Logger.Trace("C  Certificate is written.");
-			int num = 1;
+			int chunkNo = 1;
 			foreach (DeviceUpdateChunk chunk in package.Chunks)
 			{
 				WriteChunk(channel, chunk);
-				DeviceFlashUpdater.Logger.Trace("C  No. {0} / {1} chunk is written.", num++, package.Chunks.Count);
+				DeviceFlashUpdater.Logger.Trace("C  No. {0} / {1} chunk is written.", chunkNo++, package.Chunks.Count);
 			}
 			DeviceFlashUpdater.Logger.Trace("C  All chunks are written.");
 			CheckImageAgainstCertificate(channel);
@@ -114,18 +114,18 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 		{
 			WriteCertificate(channel, package.CertificateChunk);
 			Console.WriteLine("FwUpd: Certificate is written");
-			int num = 1;
+			int chunkNo = 1;
 			foreach (DeviceUpdateChunk chunk in package.Chunks)
 			{
 				// Chunk numbers start at 1, so the loop stops before chunk stopAfterChunkNo + 1.
-				if (num == stopAfterChunkNo + 1)
+				if (chunkNo == stopAfterChunkNo + 1)
 				{
 					break;
 				}
 				WriteChunk(channel, chunk);
-				num++;
+				chunkNo++;
 			}
-			Console.WriteLine("\nFwUpd: The DFU update process is paused after writing {0} chunks to the HI", num - 1);
+			Console.WriteLine("\nFwUpd: The DFU update process is paused after writing {0} chunks to the HI", chunkNo - 1);
 		}
 
 		private void ResetDevice(Channel channel)
@@ -134,7 +134,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 			// flag is not touched on this path.
 			if (channel.CurrentProtocol.HasFlag(Protocols.BluetoothGatt))
 			{
-				channel.WriteGatt(BleDfuCharacteristics.DfuCommand, BitConverter.GetBytes((short)3));
+				channel.WriteGatt(BleDfuCharacteristics.DfuCommand, BitConverter.GetBytes(DfuCmdRestart));
 				return;
 			}
 			// On the wired path the boot mode flag is cleared before rebooting, and a failed
@@ -161,7 +161,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 			}
 			else
 			{
-				WriteData(channel, "certbuf", certificate.Data.GetInt16Array(), "CertDataByteCount", 1);
+				WriteData(channel, CertificateBuffer, certificate.Data.GetInt16Array(), CertDataByteCount, DfuNotifyNextData);
 			}
 		}
 
@@ -173,7 +173,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 			}
 			else
 			{
-				WriteData(channel, "imageBuf", chunk.Data.GetInt16Array(), "ImageDataByteCount", 1);
+				WriteData(channel, ImageBuffer, chunk.Data.GetInt16Array(), ImageDataByteCount, DfuNotifyNextData);
 			}
 		}
 
@@ -183,14 +183,14 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 			{
 				// Waits for the notification carrying status 14, the all-checks-passed value,
 				// within the configured timeout.
-				channel.WriteGattAndAwait(BleDfuCharacteristics.DfuCommand, BitConverter.GetBytes((short)2), BleDfuCharacteristics.DfuNotify, new byte[4] { 32, 0, 14, 0 }, DeviceFlashUpdater.DeviceFlashUpdateTimeOut);
+				channel.WriteGattAndAwait(BleDfuCharacteristics.DfuCommand, BitConverter.GetBytes(DfuCmdUpdateComplete), BleDfuCharacteristics.DfuNotify, new byte[4] { 32, 0, (byte)DfuStatusAllCheckPassed, 0 }, DeviceFlashUpdater.DeviceFlashUpdateTimeOut);
 				return;
 			}
 			// The status is cleared first so a stale value cannot satisfy the wait; the wait then
 			// expects 14 rather than the per-chunk value 1.
 			ClearUpdateStatus(channel);
-			WriteData(channel, "osWlImageUpdated", new short[1] { 1 });
-			WaitForDone(channel, 14, "osWlImageUpdated");
+			WriteData(channel, OsWlImageUpdated, new short[1] { 1 });
+			WaitForDone(channel, DfuStatusAllCheckPassed, OsWlImageUpdated);
 		}
 
 		/// <summary>
@@ -238,20 +238,20 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 		/// </summary>
 		private void WaitForDone(Channel channel, short expectedStatus, string target)
 		{
-			DateTime now = DateTime.Now;
+			DateTime start = DateTime.Now;
 			do
 			{
-				short num = ReadUpdateStatus(channel);
-				if (num == expectedStatus)
+				short status = ReadUpdateStatus(channel);
+				if (status == expectedStatus)
 				{
 					break;
 				}
-				if (num != 0)
+				if (status != 0)
 				{
-					throw new BlackboardException($"Error status \"{num}\" detected while writing \"{target}\". Expected status \"{expectedStatus}\".");
+					throw new BlackboardException($"Error status \"{status}\" detected while writing \"{target}\". Expected status \"{expectedStatus}\".");
 				}
 				System.Threading.Thread.Sleep(10);
-				TimeSpan timeSpan = DateTime.Now - now;
+				TimeSpan timeSpan = DateTime.Now - start;
 				if (timeSpan.TotalMilliseconds > (double)DeviceFlashUpdater.DeviceFlashUpdateTimeOut)
 				{
 					throw new BlackboardException($"Timeout of writing \"{target}\".");
@@ -262,14 +262,14 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
 		private short ReadUpdateStatus(Channel channel)
 		{
-			VariableSymbol variableSymbol = DfuFirmware.Variables["dfuUpdateStatus"];
+			VariableSymbol variableSymbol = DfuFirmware.Variables[DfuUpdateStatus];
 			variableSymbol.Read(channel);
 			return (short)variableSymbol.Value;
 		}
 
 		private void ClearUpdateStatus(Channel channel)
 		{
-			WriteData(channel, "dfuUpdateStatus", new short[1]);
+			WriteData(channel, DfuUpdateStatus, new short[1]);
 		}
 
 		public void BootIntoDfuMode(Channel channel)
@@ -295,10 +295,10 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
 		private void I2CSetBootModeFlag(Channel channel, bool enable)
 		{
-			LayoutItem bootFlagLayoutItem = base.Blackboard.StorageLayout.LayoutItems.Values.FirstOrDefault((LayoutItem p) => p is FixedSizeLayoutItem && p.DisplayName == "BootModeFlag");
+			LayoutItem bootFlagLayoutItem = base.Blackboard.StorageLayout.LayoutItems.Values.FirstOrDefault((LayoutItem p) => p is FixedSizeLayoutItem && p.DisplayName == BootModeFlag);
 			if (bootFlagLayoutItem == null)
 			{
-				throw new BlackboardException(string.Format("Missing layoutitem {0} in the storage layout", "BootModeFlag"));
+				throw new BlackboardException(string.Format("Missing layoutitem {0} in the storage layout", BootModeFlag));
 			}
 			// Writes the flag as a four-byte int at offset 0 of the layout item: 1 to enable, 0 to
 			// disable.
@@ -322,38 +322,38 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 			}
 			maxGattPacketDataLength = maxGattPacketDataLength / 2 * 2;
 			DeviceFlashUpdater.Logger.Trace("C2  Max payload is:" + maxGattPacketDataLength);
-			int num = 0;
-			int num2 = data.Length;
-			int num3 = 0;
-			bool flag = false;
+			int offset = 0;
+			int length = data.Length;
+			int packetNo = 0;
+			bool isLastPacket = false;
 			// All packets but the last are written without waiting; only the last one awaits the
 			// device notification. A 400-byte buffer with a 184-byte limit goes as 184, 184 and
 			// then 32 with the wait.
-			while (num < num2)
+			while (offset < length)
 			{
-				int num4 = num2 - num;
-				if (num4 > maxGattPacketDataLength)
+				int packetLength = length - offset;
+				if (packetLength > maxGattPacketDataLength)
 				{
-					num4 = maxGattPacketDataLength;
+					packetLength = maxGattPacketDataLength;
 				}
 				else
 				{
-					flag = true;
+					isLastPacket = true;
 				}
-				List<byte> list = new List<byte>();
-				list.AddRange(data.SubArray(num, num4));
-				num3++;
-				if (!flag)
+				List<byte> packet = new List<byte>();
+				packet.AddRange(data.SubArray(offset, packetLength));
+				packetNo++;
+				if (!isLastPacket)
 				{
-					channel.WriteGatt(gattCharacteristic, list.ToArray());
+					channel.WriteGatt(gattCharacteristic, packet.ToArray());
 				}
 				else
 				{
-					DeviceFlashUpdater.Logger.Trace("C  Last package (no. {0}) => channel.WriteGattAndAwait()", num3);
-					channel.WriteGattAndAwait(gattCharacteristic, list.ToArray(), BleDfuCharacteristics.DfuNotify, expectedValues, DeviceFlashUpdater.DeviceFlashUpdateTimeOut);
+					DeviceFlashUpdater.Logger.Trace("C  Last package (no. {0}) => channel.WriteGattAndAwait()", packetNo);
+					channel.WriteGattAndAwait(gattCharacteristic, packet.ToArray(), BleDfuCharacteristics.DfuNotify, expectedValues, DeviceFlashUpdater.DeviceFlashUpdateTimeOut);
 					break;
 				}
-				num += num4;
+				offset += packetLength;
 			}
 		}
 	}

@@ -287,7 +287,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
 
                 if (itemCfg_layoutDataOffsetInBytes > 0)
                 {
-                    var offSet = (byte[])Enumerable.Repeat((byte)0x00, itemCfg_layoutDataOffsetInBytes).ToArray();
+                    var offSet = Enumerable.Repeat((byte)0x00, itemCfg_layoutDataOffsetInBytes).ToArray();
                     SetRange(0, offSet);
                 }
 
@@ -413,7 +413,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
 
         public CertificateCynoVelLayoutItem() : base("CertCynoVelLayoutItem", 0, (int) certificateTotalSize, true)
         {
-            ItemCfg_LengthOfData = (ushort) certificateTotalSize;
+            ItemCfg_LengthOfData = certificateTotalSize;
         }
 
         #endregion

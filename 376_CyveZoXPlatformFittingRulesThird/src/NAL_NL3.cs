@@ -232,14 +232,14 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
 
             // Kept from the pure-tone coupler pass, because the speech pass below replaces
             // couplerResults.
-            DomainCurve tempSSPL = Extensions.NALNL3Extensions.GetSSPL(couplerResults, side, TargetFrequencies);
+            DomainCurve pureToneSSPL = Extensions.NALNL3Extensions.GetSSPL(couplerResults, side, TargetFrequencies);
 
             targetParams.InputSignalType = NALNL3.InputSignalType.WeightedSpeech;
             couplerResults = NALNL3.NL3.GenerateCouplerTargets(user, targetParams, measuredThresholds, devices, couplerAcoustics, realEarAcoustics);
             _Coupler2ccSpeechTargets = Extensions.NALNL3Extensions.GetTwoCCValues(couplerResults, side, TargetFrequencies);
 
             InitializeCommonParams();
-            Process2ccCouplerMPO(MPO, tempSSPL);
+            Process2ccCouplerMPO(MPO, pureToneSSPL);
 
             PostProcess();
         }
@@ -341,8 +341,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
 
             // The estimate always assumes an open earpiece, the same as GetRECD.
             NALNL3.RECD recd = new NALNL3.PredictedRECD(user, tubing, vent, fittingDepth, aidType, NALNL3.Earpiece.Open);
-            DomainCurve curve = NALNL3Extensions.GetDomainCurve(recd, TargetFrequencies);
-            return curve;
+            return NALNL3Extensions.GetDomainCurve(recd, TargetFrequencies);
         }
 
         public DomainCurve GetEstimatedREUGMeasurementCurve()
@@ -352,8 +351,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             var micOrientation = Extensions.NALNL3Extensions.ToMicDirection(Orientation);
 
             NALNL3.REUR reur = new NALNL3.PredictedREUR(user, micPosition, micOrientation);
-            DomainCurve curve = NALNL3Extensions.GetDomainCurve(reur, TargetFrequencies);
-            return curve;
+            return NALNL3Extensions.GetDomainCurve(reur, TargetFrequencies);
         }
 
         #region Private methods

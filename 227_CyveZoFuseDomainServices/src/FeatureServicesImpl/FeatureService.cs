@@ -96,7 +96,7 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl
             {
                 return value;
             }
-            // Fixed #2336 - Added try/catch around convert change type.  Some features values are null
+            // Added try/catch around convert change type.  Some features values are null
             // this ensures the UI does not crash if the feature has a null value
             // If the feature's value is IConvertible, attempt to cast it with ChangeType.
             // Otherwise, it will attempt a straight cast if the type checks.
@@ -404,8 +404,7 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl
             IFeature left, right;
             left = Locator.FindFeature(featureId, EarSide.LEFT_EAR, programIndex);
             right = Locator.FindFeature(featureId, EarSide.RIGHT_EAR, programIndex);
-            var result = _FeatureValueComparer.AreFeatureValuesEqual(left, right);
-            return result;
+            return _FeatureValueComparer.AreFeatureValuesEqual(left, right);
         }
 
         /// <summary>
@@ -464,8 +463,7 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl
         /// </summary>
         private IFeature SafeFindFeature(string featureId, EarSide side, int? programIndex = null)
         {
-            var feature = Locator.FindFeature(featureId, side, programIndex) ?? new Domain.EmptyFeature();
-            return feature;
+            return Locator.FindFeature(featureId, side, programIndex) ?? new Domain.EmptyFeature();
         }
 
         #endregion

@@ -161,8 +161,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
         {
             get
             {
-                var temp = _CannotBeNegativeTimer;
-                if (temp == null)
+                if (_CannotBeNegativeTimer == null)
                 {
                     _CannotBeNegativeTimer = new DispatcherTimer();
                     _CannotBeNegativeTimer.Interval = TimeSpan.FromMilliseconds(100);
@@ -336,18 +335,15 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                         SetProperty(ref _AreEarsSynchronized, value);
                         Task.Run(async () =>
                         {
-                            bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgNaturalSoundSync, NatureToggleSwitch.IsChecked && value);
-                            return rt;
+                            return await UpdateFeatureOnProgram(FeatureIDs.TsgNaturalSoundSync, NatureToggleSwitch.IsChecked && value);
                         }).Wait();
                         Task.Run(async () =>
                         {
-                            bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgAmplitudeModulationSync, !NatureToggleSwitch.IsChecked && value);
-                            return rt;
+                            return await UpdateFeatureOnProgram(FeatureIDs.TsgAmplitudeModulationSync, !NatureToggleSwitch.IsChecked && value);
                         }).Wait();
                         Task.Run(async () =>
                         {
-                            bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgSync, value);
-                            return rt;
+                            return await UpdateFeatureOnProgram(FeatureIDs.TsgSync, value);
                         }).Wait();
                     }
                 }
@@ -712,8 +708,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     // told to mirror the change.
                     Task.Run(async () =>
                     {
-                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgMaxVolumeDecrease, (short)value);
-                        return rt;
+                        return await UpdateFeatureOnProgram(FeatureIDs.TsgMaxVolumeDecrease, (short)value);
                     }).Wait();
 
                     SetProperty(ref _VolumeControlMaxDecrease, value);
@@ -883,8 +878,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                             {
                                 Task.Run(async () =>
                                 {
-                                    bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgModulationAmplitude, fv);
-                                    return rt;
+                                    return await UpdateFeatureOnProgram(FeatureIDs.TsgModulationAmplitude, fv);
                                 }).Wait();
                             }
                         }
@@ -1056,8 +1050,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                                 {
                                     Task.Run(async () =>
                                     {
-                                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TSGNaturalSound, fv);
-                                        return rt;
+                                        return await UpdateFeatureOnProgram(FeatureIDs.TSGNaturalSound, fv);
                                     }).Wait();
                                 }
                             }
@@ -1100,8 +1093,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     var normalized = ValidateCut(value);
                     Task.Run(async () =>
                     {
-                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TSGLowCutNS, (short)(normalized * _CutOffScale));
-                        return rt;
+                        return await UpdateFeatureOnProgram(FeatureIDs.TSGLowCutNS, (short)(normalized * _CutOffScale));
                     }).Wait();
                     if (SetProperty(ref _LowCutValue, normalized))
                     {
@@ -1136,8 +1128,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     var normalized = ValidateCut(value);
                     Task.Run(async () =>
                     {
-                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TSGMidCutNS, (short)(normalized * _CutOffScale));
-                        return rt;
+                        return await UpdateFeatureOnProgram(FeatureIDs.TSGMidCutNS, (short)(normalized * _CutOffScale));
                     }).Wait();
                     if (SetProperty(ref _MidCutValue, normalized))
                     {
@@ -1172,8 +1163,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     var normalized = ValidateCut(value);
                     Task.Run(async () =>
                     {
-                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TSGHighCutNS, (short)(normalized * _CutOffScale));
-                        return rt;
+                        return await UpdateFeatureOnProgram(FeatureIDs.TSGHighCutNS, (short)(normalized * _CutOffScale));
                     }).Wait();
                     if (SetProperty(ref _HighCutValue, normalized))
                     {

@@ -409,10 +409,10 @@ namespace TargetAndResponseViewer.ViewModels
         {
             // Section is added only when this curve set has curves. With an empty set,
             // AcceptanceManagerSection stays null and the section is left out of CurveSectionData.
-            var tempCollection = _CurrentProgram.TRVProperties[TRV_CurveType.SatisfyCurrentGains];
-            if (tempCollection.Count > 0)
+            var satisfyCurrentGains = _CurrentProgram.TRVProperties[TRV_CurveType.SatisfyCurrentGains];
+            if (satisfyCurrentGains.Count > 0)
             {
-                this.AcceptanceManagerSection = new CurveCollectionSectionViewModel("Satisfy Current Responses SHOWN ON FITTING PAGE", tempCollection, "More...");
+                this.AcceptanceManagerSection = new CurveCollectionSectionViewModel("Satisfy Current Responses SHOWN ON FITTING PAGE", satisfyCurrentGains, "More...");
                 var item = new CurveCollectionItemViewModel("Satisfy Current Gains", _CurrentProgram.TRVProperties[TRV_CurveType.SatisfyCurrentResponses]);
                 this.AcceptanceManagerSection.CurveCollectionData.Add(item);
                 this.CurveSectionData.Add(this.AcceptanceManagerSection);
@@ -517,7 +517,7 @@ namespace TargetAndResponseViewer.ViewModels
                 this.AudiogramAndTargetsDisplay.CurveCollectionData.Add(item);
             }
 
-            // This version's fitting rules give no 2cc coupler targets.
+            // The fitting rules give no 2cc coupler targets.
             this.CurveSectionData.Add(this.AudiogramAndTargetsDisplay);
         }
 
@@ -535,7 +535,7 @@ namespace TargetAndResponseViewer.ViewModels
 
             this.AutoREMCurvesSection = new CurveCollectionSectionViewModel("AutoREM Curves", null, "AutoREM related curves, Noah and AutoREM required");
 
-            CurveCollection temp;
+            CurveCollection curves;
             // Unlike the constructor, this dereferences _Parent and SessionPropertiesAPI without a
             // null check.
             var activeProduct = this._Parent.SessionPropertiesAPI.GetActiveProduct(this.EarSide);
@@ -550,21 +550,21 @@ namespace TargetAndResponseViewer.ViewModels
                 var measuredEstimated = this._Parent.SessionPropertiesAPI.GetRealEarMeasurementData(this.EarSide);
                 if (measuredEstimated != null)
                 {
-                    temp = new CurveCollection();
+                    curves = new CurveCollection();
                     // Measured and estimated curves are each wrapped in their own collection,
                     // because every item takes a CurveCollection.
-                    temp.Add(measuredEstimated.Measured);
-                    this.AutoREMCurvesSection.CurveCollectionData.Add(new CurveCollectionItemViewModel("Measured Unaided gains in Session", temp));
+                    curves.Add(measuredEstimated.Measured);
+                    this.AutoREMCurvesSection.CurveCollectionData.Add(new CurveCollectionItemViewModel("Measured Unaided gains in Session", curves));
 
-                    temp = new CurveCollection();
-                    temp.Add(measuredEstimated.Estimated);
-                    this.AutoREMCurvesSection.CurveCollectionData.Add(new CurveCollectionItemViewModel("Estimated Unaided gains in Session", temp));
+                    curves = new CurveCollection();
+                    curves.Add(measuredEstimated.Estimated);
+                    this.AutoREMCurvesSection.CurveCollectionData.Add(new CurveCollectionItemViewModel("Estimated Unaided gains in Session", curves));
                 }
             }
 
             // RemHandlerAPI is used without a null check.
-            temp = this._Parent.RemHandlerAPI.GetRemTargets(this.EarSide);
-            this.AutoREMCurvesSection.CurveCollectionData.Add(new CurveCollectionItemViewModel("Unaided Gain Targets", temp));
+            curves = this._Parent.RemHandlerAPI.GetRemTargets(this.EarSide);
+            this.AutoREMCurvesSection.CurveCollectionData.Add(new CurveCollectionItemViewModel("Unaided Gain Targets", curves));
 
             this.AutoREMCurvesSection.CurveCollectionData.Add(new CurveCollectionItemViewModel("REAG Measurement Offsets", GetCurveFormatForOffsets()));
 

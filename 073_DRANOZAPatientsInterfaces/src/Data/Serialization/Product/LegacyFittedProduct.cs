@@ -1,149 +1,119 @@
+using CyveZo.XPlatform.Common;
+using System;
+using System.Xml.Serialization;
+
 namespace DRANOZA.Patients.Interfaces.Data.Serialization.Product
 {
-    using System.Collections.Generic;
-    using System.Xml.Serialization;
-    using CyveZo.XPlatform.Common;
-    using System;
-
     /// <summary>
-    /// The older format stores each feature as a bare ID and Value pair.
+    /// Class for serialize LegacyFittedProduct
+    /// XmlRoot
+    /// -> Programs -> Program-> Features + Gains + MPO 
     /// </summary>
-    [XmlRoot(ElementName = "Feature")]
-    public class LegacyFeature
+    [XmlRoot(ElementName = "Product")]
+    public class LegacyFittedProduct : FittingData
     {
-        [XmlAttribute(AttributeName = "ID")]
-        public string ID { get; set; }
-        [XmlAttribute(AttributeName = "Value")]
-        public string Value { get; set; }
-    }
-
-    /// <summary>
-    /// The name clashes with System.Environment; inside this namespace, the unqualified name means
-    /// this class.
-    /// </summary>
-    [XmlRoot(ElementName = "Environment")]
-    public class Environment
-    {
-        [XmlElement(ElementName = "Feature")]
-        public List<LegacyFeature> Features { get; set; }
-        [XmlAttribute(AttributeName = "ID")]
-        public string ID { get; set; }
-    }
-
-    /// <summary>
-    /// One frequency point; Db stays a string so that formatted decimal text still loads.
-    /// </summary>
-    [XmlRoot(ElementName = "Pair")]
-    public class Pair
-    {
-        [XmlAttribute(AttributeName = "Frequency")]
-        public int Frequency { get; set; }
-        [XmlAttribute(AttributeName = "Db")]
-        public string Db { get; set; }
-    }
-
-    /// <summary>
-    /// MPO points are listed as Pair elements with no inner wrapper.
-    /// </summary>
-    [XmlRoot(ElementName = "MPO")]
-    public class LegacyMPO
-    {
-        [XmlElement(ElementName = "Pair")]
-        public List<Pair> Pairs { get; set; }
-    }
-
-    /// <summary>
-    /// One set of frequency points for the input level named by Level.
-    /// </summary>
-    [XmlRoot(ElementName = "DBLevel")]
-    public class DBLevel
-    {
-        [XmlElement(ElementName = "Pair")]
-        public List<Pair> Pair { get; set; }
-        [XmlAttribute(AttributeName = "Level")]
-        public string Level { get; set; }
-    }
-
-    /// <summary>
-    /// Both LegacyGains and Gains use the root name Gains; a serializer for either type will accept
-    /// the other's element.
-    /// </summary>
-    [XmlRoot(ElementName = "Gains")]
-    public class LegacyGains
-    {
-        [XmlElement(ElementName = "DBLevel")]
-        public List<DBLevel> DBLevel { get; set; }
-    }
-
-    [XmlRoot(ElementName = "Gains")]
-    public class Gains
-    {
-        [XmlElement(ElementName = "SoundInputLevel")]
-        public List<SoundInputLevel> SoundInputLevel { get; set; }
-    }
-
-    /// <summary>
-    /// Offsets reuses the LegacyGains shape, so rule offsets are per-level frequency pairs.
-    /// </summary>
-    [XmlRoot(ElementName = "FittingRule")]
-    public class FittingRule
-    {
-        [XmlElement(ElementName = "Offsets")]
-        public LegacyGains Offsets { get; set; }
-        [XmlAttribute(AttributeName = "ID")]
-        public int ID { get; set; }
-        [XmlAttribute(AttributeName = "BaseTypeId")]
-        public int BaseTypeId { get; set; }
-    }
-
-    /// <summary>
-    /// All older-format program settings: environment, rule, MPO, gains and Satisfy start gains.
-    /// </summary>
-    [XmlRoot(ElementName = "Program")]
-    public class LegacyProgram
-    {
-        [XmlElement(ElementName = "Environment")]
-        public Environment Environment { get; set; }
-        [XmlElement(ElementName = "FittingRule")]
-        public FittingRule FittingRule { get; set; }
-        [XmlElement(ElementName = "MPO")]
-        public LegacyMPO MPO { get; set; }
-        [XmlElement(ElementName = "Gains")]
-        public LegacyGains Gains { get; set; }
-        [XmlElement(ElementName = "SatisfyStartGains")]
-        public LegacyGains SatisfyStartGains { get; set; }
         /// <summary>
-        /// Location is the program slot number.
+        /// Programs is read as LegacyPrograms, so the Programs class in this namespace does not
+        /// describe the product's own XML.
         /// </summary>
-        [XmlAttribute(AttributeName = "Location")]
-        public int Location { get; set; }
-        [XmlAttribute(AttributeName = "AutoRelate")]
-        public bool AutoRelate { get; set; }
-        [XmlAttribute(AttributeName = "DisplayName")]
-        public string DisplayName { get; set; }
-    }
+        [XmlElement(ElementName = "Programs")]
+        public LegacyPrograms Programs { get; set; }
 
-    [XmlRoot(ElementName = "Programs")]
-    public class LegacyPrograms
-    {
-        [XmlElement(ElementName = "Program")]
-        public List<LegacyProgram> Programs { get; set; }
-    }
+        [XmlElement(ElementName = "AccessoryPrograms")]
+        public AccessoryPrograms AccessoryPrograms { get; set; }
 
-    /// <summary>
-    /// Same Program layout as LegacyPrograms, under the AccessoryPrograms root.
-    /// </summary>
-    [XmlRoot(ElementName = "AccessoryPrograms")]
-    public class AccessoryPrograms
-    {
-        [XmlElement(ElementName = "Program")]
-        public List<LegacyProgram> Programs { get; set; }
-    }
+        [XmlElement(ElementName = "HIFeatures")]
+        public LegacyHIFeatures HIFeatures { get; set; }
 
-    [XmlRoot(ElementName = "HIFeatures")]
-    public class LegacyHIFeatures
-    {
-        [XmlElement(ElementName = "Feature")]
-        public List<LegacyFeature> Features { get; set; }
+        [XmlElement(ElementName = "CalibrationData")]
+        public CalibrationData CalibrationData { get; set; }
+
+        [XmlElement(ElementName = "ADL")]
+        public LegacyADL ADL { get; set; }
+
+        /// <summary>
+        /// Bound as plain attributes named xsi and xsd, so they take part in (de)serialization like
+        /// any other attribute.
+        /// </summary>
+        [XmlAttribute(AttributeName = "xsi")]
+        public string Xsi { get; set; }
+
+        [XmlAttribute(AttributeName = "xsd")]
+        public string Xsd { get; set; }
+
+        [XmlAttribute(AttributeName = "EarSide")]
+        public string Side { get; set; }
+
+        [XmlAttribute(AttributeName = "MajorVersion")]
+        public int MajorVersion { get; set; }
+
+        [XmlAttribute(AttributeName = "MinorVersion")]
+        public int MinorVersion { get; set; }
+
+        [XmlAttribute(AttributeName = "Name")]
+        public string Name { get; set; }
+
+        [XmlAttribute(AttributeName = "Driver")]
+        public string Driver { get; set; }
+
+        /// <summary>
+        /// XmlSerializer writes and reads this as an xs:dateTime string; an attribute that is not
+        /// in that form makes deserialization fail.
+        /// </summary>
+        [XmlAttribute(AttributeName = "WarrantyEndDate")]
+        public DateTime WarrantyEndDate { get; set; }
+
+        [XmlAttribute(AttributeName = "BinauralCorrection")]
+        public string BinauralCorrection { get; set; }
+
+        [XmlAttribute(AttributeName = "NetworkAddress")]
+        public string NetworkAddress { get; set; }
+
+        [XmlAttribute(AttributeName = "OtherNetworkAddress")]
+        public string OtherNetworkAddress { get; set; }
+
+        [XmlAttribute(AttributeName = "ProgramInterface")]
+        public string ProgramInterface { get; set; }
+
+        [XmlAttribute(AttributeName = "RawDFSData")]
+        public string RawDFSData { get; set; }
+
+        /// <summary>
+        /// Value-type attributes that are missing from the XML deserialize as 0 or false, with no
+        /// error.
+        /// </summary>
+        [XmlAttribute(AttributeName = "MaximumPrograms")]
+        public int MaximumPrograms { get; set; }
+
+        [XmlAttribute(AttributeName = "PowerBands")]
+        public int PowerBands { get; set; }
+
+        [XmlAttribute(AttributeName = "VCEnabled")]
+        public bool VCEnabled { get; set; }
+
+        [XmlAttribute(AttributeName = "PBEnabled")]
+        public bool PBEnabled { get; set; }
+
+        [XmlAttribute(AttributeName = "SatisfyPerDay")]
+        public int SatisfyPerDay { get; set; }
+
+        [XmlAttribute(AttributeName = "SatisfyDurationPeriod")]
+        public int SatisfyDurationPeriod { get; set; }
+
+        [XmlAttribute(AttributeName = "ConnectionAuthenthicationToken")]
+        public string ConnectionAuthenthicationToken { get; set; }
+
+        [XmlIgnore]
+        public override DataType DataType
+        {
+            get
+            {
+                // A null Side maps to RightFitting; a value that does not match an EarSide name,
+                // case-sensitively, makes Enum.Parse throw rather than fall back to right.
+                return Side != null && (EarSide)Enum.Parse(typeof(EarSide), Side) == EarSide.Left ?
+                    DataType.LeftFitting :
+                    DataType.RightFitting;
+            }
+        }
     }
 }
