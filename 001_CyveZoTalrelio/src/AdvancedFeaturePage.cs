@@ -575,7 +575,7 @@ namespace CyveZo.Talrelio
             UndoRedo.Instance.UndoRedoInitiatedChange -= OnUndoRedoInitiatedChange;
             WinSession.Instance.ReconnectSelectionCompleted -= this.OnReconnectSelectionCompleted;
 
-            //Bug3345: Memory Leak.
+            //Memory Leak.
             if (ViewModel != null)
             {
                 // Setting ViewModel to null also raises PropertyChanged, so the list releases its

@@ -9,7 +9,7 @@ namespace CyveZo.Fuse2.FSNotify.Support;
 
 /// <summary>
 /// Opens a message's popups (remove, release notes, close-the-program warning) under the element
-/// clicked, each showing its view model in its plainest form and open while the view model is.
+/// clicked, each showing its view model and open while the view model is.
 /// </summary>
 public static class PopupHelpers
 {

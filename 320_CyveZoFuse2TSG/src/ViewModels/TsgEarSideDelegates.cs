@@ -2,7 +2,7 @@ using CyveZo.XPlatform.Common;
 
 namespace CyveZo.Fuse2.TSG.ViewModels
 {
-    // The events an ear side raises to the TSG view model (written from their callers).
+    // The events an ear side raises to the TSG view model.
     public delegate void TsgEarSideCanSyncEventDelegate(EarSide earSide);
     public delegate void TsgEarSideSyncEventDelegate(SyncEventArgs args);
     public delegate void TsgWarning70dbEventDelegate();
