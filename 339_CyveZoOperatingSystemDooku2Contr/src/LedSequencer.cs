@@ -11,7 +11,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
     public class LedSequencer : BlackboardComponent
     {
         private const string EnableName = "osLedSignalingEnable";
-        private const string EnableName2 = "osLedSignalingStatusEnabled";
+        private const string StatusEnabledName = "osLedSignalingStatusEnabled";
 
     
         #region Property Encoder / Decoder
@@ -39,13 +39,13 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
         [PropertyEncoder("Os.IsLedPlayerStatusEnabled")]
         public static FirmwareVariable IsLedPlayerStatusEnabledEncoder(bool isLedPlayerStatusEnabled)
         {
-            return new FirmwareVariable(EnableName2, (isLedPlayerStatusEnabled == true) ? (short)1 : (short)0);
+            return new FirmwareVariable(StatusEnabledName, (isLedPlayerStatusEnabled == true) ? (short)1 : (short)0);
         }
 
         [PropertyDecoder("Os.IsLedPlayerStatusEnabled")]
         public static bool? IsLedPlayerStatusEnabledDecoder(System.Collections.ObjectModel.ReadOnlyCollection<FirmwareVariable> vars)
         {
-            var setting = vars.FirstOrDefault(va => va.Name == EnableName2);
+            var setting = vars.FirstOrDefault(va => va.Name == StatusEnabledName);
 
             if (setting != null)
                 return ((short)setting.Value == 1);

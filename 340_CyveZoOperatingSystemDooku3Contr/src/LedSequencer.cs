@@ -10,7 +10,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
     {
         #region Fields
         private const string EnableName = "osLedSignalingEnable";
-        private const string EnableName2 = "osLedSignalingStatusEnabled";
+        private const string StatusEnabledName = "osLedSignalingStatusEnabled";
         #endregion
 
         [PropertyEncoder("Os.IsLedPlayerEnabled")]
@@ -36,13 +36,13 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
         [PropertyEncoder("Os.IsLedPlayerStatusEnabled")]
         public static FirmwareVariable IsLedPlayerStatusEnabledEncoder(bool isLedPlayerStatusEnabled)
         {
-            return new FirmwareVariable(EnableName2, (short)(isLedPlayerStatusEnabled ? 1 : 0));
+            return new FirmwareVariable(StatusEnabledName, (short)(isLedPlayerStatusEnabled ? 1 : 0));
         }
         [PropertyDecoder("Os.IsLedPlayerStatusEnabled")]
         public static bool? IsLedPlayerStatusEnabledDecoder(ReadOnlyCollection<FirmwareVariable> vars)
         {
             // Same rule as above: absent gives null, and only 1 counts as enabled.
-            FirmwareVariable v = vars.FirstOrDefault(va => va.Name == EnableName2);
+            FirmwareVariable v = vars.FirstOrDefault(va => va.Name == StatusEnabledName);
             if (v != null)
             {
                 return ((short)v.Value == 1);

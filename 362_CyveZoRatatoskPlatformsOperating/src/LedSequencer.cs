@@ -12,7 +12,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         /// Each property is stored as a short: 1 for true, 0 for false.
         /// </summary>
         private const string EnableName = "osLedSignalingEnable";
-        private const string EnableName2 = "osLedSignalingStatusEnabled";
+        private const string StatusEnabledName = "osLedSignalingStatusEnabled";
 
         [PropertyEncoder("Os.IsLedPlayerEnabled")]
         public static FirmwareVariable IsLedPlayerEnabledEncoder(bool isLedPlayerEnabled)
@@ -33,12 +33,12 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         public static FirmwareVariable IsLedPlayerStatusEnabledEncoder(bool isLedPlayerStatusEnabled)
         {
 
-            return new FirmwareVariable(EnableName2, (short)(isLedPlayerStatusEnabled ? 1 : 0));
+            return new FirmwareVariable(StatusEnabledName, (short)(isLedPlayerStatusEnabled ? 1 : 0));
         }
         [PropertyDecoder("Os.IsLedPlayerStatusEnabled")]
         public static bool? IsLedPlayerStatusEnabledDecoder(ReadOnlyCollection<FirmwareVariable> vars)
         {
-            var variable = vars.FirstOrDefault(va => va.Name == EnableName2);
+            var variable = vars.FirstOrDefault(va => va.Name == StatusEnabledName);
             if (variable != null)
                 return ((short)variable.Value) == 1;
             return null;
