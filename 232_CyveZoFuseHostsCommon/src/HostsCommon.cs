@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml;
 using System.Xml.Linq;
@@ -656,6 +657,7 @@ namespace CyveZo.Fuse.Hosts.Common
 
             object result = null;
             BinaryFormatter binaryFormatter = new BinaryFormatter();
+            binaryFormatter.Binder = new StoredStringBinder();
             MemoryStream memoryStream = new MemoryStream(zipped);
 
             using (GZipInputStream zipIn = new GZipInputStream(memoryStream)) {
@@ -665,6 +667,20 @@ namespace CyveZo.Fuse.Hosts.Common
 
             return result;
         } // GZipByteArrayToObject 
+
+        /// <summary>
+        /// Lets the stored host data, a string (see <see cref="GZIPObjectToByteArray"/>'s callers), read back
+        /// and refuses any other type in the stream.
+        /// </summary>
+        private sealed class StoredStringBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                if (typeName == typeof(string).FullName)
+                    return typeof(string);
+                throw new SerializationException("Stored host data holds a type other than a string: " + typeName);
+            }
+        }
 
         /// <summary>
         /// Deserializes <see cref="Audiogram" /> data into an <see cref="Audiogram" /> instance.

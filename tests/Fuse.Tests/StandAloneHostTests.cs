@@ -81,6 +81,16 @@ namespace Fuse.Tests
         }
 
         [Fact]
+        public void StoredHostDataReadsBackAsAStringAndNoOtherTypeIsMadeFromIt()
+        {
+            // The hosts store their objects' XML as a string (231's and 242's saves); stored bytes of another type are
+            // refused rather than made into an object of that type.
+            Assert.Equal("<Product ID=\"P1\" />", HostsCommon.GZipByteArrayToObject(HostsCommon.GZIPObjectToByteArray("<Product ID=\"P1\" />")));
+            byte[] stored = HostsCommon.GZIPObjectToByteArray(new System.Collections.Generic.List<string> { "<Product ID=\"P1\" />" });
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => HostsCommon.GZipByteArrayToObject(stored));
+        }
+
+        [Fact]
         public void AnExportedPatientIsImportedAsANewPatientWithItsAudiogramAndFitting()
         {
             // 253's stand-alone control (a WPF type, followed through the code) exports the patients chosen into 244's
