@@ -144,13 +144,13 @@ namespace CyveZo.Nibelung.Communication.Base.SMP
         [ExcludeFromCodeCoverage]
         public override string ToString()
         {
-            // The passcode and IRK bytes are written in plain form to this text.
+            // The passcode and IRK are secrets, so only whether they are set is written to this text.
             return ApiLoggingHelpers.DumpParms(
                 "PerformBondingParms",
                 "LocalAddress", LocalAddress,
                 "FakeAddress", FakeAddress,
-                "Passcode", Passcode ?? "<none>",
-                "Irk", Irk == null ? "<n/a>" : LoggingHelpers.BufferToString(Irk),
+                "Passcode", Passcode == null ? "<none>" : "[..]",
+                "Irk", Irk == null ? "<n/a>" : "[..]",
                 "UseDebugMode", UseDebugMode,
                 "MinKeySize", MinKeySize,
                 "MaxKeySize", MaxKeySize,
