@@ -73,5 +73,26 @@ namespace Nibelung.Tests
             Assert.Equal(nameof(IL2CapSignallingLink.SendConnectionParameterUpdateResponse), call.Name);
             Assert.Equal(false, call.Args[2]);
         }
+
+        [Fact]
+        public void ADisconnectionRequestAnsweredAtOnceGetsItsResponse()
+        {
+            Recorder.Calls.Clear();
+            var queue = new L2CapSignallingResponseQueue();
+            DisconnectionRequestHandler handler = null;
+            var link = Recorder.Of<IL2CapSignallingLink>(name =>
+            {
+                if (name == nameof(IL2CapSignallingLink.SendDisconnectRequest))
+                {
+                    byte identifier;
+                    lock (Recorder.Calls) identifier = (byte)Recorder.Calls[Recorder.Calls.Count - 1].Args[1];
+                    handler.HandleOpcode(L2CapSignallingOpcode.DisconnectionResponse, new ConnectionHandle(0x40), identifier, 4, new byte[] { 0, 0, 0, 0, 0x42, 0, 0x41, 0 });
+                }
+                return null;
+            });
+            handler = new DisconnectionRequestHandler(Recorder.Of<IL2CapLayer>(_ => null), link, queue);
+
+            Assert.True(handler.SendDisconnectionRequest(new ConnectionHandle(0x40), 0x41, 0x42, TimeSpan.FromSeconds(1)));
+        }
     }
 }

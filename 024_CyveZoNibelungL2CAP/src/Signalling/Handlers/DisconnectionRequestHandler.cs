@@ -93,12 +93,12 @@ namespace CyveZo.Nibelung.L2CAP.Signalling.Handlers
             // never use 0.
             var identifier = HandlerHelpers.GetNextIdentifier(_sendDisconnectIdentifierLock, ref _sendDisconnectIdentifier);
 
-            // The request is sent before the waiter is registered. A reply that arrives in that
-            // gap finds no listener and is dropped, so the caller then times out.
-            _l2CapSignallingLink.SendDisconnectRequest(connectionHandle, identifier, sourceCid, destinationCid);
-
+            // The waiter is registered before the request is sent, so even an immediate reply
+            // finds its listener.
             using (var signal = _signallingResponseQueue.GetWaiterForCommand<L2CapSignallingDisconnectResponse>(connectionHandle, identifier, L2CapSignallingOpcode.DisconnectionResponse))
             {
+                _l2CapSignallingLink.SendDisconnectRequest(connectionHandle, identifier, sourceCid, destinationCid);
+
                 var response = signal.WaitForResponse(timeout);
                 
                 // Null means the wait ended without a response: after the timeout given, or after
