@@ -94,5 +94,28 @@ namespace Nibelung.Tests
 
             Assert.True(handler.SendDisconnectionRequest(new ConnectionHandle(0x40), 0x41, 0x42, TimeSpan.FromSeconds(1)));
         }
+
+        [Fact]
+        public void AConnectionRequestAnsweredAtOnceGetsItsResponse()
+        {
+            Recorder.Calls.Clear();
+            var queue = new L2CapSignallingResponseQueue();
+            LeCreditBasedConnectionHandler handler = null;
+            var link = Recorder.Of<IL2CapSignallingLink>(name =>
+            {
+                if (name == nameof(IL2CapSignallingLink.SendLeCreditBasedConnectionRequest))
+                {
+                    byte identifier;
+                    lock (Recorder.Calls) identifier = Convert.ToByte(Recorder.Calls[Recorder.Calls.Count - 1].Args[1]);
+                    handler.HandleOpcode(L2CapSignallingOpcode.LeCreditBasedConnectionResponse, new ConnectionHandle(0x40), identifier, 10, new byte[] { 0, 0, 0, 0, 0x42, 0, 23, 0, 23, 0, 1, 0, 0, 0 });
+                }
+                return null;
+            });
+            handler = new LeCreditBasedConnectionHandler(link, queue, Recorder.Of<IDynamicChannelDispatcher>(_ => null));
+
+            var response = handler.SendLeCreditBasedConnectionRequest(new ConnectionHandle(0x40), 0x80, 0x41, 23, 23, 1, TimeSpan.FromSeconds(1));
+
+            Assert.Equal(0x42, response.DestinationCid);
+        }
     }
 }

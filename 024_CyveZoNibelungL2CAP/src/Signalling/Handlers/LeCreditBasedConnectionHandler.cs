@@ -136,13 +136,13 @@ namespace CyveZo.Nibelung.L2CAP.Signalling.Handlers
                     connectionHandle.Value, identifier, lePsm, sourceCid, maxSduSize, maxPduSize, initialCredits, connectTimeout);
             }
 
-            // The request goes out before the waiter is registered, so a very fast response could
-            // arrive before anyone is listening for it.
-            _l2CapSignallingLink.SendLeCreditBasedConnectionRequest(connectionHandle, identifier, lePsm, sourceCid, maxSduSize, maxPduSize, initialCredits);
-
             // wait for a response to this command - hold the instance in a using statement for appropriate disposal
             using (L2CapSignallingWaiter<LeCreditBasedConnectionResponse> waiter = _signallingResponseQueue.GetWaiterForCommand<LeCreditBasedConnectionResponse>(connectionHandle, identifier, L2CapSignallingOpcode.LeCreditBasedConnectionResponse))
             {
+                // The waiter is registered before the request goes out, so even a very fast
+                // response finds its listener.
+                _l2CapSignallingLink.SendLeCreditBasedConnectionRequest(connectionHandle, identifier, lePsm, sourceCid, maxSduSize, maxPduSize, initialCredits);
+
                 // A null result means the timeout ran out; a rejection or failure still comes back
                 // as a response object and is not thrown.
                 LeCreditBasedConnectionResponse result = waiter.WaitForResponse(connectTimeout);
