@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Threading;
 using CyveZo.Nibelung.Communication.Base;
 using CyveZo.Nibelung.Communication.Base.L2CAP;
+using CyveZo.Nibelung.Communication.Base.L2CAP.Response;
 using CyveZo.Nibelung.Core.Domain;
 using CyveZo.Nibelung.HCI;
 using CyveZo.Nibelung.L2CAP.Signalling;
@@ -116,6 +117,19 @@ namespace Nibelung.Tests
             var response = handler.SendLeCreditBasedConnectionRequest(new ConnectionHandle(0x40), 0x80, 0x41, 23, 23, 1, TimeSpan.FromSeconds(1));
 
             Assert.Equal(0x42, response.DestinationCid);
+        }
+
+        [Fact]
+        public void AReplyArrivingAfterTheDisconnectionRequestTimedOutFindsNoListener()
+        {
+            Recorder.Calls.Clear();
+            var queue = new L2CapSignallingResponseQueue();
+            var handler = new DisconnectionRequestHandler(Recorder.Of<IL2CapLayer>(_ => null), Recorder.Of<IL2CapSignallingLink>(_ => null), queue);
+
+            Assert.Throws<L2CapWaitTimeoutException>(() => handler.SendDisconnectionRequest(new ConnectionHandle(0x40), 0x41, 0x42, TimeSpan.FromMilliseconds(50)));
+
+            var identifier = Convert.ToByte(Assert.Single(Recorder.Calls, call => call.Name == nameof(IL2CapSignallingLink.SendDisconnectRequest)).Args[1]);
+            Assert.False(queue.FindSignalCommand(new ConnectionHandle(0x40), identifier, L2CapSignallingOpcode.DisconnectionResponse, new L2CapSignallingDisconnectResponse(identifier, 0x41, 0x42)));
         }
     }
 }

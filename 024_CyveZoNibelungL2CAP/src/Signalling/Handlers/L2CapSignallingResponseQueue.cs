@@ -8,7 +8,7 @@ namespace CyveZo.Nibelung.L2CAP.Signalling.Handlers
 {
     /// <summary>
     /// Pairs outgoing signalling requests with their replies, keyed by connection, identifier and
-    /// opcode. Each waiter is removed as soon as it is signalled.
+    /// opcode. Each waiter is removed as soon as it is signalled or disposed.
     /// </summary>
     internal sealed class L2CapSignallingResponseQueue : IL2CapSignallingResponseQueue
     {
@@ -26,6 +26,7 @@ namespace CyveZo.Nibelung.L2CAP.Signalling.Handlers
             var key = EncodeKey(connectionHandle, identifier, opcode);
 
             var waiter = new L2CapSignallingWaiter<T>();
+            waiter.Removed = () => RemoveWaiter(key, waiter);
 
             // Lock and Add our listener to the queue.
             lock (_waiterLock)
@@ -57,6 +58,19 @@ namespace CyveZo.Nibelung.L2CAP.Signalling.Handlers
             waiter.Signal(response);
 
             return true;
+        }
+
+        /// <summary>
+        /// Takes out the entry under the key only while it still holds this waiter, so a newer
+        /// waiter registered under the same key stays.
+        /// </summary>
+        private void RemoveWaiter(int key, L2CapSignallingWaiterBase waiter)
+        {
+            lock (_waiterLock)
+            {
+                if (_waiterList.TryGetValue(key, out var current) && current == waiter)
+                    _waiterList.Remove(key);
+            }
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -10,6 +10,10 @@ namespace CyveZo.Nibelung.L2CAP.Signalling.Handlers
     {
         private ManualResetEvent _receiveEvent;
         /// <summary>
+        /// Set by the queue that holds the waiter; disposal runs it to take the waiter's entry out.
+        /// </summary>
+        internal Action Removed;
+        /// <summary>
         /// This default applies when a caller passes no wait time.
         /// </summary>
         private static readonly TimeSpan MaxWaitForResponseTime = TimeSpan.FromSeconds(10);
@@ -59,6 +63,7 @@ namespace CyveZo.Nibelung.L2CAP.Signalling.Handlers
             if (disposing)
             {
                 Release();
+                Removed?.Invoke();
             }
         }
 
