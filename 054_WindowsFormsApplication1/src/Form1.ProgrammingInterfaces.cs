@@ -867,8 +867,8 @@ namespace WindowsFormsApplication1
                             Event_viewer Event_viewer1 = new Event_viewer();
                             Event_viewer1.Date = logEntry.TimeWritten.ToString();
                             Event_viewer1.ID = logEntry.InstanceId.ToString();
-                            Event_viewer1.Source = logEntry.Source.ToString();
-                            Event_viewer1.Message = logEntry.Message.ToString();
+                            Event_viewer1.Source = System.Net.WebUtility.HtmlEncode(logEntry.Source.ToString());
+                            Event_viewer1.Message = System.Net.WebUtility.HtmlEncode(logEntry.Message.ToString());
 
                             event_list.Add(Event_viewer1);
 

@@ -35,7 +35,7 @@ namespace WindowsFormsApplication1
         }
         /// <summary>
         /// Same table pattern as the process table. Returns an empty string when the event list is
-        /// empty, and message text is inserted as is.
+        /// empty. Source and message were HTML-encoded when the log was read.
         /// </summary>
         private string writehtmleventviewer()
         {

@@ -64,5 +64,68 @@ namespace Inventory.Tests
             // This machine has no fitting products: the software list says so.
             Assert.Matches("Add or Remove Programs</td></tr>\\s*<tr[^>]*><td><table[^>]*><td[^>]*></td><td><b></b> Not Installed", report);
         }
+
+        // Runs the tool as the README starts it, with a fresh home whose Desktop receives the
+        // report; prepare lays out the home (Mono's event log and registry are read from folders
+        // the environment names) before the start. Returns the complete report.
+        static string RunTool(Action<string> prepare, params (string Name, string Value)[] environment)
+        {
+            string home = Path.Combine(Path.GetTempPath(), "inventory-" + Guid.NewGuid().ToString("N"));
+            string desktop = Path.Combine(home, "Desktop");
+            Directory.CreateDirectory(desktop);
+            prepare(home);
+            string exe = Path.Combine(RepoRoot(), "054_WindowsFormsApplication1", "bin", "Debug", "net48", "WindowsFormsApplication1.exe");
+
+            ProcessStartInfo psi = new ProcessStartInfo("xvfb-run", "-a mono \"" + exe + "\"");
+            psi.WorkingDirectory = home;
+            psi.UseShellExecute = false;
+            psi.Environment["HOME"] = home;
+            psi.Environment["MONO_IOMAP"] = "all";
+            foreach (var variable in environment)
+            {
+                psi.Environment[variable.Name] = variable.Value.Replace("~", home);
+            }
+            string report = "";
+            using (Process tool = Process.Start(psi))
+            {
+                try
+                {
+                    for (int i = 0; i < 240 && !report.Contains("</body>"); i++)
+                    {
+                        Thread.Sleep(500);
+                        string file = Directory.GetFiles(desktop, "*Inventory.hta").FirstOrDefault();
+                        if (file != null)
+                        {
+                            report = File.ReadAllText(file);
+                        }
+                    }
+                }
+                finally
+                {
+                    tool.Kill(true);
+                    Directory.Delete(home, true);
+                }
+            }
+            Assert.Contains("</body>", report);
+            return report;
+        }
+
+        // Writes an error entry into the Application log of Mono's file event log under home.
+        static void WriteApplicationError(string home, int number, string source, string message)
+        {
+            string log = Path.Combine(home, "eventlog", "Application");
+            Directory.CreateDirectory(log);
+            File.WriteAllText(Path.Combine(log, number + ".log"),
+                "InstanceID: 1000\nEntryType: 1\nSource: " + source + "\nCategory: 0\nTimeGenerated: 20240102030405000\nReplacementStrings: 1\n" + message + "\0");
+        }
+
+        [Fact]
+        public void AnEventLogMessageIsShownAsItsTextInTheEventViewerTable()
+        {
+            string report = RunTool(home => WriteApplicationError(home, 1, "Disk Monitor", "Free space < 10 % on drives C & D"),
+                ("MONO_EVENTLOG_TYPE", "local:~/eventlog"));
+
+            Assert.Contains("<td>Disk Monitor</td><td>Free space &lt; 10 % on drives C &amp; D</td></tr>", report);
+        }
     }
 }
