@@ -1408,7 +1408,7 @@ namespace WindowsFormsApplication1
                         totalwarnings = totalwarnings + 1;
                     }
 
-                    add_error_event(18, Bellera1totalevents, eventcheck, eventmsg, suggestion, tab, tablename, subtablename);
+                    add_error_event(21, Bellera1totalevents, eventcheck, eventmsg, suggestion, tab, tablename, subtablename);
 
                     Bellera1totalevents = Bellera1totalevents + 1;
                     totalevents = totalevents + 1;
@@ -1530,8 +1530,6 @@ namespace WindowsFormsApplication1
                         totalwarnings = totalwarnings + 1;
                     }
 
-                    // This uses row 18, the same row passed for BELLERA1, with its own event
-                    // counter as the second index.
                     add_error_event(18, NOAHLINK_WIRELESStotalevents, eventcheck, eventmsg, suggestion, tab, tablename, subtablename);
 
                     NOAHLINK_WIRELESStotalevents = NOAHLINK_WIRELESStotalevents + 1;

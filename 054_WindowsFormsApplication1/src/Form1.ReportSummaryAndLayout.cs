@@ -178,7 +178,8 @@ namespace WindowsFormsApplication1
         /// Emits one summary window per product, or for the operating system, only when that source
         /// counted at least one issue. The first argument to writeSummaryReportTable is the row
         /// index into eventsinfo, so it must match the index the counting code used for that
-        /// source. The indices are not in display order (Smart Fit uses 19, Solus Max uses 20).
+        /// source. The indices are not in display order (Smart Fit uses 19, Solus Max uses 20,
+        /// Bellera 1 uses 21).
         /// </summary>
         private string writesummaryreportwindows()
         {
@@ -281,10 +282,8 @@ namespace WindowsFormsApplication1
                 if (Bellera1totalevents > 0)
                 {
                     output += open1000_row();
-                    // Bellera 1 passes source index 18, the same value Noahlink Wireless passes
-                    // further down.
                     output += writewindowtitle("Danavox Bellera 1", "", summary_wind_title(Bellera1totalerrors, Bellera1totalwarnings), "BELLERA1REPORT", "",
-                        writeSummaryReportTable(18, Bellera1totalerrors, Bellera1totalwarnings));
+                        writeSummaryReportTable(21, Bellera1totalerrors, Bellera1totalwarnings));
                     output += close_row();
                 }
                 if (OStotalevents > 0)
@@ -325,7 +324,6 @@ namespace WindowsFormsApplication1
                 if (NOAHLINK_WIRELESStotalevents > 0)
                 {
                     output += open1000_row();
-                    // Uses source index 18, the same value passed for Bellera 1 above.
                     output += writewindowtitle("Noahlink Wireless", "", summary_wind_title(NOAHLINK_WIRELESStotalerrors, NOAHLINK_WIRELESStotalwarnings), "NOAHLINK_WIRELESSREPORT", "",
                         writeSummaryReportTable(18, NOAHLINK_WIRELESStotalerrors, NOAHLINK_WIRELESStotalwarnings));
                     output += close_row();
