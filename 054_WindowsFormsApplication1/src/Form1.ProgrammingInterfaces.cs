@@ -494,17 +494,17 @@ namespace WindowsFormsApplication1
                                 TERes = TERes + lb_item.ToString() + "<br>";
                             }
 
-                            Speedlink_Test_Result_Title = "Speedlink Test Program Result";
-                            Speedlink_Test_Result = TERes;
+                            NOAHLink_Test_Result_Title = "NOAHlink Test Program Result";
+                            NOAHLink_Test_Result = TERes;
 
                             done = true;
                         }
                         catch
                         {
-                            Speedlink_Test_Result_Title = addredcolor("Can't connect to test program.");
-                            Speedlink_Test_Result = "";
+                            NOAHLink_Test_Result_Title = addredcolor("Can't connect to test program.");
+                            NOAHLink_Test_Result = "";
 
-                            error("E", "SPEEDLINK", "Can't connect to test program.", "Please check your user account permission or reinstall Speedlink drivers. If you are not sure how to do it, please ask your IT support for guidance.", "1", "SPEEDLINK_SETTINGS", "");
+                            error("E", "NOAHLINK", "Can't connect to test program.", "Please check your user account permission or reinstall NOAHlink drivers. If you are not sure how to do it, please ask your IT support for guidance.", "1", "NOAHLINK_SETTINGS", "");
                         }
 
                         Thread.Sleep(100);
@@ -513,10 +513,10 @@ namespace WindowsFormsApplication1
 
                     if (done == false)
                     {
-                        Speedlink_Test_Result_Title = addredcolor("Can't connect to test program.");
-                        Speedlink_Test_Result = "";
+                        NOAHLink_Test_Result_Title = addredcolor("Can't connect to test program.");
+                        NOAHLink_Test_Result = "";
 
-                        error("E", "SPEEDLINK", "Can't connect to test program.", "Please check your user account permission or reinstall Speedlink drivers. If you are not sure how to do it, please ask your IT support for guidance.", "1", "SPEEDLINK_SETTINGS", "");
+                        error("E", "NOAHLINK", "Can't connect to test program.", "Please check your user account permission or reinstall NOAHlink drivers. If you are not sure how to do it, please ask your IT support for guidance.", "1", "NOAHLINK_SETTINGS", "");
                     }
                 }
                 catch { }
@@ -530,10 +530,10 @@ namespace WindowsFormsApplication1
             }
             else
             {
-                Speedlink_Test_Result_Title = addredcolor("Can't run test. " + TestPath + " doesn't exist");
-                Speedlink_Test_Result = "";
+                NOAHLink_Test_Result_Title = addredcolor("Can't run test. " + TestPath + " doesn't exist");
+                NOAHLink_Test_Result = "";
 
-                error("E", "SPEEDLINK", "Can't run Speedlink test.", "Please check your user account permission or reinstall Speedlink drivers. If you are not sure how to do it, please ask your IT support for guidance.", "1", "SPEEDLINK_SETTINGS", "");
+                error("E", "NOAHLINK", "Can't run NOAHlink test.", "Please check your user account permission or reinstall NOAHlink drivers. If you are not sure how to do it, please ask your IT support for guidance.", "1", "NOAHLINK_SETTINGS", "");
             }
 
         }

@@ -843,9 +843,8 @@ namespace WindowsFormsApplication1
         // Noahlink window
         private string writeNoahlinktable()
         {
-            // Noahlink gets no window id and no body, so only its title line is rendered.
             string ctrl = writewindowtitle("Noahlink", "Installed driver :",
-                           NOAHLink_Window_Title, "", "", "");
+                           NOAHLink_Window_Title, "NOAHLINK_SETTINGS", "", empty(NOAHLink_Window_Title) ? "" : writesmalltitle(NOAHLink_Test_Result_Title, NOAHLink_Test_Result));
 
             return ctrl;
         }

@@ -342,6 +342,8 @@ namespace WindowsFormsApplication1
         string NOAHLink_Window_Title = "";
         string NOAHLink_Driver_Version = "";
         string NOAHLink_Installation_Path = "";
+        string NOAHLink_Test_Result_Title = "";
+        string NOAHLink_Test_Result = "";
         List<Anti_Virus> antivir = new List<Anti_Virus>(); 
         List<Anti_Malware> antimal = new List<Anti_Malware>();
         List<Event_viewer> event_list = new List<Event_viewer>();

@@ -127,5 +127,14 @@ namespace Inventory.Tests
 
             Assert.Contains("<td>Disk Monitor</td><td>Free space &lt; 10 % on drives C &amp; D</td></tr>", report);
         }
+
+        [Fact]
+        public void TheSpeedlinkSummaryCountsOnlyTheSpeedlinkTestsOwnError()
+        {
+            string report = RunTool(home => { });
+
+            // Neither Speedlink nor NOAHlink is installed here: only the Speedlink test's own error is Speedlink's.
+            Assert.Matches("window_top_1>Speedlink</td></tr>\\s*<tr class=window_bottom_1><td><table class=window_bottom_1><td class=button_cell></td><td><b></b> 1 Error\\(s\\)<", report);
+        }
     }
 }
