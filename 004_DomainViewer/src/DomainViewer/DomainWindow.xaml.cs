@@ -123,10 +123,9 @@ namespace DomainViewer
 
             var available = await Host.IsHostAvailable();
 
-            // Session.Patient is dereferenced here before the null check below, so the null branch
-            // only helps if PatientType is reachable; the patient node is shown only for a real
-            // patient with the host available.
-            if (available && Session.Patient.PatientType is not (CyveZo.XPlatform.Common.PatientType.Undefined or CyveZo.XPlatform.Common.PatientType.TrialKit))
+            // The patient node is shown with the host available unless the patient is undefined or a
+            // trial kit; with no patient loaded it is shown without children.
+            if (available && Session.Patient?.PatientType is not (CyveZo.XPlatform.Common.PatientType.Undefined or CyveZo.XPlatform.Common.PatientType.TrialKit))
             {
                 // The patient node has no tag, so selecting it shows an empty grid and ExpandNode
                 // gets a null tag and swallows the resulting exception.
