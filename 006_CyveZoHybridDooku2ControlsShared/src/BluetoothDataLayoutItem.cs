@@ -57,8 +57,8 @@ namespace CyveZo.Hybrid.Dooku2.Controls.Shared
         /// </summary>
         private const int SizeOfBtDataInBytes = 38;
         /// <summary>
-        /// 38 data bytes plus the default 4-byte offset; an offset above 4 makes the data run past
-        /// this size.
+        /// 38 data bytes plus the default 4-byte offset; with an offset above 4 the data's end is
+        /// cut off at this size.
         /// </summary>
         private const int LayoutItemSizeInBytes = 42;
 
@@ -222,7 +222,10 @@ namespace CyveZo.Hybrid.Dooku2.Controls.Shared
                 byte[] padding = Enumerable.Repeat((byte)0, _layoutItemDataOffsetInBytes).ToArray();
                 this.SetRange(0, padding);
                 // With the default offset of 4, data takes item bytes 4 to 41 and bytes 0 to 3
-                // stay zero.
+                // stay zero; the item keeps its fixed size, so data past its end is cut off.
+                int room = this.RawContent.Count - _layoutItemDataOffsetInBytes;
+                if (btData.Length > room)
+                    btData = btData.GetRange(0, room);
                 this.SetRange(_layoutItemDataOffsetInBytes, btData);
             }
         }
@@ -269,7 +272,7 @@ namespace CyveZo.Hybrid.Dooku2.Controls.Shared
 
             // Copies from RawData at the current offset, so the offset must be set before the read
             // for the bytes to line up.
-            Buffer.BlockCopy(this.RawData, _layoutItemDataOffsetInBytes, _btData, 0, _btData.Length);
+            Buffer.BlockCopy(this.RawData, _layoutItemDataOffsetInBytes, _btData, 0, Math.Min(_btData.Length, this.RawData.Length - _layoutItemDataOffsetInBytes));
             // Assigning through the setters writes each field back, keeping the buffer and the
             // layout in step.
             this.BTDataIR = _btData.GetRange(0, 16);
