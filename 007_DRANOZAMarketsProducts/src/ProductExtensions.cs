@@ -9,9 +9,9 @@ namespace DRANOZA.Markets.Products
 {
     public static class ProductExtensions
     {
-        private static List<HardwarePlatform> _Cros_MatchingHardwarePlatforms_Palladium;
-        private static List<HardwarePlatform> _Cros_MatchingHardwarePlatforms_Gallium;
-        private static List<List<HardwarePlatform>> _Cros_MatchingHardwarePlatforms;
+        private static List<HardwarePlatform> _Cros_MatchingHardwarePlatforms_Palladium = new List<HardwarePlatform>() { HardwarePlatform.Palladium_S, HardwarePlatform.Palladium_TX };
+        private static List<HardwarePlatform> _Cros_MatchingHardwarePlatforms_Gallium = new List<HardwarePlatform>() { HardwarePlatform.Gallium, HardwarePlatform.Gallium_TX };
+        private static List<List<HardwarePlatform>> _Cros_MatchingHardwarePlatforms = new List<List<HardwarePlatform>>() { _Cros_MatchingHardwarePlatforms_Palladium, _Cros_MatchingHardwarePlatforms_Gallium };
 
         public static Boolean IsLegacy(this Product product) =>
             product.Properties.Any(x => x.PropertyName == nameof(PropertyTypes.Legacy));
@@ -471,9 +471,8 @@ namespace DRANOZA.Markets.Products
                 {
                     hasCrosHwPlatformMismatch = true;
 
-                    // _Cros_MatchingHardwarePlatforms is not assigned in this class. It must be
-                    // filled before a CROS pair with different platforms reaches this loop, or the
-                    // foreach throws.
+                    // Different platforms match only when both appear in the same group, as
+                    // Palladium_S with Palladium_TX.
                     foreach (var matchingPlatforms in _Cros_MatchingHardwarePlatforms)
                     {
                         if (matchingPlatforms.Contains(productHardwarePlatformIdentifier1.HWPlatform) && matchingPlatforms.Contains(productHardwarePlatformIdentifier2.HWPlatform))

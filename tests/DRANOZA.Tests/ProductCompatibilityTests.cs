@@ -33,6 +33,20 @@ namespace DRANOZA.Tests
             Assert.Equal(BinauralCompatibility.IncompatibleMFI, wireless.GetBinauralCompatibilityWith(NewProduct("Wireless")));
             Assert.Equal(BinauralCompatibility.IncompatibleDedicatedBimodal, wireless.GetBinauralCompatibilityWith(NewProduct("DedicatedBimodal")));
         }
+
+        [Fact]
+        public void ACrosPairOnDifferentHardwarePlatformsIsIncompatible()
+        {
+            var receiver = NewProduct("CrosBiCros");
+            receiver.ProductId = new BleIdentifier { HWPlatform = HardwarePlatform.Dooku }.ToDeviceName();
+            var transmitter = NewProduct("CrosBiCros", "CrosTransmitter");
+            transmitter.ProductId = new BleIdentifier { HWPlatform = HardwarePlatform.Trumpet }.ToDeviceName();
+            var sameTransmitter = NewProduct("CrosBiCros", "CrosTransmitter");
+            sameTransmitter.ProductId = receiver.ProductId;
+
+            Assert.Equal(BinauralCompatibility.IncompatibleFamilyGroup, receiver.GetBinauralCompatibilityWith(transmitter));
+            Assert.Equal(BinauralCompatibility.Compatible, receiver.GetBinauralCompatibilityWith(sameTransmitter));
+        }
     
 
         [Fact]
