@@ -94,7 +94,7 @@ namespace CyveZo.Fuse2.Counseling.Views
             // the readout.
             TimeSpan totalDuration = EducationVideoElement.NaturalDuration.HasTimeSpan ? EducationVideoElement.NaturalDuration.TimeSpan : TimeSpan.Zero;
             ViewModel.TotalElapsedTime = $"{_ElapsedTime.TimeOfDay.Minutes:D2}:{_ElapsedTime.TimeOfDay.Seconds:D2}/{totalDuration.Minutes:D2}:{totalDuration.Seconds:D2}";
-            ViewModel.ProgressBarPosition += EducationVideoElement.DownloadProgress;
+            ViewModel.ProgressBarPosition = totalDuration > TimeSpan.Zero ? EducationVideoElement.Position.TotalMilliseconds * 100 / totalDuration.TotalMilliseconds : 0;
         }
 
         private void PlayPauseButton_Click(object sender, RoutedEventArgs e)
