@@ -124,6 +124,26 @@ namespace DRANOZA.Tests
         }
 
         [Fact]
+        public void TheAccessoryUpdateWithoutASelectedAccessoryEndsFailedAndClearsTheCriticalFlag()
+        {
+            using var context = Context();
+            AccessoryUpdateManagerTests.Register(context.Services, new ConfigurationBuilder().Build());
+            var critical = new List<bool>();
+            context.Services.AddSingleton(Answering<ICriticalOperationsHandler>.With((method, args) =>
+            {
+                critical.Add((bool)args[0]);
+                return null;
+            }));
+            var updater = new UpdaterContext();
+
+            var update = context.Render<AccessoryUpdate>(p => p.AddCascadingValue(updater));
+
+            update.WaitForAssertion(() => Assert.Contains("11338", update.Markup));
+            Assert.Equal(UpdateState.CommandFailed, updater.UpdateState);
+            Assert.Equal(new[] { true, false }, critical);
+        }
+
+        [Fact]
         public async Task ThePatientSearchFindsOneOfTwoPatientsAndOpensIt()
         {
             var folder = Directory.CreateTempSubdirectory("dranoza").FullName;

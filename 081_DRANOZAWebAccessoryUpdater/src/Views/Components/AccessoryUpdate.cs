@@ -68,8 +68,8 @@ namespace DRANOZA.Web.AccessoryUpdater.Views.Components
         {
             AccessoryUpdateStatus result = AccessoryUpdateStatus.Success;
 
-            // Without a selected device no update runs, and the critical flag raised in
-            // OnInitialized is not cleared on this path.
+            // Without a selected device no update runs: the update is reported failed and the
+            // critical flag raised in OnInitialized is cleared.
             if (UpdateContext?.SelectedAccessoryEntity?.AccessoryDevice is not null)
             {
                 // The update runs only once, after the first render, so the progress view is
@@ -101,6 +101,12 @@ namespace DRANOZA.Web.AccessoryUpdater.Views.Components
             else
             {
                 Logger.LogWarning("UpdateContext, SelectedAccessoryEntity, or AccessoryDevice is null. Update operation skipped.");
+                if (firstRender)
+                {
+                    UpdateContext!.SetUpdateState(UpdateState.CommandFailed);
+                    CriticalOperationsHandler.InvokeCriticalOperationStatusEvent(false);
+                    StateHasChanged();
+                }
             }
         }
 
