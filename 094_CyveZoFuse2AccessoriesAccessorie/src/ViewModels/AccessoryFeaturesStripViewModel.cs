@@ -34,6 +34,16 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
 			FuseAccessoryType.BTB
 		};
 		/// <summary>
+		/// Accessory types grouped under the multi, mini and micro microphones tab.
+		/// </summary>
+		private static readonly List<FuseAccessoryType> _MicrophoneTypeAccessories = new List<FuseAccessoryType>
+		{
+			FuseAccessoryType.SpouseMicrophone,
+			FuseAccessoryType.SpouseMicrophone2,
+			FuseAccessoryType.SpouseMicrophone2Pro,
+			FuseAccessoryType.SpouseMicrophone2Micro
+		};
+		/// <summary>
 		/// This lock is static, so every instance of this view model synchronizes its collection on
 		/// the same object.
 		/// </summary>
@@ -255,7 +265,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
                         AccessoryFeaturesDisplayItems.Add(navigationItem);
                         LogNavigationItem(navigationItem);
                     }
-					IEnumerable<FuseAccessory> multiMiniMiceAccs = _SessionHandler.Accessories.Where(a => AccessoryTypes.LegacyStreamerTypes.Contains(a.Type) && (a.IsValid || IsCrosSessionWithSASOtherSide()));
+					IEnumerable<FuseAccessory> multiMiniMiceAccs = _SessionHandler.Accessories.Where(a => _MicrophoneTypeAccessories.Contains(a.Type) && (a.IsValid || IsCrosSessionWithSASOtherSide()));
 
                     if (multiMiniMiceAccs?.Any() == true)
 					{
