@@ -477,6 +477,19 @@ namespace DRANOZA.Tests
         }
 
         [Fact]
+        public void TheFeaturesPanelLeavesItsPlaceholderWhenTheCatalogListsNoFeatureGroups()
+        {
+            using var context = Context();
+            context.Services.AddSingleton(Answering<IProductCatalog>.With((method, args) => method.Name == nameof(IProductCatalog.GetMarketingFeatureGroups)
+                ? new Dictionary<string, List<string>>()
+                : null));
+
+            var features = context.Render<DRANOZA.Fitting.LaunchPad.Views.Components.Features>(p => p.AddCascadingValue(new DRANOZA.Fitting.LaunchPad.Models.InstrumentsContext()));
+
+            Assert.Empty(features.FindAll(".placeholder"));
+        }
+
+        [Fact]
         public async Task TheWebPagesExamplesToolsPageAnswersWithItsTestDeviceTile()
         {
             // The example (examples/WebPages) as it starts (in production, unvalidated, as its run), on a

@@ -23,18 +23,20 @@ namespace DRANOZA.Fitting.LaunchPad.Views.Components
 
         private bool _IsLoading = true;
 
-        protected override Task OnInitializedAsync()
+        protected override async Task OnInitializedAsync()
         {
             Context.ProductSelectionChanged += RefreshFeatures;
             Context.ReceiverSelectionChanged += RefreshFeatures;
 
-            return PopulateFeaturesAsync();
+            await PopulateFeaturesAsync();
+            _IsLoading = false;
         }
 
         protected override void OnAfterRender(bool firstRender)
         {
-            // The flag is cleared here only once the list holds at least one group, and the extra
-            // render then swaps the placeholder for the table.
+            // The initial load clears the flag when it ends, also with an empty list; here it is
+            // cleared once the list holds at least one group, and the extra render then swaps the
+            // placeholder for the table.
             if (_IsLoading && _Features.Any())
             {
                 _IsLoading = false;
