@@ -104,10 +104,10 @@ namespace DRANOZA.Fitting.Preferences
 				{
 					if (measurementMethod != null)
 					{
-						foreach (IPreferenceMeasurementMethod newMeasurementMethod in newPreferenceAudiogramInputs.PreferenceMeasurementMethods)
+						foreach (IPreferenceMeasurementMethod newMeasurementMethod in newPreferenceAudiogramInputs.PreferenceMeasurementMethods ?? Enumerable.Empty<IPreferenceMeasurementMethod>())
 						{
 							// Matching is by MeasurementMethod value and only the first incoming
-							// match is used; a null incoming list would throw here.
+							// match is used; a null incoming list matches nothing.
 							if (newMeasurementMethod != null && newMeasurementMethod.MeasurementMethod == measurementMethod.MeasurementMethod)
 							{
 								measurementMethod.DefaultTransducer = newMeasurementMethod.DefaultTransducer;

@@ -2,6 +2,8 @@ using System.IO;
 using System.IO.Abstractions;
 using System.Linq;
 using System.Threading.Tasks;
+using CyveZo.XPlatform.FittingRules.Interfaces;
+using DRANOZA.Fitting.Preferences;
 using DRANOZA.Fitting.Preferences.Implementations;
 using Xunit;
 
@@ -30,6 +32,31 @@ namespace DRANOZA.Tests
                 var reloaded = new PreferenceService().AddPreferenceProvider(FileSystemPreferenceProvider.Create(new FileSystem(), path));
                 await reloaded.LoadPreferences();
                 Assert.Equal(8, reloaded.GetValue<int>("Channels"));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public async Task LoadedPediatricAudiogramInputsWithoutMethodsKeepTheCurrentMethods()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xml");
+            try
+            {
+                var provider = PediatricPrefFileSystemProvider.Create(new FileSystem(), path, null);
+                await provider.SavePreferences(new PediatricsPreferences { PreferenceAudiogramInputs = new PreferenceAudiogramInputs { DefaultMeasurementMethod = MeasurementMethod.ABRToneBurst } });
+                var loaded = await provider.LoadPreferences();
+                var current = new PediatricsPreferences
+                {
+                    PreferenceAudiogramInputs = new PreferenceAudiogramInputs { PreferenceMeasurementMethods = new() { new PreferenceMeasurementMethod { MeasurementMethod = MeasurementMethod.PureToneAudiometry } } }
+                };
+
+                current.UpdatePediatricsPreferences(loaded);
+
+                Assert.Equal(MeasurementMethod.ABRToneBurst, current.PreferenceAudiogramInputs.DefaultMeasurementMethod);
+                Assert.Equal(MeasurementMethod.PureToneAudiometry, Assert.Single(current.PreferenceAudiogramInputs.PreferenceMeasurementMethods).MeasurementMethod);
             }
             finally
             {
