@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
 using DRANOZA.Patients.Interfaces;
+using DRANOZA.Patients.Interfaces.Data;
 using DRANOZA.Patients.Interfaces.Data.Serialization.Product;
 using DRANOZA.Patients.StandAlone;
 using DRANOZA.SqlCeToSQLiteMigration.Core.Common;
@@ -117,6 +118,39 @@ namespace DRANOZA.Tests
             Assert.Equal(DataType.LeftFitting, fitting.DataType);
             Assert.Equal("1234", fitting.SerialNumber);
             Assert.Equal(4, fitting.MaximumPrograms);
+        }
+
+        [Fact]
+        public async Task AJournalItemLoadsFromItsXml()
+        {
+            using var scope = OpenDatabase("journal.db");
+            var manager = scope.ServiceProvider.GetRequiredService<IPatientManager>();
+            var patient = scope.ServiceProvider.GetRequiredService<IPatientFactory>().CreatePatient();
+            patient.LastName = "Noted";
+            var patientId = await manager.AddNewPatient(patient);
+            await manager.CreateAudiograms(new[] { new Audiogram(EarSide.Right) { AirConduction = new AudiogramCurve(AudiogramCurveType.AirConduction) { [1000] = 40 } } }, patientId);
+            var sessionId = (await manager.GetLatestSession(patientId)).Id;
+
+            using var zipped = new MemoryStream();
+            using (var gzip = new GZipStream(zipped, CompressionLevel.Fastest, true))
+                gzip.Write(System.Text.Encoding.UTF8.GetBytes("<Journal SerialNumber=\"1234\" ID=\"Known\"></Journal>"));
+            using (var connection = new SqliteConnection($"Data Source={Path.Combine(_Folder, "journal.db")}"))
+            {
+                connection.Open();
+                using var insert = connection.CreateCommand();
+                insert.CommandText = "INSERT INTO TFittingStorage (CreateDate, FittingStorageValue, DisplayString, SessionID, StorageType) VALUES (@date, @value, 'journal', @session, @type)";
+                insert.Parameters.AddWithValue("@date", "2024-05-01 10:00:00");
+                insert.Parameters.AddWithValue("@value", zipped.ToArray());
+                insert.Parameters.AddWithValue("@session", sessionId);
+                insert.Parameters.AddWithValue("@type", (int)DataType.Journal);
+                insert.ExecuteNonQuery();
+            }
+
+            var item = (await manager.LoadSessions(patientId)).Single().FittingItems.Single();
+            var journal = Assert.IsType<JournalData>(await item.GetParsedData());
+            Assert.Equal(DataType.Journal, journal.DataType);
+            Assert.Equal("1234", journal.SerialNumber);
+            Assert.Equal("Known", journal.ID);
         }
     }
 }

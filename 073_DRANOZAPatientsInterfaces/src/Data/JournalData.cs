@@ -4,9 +4,9 @@ using System.Xml.Serialization;
 namespace DRANOZA.Patients.Interfaces.Data
 {
     /// <summary>
-    /// Has no XmlRoot attribute, so FromXml&lt;JournalData&gt; throws when it reads the root
-    /// attribute.
+    /// Root element Journal; FromXml looks for it to find the record.
     /// </summary>
+    [XmlRoot(ElementName = "Journal")]
     public class JournalData : FittingData
     {
         [XmlIgnore]
