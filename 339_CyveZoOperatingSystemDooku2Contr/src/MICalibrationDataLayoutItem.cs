@@ -85,6 +85,9 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 // With offset 0 this array is empty and no reserved bytes are written.
                 var reservedBytes = Enumerable.Repeat<byte>(0, _layoutItemDataOffsetInBytes).ToArray();
                 SetRange(0, reservedBytes);
+                var room = RawContent.Count - _layoutItemDataOffsetInBytes;
+                if (reorderedBytes.Length > room)
+                    reorderedBytes = reorderedBytes.GetRange(0, room);
                 SetRange(_layoutItemDataOffsetInBytes, reorderedBytes);
             }
         }
@@ -94,8 +97,8 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             get { return _layoutItemDataOffsetInBytes; }
             set
             {
-                // The limit is 32. However, any offset above 4 puts the ten data bytes past the
-                // fourteen-byte item size.
+                // The limit is 32. However, with any offset above 4 the end of the ten data bytes
+                // is cut off at the fourteen-byte item size.
                 if (value >= 0 && value <= MaxDataOffsetInBytes)
                 {
                     _layoutItemDataOffsetInBytes = value;

@@ -99,6 +99,10 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
                 // is overwritten.
                 headerData = Enumerable.Repeat<byte>(0, _layoutItemDataOffsetInBytes).ToArray();
                 SetRange(0, headerData);
+                // The item keeps its fixed size, so data past its end is cut off.
+                int room = RawContent.Count - _layoutItemDataOffsetInBytes;
+                if (tmpBuffer.Length > room)
+                    tmpBuffer = ExArray.GetRange(tmpBuffer, 0, room);
                 SetRange(_layoutItemDataOffsetInBytes, tmpBuffer);
             }
         }

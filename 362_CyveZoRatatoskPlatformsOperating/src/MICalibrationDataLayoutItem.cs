@@ -89,13 +89,17 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
                 // Zero-fills the bytes before the data; with offset 0 the array is empty and
                 // nothing is cleared.
                 SetRange(0, padding);
+                // The item keeps its fixed size, so data past its end is cut off.
+                int room = RawContent.Count - _layoutItemDataOffsetInBytes;
+                if (layoutData.Length > room)
+                    layoutData = ExArray.GetRange(layoutData, 0, room);
                 SetRange(_layoutItemDataOffsetInBytes, layoutData);
             }
         }
 
         /// <summary>
-        /// Moves the data inside the layout; the offset plus the 10 data bytes may exceed the
-        /// 14-byte item size once the offset passes 4.
+        /// Moves the data inside the layout; once the offset passes 4, the end of the 10 data bytes
+        /// is cut off at the 14-byte item size.
         /// </summary>
         public int LayoutItemDataOffsetInBytes
         {
