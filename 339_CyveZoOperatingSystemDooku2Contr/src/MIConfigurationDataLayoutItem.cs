@@ -108,6 +108,9 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 // An offset of 0 produces an empty prefix, and nothing is zeroed.
                 var reservedBytes = Enumerable.Repeat<byte>(0, _layoutItemDataOffsetInBytes).ToArray();
                 SetRange(0, reservedBytes);
+                var room = RawContent.Count - _layoutItemDataOffsetInBytes;
+                if (reorderedBytes.Length > room)
+                    reorderedBytes = reorderedBytes.GetRange(0, room);
                 SetRange(_layoutItemDataOffsetInBytes, reorderedBytes);
             }
         }
@@ -117,8 +120,8 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             get { return _layoutItemDataOffsetInBytes; }
             set
             {
-                // The limit is 32. However, offsets above 4 push the twenty data bytes beyond the
-                // twenty-four-byte item size.
+                // The limit is 32. However, with offsets above 4 the end of the twenty data bytes
+                // is cut off at the twenty-four-byte item size.
                 if (value >= 0 && value <= MaxDataOffsetInBytes)
                 {
                     _layoutItemDataOffsetInBytes = value;

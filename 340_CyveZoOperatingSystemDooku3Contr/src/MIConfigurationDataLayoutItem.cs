@@ -69,8 +69,8 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
         private const int sizeOfMiCfgData_B = 20;
 
         /// <summary>
-        /// The item size is fixed at 24 bytes, so an offset above 4 places the 20 data bytes past
-        /// the end of the item.
+        /// The item size is fixed at 24 bytes, so with an offset above 4 the end of the 20 data
+        /// bytes is cut off at the end of the item.
         /// </summary>
         private const int LayoutItemSizeInBytes = 24;
 
@@ -117,6 +117,10 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
                 // is overwritten.
                 headerData = Enumerable.Repeat<byte>(0, _layoutItemDataOffsetInBytes).ToArray();
                 SetRange(0, headerData);
+                // The item keeps its fixed size, so data past its end is cut off.
+                int room = RawContent.Count - _layoutItemDataOffsetInBytes;
+                if (tmpBuffer.Length > room)
+                    tmpBuffer = ExArray.GetRange(tmpBuffer, 0, room);
                 SetRange(_layoutItemDataOffsetInBytes, tmpBuffer);
             }
         }

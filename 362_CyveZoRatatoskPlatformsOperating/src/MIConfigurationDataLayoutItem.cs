@@ -94,6 +94,10 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
                 // Set offset
                 var padding = Enumerable.Repeat<byte>(0, _layoutItemDataOffsetInBytes).ToArray();
                 SetRange(0, padding);
+                // The item keeps its fixed size, so data past its end is cut off.
+                int room = RawContent.Count - _layoutItemDataOffsetInBytes;
+                if (layoutData.Length > room)
+                    layoutData = ExArray.GetRange(layoutData, 0, room);
                 SetRange(_layoutItemDataOffsetInBytes, layoutData);
             }
         }
