@@ -169,6 +169,8 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             // written from one consistent snapshot of the buffer, even though pDataBuffer itself
             // is not changed here.
             byte[] original = pDataBuffer.GetRange(0, pDataBuffer.Length); // clone
+            // The item spans the pad plus the structure, the size AfterRead expects.
+            Size = itemCfg_layoutDataOffsetInBytes + original.Length;
 
             // With an offset of 0 no pad is written and the structure starts at byte 0 of the
             // item.

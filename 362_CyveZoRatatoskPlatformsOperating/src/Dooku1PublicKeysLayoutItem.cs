@@ -94,6 +94,8 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
             // Takes a copy of the block first, so that SetRange works from a separate array rather
             // than the live buffer.
             Byte[] layoutData = ExArray.GetRange(pDataBuffer, 0, pDataBuffer.Length);
+            // The item spans the prefix plus the block, the size AfterRead expects.
+            Size = itemCfg_layoutDataOffsetInBytes + layoutData.Length;
             // With offset 0 there is no prefix and nothing is zeroed.
             if (itemCfg_layoutDataOffsetInBytes > 0)
             {
