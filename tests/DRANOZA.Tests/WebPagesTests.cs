@@ -124,6 +124,26 @@ namespace DRANOZA.Tests
         }
 
         [Fact]
+        public void TheAccessoryUpdateWithoutASelectedAccessoryEndsFailedAndClearsTheCriticalFlag()
+        {
+            using var context = Context();
+            AccessoryUpdateManagerTests.Register(context.Services, new ConfigurationBuilder().Build());
+            var critical = new List<bool>();
+            context.Services.AddSingleton(Answering<ICriticalOperationsHandler>.With((method, args) =>
+            {
+                critical.Add((bool)args[0]);
+                return null;
+            }));
+            var updater = new UpdaterContext();
+
+            var update = context.Render<AccessoryUpdate>(p => p.AddCascadingValue(updater));
+
+            update.WaitForAssertion(() => Assert.Contains("11338", update.Markup));
+            Assert.Equal(UpdateState.CommandFailed, updater.UpdateState);
+            Assert.Equal(new[] { true, false }, critical);
+        }
+
+        [Fact]
         public async Task ThePatientSearchFindsOneOfTwoPatientsAndOpensIt()
         {
             var folder = Directory.CreateTempSubdirectory("dranoza").FullName;
@@ -454,6 +474,19 @@ namespace DRANOZA.Tests
             var level = Assert.Single(instruments.AppliedFilters);
             Assert.True(level.AppliesTo(new Product { PricePoint = CyveZo.XPlatform.BleIdentifier.PricePoint.PP3 }));
             Assert.False(level.AppliesTo(new Product { PricePoint = CyveZo.XPlatform.BleIdentifier.PricePoint.PP1 }));
+        }
+
+        [Fact]
+        public void TheFeaturesPanelLeavesItsPlaceholderWhenTheCatalogListsNoFeatureGroups()
+        {
+            using var context = Context();
+            context.Services.AddSingleton(Answering<IProductCatalog>.With((method, args) => method.Name == nameof(IProductCatalog.GetMarketingFeatureGroups)
+                ? new Dictionary<string, List<string>>()
+                : null));
+
+            var features = context.Render<DRANOZA.Fitting.LaunchPad.Views.Components.Features>(p => p.AddCascadingValue(new DRANOZA.Fitting.LaunchPad.Models.InstrumentsContext()));
+
+            Assert.Empty(features.FindAll(".placeholder"));
         }
 
         [Fact]

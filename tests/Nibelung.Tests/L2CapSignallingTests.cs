@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Threading;
 using CyveZo.Nibelung.Communication.Base;
 using CyveZo.Nibelung.Communication.Base.L2CAP;
+using CyveZo.Nibelung.Communication.Base.L2CAP.Response;
 using CyveZo.Nibelung.Core.Domain;
 using CyveZo.Nibelung.HCI;
 using CyveZo.Nibelung.L2CAP.Signalling;
@@ -72,6 +73,63 @@ namespace Nibelung.Tests
             var call = Assert.Single(Recorder.Calls);
             Assert.Equal(nameof(IL2CapSignallingLink.SendConnectionParameterUpdateResponse), call.Name);
             Assert.Equal(false, call.Args[2]);
+        }
+
+        [Fact]
+        public void ADisconnectionRequestAnsweredAtOnceGetsItsResponse()
+        {
+            Recorder.Calls.Clear();
+            var queue = new L2CapSignallingResponseQueue();
+            DisconnectionRequestHandler handler = null;
+            var link = Recorder.Of<IL2CapSignallingLink>(name =>
+            {
+                if (name == nameof(IL2CapSignallingLink.SendDisconnectRequest))
+                {
+                    byte identifier;
+                    lock (Recorder.Calls) identifier = (byte)Recorder.Calls[Recorder.Calls.Count - 1].Args[1];
+                    handler.HandleOpcode(L2CapSignallingOpcode.DisconnectionResponse, new ConnectionHandle(0x40), identifier, 4, new byte[] { 0, 0, 0, 0, 0x42, 0, 0x41, 0 });
+                }
+                return null;
+            });
+            handler = new DisconnectionRequestHandler(Recorder.Of<IL2CapLayer>(_ => null), link, queue);
+
+            Assert.True(handler.SendDisconnectionRequest(new ConnectionHandle(0x40), 0x41, 0x42, TimeSpan.FromSeconds(1)));
+        }
+
+        [Fact]
+        public void AConnectionRequestAnsweredAtOnceGetsItsResponse()
+        {
+            Recorder.Calls.Clear();
+            var queue = new L2CapSignallingResponseQueue();
+            LeCreditBasedConnectionHandler handler = null;
+            var link = Recorder.Of<IL2CapSignallingLink>(name =>
+            {
+                if (name == nameof(IL2CapSignallingLink.SendLeCreditBasedConnectionRequest))
+                {
+                    byte identifier;
+                    lock (Recorder.Calls) identifier = Convert.ToByte(Recorder.Calls[Recorder.Calls.Count - 1].Args[1]);
+                    handler.HandleOpcode(L2CapSignallingOpcode.LeCreditBasedConnectionResponse, new ConnectionHandle(0x40), identifier, 10, new byte[] { 0, 0, 0, 0, 0x42, 0, 23, 0, 23, 0, 1, 0, 0, 0 });
+                }
+                return null;
+            });
+            handler = new LeCreditBasedConnectionHandler(link, queue, Recorder.Of<IDynamicChannelDispatcher>(_ => null));
+
+            var response = handler.SendLeCreditBasedConnectionRequest(new ConnectionHandle(0x40), 0x80, 0x41, 23, 23, 1, TimeSpan.FromSeconds(1));
+
+            Assert.Equal(0x42, response.DestinationCid);
+        }
+
+        [Fact]
+        public void AReplyArrivingAfterTheDisconnectionRequestTimedOutFindsNoListener()
+        {
+            Recorder.Calls.Clear();
+            var queue = new L2CapSignallingResponseQueue();
+            var handler = new DisconnectionRequestHandler(Recorder.Of<IL2CapLayer>(_ => null), Recorder.Of<IL2CapSignallingLink>(_ => null), queue);
+
+            Assert.Throws<L2CapWaitTimeoutException>(() => handler.SendDisconnectionRequest(new ConnectionHandle(0x40), 0x41, 0x42, TimeSpan.FromMilliseconds(50)));
+
+            var identifier = Convert.ToByte(Assert.Single(Recorder.Calls, call => call.Name == nameof(IL2CapSignallingLink.SendDisconnectRequest)).Args[1]);
+            Assert.False(queue.FindSignalCommand(new ConnectionHandle(0x40), identifier, L2CapSignallingOpcode.DisconnectionResponse, new L2CapSignallingDisconnectResponse(identifier, 0x41, 0x42)));
         }
     }
 }
