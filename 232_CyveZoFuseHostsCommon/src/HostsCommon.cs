@@ -669,15 +669,13 @@ namespace CyveZo.Fuse.Hosts.Common
         } // GZipByteArrayToObject 
 
         /// <summary>
-        /// Lets the stored host data, a string (see <see cref="GZIPObjectToByteArray"/>'s callers), read back
-        /// and refuses any other type in the stream.
+        /// The stored host data is a string (see <see cref="GZIPObjectToByteArray"/>'s callers), which the
+        /// formatter reads without binding a type; any type the stream asks to bind is refused.
         /// </summary>
         private sealed class StoredStringBinder : SerializationBinder
         {
             public override Type BindToType(string assemblyName, string typeName)
             {
-                if (typeName == typeof(string).FullName)
-                    return typeof(string);
                 throw new SerializationException("Stored host data holds a type other than a string: " + typeName);
             }
         }
