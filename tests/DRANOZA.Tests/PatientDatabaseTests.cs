@@ -87,10 +87,11 @@ namespace DRANOZA.Tests
             Assert.Equal(defaults, (CultureInfo.DefaultThreadCurrentCulture, CultureInfo.DefaultThreadCurrentUICulture));
         }
 
-        [Fact]
-        public async Task StoredFittingIsParsedFromItsSession()
+        // Stores the XML, gzipped, as the one fitting item of a new patient's session in a fresh
+        // database, and parses the item as the session's loader gives it back.
+        private async Task<FittingData> ParsedStoredItem(string database, DataType type, string xml)
         {
-            using var scope = OpenDatabase("fitting.db");
+            using var scope = OpenDatabase(database);
             var manager = scope.ServiceProvider.GetRequiredService<IPatientManager>();
             var patient = scope.ServiceProvider.GetRequiredService<IPatientFactory>().CreatePatient();
             patient.LastName = "Fitted";
@@ -100,8 +101,8 @@ namespace DRANOZA.Tests
 
             using var zipped = new MemoryStream();
             using (var gzip = new GZipStream(zipped, CompressionLevel.Fastest, true))
-                gzip.Write(System.Text.Encoding.UTF8.GetBytes("<Session><ActiveProduct EarSide=\"Left\" SerialNumber=\"1234\" MaximumPrograms=\"4\"><Programs /></ActiveProduct></Session>"));
-            using (var connection = new SqliteConnection($"Data Source={Path.Combine(_Folder, "fitting.db")}"))
+                gzip.Write(System.Text.Encoding.UTF8.GetBytes(xml));
+            using (var connection = new SqliteConnection($"Data Source={Path.Combine(_Folder, database)}"))
             {
                 connection.Open();
                 using var insert = connection.CreateCommand();
@@ -109,12 +110,19 @@ namespace DRANOZA.Tests
                 insert.Parameters.AddWithValue("@date", "2024-05-01 10:00:00");
                 insert.Parameters.AddWithValue("@value", zipped.ToArray());
                 insert.Parameters.AddWithValue("@session", sessionId);
-                insert.Parameters.AddWithValue("@type", (int)DataType.LeftFitting);
+                insert.Parameters.AddWithValue("@type", (int)type);
                 insert.ExecuteNonQuery();
             }
 
             var item = (await manager.LoadSessions(patientId)).Single().FittingItems.Single();
-            var fitting = Assert.IsType<FittedProductData>(await item.GetParsedData());
+            return await item.GetParsedData();
+        }
+
+        [Fact]
+        public async Task StoredFittingIsParsedFromItsSession()
+        {
+            var fitting = Assert.IsType<FittedProductData>(await ParsedStoredItem("fitting.db", DataType.LeftFitting,
+                "<Session><ActiveProduct EarSide=\"Left\" SerialNumber=\"1234\" MaximumPrograms=\"4\"><Programs /></ActiveProduct></Session>"));
             Assert.Equal(DataType.LeftFitting, fitting.DataType);
             Assert.Equal("1234", fitting.SerialNumber);
             Assert.Equal(4, fitting.MaximumPrograms);
@@ -123,31 +131,7 @@ namespace DRANOZA.Tests
         [Fact]
         public async Task AJournalItemLoadsFromItsXml()
         {
-            using var scope = OpenDatabase("journal.db");
-            var manager = scope.ServiceProvider.GetRequiredService<IPatientManager>();
-            var patient = scope.ServiceProvider.GetRequiredService<IPatientFactory>().CreatePatient();
-            patient.LastName = "Noted";
-            var patientId = await manager.AddNewPatient(patient);
-            await manager.CreateAudiograms(new[] { new Audiogram(EarSide.Right) { AirConduction = new AudiogramCurve(AudiogramCurveType.AirConduction) { [1000] = 40 } } }, patientId);
-            var sessionId = (await manager.GetLatestSession(patientId)).Id;
-
-            using var zipped = new MemoryStream();
-            using (var gzip = new GZipStream(zipped, CompressionLevel.Fastest, true))
-                gzip.Write(System.Text.Encoding.UTF8.GetBytes("<Journal SerialNumber=\"1234\" ID=\"Known\"></Journal>"));
-            using (var connection = new SqliteConnection($"Data Source={Path.Combine(_Folder, "journal.db")}"))
-            {
-                connection.Open();
-                using var insert = connection.CreateCommand();
-                insert.CommandText = "INSERT INTO TFittingStorage (CreateDate, FittingStorageValue, DisplayString, SessionID, StorageType) VALUES (@date, @value, 'journal', @session, @type)";
-                insert.Parameters.AddWithValue("@date", "2024-05-01 10:00:00");
-                insert.Parameters.AddWithValue("@value", zipped.ToArray());
-                insert.Parameters.AddWithValue("@session", sessionId);
-                insert.Parameters.AddWithValue("@type", (int)DataType.Journal);
-                insert.ExecuteNonQuery();
-            }
-
-            var item = (await manager.LoadSessions(patientId)).Single().FittingItems.Single();
-            var journal = Assert.IsType<JournalData>(await item.GetParsedData());
+            var journal = Assert.IsType<JournalData>(await ParsedStoredItem("journal.db", DataType.Journal, "<Journal SerialNumber=\"1234\" ID=\"Known\"></Journal>"));
             Assert.Equal(DataType.Journal, journal.DataType);
             Assert.Equal("1234", journal.SerialNumber);
             Assert.Equal("Known", journal.ID);

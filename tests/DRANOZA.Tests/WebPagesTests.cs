@@ -99,17 +99,24 @@ namespace DRANOZA.Tests
             Assert.Contains("active", navigation.Find("#mainnav-link-update").ClassList);
         }
 
-        [Fact]
-        public void TheAccessoryUpdateStepsFromUpdatingToItsResult()
+        // Registers a critical-operations handler that records each flag raised or cleared, in order.
+        private static List<bool> CriticalFlagsRaised(BunitContext context)
         {
-            using var context = Context();
-            AccessoryUpdateManagerTests.Register(context.Services, new ConfigurationBuilder().Build());
             var critical = new List<bool>();
             context.Services.AddSingleton(Answering<ICriticalOperationsHandler>.With((method, args) =>
             {
                 critical.Add((bool)args[0]);
                 return null;
             }));
+            return critical;
+        }
+
+        [Fact]
+        public void TheAccessoryUpdateStepsFromUpdatingToItsResult()
+        {
+            using var context = Context();
+            AccessoryUpdateManagerTests.Register(context.Services, new ConfigurationBuilder().Build());
+            var critical = CriticalFlagsRaised(context);
             var updater = new UpdaterContext();
             var states = new List<UpdateState>();
             updater.UpdateStateChanged += states.Add;
@@ -128,12 +135,7 @@ namespace DRANOZA.Tests
         {
             using var context = Context();
             AccessoryUpdateManagerTests.Register(context.Services, new ConfigurationBuilder().Build());
-            var critical = new List<bool>();
-            context.Services.AddSingleton(Answering<ICriticalOperationsHandler>.With((method, args) =>
-            {
-                critical.Add((bool)args[0]);
-                return null;
-            }));
+            var critical = CriticalFlagsRaised(context);
             var updater = new UpdaterContext();
 
             var update = context.Render<AccessoryUpdate>(p => p.AddCascadingValue(updater));
