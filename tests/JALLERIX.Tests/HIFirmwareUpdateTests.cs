@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Cyvezo.Fuse2.Menu;
 using CyveZo.Fuse2.ContextClient;
@@ -5,8 +7,17 @@ using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.HIFirmwareUpdate;
 using CyveZo.Fuse2.HIFirmwareUpdate.Common;
 using CyveZo.Fuse2.HIFirmwareUpdate.States;
+using CyveZo.Fuse2.HIFirmwareUpdate.ViewModels;
+using CyveZo.Fuse2.StatemachinePresentation;
+using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
+using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.UndoRedoService.Interfaces;
+using CyveZo.Fuse3.Component.Interfaces;
+using CyveZo.Fuse3.DomainSupport;
+using CyveZo.Fuse3.Material;
+using CyveZo.Fuse3.Presentation.Interfaces;
+using CyveZo.Fuse3.Theme;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;
@@ -121,6 +132,60 @@ namespace JALLERIX.Tests
 
             await context.RaiseActionPerformed(new ParameterCollection { { HIFirmwareUpdateParameter.FirmwareUpdateFailedSide, EarSide.Left } });
             Assert.IsType<Failed>(context.CurrentState);
+        }
+
+        // The failed screen's view model with its contents built as the screen builds them (its
+        // layout and side panels are WPF-bound, and the contents take neither).
+        private sealed class FailedScreen : HIFirmwareUpdateFailedViewModel
+        {
+            public FailedScreen(IStringServiceManager strings, IStatemachinePresentationFactory factory, IFittingAPIFirmwareUpdateHandler firmwareUpdate)
+                : base(strings, null, null, null, factory, null, firmwareUpdate, null, null, null) { }
+
+            public async Task Show(IFuseContext context)
+            {
+                OnNavigatedTo(new NavigationContext(null, new Uri("HIFirmwareUpdateFailedView", UriKind.Relative), new NavigationParameters { { "Context", context } }));
+                await InitializeParametersAsync();
+                SetConcernedSide();
+                await CreateUserIteractionContentsCollection();
+            }
+        }
+
+        [Fact]
+        public async Task OnTheFailedScreenTheOtherSideUpdatedSuccessfullyShowsTheGoodThumbnail()
+        {
+            // Each layout the screen builds, its title and its thumbnail.
+            var shown = new List<(object Title, object Thumbnail)>();
+            var factory = Fake.Of<IStatemachinePresentationFactory>(new()
+            {
+                ["CreateInteractionContentsPerSide"] = _ => new ItemsViewModelPerSide(),
+                ["CreateLayoutViewModel"] = _ =>
+                {
+                    var index = shown.Count;
+                    shown.Add((null, null));
+                    var title = Fake.Of<ITextViewModel>(new() { ["set_Text"] = args => { shown[index] = (args[0], shown[index].Thumbnail); return null; } });
+                    var thumbnail = Fake.Of<IMaterialItem>(new() { ["set_Content"] = args => { shown[index] = (shown[index].Title, args[0]); return null; } });
+                    return Fake.Of<ILayoutViewModel>(new() { ["get_Title"] = _ => title, ["get_Thumbnail"] = _ => thumbnail });
+                }
+            });
+            // Every string shows its id.
+            var strings = Fake.Of<IStringServiceManager>(new() { ["GetString"] = args => new ObjectName(-1, (string)args[0]) });
+            var firmwareUpdate = Fake.Of<IFittingAPIFirmwareUpdateHandler>(new() { ["GetJALLERIXDeviceFirmwareVersion"] = _ => Task.FromResult(new Version(2, 1)) });
+            // Both sides had an update; the left one failed, the right one was updated.
+            var context = Fake.Of<IHIFirmwareUpdateContext>(new()
+            {
+                ["get_Parameters"] = _ => new ParameterCollection
+                {
+                    { HIFirmwareUpdateParameter.FirmwareUpdateAvailableSide, EarSide.Both },
+                    { HIFirmwareUpdateParameter.FirmwareUpdateFailedSide, EarSide.Left },
+                    { "LeftProduct", new Product() },
+                    { "RightProduct", new Product() }
+                }
+            });
+
+            await new FailedScreen(strings, factory, firmwareUpdate).Show(context);
+
+            var updated = Assert.Single(shown, s => s.Title?.ToString() == "10206 2.1");
+            Assert.Equal(ProgressStates.Good, updated.Thumbnail);
         }
     }
 }

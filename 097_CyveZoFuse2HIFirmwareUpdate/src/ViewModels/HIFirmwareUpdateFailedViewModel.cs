@@ -143,8 +143,9 @@ public class HIFirmwareUpdateFailedViewModel : HIFirmwareUpdateBaseViewModel, IH
     #region Private Methods
 
     /// <summary>
-    /// The status is shown with the Cancelled thumbnail even when the firmware version is listed.
-    /// If the handler returns no version, the text reads "NOT available" in place of the number.
+    /// A side that needed no update is shown as not updated with the error thumbnail; an updated
+    /// side is shown with its firmware version and the good thumbnail. If the handler returns no
+    /// version, the text reads "NOT available" in place of the number.
     /// </summary>
     private async Task<IBindableContentControlViewModel<ILayoutViewModel>> CreateDisplayContentForGoodSide(EarSide side)
     {
@@ -153,6 +154,7 @@ public class HIFirmwareUpdateFailedViewModel : HIFirmwareUpdateBaseViewModel, IH
         if (IsFWUpdateNotNeeded(side))
         {
             layoutViewModel.Title.Text = GetString("10213");
+            layoutViewModel.Thumbnail.Content = ProgressStates.Error;
         }
         else
         {
@@ -161,9 +163,8 @@ public class HIFirmwareUpdateFailedViewModel : HIFirmwareUpdateBaseViewModel, IH
             fwVersionMessage = GetString("10206").StringValue + " " + fwVersionMessage;
 
             layoutViewModel.Title.Text = fwVersionMessage;
+            layoutViewModel.Thumbnail.Content = ProgressStates.Good;
         }
-
-        layoutViewModel.Thumbnail.Content = ProgressStates.Error;
 
         var contentControlViewModel = PresentationFactory.CreateBindableContentControlViewModel(layoutViewModel);
 

@@ -270,7 +270,7 @@ public class HIFirmwareUpdateReconnectionFailedViewModel : HIFirmwareUpdateBaseV
                 fwVersionMessage = GetString("10206").StringValue + " " + fwVersionMessage;
 
                 layoutViewModel.Title.Text = fwVersionMessage;
-                layoutViewModel.Thumbnail.Content = ProgressStates.Error;
+                layoutViewModel.Thumbnail.Content = ProgressStates.Good;
             }
 
             itemsViewModel.AddContent(layoutViewModel);
