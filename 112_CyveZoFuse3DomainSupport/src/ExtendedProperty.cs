@@ -23,8 +23,7 @@ namespace CyveZo.Fuse3.DomainSupport
         /// </returns>
         public virtual object Clone()
         {
-            // The copy constructor is used, so the clone keeps the same PropertyValuesList
-            // instance.
+            // The copy constructor is used, so the clone gets its own PropertyValuesList.
             return new ExtendedProperty(this);
         }
 
@@ -55,9 +54,9 @@ namespace CyveZo.Fuse3.DomainSupport
             }
 
             PropertyType = extendedProperty.PropertyType;
-            // The list reference is shared, not copied, so adding or removing values on a clone
-            // also changes the source, and the reverse.
-            PropertyValuesList = extendedProperty.PropertyValuesList;
+            // The list is copied, so adding or removing values on a clone leaves the source as it
+            // is, and the reverse; the values themselves are shared.
+            PropertyValuesList = extendedProperty.PropertyValuesList != null ? new List<PropertyValue>(extendedProperty.PropertyValuesList) : null;
             DefaultValue = extendedProperty.DefaultValue;
         }
         /// <summary>
