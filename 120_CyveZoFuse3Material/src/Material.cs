@@ -21,9 +21,7 @@ namespace CyveZo.Fuse3.Material
                 registration(typeof(IMaterialHeaderViewModel), typeof(MaterialHeaderViewModel));
                 registration(typeof(IMaterialItem), typeof(MaterialItem));
                 registration(typeof(ISectionedLayout), typeof(SectionedLayout));
-                // This maps the interface to itself rather than to a concrete type, unlike the
-                // three mappings above.
-                registration(typeof(ISectionItem), typeof(ISectionItem));
+                registration(typeof(ISectionItem), typeof(SectionItem));
             }
         }
     }

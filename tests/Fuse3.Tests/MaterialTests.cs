@@ -1,0 +1,27 @@
+using CyveZo.Fuse3.Material;
+using Prism.Ioc;
+using Prism.Unity;
+using Xunit;
+
+namespace Fuse3.Tests
+{
+    /// <summary>
+    /// 120's material layer: its registrations and its bindable spacing, as the stand-alone App
+    /// registers and binds them.
+    /// </summary>
+    public class MaterialTests
+    {
+        [Fact]
+        public void TheMaterialRegistrationsResolveASectionItem()
+        {
+            // As 141's App.RegisterTypes registers the material layer.
+            var extension = new UnityContainerExtension();
+            IContainerRegistry registry = extension;
+            Material.PerformRegistration((t1, t2) => registry.Register(t1, t2));
+
+            var section = extension.Resolve<ISectionItem>();
+
+            Assert.IsType<SectionItem>(section);
+        }
+    }
+}
