@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using CyveZo.Fuse3.Material;
 using Prism.Ioc;
 using Prism.Unity;
@@ -22,6 +23,19 @@ namespace Fuse3.Tests
             var section = extension.Resolve<ISectionItem>();
 
             Assert.IsType<SectionItem>(section);
+        }
+
+        [Fact]
+        public void ChangingASideOfAThicknessNotifiesTheSideAndAll()
+        {
+            var thickness = new MaterialThickness(MaterialSizes.XLarge, 4);
+            var changed = new List<string>();
+            thickness.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
+            thickness.Left = 8;
+
+            Assert.Equal(new[] { "Left", "All" }, changed);
+            Assert.Equal(-1, thickness.All);
         }
     }
 }
