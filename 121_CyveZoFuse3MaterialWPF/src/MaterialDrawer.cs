@@ -271,6 +271,11 @@ public class MaterialDrawer : MaterialCard
             // moves the other way.
             Grid.SetColumn(_ActualChild, GetChildColumn());
 
+            // The shadow direction follows the side, so the shadow keeps falling toward the
+            // content.
+            SetStyle(DrawerView);
+            SetStyle(MiniView);
+
             if (MaterialDrawerType == MaterialDrawerTypes.MiniVariant)
             {
                 // In Mini mode the mini grid takes the drawer column, and both views sit in its
@@ -281,7 +286,9 @@ public class MaterialDrawer : MaterialCard
             }
             else
             {
-                Grid.SetColumn(DrawerView, GetDrawerColumn());
+                // Refresh sets the drawer column and, for Temporary, the edge it aligns to and
+                // slides off when closed.
+                Refresh(DrawerView, true);
             }
         }
     }
