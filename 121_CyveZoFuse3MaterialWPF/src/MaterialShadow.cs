@@ -217,9 +217,9 @@ namespace CyveZo.Fuse3.Material.WPF
 
 		private void ShadowBlurRadiusChanged()
 		{
-			// Reads this control's own Effect. When that is not a DropShadowEffect, the change is
-			// not applied here.
-			DropShadowEffect dropShadowEffect = Effect as DropShadowEffect;
+			// Reads the shadow grid's Effect, which ShowShadowChanged sets. When that is not a
+			// DropShadowEffect (no shadow shown, or no template yet), the change is not applied here.
+			DropShadowEffect dropShadowEffect = _ShadowGrid?.Effect as DropShadowEffect;
 			if (null != dropShadowEffect)
 			{
 				dropShadowEffect.BlurRadius = ShadowBlurRadius;
@@ -235,7 +235,7 @@ namespace CyveZo.Fuse3.Material.WPF
 
 		private void ShadowOpacityChanged()
 		{
-			DropShadowEffect dropShadowEffect = Effect as DropShadowEffect;
+			DropShadowEffect dropShadowEffect = _ShadowGrid?.Effect as DropShadowEffect;
 			if (null != dropShadowEffect)
 			{
 				dropShadowEffect.Opacity = ShadowOpacity;
@@ -249,7 +249,7 @@ namespace CyveZo.Fuse3.Material.WPF
 
 		private void ShadowDirectionChanged()
 		{
-			DropShadowEffect dropShadowEffect = Effect as DropShadowEffect;
+			DropShadowEffect dropShadowEffect = _ShadowGrid?.Effect as DropShadowEffect;
 			if (null != dropShadowEffect)
 			{
 				dropShadowEffect.Direction = ShadowDirection;
@@ -263,7 +263,7 @@ namespace CyveZo.Fuse3.Material.WPF
 
 		private void ShadowDepthChanged()
 		{
-			DropShadowEffect dropShadowEffect = Effect as DropShadowEffect;
+			DropShadowEffect dropShadowEffect = _ShadowGrid?.Effect as DropShadowEffect;
 			if (null != dropShadowEffect)
 			{
 				dropShadowEffect.ShadowDepth = ShadowDepth;
@@ -277,7 +277,7 @@ namespace CyveZo.Fuse3.Material.WPF
 
 		private void ShadowColorChanged()
 		{
-			DropShadowEffect dropShadowEffect = Effect as DropShadowEffect;
+			DropShadowEffect dropShadowEffect = _ShadowGrid?.Effect as DropShadowEffect;
 			// A null ShadowColor leaves the effect's color as it is.
 			if (null != dropShadowEffect && null != ShadowColor)
 			{
