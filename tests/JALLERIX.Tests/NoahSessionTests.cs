@@ -166,6 +166,25 @@ namespace JALLERIX.Tests
             }, view => Assert.All(view.Item3, region => Assert.Contains(region, Baml(view.Item1, view.Item2))));
         }
 
+        [Fact]
+        public void ASwitchPatientRequestFromNoahBeforeTheShellIsReadyAsksOnceTheShellIsInitialized()
+        {
+            ContainerLocator.ResetContainer();
+            ContainerLocator.SetContainerExtension(() => new Prism.Unity.UnityContainerExtension());
+            var dialogs = new System.Collections.Generic.List<string>();
+            ((IContainerRegistry)ContainerLocator.Current).RegisterInstance(Fake.Of<ICyveZoDialogService>(new() { ["ShowDialogAsync"] = args => { dialogs.Add((string)args[0]); return Task.FromResult<Prism.Services.Dialogs.IDialogResult>(null); } }));
+            var shell = new CyveZo.Fuse2.JALLERIX.ViewModels.ShellViewModel(Fake.Of<IModuleManager>(), new Prism.Events.EventAggregator(), CyveZo.Fuse3.Logging.CyveZoLogger.Instance,
+                Fake.Of<ISystemStateService>(), new CyveZo.Fuse2.StringService.StringServiceManager(), Fake.Of<IModuleCatalog>(), Fake.Of<IConfigMan>());
+
+            // Noah's request reaches the shell's handler (NoahSwitchPatientRequestedEvent) before the window initializes it.
+            typeof(CyveZo.Fuse2.JALLERIX.ViewModels.ShellViewModel).GetMethod("OnNoahSwitchPatientRequested", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(shell, new object[] { EventArgs.Empty });
+            Assert.Empty(dialogs);
+
+            // ShellView.SetupViewModel initializes it: the user is asked then, so Noah gets its answer.
+            shell.Initialize();
+            Assert.Equal(new[] { "MessageView" }, dialogs);
+        }
+
         /// <summary>The compiled XAML of a view, as its text.</summary>
         internal static string Baml(Assembly assembly, string view)
         {

@@ -553,19 +553,16 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
             KeyBindingCommand = new DelegateCommand<string>(this.OnKeyBinding, this.CanKeyBinding);
             AnimationCompletedAction = OnSlideAnimationCompleted;
 
+            // OnNoahSwitchPatientRequested reads this flag to choose between showing the dialog
+            // now and deferring it, so it is set before the replay below.
+            IsInitialized = true;
+
             // A switch request that arrived before initialization only set _IsNoahSwitch, so it is
-            // replayed here once the command and subscriptions exist. It runs before IsInitialized
-            // is set to true, so the replayed call takes the else branch and only sets the flag to
-            // true again; the dialog is not shown from this call.
+            // replayed here once the command and subscriptions exist, and its dialog is shown now.
             if (_IsNoahSwitch)
             {
                 OnNoahSwitchPatientRequested(EventArgs.Empty);
             }
-
-            // OnNoahSwitchPatientRequested reads this flag to choose between showing the dialog
-            // now and deferring it. Keep this assignment after the replay above if that ordering
-            // is relied upon.
-            IsInitialized = true;
         }
 
         private Task InitializeShutDown()
