@@ -346,6 +346,32 @@ namespace JALLERIX.Tests
             Assert.False(passCode.SaveCommand.CanExecute(null));
         }
 
+        [Fact]
+        public void TheSidebarStaysUsableInAMonauralRemoteSessionWhileItsInstrumentIsConnected()
+        {
+            var connected = EarSide.Left;
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new()
+            {
+                ["get_IsTAInSession"] = _ => true,
+                ["GetActiveProductSide"] = _ => EarSide.Left,
+                ["GetConnectedSide"] = _ => connected,
+            });
+            var events = new EventAggregator();
+            var sidebar = new CyveZo.Fuse2.JALLERIX.ViewModels.Sidebar.SidebarOpenedViewModel(Fake.Of<CyveZo.Fuse2.StringService.Interfaces.IStringServiceManager>(),
+                events, session, null, null);
+            sidebar.Initialize();
+            // The remote session's link is up (WeblinkStatus.Connected) for the one instrument of the session.
+            var remote = Fake.Of<CyveZo.Fuse2.UICommon.ITeleAudiologyViewModel>(new() { ["get_WeblinkStatus"] = _ => CyveZo.Fuse3.Shared.Common.WeblinkStatus.Connected });
+
+            events.GetEvent<CyveZo.Fuse2.UICommon.TeleaudiologySessionEvent>().Publish(remote);
+            Assert.True(sidebar.IsEnabled);
+
+            // Its instrument lost: the sidebar is greyed out.
+            connected = EarSide.None;
+            events.GetEvent<CyveZo.Fuse2.UICommon.TeleaudiologySessionEvent>().Publish(remote);
+            Assert.False(sidebar.IsEnabled);
+        }
+
         private static async Task<UdpReceiveResult> Receive(UdpClient client)
         {
             var receive = client.ReceiveAsync();

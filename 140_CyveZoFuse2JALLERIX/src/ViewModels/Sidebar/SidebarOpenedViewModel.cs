@@ -346,9 +346,9 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels.Sidebar
                     {
                         // Monaural session
                         case WeblinkStatus.Connected:
-                            // In a monaural session the sidebar stays usable only when no side
+                            // In a monaural session the sidebar is usable only when its side
                             // reports as connected.
-                            IsEnabled = connectedSide == EarSide.None;
+                            IsEnabled = connectedSide != EarSide.None;
                             break;
 
                         // Binaural session
