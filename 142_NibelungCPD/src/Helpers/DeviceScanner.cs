@@ -38,6 +38,11 @@ namespace Nibelung.CPD.Helpers
         /// </summary>
         private ScanStatus _currentScanStatus;
 
+        /// <summary>
+        /// The status of the scan StopScanningInternal last stopped, so a timed scan's pool thread
+        /// can tell that its scan was already finished there.
+        /// </summary>
+        private ScanStatus _stoppedScanStatus;
 
 
         // Saving original parameters to support Suspend/Resume
@@ -270,6 +275,10 @@ namespace Nibelung.CPD.Helpers
                             //
                             // DISCOVER IS DONE --------------------------------------------------------------------------------
                             //
+                            // A scan stopped or paused by StopScanningInternal had its AfterScan there,
+                            // and a resumed scan may be running by now, so it is not finished again here.
+                            if (scanStatus == _stoppedScanStatus)
+                                return;
                             _extenderHost.AfterScan(!_wasScanning);
                             IsScanning = false; 
                             if (discoverResult.ScanTimeout)
@@ -290,8 +299,9 @@ namespace Nibelung.CPD.Helpers
                         finally
                         {
                             // Runs on every outcome, so IsScanning is false even when Discover
-                            // throws.
-                            IsScanning = false;
+                            // throws, unless the scan was already stopped and may have resumed.
+                            if (scanStatus != _stoppedScanStatus)
+                                IsScanning = false;
                         }
                     });
 
@@ -340,6 +350,7 @@ namespace Nibelung.CPD.Helpers
             if (!IsScanning || _disposed)
                 return;
             LastScanStopReason = stopReason;
+            _stoppedScanStatus = _currentScanStatus;
             // When the link is disconnected, StopDiscover is skipped, since it presumably has no
             // link to reach.
             if (stopReason != ScanStopReason.NoahLinkDisconnected)
