@@ -336,16 +336,16 @@ namespace CyveZo.Algorithm.Dooku1
             var filterResponse = new Vector(frequencies.Count);
             for (int i = 0; i < frequencies.Count; i++)
             {
-                // Starts from e^{-j*pi*f/Nyquist}; each tap after the first is multiplied by the
-                // all-pass warping term (z - a)/(1 - a z), so the response is evaluated on the
-                // warped frequency axis.
+                // Starts from e^{-j*pi*f/Nyquist} at the second tap; each tap after that is
+                // multiplied by one more all-pass warping term (z - a)/(1 - a z), so the response
+                // is evaluated on the warped frequency axis.
                 Complex frequencyExponential = Complex.Exp(new Complex(0, -Math.PI * frequencies[i] / nyquistFrequency));
                 Complex warpedFrequency = (frequencyExponential - warpFactor) / (1 - (frequencyExponential * warpFactor));
                 Complex polynomialRoots = new Complex(filter[0], 0);
                 for (int j = 1; j < numberOfTaps; j++)
                 {
-                    frequencyExponential = warpedFrequency * frequencyExponential;
                     polynomialRoots += filter[j] * frequencyExponential;
+                    frequencyExponential = warpedFrequency * frequencyExponential;
                 }
 
                 // Magnitude in dB; a zero response gives negative infinity.

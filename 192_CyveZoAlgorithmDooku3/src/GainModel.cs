@@ -344,9 +344,9 @@ namespace CyveZo.Algorithm.Dooku3
                 // instead of a power.
                 for (int k = 1; k < numberOfTaps; k++)
                 {
-                    warpedFrequencyResponse = zo * warpedFrequencyResponse;
                     Complex pointFilter = filter[k] * warpedFrequencyResponse;
                     ac += pointFilter;
+                    warpedFrequencyResponse = zo * warpedFrequencyResponse;
                 }
 
                 // A response whose modulus is zero gives negative infinity in dB.

@@ -29,5 +29,26 @@ namespace Algorithm.Dooku23.Tests
             Assert.True(rising[1] - rising[0] > 6);
             Assert.Throws<System.ArgumentOutOfRangeException>(() => curves(2, null));
         }
+
+        [Fact]
+        public void UnwarpedResponseMeetsTheGainsAtTheDesignFrequencies()
+        {
+            // 31 taps on a 20000 Hz rate place gain i at i * 625 Hz; -30 dB up to 4375 Hz, 0 dB above.
+            var gains = new Matrix(1, 17);
+            for (var i = 0; i < 8; i++)
+            {
+                gains[0, i] = -30;
+            }
+            GainModel.ComputeWindow(31, out var window);
+            GainModel.SetupFrequencies(20000, 50, 50, 10000, out var frequencies);
+
+            GainModel.CalculateInitialResponseCurves(1, 31, 20000, 0.0, window, gains, frequencies, out var curves);
+
+            var response = curves(0, new[] { 2500, 3750, 7500, 8750 });
+            Assert.Equal(-30, response[0], 3);
+            Assert.Equal(-30, response[1], 3);
+            Assert.Equal(0, response[2], 3);
+            Assert.Equal(0, response[3], 3);
+        }
     }
 }
