@@ -176,10 +176,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 side = CyveZo.Ratatosk.Side.Left;
             }
 
-            // Passing on only when earSide has the None flag set. HasFlag(None) is true only if
-            // None is the zero value, so an unexpected side still leaves hearingInstrument null
-            // and side Right, and the table that gets written is an empty list.
-            if (!earSide.HasFlag(EarSide.NO_EARS))
+            // Only a single ear, Left or Right, is accepted; any other side is refused before
+            // anything is written.
+            if (earSide != EarSide.LEFT_EAR && earSide != EarSide.RIGHT_EAR)
             {
                 throw new DFuseException("ResetPairingTable - Illegal Accessory side", ExceptionSeverity.Intermediate, -1);
             }

@@ -2,8 +2,10 @@ using System.Collections.Generic;
 using System.Threading;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DeviceAccessLayer;
+using CyveZo.Fuse.Support;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
+using CyveZo.Ratatosk.Product;
 using Xunit;
 
 namespace Fuse.Devices.Tests
@@ -42,6 +44,17 @@ namespace Fuse.Devices.Tests
             Assert.Equal(0x1234, instrument.NetworkAddress);
             Assert.Equal(PairedState.Unassigned, instrument.NetworkPairedState);
             Assert.Equal("1600800001", Assert.Single(manager.DetectedDevices).SerialNumber);
+        }
+
+        [Fact]
+        public void ResettingThePairingTableForBothEarsIsRefusedAndWritesNoTable()
+        {
+            var manager = new DeviceManager(false);
+            var table = new Accessory[0];
+            HearingInstrument.commonAccessories = table;
+
+            Assert.Throws<DFuseException>(() => manager.ResetPairingTable(EarSide.BOTH_EARS));
+            Assert.Same(table, HearingInstrument.ReadPairingTable());
         }
     }
 }
