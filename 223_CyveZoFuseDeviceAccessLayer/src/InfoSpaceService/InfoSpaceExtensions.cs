@@ -205,9 +205,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                 if (sideObj is string)
                 {
                     var value = sideObj as string;
-                    if (value != null && value.ToUpper() == "RIGHT")
+                    if (value != null && value.ToUpperInvariant() == "RIGHT")
                         side = EarSide.RIGHT_EAR;
-                    else if (value != null && value.ToUpper() == "LEFT")
+                    else if (value != null && value.ToUpperInvariant() == "LEFT")
                         side = EarSide.LEFT_EAR;
                 }
             }
