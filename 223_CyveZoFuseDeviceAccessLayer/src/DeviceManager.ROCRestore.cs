@@ -731,7 +731,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 			if (HI != null)
 			{
 				var program = HI.Program;
-				if (program != null && program.Properties.ContainsKey("Os.WirelessMode") && ((program.Properties["Os.WirelessMode"].Value).ToString()).ToUpper() != "DISABLED")
+				if (program != null && program.Properties.ContainsKey("Os.WirelessMode") && ((program.Properties["Os.WirelessMode"].Value).ToString()).ToUpperInvariant() != "DISABLED")
 					ret = true;
 			}
 			return ret;

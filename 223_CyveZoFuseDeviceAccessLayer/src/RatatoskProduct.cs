@@ -996,7 +996,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 if ((dfsProgram != null) && dfsProgram.Properties.ContainsKey("Os.WirelessMode"))
                 {
                     //string comparison is case sensitive by default
-                    if ((dfsProgram.Properties["Os.WirelessMode"].Value).ToString().ToUpper() != "DISABLED")
+                    if ((dfsProgram.Properties["Os.WirelessMode"].Value).ToString().ToUpperInvariant() != "DISABLED")
                     {
                         isWirelessEnabled = true;
                     }
