@@ -1,6 +1,7 @@
 namespace CyveZo.XPlatform.OpenTok.Signals;
 
 using CyveZo.XPlatform.Common;
+using Newtonsoft.Json;
 using System;
 
 /// <summary>
@@ -18,6 +19,7 @@ public class ActionInfoMessage : BaseSignal
 
     public EarSide EarSide { get; set; }
 
+    [JsonConstructor]
     public ActionInfoMessage(string sender, string message)
         : base(sender)
     {

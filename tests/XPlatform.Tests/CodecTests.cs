@@ -69,6 +69,19 @@ namespace XPlatform.Tests
             Assert.Equal(BaseSignal.SENDER_JALLERIX, handShake.Sender);
         }
 
+        [Fact]
+        public void ACalibrationProgressNoticeDecodedKeepsItsSenderMessageEarAndProgress()
+        {
+            var packet = SignalPacket.ConvertToPacket(new ActionInfoMessage(BaseSignal.SENDER_JALLERIX, ActionInfoType.CalibrationInProgress) { EarSide = CyveZo.XPlatform.Common.EarSide.Left, Progress = 0.5 });
+
+            var notice = Assert.IsType<ActionInfoMessage>(SignalPacket.ConvertToValue(nameof(DataChannel.ActionInfoMessage), packet));
+
+            Assert.Equal(BaseSignal.SENDER_JALLERIX, notice.Sender);
+            Assert.Equal(nameof(ActionInfoType.CalibrationInProgress), notice.Message);
+            Assert.Equal(CyveZo.XPlatform.Common.EarSide.Left, notice.EarSide);
+            Assert.Equal(0.5, notice.Progress);
+        }
+
         public class Options
         {
             [Option("name")] public string Name { get; set; }
