@@ -12,6 +12,7 @@ using CyveZo.Fuse3.Component;
 using CyveZo.Fuse3.Presentation;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
+using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.TeleAudiology.Interfaces;
 using CyveZo.Fuse3.TeleAudiology.TeleAudiologyStateMachine;
@@ -155,6 +156,24 @@ namespace Fuse3.Tests
             Assert.Equal("Patient unavailable", MessageFor(LiveAssistCallPatientStatus.Declined));
             Assert.Equal("Permissions denied", MessageFor(LiveAssistCallPatientStatus.PermissionsDenied));
             Assert.Equal("Calling error", MessageFor(LiveAssistCallPatientStatus.Error));
+        }
+
+        [Fact]
+        public void TheCallsDeviceChoiceCountsMicrophonesAsAudioAndCamerasAsVideo()
+        {
+            var strings = new StringServiceManager { Language = "en-US" };
+            var bindables = new BindableFactory();
+            var components = new ComponentFactory(new StringServiceViewModel(strings), null, new PresentationFactory(strings), bindables, null, null, strings);
+            var devices = new ConnectedDeviceSelectionViewModel(strings, null, new PresentationFactory(strings), bindables, components, null);
+
+            // Two microphones and no camera.
+            devices.AudioDevices.Content.AddContent(bindables.CreateBindableRadioButtonViewModel<ITextViewModel>());
+            devices.AudioDevices.Content.AddContent(bindables.CreateBindableRadioButtonViewModel<ITextViewModel>());
+
+            Assert.True(devices.HasMultipleAudioDevices());
+            Assert.False(devices.HasMultipleVideoDevices());
+            Assert.True(devices.HasNoVideoDevices());
+            Assert.False(devices.HasNoAudioDevices());
         }
     }
 }

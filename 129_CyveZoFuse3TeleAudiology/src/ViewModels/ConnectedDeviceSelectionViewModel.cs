@@ -145,12 +145,12 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
         public bool HasMultipleVideoDevices()
         {
-            return AudioDevices.Content.Items.ItemsSource.Count > 1;
+            return VideoDevices.Content.Items.ItemsSource.Count > 1;
         }
 
         public bool HasMultipleAudioDevices()
         {
-            return VideoDevices.Content.Items.ItemsSource.Count > 1;
+            return AudioDevices.Content.Items.ItemsSource.Count > 1;
         }
 
         public bool HasMultipleDevices()
@@ -160,12 +160,12 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
         public bool HasNoVideoDevices()
         {
-            return AudioDevices.Content.Items.ItemsSource.Count <= 0;
+            return VideoDevices.Content.Items.ItemsSource.Count <= 0;
         }
 
         public bool HasNoAudioDevices()
         {
-            return VideoDevices.Content.Items.ItemsSource.Count <= 0;
+            return AudioDevices.Content.Items.ItemsSource.Count <= 0;
         }
 
         public bool HasNoDevices()
