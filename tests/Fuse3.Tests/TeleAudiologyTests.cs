@@ -12,6 +12,7 @@ using CyveZo.Fuse3.Component;
 using CyveZo.Fuse3.Presentation;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
+using CyveZo.Fuse3.OpenTok.CefSharp;
 using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.TeleAudiology.Interfaces;
@@ -174,6 +175,26 @@ namespace Fuse3.Tests
             Assert.False(devices.HasMultipleVideoDevices());
             Assert.True(devices.HasNoVideoDevices());
             Assert.False(devices.HasNoAudioDevices());
+        }
+
+        /// <summary>The browser's default menu as the engine hands it to the handler (public: the call's setup registers the non-public nested types).</summary>
+        public sealed class DefaultMenu : global::CefSharp.IMenuModel
+        {
+            public List<string> Items { get; } = new List<string> { "Back", "Forward", "Print", "View source" };
+            public bool Clear() { Items.Clear(); return true; }
+        }
+
+        [Fact]
+        public void ARightClickInTheCallBrowserShowsNoContextMenu()
+        {
+            var handler = new ChromiumNoContextMenu();
+            var menu = new DefaultMenu();
+
+            handler.OnBeforeContextMenu(null, null, null, null, menu);
+            // False leaves the showing to the engine, which shows the model as it is now.
+            Assert.False(handler.RunContextMenu(null, null, null, null, menu, null));
+
+            Assert.Empty(menu.Items);
         }
     }
 }

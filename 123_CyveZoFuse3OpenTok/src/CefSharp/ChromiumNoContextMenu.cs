@@ -3,13 +3,13 @@ using CefSharp;
 namespace CyveZo.Fuse3.OpenTok.CefSharp
 {
     /// <summary>
-    /// Leaves the model untouched and returns false from RunContextMenu, so CefSharp falls back to
-    /// its default menu handling.
+    /// Clears the model before the menu is shown, so a right-click shows no context menu.
     /// </summary>
     public class ChromiumNoContextMenu : IContextMenuHandler
     {
         public void OnBeforeContextMenu(IWebBrowser chromiumWebBrowser, IBrowser browser, IFrame frame, IContextMenuParams parameters, IMenuModel model)
         {
+            model.Clear();
         }
 
         public bool OnContextMenuCommand(IWebBrowser chromiumWebBrowser, IBrowser browser, IFrame frame, IContextMenuParams parameters, CefMenuCommand commandId, CefEventFlags eventFlags)

@@ -30,7 +30,11 @@ namespace CefSharp
     public interface IRequestCallback { }
     public interface ISslInfo { }
     public interface IContextMenuParams { }
-    public interface IMenuModel { }
+    public interface IMenuModel
+    {
+        /// <summary>Removes every item; a cleared model shows no context menu.</summary>
+        bool Clear();
+    }
     public interface IRunContextMenuCallback { }
 
     public enum CefReturnValue
