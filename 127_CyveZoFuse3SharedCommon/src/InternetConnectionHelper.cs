@@ -105,11 +105,13 @@ namespace CyveZo.Fuse3.Shared.Common
         private static async Task<bool> PingNcsi()
         {
             var result = false;
+            var entered = false;
             try
             {
                 // The semaphore serialises the HTTP probes across concurrent callers. The wait is
-                // capped at MAX_SEMAPHORE_WAIT_TIMEOUT, 5000 ms.
-                await _SemaphoreSlim.WaitAsync(MAX_SEMAPHORE_WAIT_TIMEOUT);
+                // capped at MAX_SEMAPHORE_WAIT_TIMEOUT, 5000 ms; after a timeout the probe runs
+                // without the slot and releases nothing.
+                entered = await _SemaphoreSlim.WaitAsync(MAX_SEMAPHORE_WAIT_TIMEOUT);
 
                 using HttpClient client = new();
                 client.Timeout = TimeSpan.FromSeconds(10);
@@ -122,7 +124,10 @@ namespace CyveZo.Fuse3.Shared.Common
             }
             finally
             {
-                _SemaphoreSlim.Release();
+                if (entered)
+                {
+                    _SemaphoreSlim.Release();
+                }
             }
             return result;
         }
@@ -136,7 +141,7 @@ namespace CyveZo.Fuse3.Shared.Common
             var result = false;
             foreach (var host in HOSTS)
             {
-                await _SemaphoreSlim.WaitAsync(MAX_SEMAPHORE_WAIT_TIMEOUT);
+                var entered = await _SemaphoreSlim.WaitAsync(MAX_SEMAPHORE_WAIT_TIMEOUT);
                 try
                 {
                     using HttpClient client = new();
@@ -150,9 +155,12 @@ namespace CyveZo.Fuse3.Shared.Common
                 }
                 finally
                 {
-                    // Released once per host, including on break, so the next host or PingNcsi can
-                    // take the slot.
-                    _SemaphoreSlim.Release();
+                    // Released once per host that took the slot, including on break, so the next
+                    // host or PingNcsi can take it.
+                    if (entered)
+                    {
+                        _SemaphoreSlim.Release();
+                    }
                 }
             }
             return result;

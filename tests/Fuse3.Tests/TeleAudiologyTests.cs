@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.OpenTokService.Interfaces;
@@ -195,6 +199,54 @@ namespace Fuse3.Tests
             Assert.False(handler.RunContextMenu(null, null, null, null, menu, null));
 
             Assert.Empty(menu.Items);
+        }
+
+        [Fact]
+        public async Task TwoInternetChecksAtOnceBothAnswerWhenTheFirstProbeIsSlow()
+        {
+            // The check's address: its first answer comes after more than the five seconds the
+            // second check waits for its turn, the later ones at once.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var served = 0;
+            _ = Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var client = await listener.AcceptTcpClientAsync();
+                    var first = Interlocked.Increment(ref served) == 1;
+                    _ = Task.Run(async () =>
+                    {
+                        using (client)
+                        {
+                            var stream = client.GetStream();
+                            var request = new byte[4096];
+                            await stream.ReadAsync(request, 0, request.Length);
+                            if (first)
+                            {
+                                await Task.Delay(TimeSpan.FromSeconds(6));
+                            }
+                            var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 14\r\nConnection: close\r\n\r\nMicrosoft NCSI");
+                            await stream.WriteAsync(answer, 0, answer.Length);
+                        }
+                    });
+                }
+            });
+            AppContext.SetData("InternetCheckUri", $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/");
+            try
+            {
+                var slow = InternetConnectionHelper.CheckInternetConnection();
+                await Task.Delay(500);
+                var waiting = InternetConnectionHelper.CheckInternetConnection();
+
+                Assert.True(await waiting);
+                Assert.True(await slow);
+            }
+            finally
+            {
+                AppContext.SetData("InternetCheckUri", null);
+                listener.Stop();
+            }
         }
     }
 }
