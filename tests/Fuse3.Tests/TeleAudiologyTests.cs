@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.OpenTokService.Interfaces;
@@ -12,6 +16,8 @@ using CyveZo.Fuse3.Component;
 using CyveZo.Fuse3.Presentation;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
+using CyveZo.Fuse3.OpenTok.CefSharp;
+using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.TeleAudiology.Interfaces;
 using CyveZo.Fuse3.TeleAudiology.TeleAudiologyStateMachine;
@@ -155,6 +161,92 @@ namespace Fuse3.Tests
             Assert.Equal("Patient unavailable", MessageFor(LiveAssistCallPatientStatus.Declined));
             Assert.Equal("Permissions denied", MessageFor(LiveAssistCallPatientStatus.PermissionsDenied));
             Assert.Equal("Calling error", MessageFor(LiveAssistCallPatientStatus.Error));
+        }
+
+        [Fact]
+        public void TheCallsDeviceChoiceCountsMicrophonesAsAudioAndCamerasAsVideo()
+        {
+            var strings = new StringServiceManager { Language = "en-US" };
+            var bindables = new BindableFactory();
+            var components = new ComponentFactory(new StringServiceViewModel(strings), null, new PresentationFactory(strings), bindables, null, null, strings);
+            var devices = new ConnectedDeviceSelectionViewModel(strings, null, new PresentationFactory(strings), bindables, components, null);
+
+            // Two microphones and no camera.
+            devices.AudioDevices.Content.AddContent(bindables.CreateBindableRadioButtonViewModel<ITextViewModel>());
+            devices.AudioDevices.Content.AddContent(bindables.CreateBindableRadioButtonViewModel<ITextViewModel>());
+
+            Assert.True(devices.HasMultipleAudioDevices());
+            Assert.False(devices.HasMultipleVideoDevices());
+            Assert.True(devices.HasNoVideoDevices());
+            Assert.False(devices.HasNoAudioDevices());
+        }
+
+        /// <summary>The browser's default menu as the engine hands it to the handler (public: the call's setup registers the non-public nested types).</summary>
+        public sealed class DefaultMenu : global::CefSharp.IMenuModel
+        {
+            public List<string> Items { get; } = new List<string> { "Back", "Forward", "Print", "View source" };
+            public bool Clear() { Items.Clear(); return true; }
+        }
+
+        [Fact]
+        public void ARightClickInTheCallBrowserShowsNoContextMenu()
+        {
+            var handler = new ChromiumNoContextMenu();
+            var menu = new DefaultMenu();
+
+            handler.OnBeforeContextMenu(null, null, null, null, menu);
+            // False leaves the showing to the engine, which shows the model as it is now.
+            Assert.False(handler.RunContextMenu(null, null, null, null, menu, null));
+
+            Assert.Empty(menu.Items);
+        }
+
+        [Fact]
+        public async Task TwoInternetChecksAtOnceBothAnswerWhenTheFirstProbeIsSlow()
+        {
+            // The check's address: its first answer comes after more than the five seconds the
+            // second check waits for its turn, the later ones at once.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var served = 0;
+            _ = Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var client = await listener.AcceptTcpClientAsync();
+                    var first = Interlocked.Increment(ref served) == 1;
+                    _ = Task.Run(async () =>
+                    {
+                        using (client)
+                        {
+                            var stream = client.GetStream();
+                            var request = new byte[4096];
+                            await stream.ReadAsync(request, 0, request.Length);
+                            if (first)
+                            {
+                                await Task.Delay(TimeSpan.FromSeconds(6));
+                            }
+                            var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 14\r\nConnection: close\r\n\r\nMicrosoft NCSI");
+                            await stream.WriteAsync(answer, 0, answer.Length);
+                        }
+                    });
+                }
+            });
+            AppContext.SetData("InternetCheckUri", $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/");
+            try
+            {
+                var slow = InternetConnectionHelper.CheckInternetConnection();
+                await Task.Delay(500);
+                var waiting = InternetConnectionHelper.CheckInternetConnection();
+
+                Assert.True(await waiting);
+                Assert.True(await slow);
+            }
+            finally
+            {
+                AppContext.SetData("InternetCheckUri", null);
+                listener.Stop();
+            }
         }
     }
 }
