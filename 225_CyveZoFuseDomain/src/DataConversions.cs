@@ -1340,9 +1340,9 @@ namespace CyveZo.Fuse.Domain
 
                     //// 'NaturalDirectionality' was 'AdaptiveDirectionality' - old legacy basic environments use AdaptiveDirectionality - migrate that to NaturalDirectionality
                     migratedFeatureId = "AdaptiveDirectionality";
-                    // On this branch the AdaptiveDirectionality entry may be missing, so its value
-                    // must be read with care.
-                    legacyFeatureValue = adaptiveDirectionalityFeatureEntryData.Value;
+                    // On this branch the AdaptiveDirectionality entry may be missing; then the
+                    // value stays empty.
+                    legacyFeatureValue = adaptiveDirectionalityFeatureEntryData?.Value ?? string.Empty;
                 }
             }
 
