@@ -34,11 +34,11 @@ namespace CyveZo.Fuse.Domain.DomainSupport
 			{
 				throw new System.ArgumentNullException("Cannot instantiate a session validator with null session.");
 			}
-			// A validator needs a single ear; Both and None are both rejected here, so the
-			// EarSide.NO_EARS checks below can only fail if the property is set later.
-			if (earSide == EarSide.BOTH_EARS || earSide == EarSide.NO_EARS)
+			// Both is rejected; None is the binaural validator the one-argument constructor builds,
+			// whose per-side checks below throw.
+			if (earSide == EarSide.BOTH_EARS)
 			{
-				throw new System.ArgumentNullException("Cannot instantiate validator for Both Ears or NO Ears");
+				throw new System.ArgumentNullException("Cannot instantiate validator for Both Ears");
 			}
 			_Session = session;
 			EarSide = earSide;
