@@ -60,7 +60,7 @@ namespace CyveZo.Fuse.Library.HLSimPlayer
         /// The delegate passed to waveOutOpen must stay referenced for as long as the device is
         /// open, or the garbage collector may free it while winmm still calls it.
         /// </summary>
-        public delegate void WaveDelegate(IntPtr hwo, uint uMsg, uint dwUser, uint dwParam1, uint dwParam2);
+        public delegate void WaveDelegate(IntPtr hwo, uint uMsg, IntPtr dwUser, IntPtr dwParam1, IntPtr dwParam2);
 
         /// <summary>
         /// All members from offset 4 overlay one another, so read only the one that matches wType
@@ -224,7 +224,7 @@ namespace CyveZo.Fuse.Library.HLSimPlayer
         /// CALLBACK_FUNCTION for dwCallback to be called.
         /// </summary>
         [DllImport(winmm)]
-        public static extern int waveOutOpen(out IntPtr hWaveOut, int uDeviceID, ref WAVEFORMATEX lpFormat, WaveDelegate dwCallback, uint dwInstance, uint dwFlags);
+        public static extern int waveOutOpen(out IntPtr hWaveOut, int uDeviceID, ref WAVEFORMATEX lpFormat, WaveDelegate dwCallback, IntPtr dwInstance, uint dwFlags);
 
         [DllImport(winmm)]
         public static extern int waveOutReset(IntPtr hWaveOut);

@@ -146,7 +146,7 @@ public class HLSimPlayer : INotifyPropertyChanged, IDisposable
                 _Format.nBlockAlign = (short)((_Format.wBitsPerSample * _Format.nChannels) / 8);
                 _Format.nAvgBytesPerSec = _Format.nSamplesPerSec * _Format.nBlockAlign;
 
-                errorCode = WinMM.waveOutOpen(out _HWaveOut, WinMM.WAVE_MAPPER, ref _Format, _WaveOutProc, 0, WinMM.CALLBACK_FUNCTION);
+                errorCode = WinMM.waveOutOpen(out _HWaveOut, WinMM.WAVE_MAPPER, ref _Format, _WaveOutProc, IntPtr.Zero, WinMM.CALLBACK_FUNCTION);
 
                 if (errorCode != 0)
                     throw new Exception(string.Format("Error open output device - Error Code = {0}", errorCode));
@@ -283,7 +283,7 @@ public class HLSimPlayer : INotifyPropertyChanged, IDisposable
     /// _Instance. It runs on a winmm thread, so State and PropertyChanged fire off the UI thread,
     /// and handlers must marshal to the UI thread themselves.
     /// </summary>
-    internal static void WaveOutProc(nint hwo, uint uMsg, uint dwUser, uint dwParam1, uint dwParam2)
+    internal static void WaveOutProc(nint hwo, uint uMsg, nint dwUser, nint dwParam1, nint dwParam2)
     {
         switch (uMsg)
         {

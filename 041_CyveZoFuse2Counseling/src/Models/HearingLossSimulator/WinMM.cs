@@ -109,7 +109,7 @@ namespace CyveZo.Fuse2.Counseling.Models.HearingLossSimulator
         /// A delegate passed to waveOutOpen must stay referenced while the device is open; if it is
         /// collected, winmm calls into freed memory.
         /// </summary>
-        public delegate void WaveDelegate(IntPtr hwo, uint uMsg, uint dwUser, uint dwParam1, uint dwParam2);
+        public delegate void WaveDelegate(IntPtr hwo, uint uMsg, IntPtr dwUser, IntPtr dwParam1, IntPtr dwParam2);
 
         /// <summary>
         /// Eight bytes, so it fits the MMTIME union at offset 4.
@@ -299,7 +299,7 @@ namespace CyveZo.Fuse2.Counseling.Models.HearingLossSimulator
                  int uDeviceID,
                   ref WinMM.WAVEFORMATEX lpFormat,
                  WaveDelegate dwCallback,
-                  UInt32 dwInstance,
+                  IntPtr dwInstance,
                   UInt32 dwFlags
 
                      );
