@@ -7,6 +7,7 @@ using CyveZo.Fuse.Library.RealEarMeasurement;
 using CyveZo.Fuse.Library.RealEarMeasurement.PublicApi;
 using CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.DataTransfer;
 using CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.Enums;
+using PrileNor;
 using Xunit;
 
 namespace Fuse.Devices.Tests
@@ -99,6 +100,32 @@ namespace Fuse.Devices.Tests
 
             Assert.Equal((2, 650), (equipment.Measurement, equipment.SignalLevel));
             Assert.Equal(110, service.GetMeasurementData(MeasurementMode.Fourier).Raw[2000]);
+        }
+
+        /// <summary>The equipment, whose status query answers not ready (1) while it measures.</summary>
+        public class BusyWhileMeasuring : ImcRemEquipment.ImcRemEquipment, IMCClientCtrl
+        {
+            public BusyWhileMeasuring() : base(0x0E) { }
+
+            void IIMCClientCtrl.IMCCmd(int CommandID, int lParam, ref object pvData, ref int pResult)
+            {
+                if (CommandID == 3 && IsMeasuring)
+                    pResult = 1;
+                else
+                    IMCCmd(CommandID, lParam, ref pvData, ref pResult);
+            }
+        }
+
+        [Fact]
+        public void StoppingARunningMeasurementStopsItThoughTheEquipmentReportsNotReady()
+        {
+            var equipment = new BusyWhileMeasuring();
+            var service = Initialize(equipment, EarSide.LEFT_EAR);
+            service.PerformMeasurement(MeasurementMode.Fourier, 650, 1100);
+            Assert.True(equipment.IsMeasuring);
+
+            Assert.Equal(RemOperationResult.SuccessOrReady, service.StopMeasuring());
+            Assert.False(equipment.IsMeasuring);
         }
 
         [Fact]

@@ -7,7 +7,8 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
   using PublicApi.Enums;
 
   /// <summary>
-  /// Sends one command to the IMC client, but only while the device reports it is ready.
+  /// Sends one command to the IMC client, but only while the device reports it is ready, unless
+  /// IgnoreStatus is set.
   /// </summary>
   internal class ImcCommand : IImcCommand
   {
@@ -19,7 +20,8 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
 
     /// <summary>
     /// The status list index is queried first. The real command is sent only when that status
-    /// equals SuccessOrReady; otherwise the device status is returned unchanged.
+    /// equals SuccessOrReady or IgnoreStatus is set; otherwise the device status is returned
+    /// unchanged.
     /// </summary>
     public virtual RemOperationResult Execute(IIMCClientCtrl remClient)
     {
@@ -35,7 +37,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
 
         result = (RemOperationResult)(statusVariable);
 
-        if (statusVariable == (int)RemOperationResult.SuccessOrReady)
+        if (IgnoreStatus || statusVariable == (int)RemOperationResult.SuccessOrReady)
         {
           remClient.IMCCmd(Parameters.Code, Parameters.CommandParameter, ref buffer, ref statusVariable);
           // After the real command, the result is forced to success. The status written back by
