@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Library.RealEarMeasurement;
+using CyveZo.Fuse.Library.RealEarMeasurement.AutoRemWizard;
 using CyveZo.Fuse.Library.RealEarMeasurement.PublicApi;
 using CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.DataTransfer;
 using CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.Enums;
@@ -126,6 +128,29 @@ namespace Fuse.Devices.Tests
 
             Assert.Equal(RemOperationResult.SuccessOrReady, service.StopMeasuring());
             Assert.False(equipment.IsMeasuring);
+        }
+
+        /// <summary>Stands in for RemBridge (its DispatcherTimer needs WPF): records the calls it gets.</summary>
+        public class Bridge : DispatchProxy
+        {
+            public readonly List<string> Calls = new List<string>();
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                Calls.Add(targetMethod.Name);
+                return targetMethod.ReturnType == typeof(RemOperationResult) ? RemOperationResult.SuccessOrReady : null;
+            }
+        }
+
+        [Fact]
+        public void StoppingASpeakerCalibrationCancelsItAndStartsNoNewOne()
+        {
+            var bridge = DispatchProxy.Create<IRemBridge, Bridge>();
+            var calibration = new CalibrationBackend(bridge);
+
+            calibration.StartCalibration();
+            calibration.StopCalibration();
+
+            Assert.Equal(new[] { "set_TestInputLevel", "PerformTubeCalibration", "CancelCurrentRemOperation" }, ((Bridge)(object)bridge).Calls);
         }
 
         [Fact]

@@ -50,7 +50,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.AutoRemWizard
         return;
       }
 
-      _REMBridge.PerformTubeCalibration();
+      _REMBridge.CancelCurrentRemOperation();
     }
   }
 }
