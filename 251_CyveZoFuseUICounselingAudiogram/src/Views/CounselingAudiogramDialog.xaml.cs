@@ -192,8 +192,7 @@ namespace CyveZo.Fuse.UI.CounselingAudiogram.Views
 			// chart's own ChartMargin.
 			margin.Left = margin.Left + CounselingToolConstants.DRAWINGCANVAS_LEFTMARGIN;
 			margin.Bottom = margin.Bottom + CounselingToolConstants.DRAWINGCANVAS_BOTTOMMARGIN;
-			Thickness newMargin = _Control.AudiogramCtrl.ChartMargin;
-			_Control.LeftDrawingViewBox.Margin = newMargin;
+			_Control.LeftDrawingViewBox.Margin = margin;
 			_Control.RightDrawingCanvas.Margin = margin;
 		}
 

@@ -42,7 +42,7 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim
         public static int HLSIM_WIDTH = 350;
 
         /// <summary>
-        /// Offsets of the right drawing canvas from the audiogram chart's margin
+        /// Offsets of the left and right drawing areas from the audiogram chart's margin
         /// </summary>
         public static double DRAWINGCANVAS_LEFTMARGIN = 0;
         public static double DRAWINGCANVAS_BOTTOMMARGIN = 0;
