@@ -160,6 +160,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 			// first so charts and thumbs are not added twice.
 			RightChart.Children.Clear();
 			LeftChart.Children.Clear();
+			Chart.Children.Clear();
 		    Thumbs.ListItems = null;
 		    _ThumbList.Clear();
 		    _ChartContainers.Clear();
