@@ -1258,17 +1258,17 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         }
 
         /// <summary>
-        /// The snapshot holds the same feature objects taken at snapshot time. Restoring reassigns
-        /// those references, and it does not reapply the earlier values or refresh the GUI.
+        /// The snapshot holds the values the features had at snapshot time. Restoring writes them
+        /// back into the features, whose change notification refreshes the bound rows.
         /// </summary>
         private void RevertMultiButtonSnapshot()
         {
-            ShortUp = _ShortUpSnapshot;
-            LongUp = _LongUpSnapshot;
-            ShortDown = _ShortDownSnapshot;
-            LongDown = _LongDownSnapshot;
-            ShortPress = _ShortPressSnapshot;
-            LongPress = _LongPressSnapshot;
+            SetFeatureValue(ShortUp, _ShortUpSnapshot);
+            SetFeatureValue(LongUp, _LongUpSnapshot);
+            SetFeatureValue(ShortDown, _ShortDownSnapshot);
+            SetFeatureValue(LongDown, _LongDownSnapshot);
+            SetFeatureValue(ShortPress, _ShortPressSnapshot);
+            SetFeatureValue(LongPress, _LongPressSnapshot);
         }
 
         /// <summary>
@@ -1317,12 +1317,12 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
 
         private void TakeMultiButtonSnapshot()
         {
-            _ShortUpSnapshot = ShortUp;
-            _LongUpSnapshot = LongUp;
-            _ShortDownSnapshot = ShortDown;
-            _LongDownSnapshot = LongDown;
-            _ShortPressSnapshot = ShortPress;
-            _LongPressSnapshot = LongPress;
+            _ShortUpSnapshot = GetFeatureValue(ShortUp);
+            _LongUpSnapshot = GetFeatureValue(LongUp);
+            _ShortDownSnapshot = GetFeatureValue(ShortDown);
+            _LongDownSnapshot = GetFeatureValue(LongDown);
+            _ShortPressSnapshot = GetFeatureValue(ShortPress);
+            _LongPressSnapshot = GetFeatureValue(LongPress);
         }
 
         private void TakeManualControlsSnapshot()
@@ -1371,12 +1371,12 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
 
         FrameworkElement _View;
 
-        IMultiButtonFeature _ShortUpSnapshot;
-        IMultiButtonFeature _LongUpSnapshot;
-        IMultiButtonFeature _ShortDownSnapshot;
-        IMultiButtonFeature _LongDownSnapshot;
-        IMultiButtonFeature _ShortPressSnapshot;
-        IMultiButtonFeature _LongPressSnapshot;
+        object _ShortUpSnapshot;
+        object _LongUpSnapshot;
+        object _ShortDownSnapshot;
+        object _LongDownSnapshot;
+        object _ShortPressSnapshot;
+        object _LongPressSnapshot;
 
         ControlTemplate _ActionImage;
         double _PressRowHeight;
