@@ -156,11 +156,10 @@ namespace CyveZo.Fuse.UI.CustomControls.EarToEar
 
         private void HandleDomainFeatureValueChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Only product activation changes re-evaluate, and only while the control is shown, so
-            // once hidden it stays hidden until rebuilt.
-            if (DisplayControl)
-                if (e.PropertyName == PropertyNames.LeftProductActivated || e.PropertyName == PropertyNames.RightProductActivated)
-                    EvaluateProperties();
+            // Only product activation changes re-evaluate, whether the control is shown or not, so
+            // a control hidden while one ear was active is shown once the other ear is activated.
+            if (e.PropertyName == PropertyNames.LeftProductActivated || e.PropertyName == PropertyNames.RightProductActivated)
+                EvaluateProperties();
         }
 
         protected override void ReleaseManagedResources()
