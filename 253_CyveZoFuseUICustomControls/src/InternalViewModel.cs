@@ -252,8 +252,8 @@ namespace CyveZo.Fuse.UI.CustomControls
         /// <summary>
         /// An end whose off slot is defined but not enabled cannot be reached: a value at or past
         /// it is pulled one TickFrequency inward, so Minimum -12 and TickFrequency 2 give -10.
-        /// Anything else passes unchanged, including values beyond an allowed end. Both modes apply
-        /// the same checks.
+        /// Anything else passes unchanged, including values beyond an allowed end. Single range
+        /// mirrors the tick layout: its right off slot is at Minimum and its left one at Maximum.
         /// </summary>
         private double _CoerceValue(double value)
         {
@@ -285,7 +285,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             {
                 if (value <= Minimum)
                 {
-                    if (slider.IsLeftOffDefined && !slider.IsLeftOffEnabled)
+                    if (slider.IsRightOffDefined && !slider.IsRightOffEnabled)
                     {
                         return (Minimum + TickFrequency);
                     }
@@ -293,7 +293,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 
                 if (value >= Maximum)
                 {
-                    if (slider.IsRightOffDefined && !slider.IsRightOffEnabled)
+                    if (slider.IsLeftOffDefined && !slider.IsLeftOffEnabled)
                     {
                         return (Maximum - TickFrequency);
                     }
