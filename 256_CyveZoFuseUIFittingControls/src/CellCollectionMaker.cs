@@ -229,7 +229,8 @@ namespace CyveZo.Fuse.UI.FittingControls
         /// <summary>
         /// Chooses the input level by row position, not by row title: row 1 is soft, row 2 is
         /// medium, or loud when there is no mid level, and row 3 and beyond fall back to soft
-        /// unless row 3, which is loud. Rows without a matching response curve are left unchanged.
+        /// unless row 3, which is loud. A row without a matching response curve still gets its cells,
+        /// with no bound point, so the rows after it keep their places.
         /// </summary>
         private void CreateResposeRows(ObservableCollection<IGainCell> cells, int row)
         {
@@ -249,13 +250,10 @@ namespace CyveZo.Fuse.UI.FittingControls
 
             SysCurve curve = this._Curves.GetCurveByType(CurveTypes.Response, inputLevel);
 
-            if (curve != null)
-            {
-                // Response rows cannot be edited when a linear fitting is shown in output view.
-                bool isEnabled = _GainGridProperties.IsLinear && _GainGridProperties.IsOutputView ? false : true;
+            // Response rows cannot be edited when a linear fitting is shown in output view.
+            bool isEnabled = _GainGridProperties.IsLinear && _GainGridProperties.IsOutputView ? false : true;
 
-                this.CreateCellVM(cells, row, curve, index, false, true, isEnabled);
-            }
+            this.CreateCellVM(cells, row, curve, index, false, true, isEnabled);
         }
 
         private InputLevels GetSoundInputLevel(SoundLevel soundLevel)
@@ -297,14 +295,12 @@ namespace CyveZo.Fuse.UI.FittingControls
         {
             if (this._Curves != null)
             {
+                // Like the CR row, the MPO row is created even when no MPO curve is found.
                 var curve = this._Curves.GetCurveByType(CurveTypes.MPO);
 
-                if (curve != null)
-                {
-                    var index = _ColumnsCount * row;
+                var index = _ColumnsCount * row;
 
-                    this.CreateCellVM(cells, row, curve, index, false, true, true);
-                }
+                this.CreateCellVM(cells, row, curve, index, false, true, true);
             }
         }
 

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Domain.Interfaces;
+using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.UI.FittingControls;
 using CyveZo.Fuse.UI.GainGridControl;
 using Xunit;
@@ -78,6 +80,32 @@ namespace Fuse.Tests
             new GridWithDomainSynchronizer(session, program, GridWithSoftCellSelected(1000)).ModifyDomainCurvesValues(-4, false);
             Assert.All(program.Gains, curve => Assert.Equal(16, curve[1000]));
             Assert.Equal(3, program.Gains.Count());
+        }
+
+        [Fact]
+        public void ARowWithoutItsCurveStillTakesItsCellsSoTheRowsAfterItKeepTheirPlaces()
+        {
+            // No soft (50) response and no MPO curve; the rows are titled as GainGridViewModel titles them.
+            var curves = new CurveCollection
+            {
+                new SysCurve(NineFrequencies, CurveTypes.Response, InputLevels.DB65, 20),
+                new SysCurve(NineFrequencies, CurveTypes.Response, InputLevels.DB80, 10),
+                new SysCurve(NineFrequencies, CurveTypes.CR, InputLevels.Undefined, 2),
+            };
+            var properties = new GainGridProperties
+            {
+                HasCR = true, HasMPO = true, Frequencies = NineFrequencies.ToList(), Side = EarSide.RIGHT_EAR, HasMidInputLevel = true,
+                InputLevels = new List<InputLevels> { InputLevels.DB65, InputLevels.DB80 }, RowTitles = new List<string> { "65", "80", "CR", "MPO" },
+            };
+            var strings = FakeSession.With<IStringServiceManager>(new() { ["GetString"] = a => new ObjectName(0, "s" + a[0]) });
+            var cells = new ObservableCollection<IGainCell>();
+
+            new CellCollectionMaker(strings, properties, curves).SetRunTimeData(cells);
+
+            Assert.Equal(5 * 10, cells.Count);
+            Assert.All(cells.Select((c, i) => (c, i)), x => Assert.Equal((x.i / 10, x.i % 10), (x.c.Row, x.c.Column)));
+            Assert.Equal(InputLevels.DB65, ((GainCellViewModel)cells[2 * 10 + 1]).InputLevel);
+            Assert.Null(((GainCellViewModel)cells[4 * 10 + 1]).BoundPoint);
         }
 
         [Fact]
