@@ -79,11 +79,10 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl {
         }
 
         /// <summary>
-        /// Sets the visibility of a program feature from <paramref name="isEnabled"/>. The feature might occur in several environments, hence setting in all
+        /// Sets whether a program feature is enabled. The feature might occur in several environments, hence setting in all
         /// </summary>
         public void SetFeatureIsEnabled(string featureId, EarSide side, bool isEnabled, int? programIndex = null) {
-            // The flag is written to IsVisible, so enabled and visible are set the same way here.
-            ApplyToAllFeatures(side, featureId, feature => feature.IsVisible = isEnabled);
+            ApplyToAllFeatures(side, featureId, feature => feature.Enabled = isEnabled);
         }
         #endregion
 
