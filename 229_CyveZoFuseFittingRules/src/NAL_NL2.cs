@@ -66,23 +66,23 @@ namespace CyveZo.Fuse.FittingRules
             _NL2wrapper.REUGType = (int)REUGDataType.Default;
             _NL2wrapper.RECDmeasType = (int)RECDmeasType.Default;
             _NL2wrapper.EarPiece = (int)EarPiece.FoamTip;
-            _NL2wrapper.RefCoupler = (int)RefCoupler.Coupler2CC;
+            _NL2wrapper.RefCoupler = (int)RefCoupler.HA2;
 
             if (RECD != null)
             {
-                // The transducer decides both the reference coupler and the earpiece. The two
-                // RIC_OE variants use Insert, and the others use Tube.
+                // The transducer decides both the reference coupler and the earpiece: HA1 or HA2
+                // gives the coupler, MOLD or TIP the earpiece.
                 switch (RECD.Transducer)
                 {
                     case Acoustic_Transform_Procedures.HA2_MOLD:
                     case Acoustic_Transform_Procedures.HA1_MOLD:
-                        _NL2wrapper.RefCoupler = (int)RefCoupler.CouplerOE;
-                        _NL2wrapper.EarPiece = RECD.Transducer == Acoustic_Transform_Procedures.HA1_MOLD? (int)EarPiece.OwnMold: (int)EarPiece.FoamTip;
+                        _NL2wrapper.RefCoupler = RECD.Transducer == Acoustic_Transform_Procedures.HA1_MOLD ? (int)RefCoupler.HA1 : (int)RefCoupler.HA2;
+                        _NL2wrapper.EarPiece = (int)EarPiece.OwnMold;
                         break;
                     case Acoustic_Transform_Procedures.HA2_TIP:
                     case Acoustic_Transform_Procedures.HA1_TIP:
-                        _NL2wrapper.RefCoupler = (int)RefCoupler.Coupler2CC;
-                        _NL2wrapper.EarPiece = RECD.Transducer == Acoustic_Transform_Procedures.HA1_TIP ? (int)EarPiece.OwnMold : (int)EarPiece.FoamTip; 
+                        _NL2wrapper.RefCoupler = RECD.Transducer == Acoustic_Transform_Procedures.HA1_TIP ? (int)RefCoupler.HA1 : (int)RefCoupler.HA2;
+                        _NL2wrapper.EarPiece = (int)EarPiece.FoamTip;
                         break;
                 }
 

@@ -14,9 +14,9 @@ namespace CyveZo.Fuse.FittingRules
     internal enum RECDmeasType { Default = 0, Measured = 1 }
 
     /// <summary>
-    /// The coupler the RECD refers to: the occluded-ear simulator or the 2cc coupler.
+    /// The 2cc coupler adapter the RECD refers to: HA1 or HA2.
     /// </summary>
-    internal enum RefCoupler { CouplerOE = 0, Coupler2CC = 1 }
+    internal enum RefCoupler { HA1 = 0, HA2 = 1 }
 
     /// <summary>
     /// Which gain the library gives (its selection): insertion gain, or the gain after experience

@@ -81,5 +81,22 @@ namespace Fuse.Tests
             Assert.True(sixty[1000] > thirty[1000], thirty[1000] + " / " + sixty[1000]);
             Assert.True(sixty[2000] > thirty[2000], thirty[2000] + " / " + sixty[2000]);
         }
+
+        [Theory]
+        [InlineData(Acoustic_Transform_Procedures.HA1_TIP, 0, EarPiece.FoamTip)]
+        [InlineData(Acoustic_Transform_Procedures.HA2_TIP, 1, EarPiece.FoamTip)]
+        [InlineData(Acoustic_Transform_Procedures.HA1_MOLD, 0, EarPiece.OwnMold)]
+        [InlineData(Acoustic_Transform_Procedures.HA2_MOLD, 1, EarPiece.OwnMold)]
+        public void NalNl2GivesTheLibraryTheRecdCouplerFromHa1OrHa2AndTheEarpieceFromTipOrMold(Acoustic_Transform_Procedures transducer, int coupler, EarPiece earPiece)
+        {
+            // The NAL-NL2 library takes the RECD's coupler as 0 for HA1 and 1 for HA2, and its earpiece as foam tip or own mold.
+            var rule = new NAL_NL2(Audiogram(40), Audiogram(40)) { RECD = new RealEarMeasurementData(EarSide.RIGHT_EAR) { Transducer = transducer } };
+            rule.SetInputLevels(new List<InputLevels> { InputLevels.DB50, InputLevels.DB65, InputLevels.DB80 });
+            rule.Process();
+
+            object wrapper = typeof(NAL_NL2).GetField("_NL2wrapper", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(rule);
+            Assert.Equal(coupler, (int)wrapper.GetType().GetField("RefCoupler").GetValue(wrapper));
+            Assert.Equal((int)earPiece, (int)wrapper.GetType().GetField("EarPiece").GetValue(wrapper));
+        }
     }
 }
