@@ -2,6 +2,7 @@ namespace CyveZo.Fuse.InSitu
 {
     using CyveZo.Fuse.Charting;
     using CyveZo.Fuse.Common;
+    using CyveZo.Fuse.Config;
     using CyveZo.Fuse.DeviceManager.UI.ViewModels;
     using CyveZo.Fuse.Domain;
     using CyveZo.Fuse.Domain.Interfaces;
@@ -74,7 +75,7 @@ namespace CyveZo.Fuse.InSitu
         private ControlTemplate _NoImage;
 
         public AudiogramSelectionViewModel()
-            : this(Session.Instance, null, null, null)
+            : this(Session.Instance, ConfigMan.Instance.StrServiceManager, null, null)
         {
         }
 
