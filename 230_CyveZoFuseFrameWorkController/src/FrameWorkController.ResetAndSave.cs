@@ -314,21 +314,13 @@ namespace CyveZo.Fuse.FrameWorkController
                     result = this.DeviceManager.AssociateDevices(EarSide.NO_EARS);								
 
                     UpdateResetProgress(GetString("3956"));
+                    // A failed association is only returned: DoFactoryReset's callback cleans up
+                    // and raises the completed event once.
                     if (result == CommunicationStatusMessage.Success)
                     {
                         AsyncManager.IgnoreIntermediateProgressUpdate = true;
                         result = ConnectInstrument(connectingSide);
                         AsyncManager.IgnoreIntermediateProgressUpdate = false;
-                    }
-                    else
-                    {
-                        // When association fails, cleanup and the completed event happen here. The
-                        // failing status is still returned to the caller.
-                        DoResetCleanUp(true);
-                        if (ResetProcessCompleted != null)
-                        {
-                            ResetProcessCompleted(this, new FuseWorkerCompletedEventArgs(result));
-                        }
                     }
                 }
             }
@@ -388,10 +380,6 @@ namespace CyveZo.Fuse.FrameWorkController
                     returnValue = CommunicationStatusMessage.GeneralFailure;
                 }
                 ExceptionHandler.HandleException(ex);
-                if (ResetProcessCompleted != null)
-                {
-                    ResetProcessCompleted(this, new FuseWorkerCompletedEventArgs(CommunicationStatusMessage.GeneralFailure));
-                }
             }
             finally
             {
