@@ -222,9 +222,8 @@ namespace CyveZo.Fuse.FrameWorkController
                 }
                 else
                 {
-                    // With both sides present this is an OR, so the programs are treated as
-                    // fitting when either side fits.
-                    programsFit |= apElementLeft.Programs.Count() <= _Session.GetActiveProduct(EarSide.LEFT_EAR).AvailablePrograms.ActiveCount;
+                    // With both sides present each side must hold its backed-up programs.
+                    programsFit &= apElementLeft.Programs.Count() <= _Session.GetActiveProduct(EarSide.LEFT_EAR).AvailablePrograms.ActiveCount;
                 }
                 AsyncManager.IgnoreIntermediateProgressUpdate = false;
             }

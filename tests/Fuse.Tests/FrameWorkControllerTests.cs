@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using CyveZo.Fuse.Common;
+using CyveZo.Fuse.DeviceAccessLayer;
+using CyveZo.Fuse.Domain;
+using CyveZo.Fuse.DomainSupport;
+using CyveZo.Fuse.FittingDataSerialization;
+using CyveZo.Fuse.FrameWorkController;
+using CyveZo.Ratatosk.Communication;
+using Xunit;
+using static Fuse.Tests.TalrelioTests;
+
+namespace Fuse.Tests
+{
+    /// <summary>
+    /// 230's controller over ISession answering as the session does (225's session needs WPF), on Ratatosk's simulated
+    /// programmer with no instrument on it, as TalrelioFittingTests builds it (whose collection it shares: the
+    /// programmer is process-wide). A step the controller runs from a device's event or inside a worker is called as
+    /// the controller calls it: a worker's end goes through WPF's dispatcher (219 AsyncManager.cs:209).
+    /// </summary>
+    [Collection(nameof(TalrelioFittingTests))]
+    public class FrameWorkControllerTests
+    {
+        public FrameWorkControllerTests()
+        {
+            CyveZo.Fuse.Support.Logger.Initialize("FuseTests");
+            System.Environment.CurrentDirectory = System.AppContext.BaseDirectory;
+        }
+
+        private static FrameWorkController ControllerOver(Dictionary<string, Func<object[], object>> answers)
+        {
+            var devices = new PreferenceEnum();
+            devices.Values.Add(new PreferenceValue { ID = "SimulatedCommunicationDevice", Name = new ObjectName(0, "SimulatedCommunicationDevice") });
+            devices.Value = devices.DefaultValue = devices.Values[0];
+            new SimulatedCommunicationDevice();
+            answers["get_CommDevicePreference"] = _ => devices;
+            return new FrameWorkController(FakeSession.With(answers));
+        }
+
+        private static object Call(FrameWorkController controller, string method, params object[] args)
+        {
+            return typeof(FrameWorkController).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(controller, args);
+        }
+
+        private static ActiveProduct ProductWithPlaces(int places)
+        {
+            var environments = new CyveZo.Fuse.Domain.Environment[places];
+            for (int i = 0; i < places; i++)
+                environments[i] = ProgramCouplerTests.EnvironmentOf("P" + i);
+            var product = (ActiveProduct)RuntimeHelpers.GetUninitializedObject(typeof(ActiveProduct));
+            typeof(ActiveProduct).GetProperty("AvailablePrograms").SetValue(product, ProgramCouplerTests.SlotsOf(environments));
+            FieldInfo features = typeof(ActiveProduct).GetField("_GlobalProgramFeatures", BindingFlags.NonPublic | BindingFlags.Instance);
+            features.SetValue(product, Activator.CreateInstance(features.FieldType));
+            return product;
+        }
+
+        private static ActiveProductElement BackupOf(int programs)
+        {
+            var backup = new ActiveProductElement();
+            for (int i = 0; i < programs; i++)
+                backup.Programs.Add(new ProgramData());
+            return backup;
+        }
+
+        [Fact]
+        public void AReconfigureSynchronizesTheProgramsOnlyWhenEachSideHoldsItsBackedUpOnes()
+        {
+            // Four backed-up programs a side: the right's new product has two places, the left's five.
+            ActiveProduct right = ProductWithPlaces(2), left = ProductWithPlaces(5);
+            int synchronized = 0;
+            var controller = ControllerOver(new()
+            {
+                ["get_IsBinaural"] = _ => true,
+                ["GetActiveProduct"] = a => (EarSide)a[0] == EarSide.RIGHT_EAR ? right : left,
+                ["SynchronizePrograms"] = a => { if (a.Length == 0) synchronized++; return null; },
+            });
+
+            Call(controller, "ActivateNewProducts", "", null, null, BackupOf(4), BackupOf(4));
+
+            Assert.Equal(0, synchronized);
+        }
+    }
+}
