@@ -940,7 +940,8 @@ namespace CyveZo.Fuse.FrameWorkController
 			ActiveProduct activeProduct = _Session.GetActiveProduct(side);
 			if (activeProduct != null)
 			{
-				if (signalStength >= 0 && signalStength <= 2)
+				// The instrument reports Ratatosk's normalized strength: 0 weak, 1 medium, 2 strong.
+				if (signalStength >= 1 && signalStength <= 2)
 				{
 					activeProduct.SignalStrength = SignalStrength.StrongSignalStrength;
 				}
@@ -950,7 +951,7 @@ namespace CyveZo.Fuse.FrameWorkController
 				}
 				else
 				{
-					// [0 - 255] = [No Signal - Very High)
+					// Weak (0), or a value outside that scale.
 					activeProduct.SignalStrength = SignalStrength.WeakSignalStrength;
 				}
 			}

@@ -82,5 +82,18 @@ namespace Fuse.Tests
 
             Assert.Equal(0, synchronized);
         }
+
+        [Fact]
+        public void TheInstrumentsWeakSignalIsShownWeakAndItsStrongOneStrong()
+        {
+            // 223's instrument reports Ratatosk's normalized strength (DeviceMonitor.cs:88).
+            var product = (ActiveProduct)RuntimeHelpers.GetUninitializedObject(typeof(ActiveProduct));
+            var controller = ControllerOver(new() { ["GetActiveProduct"] = _ => product });
+
+            Call(controller, "Instrument_SignalStrengthStatus", null, new SignalStrengthEventArgs(EarSide.RIGHT_EAR, (int)NormalizedSignalStrength.Weak));
+            Assert.Equal(CyveZo.Fuse.Common.SignalStrength.WeakSignalStrength, product.SignalStrength);
+            Call(controller, "Instrument_SignalStrengthStatus", null, new SignalStrengthEventArgs(EarSide.RIGHT_EAR, (int)NormalizedSignalStrength.Strong));
+            Assert.Equal(CyveZo.Fuse.Common.SignalStrength.StrongSignalStrength, product.SignalStrength);
+        }
     }
 }
