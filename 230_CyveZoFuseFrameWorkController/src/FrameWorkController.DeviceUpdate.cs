@@ -523,9 +523,8 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         private void OnHandleFittingSoftwareClosing(object sender, DoWorkEventArgs e)
         {
-            // The result starts as Exception and the try block never changes it, so even a clean
-            // shutdown reports Exception.
-            CommunicationStatusMessage result = CommunicationStatusMessage.GeneralFailure;
+            // The result is success unless a step throws.
+            CommunicationStatusMessage result = CommunicationStatusMessage.Success;
 
             try
             {

@@ -95,5 +95,17 @@ namespace Fuse.Tests
             Call(controller, "Instrument_SignalStrengthStatus", null, new SignalStrengthEventArgs(EarSide.RIGHT_EAR, (int)NormalizedSignalStrength.Strong));
             Assert.Equal(CyveZo.Fuse.Common.SignalStrength.StrongSignalStrength, product.SignalStrength);
         }
+
+        [Fact]
+        public void ClosingWithEveryStepDoneReportsSuccess()
+        {
+            // The closing's worker, as HandleFittingSoftwareClosing runs it (its completion goes through WPF's dispatcher).
+            var controller = ControllerOver(new());
+            var work = new DoWorkEventArgs(null);
+
+            Call(controller, "OnHandleFittingSoftwareClosing", null, work);
+
+            Assert.Equal(CommunicationStatusMessage.Success, work.Result);
+        }
     }
 }
