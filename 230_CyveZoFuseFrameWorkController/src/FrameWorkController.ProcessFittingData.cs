@@ -440,8 +440,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         var prefLifestyle = (prefShowPhha.Value ? _Session.FindPreference("LifestyleWithPHHA") : _Session.FindPreference("Lifestyle")) as PreferenceEnum;
                         if (prefLifestyle != null)
                         {
-                            // The emptiness check is on Left, while the lookup below uses Value.
-                            if (prefLifestyle.Values == null || string.IsNullOrEmpty(question.Left))
+                            if (prefLifestyle.Values == null || string.IsNullOrEmpty(question.Value))
                                 continue;
                             PreferenceValue prefValLifestyle = prefLifestyle.Values.Find(pv => pv.ID == question.Value);
                             if (prefValLifestyle == null)

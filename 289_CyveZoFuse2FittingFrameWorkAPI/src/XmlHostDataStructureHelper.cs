@@ -1061,7 +1061,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                             var isShowPHA = _PreferenceService.GetValue<bool>("ShowPHHA");
                             var lifePref = isShowPHA ? _PreferenceService.GetPreference("LifestyleWithPHHA") : _PreferenceService.GetPreference("Lifestyle");
-                            if (lifePref == null || lifePref.Values == null || string.IsNullOrEmpty(question.Left))
+                            if (lifePref == null || lifePref.Values == null || string.IsNullOrEmpty(question.Value))
 
                             {
                                 break;

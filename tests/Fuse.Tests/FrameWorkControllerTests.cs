@@ -107,5 +107,25 @@ namespace Fuse.Tests
 
             Assert.Equal(CommunicationStatusMessage.Success, work.Result);
         }
+
+        [Fact]
+        public void ALoadedLifestyleAnswerIsRestoredToThePatient()
+        {
+            var lifestyles = new PreferenceEnum();
+            lifestyles.Values.Add(new PreferenceValue { ID = "Active", Name = new ObjectName(0, "Active") });
+            var patient = new Patient();
+            var controller = ControllerOver(new()
+            {
+                ["FindPreference"] = a => (string)a[0] == "ShowPHHA" ? new PreferenceBool { Value = false } : (string)a[0] == "Lifestyle" ? lifestyles : null,
+                ["get_Patient"] = _ => patient,
+            });
+            var questions = new Questions();
+            // As 225's DataConversions saves it: the answer's ID in Value, no sides.
+            questions.Question.Add(new Question("Lifestyle", "Active"));
+
+            Call(controller, "ProcessQuestions", questions);
+
+            Assert.Same(lifestyles.Values[0], patient.Lifestyle);
+        }
     }
 }
