@@ -1,12 +1,15 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Library.RealEarMeasurement;
+using CyveZo.Fuse.Library.RealEarMeasurement.AutoRemWizard;
 using CyveZo.Fuse.Library.RealEarMeasurement.PublicApi;
 using CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.DataTransfer;
 using CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.Enums;
+using PrileNor;
 using Xunit;
 
 namespace Fuse.Devices.Tests
@@ -99,6 +102,55 @@ namespace Fuse.Devices.Tests
 
             Assert.Equal((2, 650), (equipment.Measurement, equipment.SignalLevel));
             Assert.Equal(110, service.GetMeasurementData(MeasurementMode.Fourier).Raw[2000]);
+        }
+
+        /// <summary>The equipment, whose status query answers not ready (1) while it measures.</summary>
+        public class BusyWhileMeasuring : ImcRemEquipment.ImcRemEquipment, IMCClientCtrl
+        {
+            public BusyWhileMeasuring() : base(0x0E) { }
+
+            void IIMCClientCtrl.IMCCmd(int CommandID, int lParam, ref object pvData, ref int pResult)
+            {
+                if (CommandID == 3 && IsMeasuring)
+                    pResult = 1;
+                else
+                    IMCCmd(CommandID, lParam, ref pvData, ref pResult);
+            }
+        }
+
+        [Fact]
+        public void StoppingARunningMeasurementStopsItThoughTheEquipmentReportsNotReady()
+        {
+            var equipment = new BusyWhileMeasuring();
+            var service = Initialize(equipment, EarSide.LEFT_EAR);
+            service.PerformMeasurement(MeasurementMode.Fourier, 650, 1100);
+            Assert.True(equipment.IsMeasuring);
+
+            Assert.Equal(RemOperationResult.SuccessOrReady, service.StopMeasuring());
+            Assert.False(equipment.IsMeasuring);
+        }
+
+        /// <summary>Stands in for RemBridge (its DispatcherTimer needs WPF): records the calls it gets.</summary>
+        public class Bridge : DispatchProxy
+        {
+            public readonly List<string> Calls = new List<string>();
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                Calls.Add(targetMethod.Name);
+                return targetMethod.ReturnType == typeof(RemOperationResult) ? RemOperationResult.SuccessOrReady : null;
+            }
+        }
+
+        [Fact]
+        public void StoppingASpeakerCalibrationCancelsItAndStartsNoNewOne()
+        {
+            var bridge = DispatchProxy.Create<IRemBridge, Bridge>();
+            var calibration = new CalibrationBackend(bridge);
+
+            calibration.StartCalibration();
+            calibration.StopCalibration();
+
+            Assert.Equal(new[] { "set_TestInputLevel", "PerformTubeCalibration", "CancelCurrentRemOperation" }, ((Bridge)(object)bridge).Calls);
         }
 
         [Fact]
