@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.DomainFeatures;
@@ -18,8 +15,7 @@ namespace Fuse.Tests
             var second = ProgramCouplerTests.EnvironmentOf("Music");
             first.Features["Beeps"] = new Feature { ID = "Beeps" };
             second.Features["Beeps"] = new Feature { ID = "Beeps" };
-            var product = (ActiveProduct)RuntimeHelpers.GetUninitializedObject(typeof(ActiveProduct));
-            typeof(ActiveProduct).GetProperty("AvailablePrograms").SetValue(product, ProgramCouplerTests.SlotsOf(first, second));
+            var product = ProgramCouplerTests.ProductOf(ProgramCouplerTests.SlotsOf(first, second));
             var session = TalrelioTests.FakeSession.With(new() { ["GetActiveProduct"] = a => (EarSide)a[0] == EarSide.LEFT_EAR ? product : null });
 
             new ProgramLevelFeatureService(session).SetFeatureIsEnabled("Beeps", EarSide.LEFT_EAR, false);

@@ -32,9 +32,7 @@ namespace Fuse.Tests
 
         private static FrameWorkController ControllerOver(Dictionary<string, Func<object[], object>> answers)
         {
-            var devices = new PreferenceEnum();
-            devices.Values.Add(new PreferenceValue { ID = "SimulatedCommunicationDevice", Name = new ObjectName(0, "SimulatedCommunicationDevice") });
-            devices.Value = devices.DefaultValue = devices.Values[0];
+            var devices = TalrelioFittingTests.Programmer("SimulatedCommunicationDevice");
             new SimulatedCommunicationDevice();
             answers["get_CommDevicePreference"] = _ => devices;
             return new FrameWorkController(FakeSession.With(answers));
@@ -50,8 +48,7 @@ namespace Fuse.Tests
             var environments = new CyveZo.Fuse.Domain.Environment[places];
             for (int i = 0; i < places; i++)
                 environments[i] = ProgramCouplerTests.EnvironmentOf("P" + i);
-            var product = (ActiveProduct)RuntimeHelpers.GetUninitializedObject(typeof(ActiveProduct));
-            typeof(ActiveProduct).GetProperty("AvailablePrograms").SetValue(product, ProgramCouplerTests.SlotsOf(environments));
+            var product = ProgramCouplerTests.ProductOf(ProgramCouplerTests.SlotsOf(environments));
             FieldInfo features = typeof(ActiveProduct).GetField("_GlobalProgramFeatures", BindingFlags.NonPublic | BindingFlags.Instance);
             features.SetValue(product, Activator.CreateInstance(features.FieldType));
             return product;

@@ -39,15 +39,21 @@ namespace Fuse.Tests
             return environment;
         }
 
+        // A product holding one side's slots as its programs.
+        internal static ActiveProduct ProductOf(ProgramSlots slots)
+        {
+            var product = (ActiveProduct)RuntimeHelpers.GetUninitializedObject(typeof(ActiveProduct));
+            typeof(ActiveProduct).GetProperty("AvailablePrograms").SetValue(product, slots);
+            return product;
+        }
+
         // The session's products holding the slots of each side (a missing side has no product).
         private static ProgramCouplerController ControllerOver(ProgramSlots left, ProgramSlots right)
         {
             var products = new Dictionary<EarSide, ActiveProduct>();
             foreach (var pair in new[] { (EarSide.LEFT_EAR, left), (EarSide.RIGHT_EAR, right) }.Where(p => p.Item2 != null))
             {
-                var product = (ActiveProduct)RuntimeHelpers.GetUninitializedObject(typeof(ActiveProduct));
-                typeof(ActiveProduct).GetProperty("AvailablePrograms").SetValue(product, pair.Item2);
-                products[pair.Item1] = product;
+                products[pair.Item1] = ProductOf(pair.Item2);
             }
             var session = TalrelioTests.FakeSession.With(new()
             {

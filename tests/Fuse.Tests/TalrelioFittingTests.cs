@@ -33,7 +33,7 @@ namespace Fuse.Tests
             System.Environment.CurrentDirectory = System.AppContext.BaseDirectory;
         }
 
-        private static PreferenceEnum Programmer(string id)
+        internal static PreferenceEnum Programmer(string id)
         {
             var devices = new PreferenceEnum();
             devices.Values.Add(new PreferenceValue { ID = id, Name = new ObjectName(0, id) });
