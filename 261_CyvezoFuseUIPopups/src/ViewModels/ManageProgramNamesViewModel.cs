@@ -165,12 +165,12 @@ namespace Cyvezo.Fuse.UI.Popups.ViewModels
             // gets loaded and cached below.
             ValidateProgramNames();
 
-            // A binaural product is preferred and the right-side product is the fallback.
+            // A binaural product is preferred, then the right-side product, then the left-side one.
             ActiveProduct product = _Session.GetActiveProduct(EarSide.BOTH_EARS);
 
             if (product == null)
             {
-                product = _Session.GetActiveProduct(EarSide.RIGHT_EAR);
+                product = _Session.GetActiveProduct(EarSide.RIGHT_EAR) ?? _Session.GetActiveProduct(EarSide.LEFT_EAR);
             }
 
             ProgramNames = new ObservableCollection<NameEntry>();
@@ -392,10 +392,10 @@ namespace Cyvezo.Fuse.UI.Popups.ViewModels
 
         private void ExecuteSave()
         {
-            // Both products are written, and a null product is skipped inside. ProgramNames is
-            // reused for each.
+            // Both products are written (the left one when there is no right one, as loaded), and
+            // a null product is skipped inside. ProgramNames is reused for each.
             SaveProductDisplayNames(_Session.GetActiveProduct(EarSide.BOTH_EARS));
-            SaveProductDisplayNames(_Session.GetActiveProduct(EarSide.RIGHT_EAR));
+            SaveProductDisplayNames(_Session.GetActiveProduct(EarSide.RIGHT_EAR) ?? _Session.GetActiveProduct(EarSide.LEFT_EAR));
 
             CloseWindow(PopUpDialogResults.OK);
         }
