@@ -159,14 +159,14 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                 {
                     case EarSide.LEFT_EAR:
                     {
-                        LeftDevice.Dispose();
+                        LeftDevice?.Dispose();
                         LeftDevice = null;
                         break;
                     }
 
                     case EarSide.RIGHT_EAR:
                     {
-                        RightDevice.Dispose();
+                        RightDevice?.Dispose();
                         RightDevice = null;
                         break;
                     }
