@@ -7,9 +7,12 @@ using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StringService;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.DomainSupport;
+using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Presentation.Interfaces;
+using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
+using DRANOZA.Fitting.Preferences;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
@@ -120,6 +123,32 @@ namespace JALLERIX.Tests
             tapControl.IsLeftTapControlProgramChangeEnabled = true;
 
             Assert.Equal(AccelerometerOptions.ProgramChangeEnabled, stored);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AnEarClearedWhileHandsFreeIsOffIsNotWrittenWhenTheInitialFitCompletes()
+        {
+            var events = new EventAggregator();
+            var store = Fake.Of<IProduct>(new() { ["get_IsHandsFreeSupported"] = _ => true });
+            var left = Fake.Of<IActiveProduct>(new() { ["get_ProductStore"] = _ => store });
+            var right = Fake.Of<IActiveProduct>(new() { ["get_ProductStore"] = _ => store });
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new()
+            {
+                ["get_LeftActiveProduct"] = _ => left,
+                ["get_RightActiveProduct"] = _ => right,
+            });
+            // The market's preference leaves hands-free off; both ears' products support it.
+            var handsFree = new HandsFreeViewModel(new StringServiceManager(), Fake.Of<IFittingAPIFeaturesHandler>(), Fake.Of<IPreferenceService>(), events, session);
+            handsFree.Initialize();
+            await handsFree.InitializeAsync();
+            Assert.True(handsFree.IsLeftSideAvailable);
+
+            left = null;
+            events.GetEvent<ProductClearedEvent>().Publish(new EventArgs<EarSide>(EarSide.Left));
+            events.GetEvent<InitialFitCompletedEvent>().Publish(new EventArgs<EarSide>(EarSide.Right));
+
+            Assert.False(handsFree.IsLeftSideAvailable);
+            Assert.True(handsFree.IsRightSideAvailable);
         }
     }
 }

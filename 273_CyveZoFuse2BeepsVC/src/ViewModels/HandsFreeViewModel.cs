@@ -214,13 +214,15 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
 
         private void OnProductClearedEvent(EventArgs<EarSide> side)
         {
+            // Side flags are refreshed first, whether or not the feature is supported, so a
+            // cleared side is no longer available and the initial-fit handler does not write
+            // to its missing product.
+            SetEnabledFlags();
+
             // Skipped when the feature is already unsupported, so a cleared product cannot switch
             // the screen on here.
             if (IsSupportedAndEnabled)
             {
-                // Side flags are refreshed before support is re-verified, so availability reflects
-                // the remaining products even if support then drops to false.
-                SetEnabledFlags();
                 IsSupportedAndEnabled = VerifyMarketPreferenceAndProductStore();
             }
         }
