@@ -150,5 +150,35 @@ namespace JALLERIX.Tests
             Assert.False(handsFree.IsLeftSideAvailable);
             Assert.True(handsFree.IsRightSideAvailable);
         }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AnEarActivatedWithoutLedPatternSupportIsSavedWithItsLedDisabled()
+        {
+            var written = new List<(EarSide, string, object)>();
+            var features = Fake.Of<IFittingAPIFeaturesHandler>(new()
+            {
+                ["SetInstrumentFeature"] = args => { written.Add(((EarSide)args[0], (string)args[1], args[2])); return null; },
+            });
+            var pattern = LedLightPattern.ContinuousFeedback;
+            var left = Fake.Of<IActiveProduct>(new()
+            {
+                ["get_LEDLightPattern"] = _ => pattern,
+                ["set_LEDLightPattern"] = args => pattern = (LedLightPattern)args[0],
+            });
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["get_LeftActiveProduct"] = _ => left, ["get_RightActiveProduct"] = _ => null });
+            var events = new EventAggregator();
+            var strings = Fake.Of<CyveZo.Fuse2.StringService.Interfaces.IStringServiceManager>(new() { ["GetString"] = a => new ObjectName(-1, a[0] as string) });
+            var led = new LedLightPatternOptionsViewModel(strings, new CyveZo.Fuse3.Bindable.BindableFactory(), features, null, events, session);
+            await led.InitializeAsync();
+            Assert.Equal(LedLightPattern.ContinuousFeedback, led.LeftEarSideOptionValue);
+
+            // The product now on the left ear does not support the LED pattern.
+            events.GetEvent<ProductActivatedEvent>().Publish(new EventArgs<EarSide>(EarSide.Left));
+            events.GetEvent<SaveStartedEvent>().Publish(System.EventArgs.Empty);
+
+            Assert.Equal(LedLightPattern.Disable, led.LeftEarSideOptionValue);
+            Assert.Equal(LedLightPattern.Disable, pattern);
+            Assert.Equal(new[] { (EarSide.Left, "Os.IsLedPlayerEnabled", (object)false), (EarSide.Left, "Os.IsLedPlayerStatusEnabled", (object)false) }, written);
+        }
     }
 }

@@ -308,8 +308,8 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
 
         /// <summary>
         /// A null argument does nothing. An ear whose product does not support the LED pattern, or
-        /// any ear during auto fit, is first set to Disabled, and then the session sync runs for
-        /// the activated side.
+        /// any ear during auto fit, is first set to Disabled, in the view and in its product so the
+        /// session sync that then runs for the activated side reloads Disabled.
         /// </summary>
         private void OnProductActivated(Fuse3.Shared.Common.EventArgs<EarSide> obj)
         {
@@ -321,6 +321,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                     if (!_Session.RightActiveProduct.ProductStore.IsLEDLightPatternSupported || _Session.IsInAutoFit)
                     {
                         RightEarSideOptionValue = LedLightPattern.Disable;
+                        _Session.RightActiveProduct.LEDLightPattern = LedLightPattern.Disable;
                         RightEarsideLightPatternOptionItems.SelectedItem =
                         RightEarsideLightPatternOptionItems.ItemsSource.FirstOrDefault(x => x.Content == RightEarSideOptionValue);
                     }
@@ -330,6 +331,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                     if (!_Session.LeftActiveProduct.ProductStore.IsLEDLightPatternSupported || _Session.IsInAutoFit)
                     {
                         LeftEarSideOptionValue = LedLightPattern.Disable;
+                        _Session.LeftActiveProduct.LEDLightPattern = LedLightPattern.Disable;
                         LeftEarsideLightPatternOptionItems.SelectedItem =
                         LeftEarsideLightPatternOptionItems.ItemsSource.FirstOrDefault(x => x.Content == LeftEarSideOptionValue);
                     }
