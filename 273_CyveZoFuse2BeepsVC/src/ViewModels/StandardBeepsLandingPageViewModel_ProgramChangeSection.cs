@@ -46,10 +46,10 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         // Populates the Program Change Section header.
         private void PopulateProgramChangeSection()
         {
-            // ProgramChange is dereferenced below without a check. It must have been created
-            // whenever this category has features.
+            // Without the Preset1Level header there is nothing to populate, even when this
+            // category has other features.
             var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.ProgramChange);
-            if (melodyFeatureSideData != null && melodyFeatureSideData.Any())
+            if (ProgramChange != null && melodyFeatureSideData != null && melodyFeatureSideData.Any())
             {
                 // isMonaural means any right-side feature exists, and isHiSuppliedBinaural means
                 // any left-side feature exists.
