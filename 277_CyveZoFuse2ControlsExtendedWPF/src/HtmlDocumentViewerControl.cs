@@ -88,10 +88,9 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 
         private void HtmlDocumentViewerControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            // Unloading only detaches the events: the control is loaded again when its tab comes
+            // back, so the browser is disposed by the control's owner through Dispose.
             UnsubscribeToEvents();
-            // Unloading disposes the browser, so if the control is loaded again it has no working
-            // browser.
-            Dispose();
         }
 
         private void SubscribeToEvents()
