@@ -459,9 +459,9 @@ namespace CyveZo.Fuse2.DataAccessLayer
 
                         if (s != null)
                         {
-                            // The shared instrument features are appended to the matched setting
-                            // itself, which is not cloned, so every call adds them to the stored
-                            // object again.
+                            // The shared instrument features are appended to a copy of the matched
+                            // setting, so the stored one stays as loaded.
+                            s = Utils.Clone(s) as FactorySetting;
                             s.Features.AddRange(_FuseGlobals.FactorySettingDefaults.InstrumentFeatures);
                         }
                     }

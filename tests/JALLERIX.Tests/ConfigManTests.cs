@@ -1,6 +1,9 @@
 using System;
+using System.IO;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.Config;
+using CyveZo.Fuse3.DomainSupport;
+using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.Fuse3.Shared.Common;
 using Prism.Ioc;
 using Xunit;
@@ -32,6 +35,27 @@ namespace JALLERIX.Tests
             // The strings of the DefaultLanguage's file that ships: the start's error message finds its own.
             await JALLERIXBackgroundService.GetTask("InitializeStringService");
             Assert.NotNull(configMan.StrServiceManager.GetString("10808"));
+        }
+
+        [Fact]
+        public async Task AProductsFactorySettingHoldsTheInstrumentFeaturesOnceHoweverOftenItIsLoaded()
+        {
+            // The global data as the loader reads it at the start: one factory setting, one instrument-wide feature.
+            var data = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(data, "JALLERIXGlobalData.xml"),
+                "<FuseGlobals><FactoryDefaults><InstrumentFeatures><Feature FeatureId=\"Beeps\" FeatureValue=\"On\" /></InstrumentFeatures>"
+                + "<FactorySettings><FactorySetting FormFactor=\"RecieverInTheEar\" HardWarePlatform=\"Sydney\" MicConfiguration=\"Single\">"
+                + "<Features><Feature FeatureId=\"Mode\" FeatureValue=\"Auto\" /></Features></FactorySetting></FactorySettings></FactoryDefaults></FuseGlobals>");
+            File.WriteAllText(Path.Combine(data, "JALLERIXBrandData.xml"), "<FuseGlobals />");
+            var loader = new CyveZo.Fuse2.DataAccessLayer.DataAccessLayer(null, null, null) { GlobalDataFilesPath = data, DataFilesPath = data };
+            await loader.LoadMarketFiles(false);
+            var product = new Product { AidType = FormFactor.RecieverInTheEar };
+
+            // Each device reset of the product loads its factory setting again.
+            loader.LoadFactorySettings(product);
+            var setting = loader.LoadFactorySettings(product);
+
+            Assert.Equal(new[] { "Mode", "Beeps" }, setting.Features.ConvertAll(feature => feature.FeatureId));
         }
     }
 }
