@@ -32,6 +32,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
             Feature modelFeature = null;
             string strStringID = null;
             string strToolTipID = null;
+            UICategories? uiCategory = null;
 
             if (productFeature != null)
             {
@@ -64,10 +65,9 @@ namespace CyveZo.Fuse2.DataAccessLayer
                                && uic.lFF.FilterMatches(filter.lFF));
                     if (featureUICategory != null)
                     {
-                        // This writes the chosen category back onto the shared product feature,
-                        // not just onto the result. Line 98 copies it from there, and a later call
-                        // for another environment starts from the value left by this one.
-                        productFeature.UICategory = featureUICategory.Category;
+                        // Kept for this result only: the product feature is shared by every
+                        // environment, so it keeps its own UICategory for the next one.
+                        uiCategory = featureUICategory.Category;
                     }
                 }
 
@@ -109,7 +109,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
 
                 modelFeature.FeatureID = productFeature.FeatureID;
                 modelFeature.RatatoskID = productFeature.RatatoskID;
-                modelFeature.UICategory = productFeature.UICategory;
+                modelFeature.UICategory = uiCategory ?? productFeature.UICategory;
                 modelFeature.DataType = productFeature.DataType;
                 modelFeature.SupportsSurround = productFeature.SupportsSurround;
                 modelFeature.FeatureType = productFeature.FeatureType;

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.Config;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.XPlatform.BleIdentifier;
+using CyveZo.XPlatform.Common;
 using CyveZo.Fuse3.Shared.Common;
 using Prism.Ioc;
 using Xunit;
@@ -56,6 +59,26 @@ namespace JALLERIX.Tests
             var setting = loader.LoadFactorySettings(product);
 
             Assert.Equal(new[] { "Mode", "Beeps" }, setting.Features.ConvertAll(feature => feature.FeatureId));
+        }
+
+        [Fact]
+        public void AFeaturesCategoryChosenForOneEnvironmentIsNotCarriedIntoTheNext()
+        {
+            // A product's SPD feature with its own category, and another for environment 1 (EV bit 1) only.
+            var feature = new CyveZo.Fuse2.DataAccessLayer.SPDDataModels.ProductFeature { FeatureID = "Beeps", UICategory = UICategories.AdvancedFeature };
+            feature.UICategories.Add(new CyveZo.Fuse2.DataAccessLayer.SPDDataModels.SPDUICategory { lEV = 1, Category = UICategories.VC });
+            feature.UICategories.Add(new CyveZo.Fuse2.DataAccessLayer.SPDDataModels.SPDUICategory { lEV = 4, Category = UICategories.TSG });
+            var features = new List<CyveZo.Fuse2.DataAccessLayer.SPDDataModels.ProductFeature> { feature };
+            var product = new Product { lPP = 1, lFF = 1 };
+            var loader = new CyveZo.Fuse2.DataAccessLayer.DataAccessLayer(null, null, null);
+
+            // LoadEnvironments loads the same SPD features for each environment in turn.
+            var load = typeof(CyveZo.Fuse2.DataAccessLayer.DataAccessLayer).GetMethod("LoadFeaturesForEnvironment", BindingFlags.NonPublic | BindingFlags.Instance);
+            var first = (List<Feature>)load.Invoke(loader, new object[] { features, product, 1L });
+            var second = (List<Feature>)load.Invoke(loader, new object[] { features, product, 2L });
+
+            Assert.Equal(UICategories.VC, first[0].UICategory);
+            Assert.Equal(UICategories.AdvancedFeature, second[0].UICategory);
         }
     }
 }
