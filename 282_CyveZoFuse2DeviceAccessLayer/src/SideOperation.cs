@@ -259,7 +259,8 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         /// <summary>
         /// async void: the CancelAsync awaited here finishes before Dispose returns control only if
-        /// it completes synchronously. The join waits at most 100 ms.
+        /// it completes synchronously. The join waits at most 100 ms; the event is disposed only if
+        /// the queue thread stopped within it.
         /// </summary>
         public async void Dispose()
         {
@@ -279,14 +280,17 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 }
                 catch { }
 
+                bool isQueueThreadStopped = true;
                 try
                 {
                     if (QueueThread is not null)
-                        QueueThread.Join(100);
+                        isQueueThreadStopped = QueueThread.Join(100);
                 }
                 catch { }
 
-                this.ManualResetEvent.Dispose();
+                // A queue thread still running resets and sets the event, so it is then left undisposed.
+                if (isQueueThreadStopped)
+                    this.ManualResetEvent.Dispose();
 
                 _IsDisposed = true;
             }

@@ -256,5 +256,26 @@ namespace JALLERIX.Tests
             // The remote control's name (10000), then one streaming-accessory name (10637) for the TV streamer and the mic.
             Assert.Equal("10000, 10637", ((CyveZo.XPlatform.Common.ObjectName)title).StringValue);
         }
+
+        [Fact]
+        public async Task ADeviceOperationWaitingOnTheOtherEarStillRunsWhenTheDeviceTasksAreCleanedUp()
+        {
+            // The left ear's operation holds the device while a binaural one waits for it; the session closes meanwhile.
+            var started = new System.Threading.ManualResetEventSlim();
+            var release = new System.Threading.ManualResetEventSlim();
+            CyveZo.Fuse2.DeviceAccessLayer.DeviceTask.Initialize(null);
+            var left = CyveZo.Fuse2.DeviceAccessLayer.DeviceTask.Run(() => { started.Set(); release.Wait(); }, "ReadLeft", EarSide.Left);
+            Assert.True(started.Wait(5000));
+            var binaural = CyveZo.Fuse2.DeviceAccessLayer.DeviceTask.Run(() => { }, "ReadBoth", EarSide.Both);
+            // The binaural queue's thread looks every 250 ms and then waits for the left one.
+            await Task.Delay(1000);
+
+            var cleanUp = CyveZo.Fuse2.DeviceAccessLayer.DeviceTask.CleanUp();
+            release.Set();
+
+            Assert.True(binaural.Wait(5000));
+            await left;
+            await cleanUp;
+        }
     }
 }
