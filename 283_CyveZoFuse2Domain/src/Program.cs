@@ -718,13 +718,13 @@ namespace CyveZo.Fuse2.Domain
                         {
                             newOffsetCurvePoint = new DomainPoint(f, offsets[start]);
                             curve[f] += offsets[start];
+                            start++;
                         }
                         else
                         {
                             newOffsetCurvePoint = new DomainPoint(f, offsets[start - 1]);
                         }
                         newOffsetCurve.CurvePoints.Add(newOffsetCurvePoint);
-                        start++;
                         stepOffsetIndex++;
                     }
                 }

@@ -144,5 +144,22 @@ namespace JALLERIX.Tests
             Assert.Equal(new[] { (EarSide.Left, 1000, 40.0, true, false), (EarSide.Right, 4000, 65.0, false, true) },
                 points.Select(p => (p.Side, (int)p.Point.Frequency, p.Point.Intensity, p.Point.IsMasked, p.Point.IsNoResponse)));
         }
+
+        [Fact]
+        public void AppGainOffsetsShorterThanTheSavedCurvesRepeatEachCurvesOwnLastOffset()
+        {
+            // A remote fine-tuning app's gain offsets, two per saved gain curve, over curves of four frequencies.
+            var program = new Program(null, EarSide.Left, 1);
+            program.SavedGains = new System.Collections.Generic.List<CyveZo.Fuse3.DomainSupport.SoundInputLevel>
+            {
+                new() { SoundLevel = InputLevelDecibels.DB50, Value = "500 (10) 1000 (10) 2000 (10) 4000 (10)" },
+                new() { SoundLevel = InputLevelDecibels.DB80, Value = "500 (10) 1000 (10) 2000 (10) 4000 (10)" },
+            };
+
+            program.AddAppOffsetsToSavedGain(new short[] { 1, 2, 3, 4 });
+
+            Assert.Equal(new[] { new[] { 1.0, 2, 2, 2 }, new[] { 3.0, 4, 4, 4 } },
+                program.GainsOffsetsFromApp.Select(c => c.CurvePoints.Select(p => p.Intensity).ToArray()));
+        }
     }
 }
