@@ -637,7 +637,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             if (!isPreview)
                             {
                                 //If on device simply send progress to safe house without affecting the gains
-                                if (side.ContainsSide(DeviceConnect.ConnectedSide))
+                                if (DeviceConnect.ConnectedSide.ContainsSide(side))
                                 {
                                     CyveZoLogger.Instance.Log("Satisfy:: Commiting Satisfy progress to instrument. Progress: " + progress, Category.Debug);
                                     await CommitProgressOnInstrumentAsync(side, reloadDataLogging: false, commitDataLogging: false).ConfigureAwait(false);
