@@ -1843,7 +1843,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (!bCurrentIsSoft && !bCurrentIsSemiHard)
                 {
                     // Default to SoftPeakClipping.
-                    await FeaturesHandler.SetFeatureOnCurrentProgram(program.Side, "CompressionLimitMode", fvSoftClipping);
+                    await FeaturesHandler.SetFeatureOnProgram(program.Side, program.ProgramIndex, "CompressionLimitMode", fvSoftClipping);
                 }
                 // ALREADY KEEP EITHER SOFT OR SEMI HARD CLIPPING. DON'T CHANGE CURRENT VALUE 
             }
@@ -1851,7 +1851,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 // The other modes always go back to the feature's default.
                 FeatureValue defaultFeatureValue = clippingFeature.DefaultFeatureValue as FeatureValue;
-                await FeaturesHandler.SetFeatureOnCurrentProgram(program.Side, "CompressionLimitMode", defaultFeatureValue);
+                await FeaturesHandler.SetFeatureOnProgram(program.Side, program.ProgramIndex, "CompressionLimitMode", defaultFeatureValue);
             }
         }
 
@@ -1871,7 +1871,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     {
                         // Linear sets AGCI to Fast; if that value is missing, null is passed on.
                         FeatureValue fv = agci.FeatureValues.FirstOrDefault(fv1 => fv1.FeatureValueId == "Fast");
-                        await FeaturesHandler.SetFeatureOnCurrentProgram(currentProgram.Side, "AGCI", fv);
+                        await FeaturesHandler.SetFeatureOnProgram(currentProgram.Side, currentProgram.ProgramIndex, "AGCI", fv);
                     }
                     else if (currentProgram.CurrentCompressionMode == CurveCompressionMode.SemiLinear || currentProgram.CurrentCompressionMode == CurveCompressionMode.WDRC)
                     {
@@ -1884,7 +1884,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                 var newFeatureValue = agci.FeatureValues.FirstOrDefault(fv => fv.FeatureValueId == defaultAGCIValue.FeatureValueId);
                                 if (newFeatureValue != null)
                                 {
-                                    await FeaturesHandler.SetFeatureOnCurrentProgram(currentProgram.Side, "AGCI", newFeatureValue);
+                                    await FeaturesHandler.SetFeatureOnProgram(currentProgram.Side, currentProgram.ProgramIndex, "AGCI", newFeatureValue);
                                 }
                             }
                         }
