@@ -1719,12 +1719,14 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         || (LostConnectionSide == EarSide.Right && DeviceDetect.RightDeviceInformation == null)
                         )
                     {
-                        return CommunicationStatusMessage.DeviceNotConnected;
+                        connectionResult = CommunicationStatusMessage.DeviceNotConnected;
+                        return connectionResult;
                     }
 
                     if ((!_LeftFound && DeviceDetect.LeftDeviceInformation != null) || (!_RightFound && DeviceDetect.RightDeviceInformation != null))
                     {
-                        return CommunicationStatusMessage.DeviceNotConnected;
+                        connectionResult = CommunicationStatusMessage.DeviceNotConnected;
+                        return connectionResult;
                     }
 
                     // A lost device that is in the charger is not reconnected. This gives
@@ -1753,7 +1755,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     
                     if(side == EarSide.None)
                     {
-                        return CommunicationStatusMessage.GainsSelectionOutOfSync;
+                        connectionResult = CommunicationStatusMessage.GainsSelectionOutOfSync;
+                        return connectionResult;
                     }                
                 }
 
