@@ -692,17 +692,15 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     if (Session.IsEarToEarEnabled == false && IsAdvancedBassValue(passiveFeatureValueID))
                     {
                         originalFeatureValueID = IsFocusValue(originalFeatureValueID) ? "FocusEar" : "MonitorEar";
-                        // originalFeatureValueID has already been replaced, so this picks the
-                        // opposite role of the new value.
-                        passiveFeatureValueID = IsFocusValue(originalFeatureValueID) ? "MonitorEar" : "FocusEar";
+                        // The passive side takes the opposite role of the new value.
+                        passiveFeatureValueID = GetMappedPassiveFeatureValueID(originalFeatureValueID);
 
                         //set directionality to standard values since we've hidden the originally read in value
                         await SetFeatureOnProgram(program.Side, program.ProgramIndex,
-                            "Directionality", GetMappedPassiveFeatureValueID(originalFeatureValueID), null);
+                            "Directionality", originalFeatureValueID, null);
 
-                        // This writes back the passive side's current value, not the mapped one.
                         await SetFeatureOnProgram(passiveProgram.Side, passiveProgram.ProgramIndex,
-                            "Directionality", featureValueBassPassive, null);
+                            "Directionality", passiveFeatureValueID, null);
                     }
                     else
                     {
