@@ -370,7 +370,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             E2EUIFeatureStatus e2EUIFeatureStatus = GetSoftSwitchingStatus();
             // Generations before DooKu3 can always set soft switching; from DooKu3 on it depends
             // on the availability check.
-            bool ableToSetSoftSwitching = (activeProduct != null && activeProduct.ProductStore.AlgoPackage < AlgoPackage.Dooku3) ||
+            bool ableToSetSoftSwitching = (activeProduct?.ProductStore != null && activeProduct.ProductStore.AlgoPackage < AlgoPackage.Dooku3) ||
                                            IsSoftSwitchingAvailable();
             if (e2EUIFeatureStatus != null && activeProduct != null && activeProduct.ProductStore != null)
             {
