@@ -467,9 +467,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         AudiogramSlopeCalculator audiogramSlopeCalculator = new AudiogramSlopeCalculator(ac, true);
                         double hfRangeSlope = audiogramSlopeCalculator.GetMaxSlopeInFrequencyRange(1000, 4000);
 
-                        // Only CIC, ITC and ITE use the slope and the MaRIE option; every other
-                        // form factor goes to the BTE rules.
-                        if (product.AidType == FormFactor.CompletelyInTheCanal || product.AidType == FormFactor.InTheCanal || product.AidType == FormFactor.InTheEar)
+                        // Only receiver-in-the-ear form factors use the slope and the MaRIE
+                        // option; every other form factor goes to the BTE rules.
+                        if (product.AidType == FormFactor.RecieverInTheEar || product.AidType == FormFactor.MiniRecieverInTheEar || product.AidType == FormFactor.RIE)
                         {
                             //RIE Devices
                             recommendedConfig = GetRIERecommendation(product, lowFreqAverage, midAverage, midAndHighAverage, hfRangeSlope, includeMM);

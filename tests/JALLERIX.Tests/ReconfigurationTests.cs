@@ -20,6 +20,7 @@ using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.Common;
 using Prism.Ioc;
 using Prism.Regions;
+using Unity;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
 
@@ -158,6 +159,26 @@ namespace JALLERIX.Tests
             await container.Resolve<SelectionScreen>().Show(context);
 
             Assert.Equal(new[] { (EarSide.Right, true), (EarSide.Left, true), (EarSide.Right, false) }, asked);
+        }
+
+        [Fact]
+        public async Task AReceiverInTheEarProductWithAMildFlatLossIsRecommendedItsMaRIEReceiver()
+        {
+            // The start's framework with its handlers (phase Essential68), the left ear's audiogram in its session.
+            var (container, _) = await StateMachineTests.StartPlay();
+            StateMachineTests.RegisterRemainingFrameworkHandlers(container);
+            var framework = container.Resolve<IFittingFrameWorkAPI>();
+            var audiogram = new CyveZo.XPlatform.Curves.Audiogram(EarSide.Left, new short[] { 250, 500, 1000, 2000, 4000 });
+            foreach (var point in audiogram.AirConduction.CurvePoints)
+            {
+                point.Intensity = 30;
+            }
+            framework.SessionProperties.SetSessionAudiogram(audiogram);
+            var product = ReceiverProduct();
+            product.AidType = FormFactor.RecieverInTheEar;
+            product.ProductID = new BleIdentifier().ToDeviceName();
+
+            Assert.Equal(DeviceConfiguration.MaRIE, framework.Reconfiguration.GetRecommendedReceiverConfiguration(EarSide.Left, product, true));
         }
 
         [Fact]
