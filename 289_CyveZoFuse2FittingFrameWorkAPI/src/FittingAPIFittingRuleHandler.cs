@@ -269,11 +269,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     _FittingRuleManager.SetCurrentFittingRule(Session.TargetRule);
 
                     // Only a differing id, compared ordinal and case-insensitive, triggers a
-                    // change; a null value or the same rule is ignored. The current culture is
-                    // switched to invariant for the rule change and restored only when the
-                    // regeneration task finishes.
-                    HandleTargetRuleChangeAsync(true, false).ContinueWith((t) => CultureInfo.CurrentCulture = cultureinfo);
+                    // change; a null value or the same rule is ignored. The regeneration task
+                    // starts under the invariant culture and keeps it; the caller's culture is
+                    // restored when the setter returns.
+                    HandleTargetRuleChangeAsync(true, false);
                 }
+                CultureInfo.CurrentCulture = cultureinfo;
             }
         }
 

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.Fitting;
 using CyveZo.Fuse2.Fitting.ViewModels;
@@ -11,6 +13,7 @@ using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
 using DRANOZA.Fitting.Preferences;
 using Prism.Ioc;
+using Unity;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
 
@@ -69,6 +72,27 @@ namespace JALLERIX.Tests
             Assert.Equal("0", Cell(2, 1));
             Assert.Equal("0", Cell(1, 2));
             Assert.Equal("0", Cell(3, 1));
+        }
+
+        [Fact]
+        public async Task ChoosingTheTargetRuleAlreadySelectedLeavesTheCallersCulture()
+        {
+            // The start's framework with its handlers (phase Essential68); the entry sets the rule it was given.
+            var (container, _) = await StateMachineTests.StartPlay();
+            StateMachineTests.RegisterRemainingFrameworkHandlers(container);
+            var rules = container.Resolve<IFittingAPIFittingRuleHandler>();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+            try
+            {
+                rules.TargetRule = rules.TargetRule;
+
+                Assert.Equal("de-DE", CultureInfo.CurrentCulture.Name);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
