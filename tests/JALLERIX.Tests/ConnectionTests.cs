@@ -172,6 +172,77 @@ namespace JALLERIX.Tests
             Assert.Equal(1, losses);
         }
 
+        // The calibration screen's gain charts (the providers' base creates a WPF snackbar, and their interface names it,
+        // so no proxy fakes it): the panel the screen adds its calibration controls to.
+        private sealed class ChartContent : IMSGChartSideContentProvider
+        {
+            public IChartDataProvider ChartDataProvider => null;
+            public IChartViewModel LeftChartViewModel { get; set; }
+            public IChartViewModel RightChartViewModel { get; set; }
+            public IChartViewModel GetSideChartViewModel(EarSide side) => null;
+            public IMSGChartViewModel GetMSGChartViewModelForSide(EarSide side) => null;
+            public Func<EarSide, bool> ShouldAddMsgCurvesForSide { get; set; }
+            public void UpdateMsgCurves(EarSide side) { }
+            public void UpdateTargetCurves(EarSide side, System.Collections.Generic.Dictionary<InputLevel, bool> targetCurvesOptions) { }
+            public void DisplayTargetCurve(InputLevel inputLevel) { }
+            public void HideTargetCurve(InputLevel inputLevel) { }
+            public bool IsTargetCurveDisplayed(InputLevel inputLevel) => false;
+            public ISideViewModel RightConnectionSideViewModel => null;
+            public ISideViewModel LeftConnectionSideViewModel => null;
+            public CyveZo.Fuse3.Component.Interfaces.IObjectItemsViewModel ItemsViewModel { get; } = Fake.Of<CyveZo.Fuse3.Component.Interfaces.IObjectItemsViewModel>();
+            public CyveZo.Fuse3.Material.WPF.MaterialSnackbar CenterSnackBar { get; set; }
+            public bool ShowShadowOnItems { get; set; }
+            public ISideViewModel GetSideViewModel(EarSide side) => null;
+            public Task InitializeAsync() => Task.CompletedTask;
+            public Task InitializeAsync(EarSide side, ProductInformation productInformation) => Task.CompletedTask;
+            public Task InitializeAsync(EarSide side, ObjectName title, ProductInformation productInformation, ObjectName serialNumberTitle = null, ObjectName firmwareVersionTitle = null) => Task.CompletedTask;
+            public void SetTitle(EarSide side, ObjectName title) { }
+            public void SetProductInformation(EarSide side, ProductInformation productInformation) { }
+            public ProductInformation GetProductInformation(EarSide side) => null;
+            public void Dispose() { }
+        }
+
+        // The calibration screen's view model on the flow's context.
+        private sealed class CalibrationScreen : DFSCalibrationViewModel
+        {
+            public CalibrationScreen(IFittingAPISessionPropertiesHandler session)
+                : base(Fake.Of<IStringServiceManager>(), null, null, new ChartContent(), session, Fake.Of<IStatemachinePresentationFactory>(),
+                      Fake.Of<IFittingAPIDfsCalibrationHandler>(), new EventAggregator(), Fake.Of<IDFSControlsViewModel>(), null, Fake.Of<IFittingAPISatisfyHandler>(), null, session, null, null, null, null) { }
+
+            public Task Exit(IFuseContext context)
+            {
+                OnNavigatedTo(new NavigationContext(null, new Uri("DFSCalibrationView", UriKind.Relative), new NavigationParameters { { "Context", context } }));
+                return OnExit();
+            }
+        }
+
+        [Fact]
+        public async Task ExitOnTheCalibrationScreenLeavesTheConnectionInsteadOfCompletingIt()
+        {
+            var disconnected = EarSide.None;
+            ConnectionFlow(Fake.Of<IFittingAPIConnectionHandler>(new()
+            {
+                ["get_DetectedSide"] = _ => EarSide.Both,
+                ["get_ConnectedSide"] = _ => EarSide.Both,
+                ["get_IsConnected"] = _ => true,
+                ["DisconnectAsync"] = args => { disconnected = (EarSide)args[0]; return Task.CompletedTask; },
+            }), systemState: Fake.Of<ISystemStateService>(new() { ["get_IsInFittingSession"] = _ => true }));
+            // Connecting from a fitting session whose product is fitted: leaving the flow goes back to that session.
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["HasValidFittedProduct"] = _ => true });
+            ((IContainerRegistry)ContainerLocator.Current).RegisterInstance(session);
+            IConnectionContext flow = await ContainerLocator.Container.Resolve<IConnectionInvoker>().BeginConnection();
+            await flow.RaiseActionPerformed(new ParameterCollection());
+            await flow.RaiseActionPerformed(new ParameterCollection());
+            await flow.RaiseActionPerformed(new ParameterCollection());
+            Assert.IsType<Calibration>(flow.CurrentState);
+
+            // The screen's Exit is the flow's back: the connection ends where it stood and lets the instruments go.
+            await new CalibrationScreen(session).Exit(flow);
+
+            Assert.IsType<Calibration>(flow.CurrentState);
+            Assert.Equal(EarSide.Both, disconnected);
+        }
+
         [Fact]
         public async Task OnTheMissingDevicesScreenTheUsersRetryTakesTheFlowBackToTheDetection()
         {

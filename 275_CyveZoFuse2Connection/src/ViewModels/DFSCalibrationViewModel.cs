@@ -72,13 +72,13 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
 
         /// <summary>
-        /// The workflow is notified before the base exit runs. The base then raises a second action
-        /// carrying the "Back" parameter.
+        /// The workflow is notified with the "Back" parameter before the base exit runs, so the
+        /// state takes its back handling rather than going on to fitting.
         /// </summary>
         protected override async Task OnExit()
         {
             CyveZoLogger.Instance.Log("Workflow:: Back requested from DFS calibration screen", XPlatform.Logging.Interfaces.Category.Info);
-            await Context.RaiseActionPerformed(null);
+            await Context.RaiseActionPerformed(new ParameterCollection { { "Back", true } });
 
             await base.OnExit();
         }
