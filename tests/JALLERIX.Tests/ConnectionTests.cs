@@ -22,10 +22,12 @@ using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.Curves;
 using DRANOZA.Fitting.Preferences;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
+using Prism.Unity;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
 
@@ -298,6 +300,52 @@ namespace JALLERIX.Tests
             await state.Initialize();
 
             Assert.False(await System.Linq.Enumerable.Single(state.Transitions, t => t.State == typeof(NonCompatibleReceiverState)).CanTransit());
+        }
+
+        // The audiogram-mismatch screen, its content for the concerned ears built as the flow builds it (its side charts are WPF-bound).
+        private sealed class AudiogramsScreen : AudiogramMismatchViewModel
+        {
+            public AudiogramsScreen(IStatemachinePresentationFactory factory, IFittingAPISessionPropertiesHandler session, CyveZo.Fuse3.Bindable.Interfaces.IBindableFactory bindable)
+                : base(Fake.Of<IStringServiceManager>(), null, null, null, null, factory, session, null, Fake.Of<CyveZo.Fuse2.Connection.Extensions.IAudiogramInfoProvider>(), null, bindable,
+                      Fake.Of<CyveZo.Fuse3.Presentation.Interfaces.IPresentationFactory>(), Fake.Of<CyveZo.Fuse3.Component.Interfaces.IComponentFactory>(), Fake.Of<IFittingAPIConnectionValidation>()) { }
+
+            public Task Show() => AddInteractionContentsForConcernedSide(new ItemsViewModelPerSide());
+        }
+
+        [Fact]
+        public async Task TheAudiogramHistoryListOfTheMismatchScreenTakesTheItemTemplateSelectorItIsGiven()
+        {
+            var extension = new UnityContainerExtension();
+            IContainerRegistry registry = extension;
+            registry.RegisterSingleton<IEventAggregator, EventAggregator>();
+            SessionScreensTests.RegisterAppTypes(registry);
+            IContainerProvider container = extension;
+            container.Resolve<StatemachinePresentationModule>().RegisterTypes(registry);
+            var presentation = container.Resolve<IStatemachinePresentationFactory>();
+            CyveZo.Fuse3.Bindable.Interfaces.IBindableFrameworkElementViewModel historyList = null;
+            var factory = Fake.Of<IStatemachinePresentationFactory>(new()
+            {
+                ["CreateAudiogramsComboBoxActionItem"] = _ => { var item = presentation.CreateAudiogramsComboBoxActionItem(); historyList = item.Content; return item; }
+            });
+            // Two stored hearing tests of the left ear, so the screen offers them in a list.
+            Audiograms Test(int day)
+            {
+                var airConduction = new AudiogramCurve(AudiogramCurveType.AirConduction);
+                airConduction.CurvePoints.Add(new AudiogramPoint(500) { Intensity = 40 });
+                airConduction.CurvePoints.Add(new AudiogramPoint(1000) { Intensity = 50 });
+                return new Audiograms { [EarSide.Left] = new Audiogram(EarSide.Left) { AirConduction = airConduction, CreationDate = new DateTime(2024, 1, day) } };
+            }
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["GetHostAudiograms"] = _ => new System.Collections.Generic.List<Audiograms> { Test(1), Test(2) } });
+            var selector = new object();
+            var screen = new AudiogramsScreen(factory, session, container.Resolve<CyveZo.Fuse3.Bindable.Interfaces.IBindableFactory>())
+            {
+                ConcernedSide = EarSide.Left,
+                AudiogramItemTemplateSelectorFunction = () => selector,
+            };
+
+            await screen.Show();
+
+            Assert.Same(selector, Assert.IsAssignableFrom<CyveZo.Fuse3.Bindable.Interfaces.IComboBoxTag>(historyList.Tag).ItemTemplateSelector);
         }
 
         // The paired-accessories screen, its content for the instruments built as the flow builds it (its layout

@@ -378,6 +378,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             var comboboxTag = new ComboBoxTag { ItemTemplateSelector = audiogramItemTemplateSelectorFunction };
 
             var comboboxViewModel = PresentationFactory.CreateAudiogramsComboBoxActionItem();
+            comboboxViewModel.Content.Tag = comboboxTag;
 
             var selectedAudiogramContentControl = InitializeComboBoxViewModel(comboboxViewModel.Content, audiograms, side);
 
