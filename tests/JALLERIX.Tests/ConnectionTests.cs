@@ -27,7 +27,6 @@ using DRANOZA.Fitting.Preferences;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
-using Prism.Unity;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
 
@@ -176,7 +175,7 @@ namespace JALLERIX.Tests
 
         // The calibration screen's gain charts (the providers' base creates a WPF snackbar, and their interface names it,
         // so no proxy fakes it): the panel the screen adds its calibration controls to.
-        private sealed class ChartContent : IMSGChartSideContentProvider
+        private sealed class ChartContent : ReconfigurationTests.ScreenSideContent, IMSGChartSideContentProvider
         {
             public IChartDataProvider ChartDataProvider => null;
             public IChartViewModel LeftChartViewModel { get; set; }
@@ -189,26 +188,13 @@ namespace JALLERIX.Tests
             public void DisplayTargetCurve(InputLevel inputLevel) { }
             public void HideTargetCurve(InputLevel inputLevel) { }
             public bool IsTargetCurveDisplayed(InputLevel inputLevel) => false;
-            public ISideViewModel RightConnectionSideViewModel => null;
-            public ISideViewModel LeftConnectionSideViewModel => null;
-            public CyveZo.Fuse3.Component.Interfaces.IObjectItemsViewModel ItemsViewModel { get; } = Fake.Of<CyveZo.Fuse3.Component.Interfaces.IObjectItemsViewModel>();
-            public CyveZo.Fuse3.Material.WPF.MaterialSnackbar CenterSnackBar { get; set; }
-            public bool ShowShadowOnItems { get; set; }
-            public ISideViewModel GetSideViewModel(EarSide side) => null;
-            public Task InitializeAsync() => Task.CompletedTask;
-            public Task InitializeAsync(EarSide side, ProductInformation productInformation) => Task.CompletedTask;
-            public Task InitializeAsync(EarSide side, ObjectName title, ProductInformation productInformation, ObjectName serialNumberTitle = null, ObjectName firmwareVersionTitle = null) => Task.CompletedTask;
-            public void SetTitle(EarSide side, ObjectName title) { }
-            public void SetProductInformation(EarSide side, ProductInformation productInformation) { }
-            public ProductInformation GetProductInformation(EarSide side) => null;
-            public void Dispose() { }
         }
 
         // The calibration screen's view model on the flow's context.
         private sealed class CalibrationScreen : DFSCalibrationViewModel
         {
             public CalibrationScreen(IFittingAPISessionPropertiesHandler session)
-                : base(Fake.Of<IStringServiceManager>(), null, null, new ChartContent(), session, Fake.Of<IStatemachinePresentationFactory>(),
+                : base(Fake.Of<IStringServiceManager>(), null, null, new ChartContent { ItemsViewModel = Fake.Of<CyveZo.Fuse3.Component.Interfaces.IObjectItemsViewModel>() }, session, Fake.Of<IStatemachinePresentationFactory>(),
                       Fake.Of<IFittingAPIDfsCalibrationHandler>(), new EventAggregator(), Fake.Of<IDFSControlsViewModel>(), null, Fake.Of<IFittingAPISatisfyHandler>(), null, session, null, null, null, null) { }
 
             public Task Exit(IFuseContext context)
@@ -315,12 +301,7 @@ namespace JALLERIX.Tests
         [Fact]
         public async Task TheAudiogramHistoryListOfTheMismatchScreenTakesTheItemTemplateSelectorItIsGiven()
         {
-            var extension = new UnityContainerExtension();
-            IContainerRegistry registry = extension;
-            registry.RegisterSingleton<IEventAggregator, EventAggregator>();
-            SessionScreensTests.RegisterAppTypes(registry);
-            IContainerProvider container = extension;
-            container.Resolve<StatemachinePresentationModule>().RegisterTypes(registry);
+            var container = StatemachinePresentationTests.PresentationContainer();
             var presentation = container.Resolve<IStatemachinePresentationFactory>();
             CyveZo.Fuse3.Bindable.Interfaces.IBindableFrameworkElementViewModel historyList = null;
             var factory = Fake.Of<IStatemachinePresentationFactory>(new()

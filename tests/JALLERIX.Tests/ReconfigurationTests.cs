@@ -53,7 +53,7 @@ namespace JALLERIX.Tests
         /// The screens' side content (the providers' base creates a WPF snackbar, and their interface names
         /// it, so no proxy fakes it): the chart and instrument of each side, as the selection updates them.
         /// </summary>
-        private sealed class SideContent : IAudiogramChartAndInstrumentContentProvider
+        private sealed class SideContent : ScreenSideContent, IAudiogramChartAndInstrumentContentProvider
         {
             public IAudiogramChartViewModel Chart = Fake.Of<IAudiogramChartViewModel>();
             public IHearingInstrumentViewModel Instrument = Fake.Of<IHearingInstrumentViewModel>();
@@ -66,9 +66,20 @@ namespace JALLERIX.Tests
             public IHearingInstrumentViewModel RightInstrumentViewModel => Instrument;
             public void UpdateConfigurationForSide(EarSide side, IDeviceCalibration calibration) { }
             public void UpdatePhysicalPropertiesForSide(EarSide side, PhysicalProperties physicalProperties) { }
+            public Func<EarSide, bool> ShouldAddAudiogramCurvesForSide { get; set; }
+            public Func<EarSide, bool> ShouldAddInstrumentAudiogramCurvesForSide { get; set; }
+            public Func<EarSide, bool> ShouldAddFittingRangesForSide { get; set; }
+            public void UpdateFittingRangesForSide(EarSide side, IDeviceCalibration deviceCalibration) { }
+        }
+
+        /// <summary>
+        /// What every screen's side content holds besides its charts and instruments: no side views or items.
+        /// </summary>
+        internal abstract class ScreenSideContent : ISideContentProvider
+        {
             public ISideViewModel RightConnectionSideViewModel => null;
             public ISideViewModel LeftConnectionSideViewModel => null;
-            public CyveZo.Fuse3.Component.Interfaces.IObjectItemsViewModel ItemsViewModel => null;
+            public CyveZo.Fuse3.Component.Interfaces.IObjectItemsViewModel ItemsViewModel { get; init; }
             public CyveZo.Fuse3.Material.WPF.MaterialSnackbar CenterSnackBar { get; set; }
             public bool ShowShadowOnItems { get; set; }
             public ISideViewModel GetSideViewModel(EarSide side) => null;
@@ -78,10 +89,6 @@ namespace JALLERIX.Tests
             public void SetTitle(EarSide side, ObjectName title) { }
             public void SetProductInformation(EarSide side, ProductInformation productInformation) { }
             public ProductInformation GetProductInformation(EarSide side) => null;
-            public Func<EarSide, bool> ShouldAddAudiogramCurvesForSide { get; set; }
-            public Func<EarSide, bool> ShouldAddInstrumentAudiogramCurvesForSide { get; set; }
-            public Func<EarSide, bool> ShouldAddFittingRangesForSide { get; set; }
-            public void UpdateFittingRangesForSide(EarSide side, IDeviceCalibration deviceCalibration) { }
             public void Dispose() { }
         }
 

@@ -12,8 +12,8 @@ namespace JALLERIX.Tests
     [Collection(nameof(ContainerLocator))]
     public class StatemachinePresentationTests
     {
-        [Fact]
-        public void TheModulesRegistrationsResolveThePresentationFactoryTheStateViewsAreBuiltWith()
+        // The module's registrations over the app's own types.
+        internal static IContainerProvider PresentationContainer()
         {
             var extension = new UnityContainerExtension();
             IContainerRegistry registry = extension;
@@ -21,8 +21,13 @@ namespace JALLERIX.Tests
             SessionScreensTests.RegisterAppTypes(registry);
             IContainerProvider container = extension;
             container.Resolve<StatemachinePresentationModule>().RegisterTypes(registry);
+            return container;
+        }
 
-            var factory = container.Resolve<IStatemachinePresentationFactory>();
+        [Fact]
+        public void TheModulesRegistrationsResolveThePresentationFactoryTheStateViewsAreBuiltWith()
+        {
+            var factory = PresentationContainer().Resolve<IStatemachinePresentationFactory>();
             ITextViewModel footnote = factory.CreateTextViewModel(LayoutTypes.Footnote);
             Assert.Equal(FontSize.Footnote, footnote.FontSize);
             Assert.Equal(FontStyle.Italic, footnote.FontStyle);
