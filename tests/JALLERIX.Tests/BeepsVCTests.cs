@@ -7,9 +7,12 @@ using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StringService;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.DomainSupport;
+using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Presentation.Interfaces;
+using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
+using DRANOZA.Fitting.Preferences;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
@@ -120,6 +123,62 @@ namespace JALLERIX.Tests
             tapControl.IsLeftTapControlProgramChangeEnabled = true;
 
             Assert.Equal(AccelerometerOptions.ProgramChangeEnabled, stored);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AnEarClearedWhileHandsFreeIsOffIsNotWrittenWhenTheInitialFitCompletes()
+        {
+            var events = new EventAggregator();
+            var store = Fake.Of<IProduct>(new() { ["get_IsHandsFreeSupported"] = _ => true });
+            var left = Fake.Of<IActiveProduct>(new() { ["get_ProductStore"] = _ => store });
+            var right = Fake.Of<IActiveProduct>(new() { ["get_ProductStore"] = _ => store });
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new()
+            {
+                ["get_LeftActiveProduct"] = _ => left,
+                ["get_RightActiveProduct"] = _ => right,
+            });
+            // The market's preference leaves hands-free off; both ears' products support it.
+            var handsFree = new HandsFreeViewModel(new StringServiceManager(), Fake.Of<IFittingAPIFeaturesHandler>(), Fake.Of<IPreferenceService>(), events, session);
+            handsFree.Initialize();
+            await handsFree.InitializeAsync();
+            Assert.True(handsFree.IsLeftSideAvailable);
+
+            left = null;
+            events.GetEvent<ProductClearedEvent>().Publish(new EventArgs<EarSide>(EarSide.Left));
+            events.GetEvent<InitialFitCompletedEvent>().Publish(new EventArgs<EarSide>(EarSide.Right));
+
+            Assert.False(handsFree.IsLeftSideAvailable);
+            Assert.True(handsFree.IsRightSideAvailable);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AnEarActivatedWithoutLedPatternSupportIsSavedWithItsLedDisabled()
+        {
+            var written = new List<(EarSide, string, object)>();
+            var features = Fake.Of<IFittingAPIFeaturesHandler>(new()
+            {
+                ["SetInstrumentFeature"] = args => { written.Add(((EarSide)args[0], (string)args[1], args[2])); return null; },
+            });
+            var pattern = LedLightPattern.ContinuousFeedback;
+            var left = Fake.Of<IActiveProduct>(new()
+            {
+                ["get_LEDLightPattern"] = _ => pattern,
+                ["set_LEDLightPattern"] = args => pattern = (LedLightPattern)args[0],
+            });
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["get_LeftActiveProduct"] = _ => left, ["get_RightActiveProduct"] = _ => null });
+            var events = new EventAggregator();
+            var strings = Fake.Of<CyveZo.Fuse2.StringService.Interfaces.IStringServiceManager>(new() { ["GetString"] = a => new ObjectName(-1, a[0] as string) });
+            var led = new LedLightPatternOptionsViewModel(strings, new CyveZo.Fuse3.Bindable.BindableFactory(), features, null, events, session);
+            await led.InitializeAsync();
+            Assert.Equal(LedLightPattern.ContinuousFeedback, led.LeftEarSideOptionValue);
+
+            // The product now on the left ear does not support the LED pattern.
+            events.GetEvent<ProductActivatedEvent>().Publish(new EventArgs<EarSide>(EarSide.Left));
+            events.GetEvent<SaveStartedEvent>().Publish(System.EventArgs.Empty);
+
+            Assert.Equal(LedLightPattern.Disable, led.LeftEarSideOptionValue);
+            Assert.Equal(LedLightPattern.Disable, pattern);
+            Assert.Equal(new[] { (EarSide.Left, "Os.IsLedPlayerEnabled", (object)false), (EarSide.Left, "Os.IsLedPlayerStatusEnabled", (object)false) }, written);
         }
     }
 }

@@ -22,6 +22,7 @@ using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.Curves;
 using DRANOZA.Fitting.Preferences;
 using Prism.Events;
 using Prism.Ioc;
@@ -172,6 +173,64 @@ namespace JALLERIX.Tests
             Assert.Equal(1, losses);
         }
 
+        // The calibration screen's gain charts (the providers' base creates a WPF snackbar, and their interface names it,
+        // so no proxy fakes it): the panel the screen adds its calibration controls to.
+        private sealed class ChartContent : ReconfigurationTests.ScreenSideContent, IMSGChartSideContentProvider
+        {
+            public IChartDataProvider ChartDataProvider => null;
+            public IChartViewModel LeftChartViewModel { get; set; }
+            public IChartViewModel RightChartViewModel { get; set; }
+            public IChartViewModel GetSideChartViewModel(EarSide side) => null;
+            public IMSGChartViewModel GetMSGChartViewModelForSide(EarSide side) => null;
+            public Func<EarSide, bool> ShouldAddMsgCurvesForSide { get; set; }
+            public void UpdateMsgCurves(EarSide side) { }
+            public void UpdateTargetCurves(EarSide side, System.Collections.Generic.Dictionary<InputLevel, bool> targetCurvesOptions) { }
+            public void DisplayTargetCurve(InputLevel inputLevel) { }
+            public void HideTargetCurve(InputLevel inputLevel) { }
+            public bool IsTargetCurveDisplayed(InputLevel inputLevel) => false;
+        }
+
+        // The calibration screen's view model on the flow's context.
+        private sealed class CalibrationScreen : DFSCalibrationViewModel
+        {
+            public CalibrationScreen(IFittingAPISessionPropertiesHandler session)
+                : base(Fake.Of<IStringServiceManager>(), null, null, new ChartContent { ItemsViewModel = Fake.Of<CyveZo.Fuse3.Component.Interfaces.IObjectItemsViewModel>() }, session, Fake.Of<IStatemachinePresentationFactory>(),
+                      Fake.Of<IFittingAPIDfsCalibrationHandler>(), new EventAggregator(), Fake.Of<IDFSControlsViewModel>(), null, Fake.Of<IFittingAPISatisfyHandler>(), null, session, null, null, null, null) { }
+
+            public Task Exit(IFuseContext context)
+            {
+                OnNavigatedTo(new NavigationContext(null, new Uri("DFSCalibrationView", UriKind.Relative), new NavigationParameters { { "Context", context } }));
+                return OnExit();
+            }
+        }
+
+        [Fact]
+        public async Task ExitOnTheCalibrationScreenLeavesTheConnectionInsteadOfCompletingIt()
+        {
+            var disconnected = EarSide.None;
+            ConnectionFlow(Fake.Of<IFittingAPIConnectionHandler>(new()
+            {
+                ["get_DetectedSide"] = _ => EarSide.Both,
+                ["get_ConnectedSide"] = _ => EarSide.Both,
+                ["get_IsConnected"] = _ => true,
+                ["DisconnectAsync"] = args => { disconnected = (EarSide)args[0]; return Task.CompletedTask; },
+            }), systemState: Fake.Of<ISystemStateService>(new() { ["get_IsInFittingSession"] = _ => true }));
+            // Connecting from a fitting session whose product is fitted: leaving the flow goes back to that session.
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["HasValidFittedProduct"] = _ => true });
+            ((IContainerRegistry)ContainerLocator.Current).RegisterInstance(session);
+            IConnectionContext flow = await ContainerLocator.Container.Resolve<IConnectionInvoker>().BeginConnection();
+            await flow.RaiseActionPerformed(new ParameterCollection());
+            await flow.RaiseActionPerformed(new ParameterCollection());
+            await flow.RaiseActionPerformed(new ParameterCollection());
+            Assert.IsType<Calibration>(flow.CurrentState);
+
+            // The screen's Exit is the flow's back: the connection ends where it stood and lets the instruments go.
+            await new CalibrationScreen(session).Exit(flow);
+
+            Assert.IsType<Calibration>(flow.CurrentState);
+            Assert.Equal(EarSide.Both, disconnected);
+        }
+
         [Fact]
         public async Task OnTheMissingDevicesScreenTheUsersRetryTakesTheFlowBackToTheDetection()
         {
@@ -229,6 +288,47 @@ namespace JALLERIX.Tests
             Assert.False(await System.Linq.Enumerable.Single(state.Transitions, t => t.State == typeof(NonCompatibleReceiverState)).CanTransit());
         }
 
+        // The audiogram-mismatch screen, its content for the concerned ears built as the flow builds it (its side charts are WPF-bound).
+        private sealed class AudiogramsScreen : AudiogramMismatchViewModel
+        {
+            public AudiogramsScreen(IStatemachinePresentationFactory factory, IFittingAPISessionPropertiesHandler session, CyveZo.Fuse3.Bindable.Interfaces.IBindableFactory bindable)
+                : base(Fake.Of<IStringServiceManager>(), null, null, null, null, factory, session, null, Fake.Of<CyveZo.Fuse2.Connection.Extensions.IAudiogramInfoProvider>(), null, bindable,
+                      Fake.Of<CyveZo.Fuse3.Presentation.Interfaces.IPresentationFactory>(), Fake.Of<CyveZo.Fuse3.Component.Interfaces.IComponentFactory>(), Fake.Of<IFittingAPIConnectionValidation>()) { }
+
+            public Task Show() => AddInteractionContentsForConcernedSide(new ItemsViewModelPerSide());
+        }
+
+        [Fact]
+        public async Task TheAudiogramHistoryListOfTheMismatchScreenTakesTheItemTemplateSelectorItIsGiven()
+        {
+            var container = StatemachinePresentationTests.PresentationContainer();
+            var presentation = container.Resolve<IStatemachinePresentationFactory>();
+            CyveZo.Fuse3.Bindable.Interfaces.IBindableFrameworkElementViewModel historyList = null;
+            var factory = Fake.Of<IStatemachinePresentationFactory>(new()
+            {
+                ["CreateAudiogramsComboBoxActionItem"] = _ => { var item = presentation.CreateAudiogramsComboBoxActionItem(); historyList = item.Content; return item; }
+            });
+            // Two stored hearing tests of the left ear, so the screen offers them in a list.
+            Audiograms Test(int day)
+            {
+                var airConduction = new AudiogramCurve(AudiogramCurveType.AirConduction);
+                airConduction.CurvePoints.Add(new AudiogramPoint(500) { Intensity = 40 });
+                airConduction.CurvePoints.Add(new AudiogramPoint(1000) { Intensity = 50 });
+                return new Audiograms { [EarSide.Left] = new Audiogram(EarSide.Left) { AirConduction = airConduction, CreationDate = new DateTime(2024, 1, day) } };
+            }
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["GetHostAudiograms"] = _ => new System.Collections.Generic.List<Audiograms> { Test(1), Test(2) } });
+            var selector = new object();
+            var screen = new AudiogramsScreen(factory, session, container.Resolve<CyveZo.Fuse3.Bindable.Interfaces.IBindableFactory>())
+            {
+                ConcernedSide = EarSide.Left,
+                AudiogramItemTemplateSelectorFunction = () => selector,
+            };
+
+            await screen.Show();
+
+            Assert.Same(selector, Assert.IsAssignableFrom<CyveZo.Fuse3.Bindable.Interfaces.IComboBoxTag>(historyList.Tag).ItemTemplateSelector);
+        }
+
         // The paired-accessories screen, its content for the instruments built as the flow builds it (its layout
         // and side content are WPF-bound, and the content takes neither).
         private sealed class AccessoriesScreen : PairedAccessoriesMismatchViewModel
@@ -255,6 +355,27 @@ namespace JALLERIX.Tests
 
             // The remote control's name (10000), then one streaming-accessory name (10637) for the TV streamer and the mic.
             Assert.Equal("10000, 10637", ((CyveZo.XPlatform.Common.ObjectName)title).StringValue);
+        }
+
+        [Fact]
+        public async Task ADeviceOperationWaitingOnTheOtherEarStillRunsWhenTheDeviceTasksAreCleanedUp()
+        {
+            // The left ear's operation holds the device while a binaural one waits for it; the session closes meanwhile.
+            var started = new System.Threading.ManualResetEventSlim();
+            var release = new System.Threading.ManualResetEventSlim();
+            CyveZo.Fuse2.DeviceAccessLayer.DeviceTask.Initialize(null);
+            var left = CyveZo.Fuse2.DeviceAccessLayer.DeviceTask.Run(() => { started.Set(); release.Wait(); }, "ReadLeft", EarSide.Left);
+            Assert.True(started.Wait(5000));
+            var binaural = CyveZo.Fuse2.DeviceAccessLayer.DeviceTask.Run(() => { }, "ReadBoth", EarSide.Both);
+            // The binaural queue's thread looks every 250 ms and then waits for the left one.
+            await Task.Delay(1000);
+
+            var cleanUp = CyveZo.Fuse2.DeviceAccessLayer.DeviceTask.CleanUp();
+            release.Set();
+
+            Assert.True(binaural.Wait(5000));
+            await left;
+            await cleanUp;
         }
     }
 }
