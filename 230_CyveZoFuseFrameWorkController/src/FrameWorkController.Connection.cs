@@ -951,7 +951,7 @@ namespace CyveZo.Fuse.FrameWorkController
 				}
 				else
 				{
-					// Weak (0), or a value outside that scale.
+					// Weak (0), or a value below 0 or above 4.
 					activeProduct.SignalStrength = SignalStrength.WeakSignalStrength;
 				}
 			}
